@@ -760,14 +760,6 @@ public partial class Resetpassword : Page
         return int_status;
     }
 
-    public class UserPasswordChange
-    {
-        public string user_kid;
-        public string user_emailID;
-        public string tenantID;
-        public DateTime link_date;
-        public string id;
-    }
     private int getadminuser(out user obj_usr)
     {
         obj_usr = null;

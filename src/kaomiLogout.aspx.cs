@@ -6,10 +6,8 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using Fendetec.Global;
 using Fendetec.Security;
 using Fendetec.Util;
-using Fendetec.Presentation;
 
 public class FendetecLogout : System.Web.UI.Page
 {

@@ -5,8 +5,6 @@ using System.Data.SqlClient;
 using Fendetec.Security;
 using Fendetec.Version5.Session;
 using Fendetec.Version5.Security;
-using Fendetec.Version5.Notification;
-using Fendetec.DM;
 using Fendetec.Version5.User;
 
 namespace Fendetec.Version5.DMS

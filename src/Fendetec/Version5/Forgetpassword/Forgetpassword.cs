@@ -268,7 +268,7 @@ namespace Fendetec.Version5.Forgetpassword
                 obj_email.db = obj_db;
                 obj_email.loggedinuser = objprimaryuser;
                 
-                intstatus= obj_email.add(str_mailid, str_msgobj, str_templatemsg, str_fromaddress, "", "", "", out str_toname);
+                intstatus= obj_email.add(str_mailid, str_msgobj, str_templatemsg, str_fromaddress, "", "", "", ref str_toname);
                 obj_email.Dispose();
                 objprimaryuser.Dispose();
                 objprimaryuser = null;

@@ -1,5 +1,4 @@
 using System.Web;
-using Fendetec.Metadata.InputType;
 using Fendetec.Util;
 using Fendetec.Version5;
 using Fendetec.Version5.User;

@@ -1,4 +1,3 @@
-using Fendetec.DM.Types;
 using Fendetec.Util;
 using Fendetec.Version5.Object;
 using System;

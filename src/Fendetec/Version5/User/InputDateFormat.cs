@@ -1,10 +1,6 @@
-using Fendetec.DMS.Security;
-using Fendetec.DMS.storageAdapter;
 using Fendetec.Security;
 using Fendetec.Util;
 using Fendetec.Version5.Metadata;
-using Fendetec.Version5.Notification;
-using Fendetec.Version5.Reminder;
 using Fendetec.Version5.Object;
 using Fendetec.Version5.Security;
 using System.Data.SqlClient;

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Web;
-using Fendetec.Version5.AccessRights;
 using Fendetec.Version5.Collection;
 
 namespace Fendetec.Version5.workflow

@@ -1,0 +1,142 @@
+-- The product's tables, in plain T-SQL: only the tables and columns that the code reads or writes.
+
+create table portal_tenant (
+  tenant_id varchar(30) not null primary key,
+  tenant_name nvarchar(200) not null,
+  company_id varchar(30) not null,
+  locale varchar(20) null,
+  locale_id varchar(10) null,
+  licensed_users int not null
+)
+go
+
+create table tenant_db (
+  tenant_id varchar(30) not null primary key,
+  tenantdbid varchar(30) not null
+)
+go
+
+create table portal_languages (
+  locale_id varchar(10) not null primary key,
+  language_name nvarchar(100) not null,
+  culture varchar(20) not null
+)
+go
+
+create table portal_user (
+  user_kid varchar(30) not null primary key,
+  user_id_fendetec nvarchar(100) not null,
+  user_id_nt nvarchar(100) null,
+  user_lastname nvarchar(200) null,
+  user_mailid nvarchar(200) null,
+  tenant_id varchar(30) not null,
+  kusertype int not null,
+  user_isactivated int not null,
+  user_locked int not null default 0,
+  user_password nvarchar(400) not null,
+  password_setdate datetime null,
+  securityquestion nvarchar(50) not null default '',
+  language_id varchar(10) null,
+  locale_id varchar(10) null,
+  user_culture varchar(20) null,
+  stylesheet nvarchar(100) null
+)
+go
+
+create table portal_session (
+  session_id varchar(30) not null primary key,
+  user_kid varchar(30) not null,
+  company_id varchar(30) not null,
+  session_logged_in_time datetime not null
+)
+go
+
+create table portal_user_incorrect (
+  user_kid varchar(30) not null,
+  attempt_date datetime not null
+)
+go
+
+create table portal_passwordhistory (
+  user_kid varchar(30) not null,
+  user_password nvarchar(400) not null,
+  created_date datetime not null
+)
+go
+
+create table portal_passwordpolicy (
+  tenant_id varchar(30) not null primary key,
+  password_expirein int not null,
+  password_history int not null,
+  password_length int not null,
+  password_alphanumeric varchar(1) not null,
+  password_uppercase varchar(1) not null,
+  password_special varchar(1) not null,
+  password_incorrect int not null,
+  pwd_reset_attempt int not null
+)
+go
+
+create table portal_securityquestion (
+  question_id varchar(30) not null primary key,
+  question nvarchar(400) not null
+)
+go
+
+create table portal_roleuser (
+  role_id varchar(30) not null,
+  user_kid varchar(30) not null
+)
+go
+
+create table portal_msg_email_template (
+  template_id varchar(30) not null primary key,
+  template_name nvarchar(200) not null,
+  message_body ntext not null
+)
+go
+
+create table portal_msg_email (
+  mail_id varchar(30) not null primary key,
+  to_address nvarchar(4000) not null,
+  from_address nvarchar(500) not null,
+  cc_address nvarchar(4000) null,
+  bcc_address nvarchar(4000) null,
+  subject nvarchar(1000) not null,
+  body ntext not null,
+  attachment nvarchar(4000) null,
+  priority int not null,
+  status int not null,
+  objectxml ntext null,
+  tenant_id varchar(30) null,
+  created_date datetime not null
+)
+go
+
+create procedure msg_addEmail
+  @mail_id varchar(30), @to_address nvarchar(4000), @from_address nvarchar(500), @cc_address nvarchar(4000),
+  @bcc_address nvarchar(4000), @subject nvarchar(1000), @body ntext, @attachment nvarchar(4000), @priority int,
+  @status int, @objectxml ntext, @tenant_id varchar(30)
+as
+begin
+  insert into portal_msg_email (mail_id, to_address, from_address, cc_address, bcc_address, subject, body, attachment, priority, status, objectxml, tenant_id, created_date)
+  values (@mail_id, @to_address, @from_address, @cc_address, @bcc_address, @subject, @body, @attachment, @priority, @status, @objectxml, @tenant_id, getdate());
+end
+go
+
+create table artwork_notification (
+  notification_id int not null,
+  notification_Time datetime not null,
+  objectid varchar(30) null,
+  userkid varchar(30) null,
+  view_Status int not null,
+  moduletype varchar(10) null,
+  modulename varchar(50) null
+)
+go
+
+create table artwork_usersetting (
+  userkid varchar(30) not null primary key,
+  link_valid int not null
+)
+go

@@ -1,0 +1,82 @@
+using System;
+using System.IO;
+using System.Text.RegularExpressions;
+using System.Xml;
+
+namespace Fendetec.Util
+{
+    /// <summary>
+    /// The server config of one company: the XML file config\&lt;companyid&gt;.config in the install
+    /// folder, one element per key under the root.
+    /// </summary>
+    public class config : IDisposable
+    {
+        #region variables
+        private XmlDocument obj_xml;
+        private string str_installdir = "";
+        private string str_companyid = "";
+        private string str_tenantid = "";
+        #endregion variables
+
+        #region constructor
+        public config(string str_installdir, string str_tenantid, string str_companyid)
+        {
+            this.str_installdir = str_installdir;
+            this.str_tenantid = str_tenantid ?? "";
+            this.str_companyid = str_companyid ?? "";
+            obj_xml = new XmlDocument();
+            obj_xml.XmlResolver = null;
+            obj_xml.Load(Path.Combine(Path.Combine(str_installdir, "config"), this.str_companyid + ".config"));
+        }
+        #endregion constructor
+
+        #region properties
+        public string installdir { get { return str_installdir; } }
+        public string companyid { get { return str_companyid; } }
+        public string tenantid { get { return str_tenantid; } set { str_tenantid = value; } }
+        public string weburi { get { return getnodevalue("weburi"); } }
+        public string virtualfolderpath { get { return getnodevalue("virtualfolderpath"); } }
+        public string title { get { return getnodevalue("title"); } }
+        public string locale { get { return getnodevalue("locale"); } }
+        public string localeid { get { return getnodevalue("localeid"); } }
+        public string mailsendor { get { return getnodevalue("mailsendor"); } }
+        #endregion properties
+
+        #region methods
+        /// <summary>
+        /// The text of the key's element, or "" when the key is absent.
+        /// </summary>
+        public string getnodevalue(string str_key)
+        {
+            XmlNode obj_node = obj_xml.DocumentElement.SelectSingleNode(str_key);
+            return obj_node == null ? "" : obj_node.InnerText;
+        }
+
+        /// <summary>
+        /// Checks a value from the client for markup and SQL: 0 when it is clean (or empty), -1 when it
+        /// holds &lt; &gt; quotes ; or --, unless bool_allowspecial, or is longer than int_maxlength.
+        /// </summary>
+        public int checkinput(string str_input, bool bool_allowspecial, int int_maxlength = 0)
+        {
+            if (str_input == null || str_input == "")
+            {
+                return 0;
+            }
+            if (int_maxlength > 0 && str_input.Length > int_maxlength)
+            {
+                return -1;
+            }
+            if (!bool_allowspecial && Regex.IsMatch(str_input, "[<>'\";]|--"))
+            {
+                return -1;
+            }
+            return 0;
+        }
+
+        public void Dispose()
+        {
+            obj_xml = null;
+        }
+        #endregion methods
+    }
+}

@@ -1,0 +1,57 @@
+using System;
+using System.Configuration;
+using System.IO;
+
+namespace Fendetec.Util
+{
+    /// <summary>
+    /// Install-wide settings (appSettings of web.config) and small helpers.
+    /// </summary>
+    public class glbfunctions
+    {
+        #region methods
+        /// <summary>
+        /// The install folder (the site folder), ending with a path separator. appSettings "installdir"
+        /// overrides the application's base folder.
+        /// </summary>
+        public static string karomienterprisedirectory()
+        {
+            string str_dir = ConfigurationManager.AppSettings["installdir"];
+            if (str_dir == null || str_dir == "")
+            {
+                str_dir = AppDomain.CurrentDomain.BaseDirectory;
+            }
+            if (!str_dir.EndsWith(Path.DirectorySeparatorChar.ToString()) && !str_dir.EndsWith("\\"))
+            {
+                str_dir += Path.DirectorySeparatorChar;
+            }
+            return str_dir;
+        }
+
+        public static string defaultcompany()
+        {
+            return ConfigurationManager.AppSettings["defaultcompany"] ?? "";
+        }
+
+        public static string dbid()
+        {
+            return ConfigurationManager.AppSettings["dbid"] ?? "";
+        }
+
+        public static int debugmode()
+        {
+            int int_debugmode = 0;
+            int.TryParse(ConfigurationManager.AppSettings["debugmode"], out int_debugmode);
+            return int_debugmode;
+        }
+
+        /// <summary>
+        /// A new 30 character key for a row (mails, sessions, users).
+        /// </summary>
+        public static string getuniquenumber(string str_seed)
+        {
+            return (DateTime.Now.ToString("yyMMddHHmmss") + Guid.NewGuid().ToString("N")).Substring(0, 30).ToUpper();
+        }
+        #endregion methods
+    }
+}

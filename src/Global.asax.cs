@@ -1,0 +1,86 @@
+using System;
+using System.Reflection;
+using System.Web;
+using System.Web.Http;
+using System.Web.SessionState;
+using System.Web.UI;
+
+namespace Fendetec
+{
+    // The application class of web/Global.asax. It is not named Global: Fendetec.Global is a namespace of the
+    // product (errorconstants, pageconfig, ...) and a class of that name beside it would not compile.
+    public class GlobalApplication : System.Web.HttpApplication
+    {
+        #region Application events
+        protected void Application_Start(object sender, EventArgs e)
+        {
+            // One route for every Web API controller; {module} is the controller's folder (GUIDE.md, Routes).
+            GlobalConfiguration.Configure(config => config.Routes.MapHttpRoute("api", "api/{module}/{controller}/{action}"));
+        }
+
+        protected void Application_PostMapRequestHandler(object sender, EventArgs e)
+        {
+            // The master page classes read Session.LCID inside API calls too. Mono's SessionStateModule ignores
+            // SetSessionStateBehavior and only looks for IRequiresSessionState on the handler, so the Web API
+            // handler is wrapped in one that carries it.
+            HttpContext obj_context = HttpContext.Current;
+            IHttpAsyncHandler obj_handler = obj_context.Handler as IHttpAsyncHandler;
+            if (isapirequest() == true && obj_handler != null && !(obj_handler is IRequiresSessionState))
+            {
+                obj_context.Handler = new sessionhandler(obj_handler);
+            }
+        }
+
+        protected void Application_PreRequestHandlerExecute(object sender, EventArgs e)
+        {
+            // The pages name their handler page_PreInit: .NET wires page events ignoring case, Mono only wires
+            // Page_PreInit, so the handler is wired here.
+            Page obj_page = HttpContext.Current.Handler as Page;
+            MethodInfo obj_method = obj_page == null ? null : obj_page.GetType().GetMethod("page_PreInit", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+            if (obj_method != null)
+            {
+                obj_page.PreInit += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), obj_page, obj_method);
+            }
+        }
+        #endregion
+
+        #region Helpers
+        private static bool isapirequest()
+        {
+            String str_path = HttpContext.Current.Request.AppRelativeCurrentExecutionFilePath;
+            return str_path != null && str_path.StartsWith("~/api/", StringComparison.OrdinalIgnoreCase);
+        }
+
+        // Runs the wrapped handler unchanged; it only tells the session module that the request needs the session.
+        private sealed class sessionhandler : IHttpAsyncHandler, IRequiresSessionState
+        {
+            private readonly IHttpAsyncHandler obj_inner;
+
+            public sessionhandler(IHttpAsyncHandler obj_handler)
+            {
+                obj_inner = obj_handler;
+            }
+
+            public bool IsReusable
+            {
+                get { return false; }
+            }
+
+            public void ProcessRequest(HttpContext context)
+            {
+                obj_inner.ProcessRequest(context);
+            }
+
+            public IAsyncResult BeginProcessRequest(HttpContext context, AsyncCallback cb, object extraData)
+            {
+                return obj_inner.BeginProcessRequest(context, cb, extraData);
+            }
+
+            public void EndProcessRequest(IAsyncResult result)
+            {
+                obj_inner.EndProcessRequest(result);
+            }
+        }
+        #endregion
+    }
+}

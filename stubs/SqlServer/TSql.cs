@@ -1,0 +1,352 @@
+// Part of the SQL Server stand-in (a stand-in for Microsoft SQL Server that runs T-SQL on SQLite), not product code.
+// Tokenizer, T-SQL -> SQLite rewriting and statement splitting. Rewrites never touch text inside string literals.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Text;
+using System.Text.RegularExpressions;
+
+namespace SqlServerStandIn
+{
+    internal enum TK { Space, Comment, Word, Str, Num, Var, Sym }
+
+    internal sealed class Tok
+    {
+        public TK Kind;
+        public string Text;      // output text (rewrites change it)
+        public readonly string Low; // original text, lower case (structure checks use this)
+        public readonly int Pos, End;
+        public bool Gone;        // removed by a rewrite
+        public Tok(TK kind, string text, int pos, int end) { Kind = kind; Text = text; Low = text.ToLowerInvariant(); Pos = pos; End = end; }
+        public bool Trivia { get { return Gone || Kind == TK.Space || Kind == TK.Comment; } }
+    }
+
+    internal static class TSql
+    {
+        static readonly HashSet<string> Hints = new HashSet<string>(StringComparer.OrdinalIgnoreCase) {
+            "nolock", "readuncommitted", "readcommitted", "readcommittedlock", "rowlock", "updlock", "holdlock", "tablock",
+            "tablockx", "paglock", "xlock", "readpast", "nowait", "serializable", "repeatableread", "forceseek", "noexpand" };
+        static readonly HashSet<string> DateTypes = new HashSet<string> { "datetime", "datetime2", "smalldatetime", "date", "time", "datetimeoffset" };
+        static readonly Regex UsDate = new Regex(@"^(\d{1,2})/(\d{1,2})/(\d{4})(?: (\d{1,2}):(\d{2})(?::(\d{2}))?(?:\.\d+)? ?([AaPp][Mm])?)?$");
+
+        public static List<Tok> Tokenize(string s)
+        {
+            var list = new List<Tok>();
+            int i = 0, n = s.Length;
+            while (i < n)
+            {
+                char c = s[i];
+                int st = i;
+                TK k;
+                if (char.IsWhiteSpace(c)) { while (i < n && char.IsWhiteSpace(s[i])) i++; k = TK.Space; }
+                else if (c == '-' && i + 1 < n && s[i + 1] == '-') { while (i < n && s[i] != '\n') i++; k = TK.Comment; }
+                else if (c == '/' && i + 1 < n && s[i + 1] == '*') { int e = s.IndexOf("*/", i + 2, StringComparison.Ordinal); i = e < 0 ? n : e + 2; k = TK.Comment; }
+                else if (c == '\'' || ((c == 'N' || c == 'n') && i + 1 < n && s[i + 1] == '\''))
+                {
+                    if (c != '\'') { i++; st = i; } // N'..' -> '..'
+                    i = SkipQuoted(s, i, '\''); k = TK.Str;
+                }
+                else if (c == '"') { i = SkipQuoted(s, i, '"'); k = TK.Word; }
+                else if (c == '[') { int e = s.IndexOf(']', i + 1); i = e < 0 ? n : e + 1; k = TK.Word; }
+                else if (c == '@') { i++; while (i < n && (IsWordChar(s[i]) || s[i] == '@')) i++; k = TK.Var; }
+                else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1]))) { while (i < n && (char.IsLetterOrDigit(s[i]) || s[i] == '.')) i++; k = TK.Num; }
+                else if (char.IsLetter(c) || c == '_' || c == '#') { while (i < n && IsWordChar(s[i])) i++; k = TK.Word; }
+                else { i++; k = TK.Sym; }
+                list.Add(new Tok(k, s.Substring(st, i - st), st, i));
+            }
+            return list;
+        }
+
+        static bool IsWordChar(char c) { return char.IsLetterOrDigit(c) || c == '_' || c == '$' || c == '#'; }
+
+        static int SkipQuoted(string s, int i, char q)
+        {
+            for (i++; i < s.Length; i++)
+                if (s[i] == q) { if (i + 1 < s.Length && s[i + 1] == q) i++; else return i + 1; }
+            return s.Length;
+        }
+
+        internal static int Next(List<Tok> t, int i) { for (i++; i >= 0 && i < t.Count; i++) if (!t[i].Trivia) return i; return -1; }
+        internal static int Prev(List<Tok> t, int i) { for (i--; i >= 0; i--) if (!t[i].Trivia) return i; return -1; }
+        internal static int First(List<Tok> t) { return Next(t, -1); }
+        /// <summary>True when the text holds nothing but whitespace, comments and ';'.</summary>
+        internal static bool IsBlank(string sql) { foreach (var k in Tokenize(sql)) if (!k.Trivia && !(k.Kind == TK.Sym && k.Text == ";")) return false; return true; }
+        internal static bool Sym(List<Tok> t, int i, char c) { return i >= 0 && i < t.Count && t[i].Kind == TK.Sym && !t[i].Gone && t[i].Low[0] == c; }
+        internal static bool Word(List<Tok> t, int i, string w) { return i >= 0 && i < t.Count && t[i].Kind == TK.Word && t[i].Low == w; }
+        internal static string Unbracket(string w) { return w.Length > 1 && (w[0] == '[' || w[0] == '"') ? w.Substring(1, w.Length - 2) : w; }
+        internal static string Unquote(string lit) { return lit.Substring(1, Math.Max(0, lit.Length - 2)).Replace("''", "'"); }
+
+        internal static int MatchClose(List<Tok> t, int open)
+        {
+            int depth = 0;
+            for (int i = open; i < t.Count; i++)
+            {
+                if (Sym(t, i, '(')) depth++;
+                else if (Sym(t, i, ')') && --depth == 0) return i;
+            }
+            return -1;
+        }
+
+        static void Blank(List<Tok> t, int a, int b) { for (int i = a; i <= b; i++) { t[i].Gone = true; t[i].Text = ""; } }
+
+        static string Join(List<Tok> t, int a, int b)
+        {
+            var sb = new StringBuilder();
+            for (int i = a; i <= b; i++) if (!t[i].Gone) sb.Append(t[i].Kind == TK.Space ? " " : t[i].Text);
+            return sb.ToString().Trim();
+        }
+
+        static string Render(List<Tok> t)
+        {
+            var sb = new StringBuilder();
+            foreach (var k in t) sb.Append(k.Text);
+            return sb.ToString();
+        }
+
+        /// <summary>Rewrites a T-SQL text into SQLite SQL.</summary>
+        public static string Translate(string sql)
+        {
+            var t = Tokenize(sql ?? "");
+            for (int i = 0; i < t.Count; i++)
+            {
+                var k = t[i];
+                if (k.Trivia) continue;
+                if (k.Kind == TK.Str) { k.Text = DateLiteral(k.Text); continue; }
+                if (k.Kind == TK.Var)
+                {
+                    if (k.Low == "@@identity") k.Text = "last_insert_rowid()";
+                    else if (k.Low == "@@rowcount") k.Text = "changes()";
+                    continue;
+                }
+                if (k.Kind != TK.Word) continue;
+                int j = Next(t, i);
+                bool call = Sym(t, j, '(');
+                if (Unbracket(k.Low) == "dbo" && Sym(t, i + 1, '.'))
+                {   // [db.]dbo.name -> name
+                    Blank(t, i, i + 1);
+                    if (i >= 2 && Sym(t, i - 1, '.') && t[i - 2].Kind == TK.Word) Blank(t, i - 2, i - 1);
+                    continue;
+                }
+                if (Sym(t, i + 1, '.') && Sym(t, i + 2, '.') && i + 3 < t.Count && t[i + 3].Kind == TK.Word) { Blank(t, i, i + 2); continue; } // db..name
+                switch (k.Low)
+                {
+                    case "with": // table hints: with (nolock[, ...])
+                        if (call)
+                        {
+                            int c = MatchClose(t, j);
+                            if (c > 0 && IsHintList(t, j, c)) Blank(t, i, c);
+                        }
+                        break;
+                    case "isnull": if (call) k.Text = "ifnull"; break;
+                    case "left": case "right": if (call) k.Text = "tsql_" + k.Low; break;
+                    case "scope_identity": if (call && Sym(t, Next(t, j), ')')) k.Text = "last_insert_rowid"; break;
+                    case "dateadd": case "datediff": case "datepart": case "datename":
+                        if (call)
+                        {
+                            int p = Next(t, j);
+                            if (p > 0 && t[p].Kind == TK.Word && Sym(t, Next(t, p), ',')) t[p].Text = "'" + t[p].Low + "'";
+                        }
+                        break;
+                    case "convert": // convert(type, expr[, style]) -> tsql_convert('type', expr[, style])
+                        if (call)
+                        {
+                            int c = TopLevel(t, j, ',');
+                            if (c > Next(t, j))
+                            {
+                                string type = Join(t, j + 1, c - 1);
+                                Blank(t, j + 1, c - 1);
+                                k.Text = "tsql_convert";
+                                t[j].Text = "('" + type.ToLowerInvariant() + "'";
+                            }
+                        }
+                        break;
+                    case "cast": // cast(x as datetime) -> tsql_convert('datetime', x); other casts are left to SQLite
+                        if (call)
+                        {
+                            int c = MatchClose(t, j), a = -1, depth = 0;
+                            for (int x = j + 1; x < c; x++)
+                            {
+                                if (Sym(t, x, '(')) depth++; else if (Sym(t, x, ')')) depth--;
+                                else if (depth == 0 && Word(t, x, "as")) a = x;
+                            }
+                            if (a < 0) break;
+                            string type = Join(t, a + 1, c - 1).ToLowerInvariant();
+                            int paren = type.IndexOf('(');
+                            if (!DateTypes.Contains((paren < 0 ? type : type.Substring(0, paren)).Trim())) break;
+                            Blank(t, a, c - 1);
+                            k.Text = "tsql_convert";
+                            t[j].Text = "('" + type + "', ";
+                        }
+                        break;
+                    case "varchar": case "nvarchar": case "varbinary": // (max) is not a SQLite type size
+                        if (call && Word(t, Next(t, j), "max") && Sym(t, Next(t, Next(t, j)), ')')) Blank(t, j, Next(t, Next(t, j)));
+                        break;
+                    case "identity": // int identity(1,1) -> integer (a rowid alias when it is the primary key)
+                        {
+                            int p = Prev(t, i);
+                            if (p >= 0 && (t[p].Low == "int" || t[p].Low == "bigint" || t[p].Low == "smallint"))
+                            {
+                                t[p].Text = "integer";
+                                Blank(t, i, call ? MatchClose(t, j) : i);
+                            }
+                        }
+                        break;
+                    case "default": // default getdate() -> default (getdate())
+                        if (j > 0 && t[j].Kind == TK.Word && Sym(t, Next(t, j), '('))
+                        {
+                            int c = MatchClose(t, Next(t, j));
+                            if (c > 0) { t[j].Text = "(" + t[j].Text; t[c].Text += ")"; }
+                        }
+                        break;
+                    case "set": // set nocount on, set ansi_nulls off, ...
+                        if (j > 0 && t[j].Kind == TK.Word && (Word(t, Next(t, j), "on") || Word(t, Next(t, j), "off"))) Blank(t, i, Next(t, j));
+                        break;
+                }
+            }
+            // select [distinct] top n ... -> select [distinct] ... limit n (at the end of that select's scope)
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (t[i].Trivia || !Word(t, i, "top")) continue;
+                int p = Prev(t, i);
+                if (!(Word(t, p, "select") || Word(t, p, "distinct") || Word(t, p, "all"))) continue;
+                int j = Next(t, i), last;
+                string n;
+                if (Sym(t, j, '(')) { last = MatchClose(t, j); if (last < 0) continue; n = Join(t, j + 1, last - 1); }
+                else if (j > 0 && (t[j].Kind == TK.Num || t[j].Kind == TK.Var)) { last = j; n = t[j].Text; }
+                else continue;
+                Blank(t, i, last);
+                int e = t.Count, depth = 0;
+                for (int x = last + 1; x < t.Count; x++)
+                {
+                    if (Sym(t, x, '(')) depth++;
+                    else if (Sym(t, x, ')')) { if (depth == 0) { e = x; break; } depth--; }
+                    else if (Sym(t, x, ';') && depth == 0) { e = x; break; }
+                }
+                int target = Prev(t, e);
+                t[target].Text += " limit " + n;
+            }
+            return Render(t);
+        }
+
+        static int TopLevel(List<Tok> t, int open, char c)
+        {
+            int depth = 0;
+            for (int i = open; i < t.Count; i++)
+            {
+                if (Sym(t, i, '(')) depth++;
+                else if (Sym(t, i, ')')) { if (--depth == 0) return -1; }
+                else if (depth == 1 && Sym(t, i, c)) return i;
+            }
+            return -1;
+        }
+
+        static bool IsHintList(List<Tok> t, int open, int close)
+        {
+            bool wantWord = true;
+            for (int i = Next(t, open); i >= 0 && i < close; i = Next(t, i))
+            {
+                if (wantWord ? !(t[i].Kind == TK.Word && Hints.Contains(t[i].Low)) : !Sym(t, i, ',')) return false;
+                wantWord = !wantWord;
+            }
+            return !wantWord;
+        }
+
+        /// <summary>'12/14/2026 6:23:00 AM' (a whole literal in .NET's en-US/invariant print form) -> '2026-12-14 06:23:00'.</summary>
+        internal static string DateLiteral(string lit)
+        {
+            if (lit.Length < 10 || lit.Length > 30) return lit;
+            var m = UsDate.Match(lit.Substring(1, lit.Length - 2));
+            if (!m.Success) return lit;
+            int h = m.Groups[4].Success ? int.Parse(m.Groups[4].Value) : 0;
+            string ampm = m.Groups[7].Value.ToUpperInvariant();
+            if (ampm == "PM" && h < 12) h += 12; else if (ampm == "AM" && h == 12) h = 0;
+            try
+            {
+                var d = new DateTime(int.Parse(m.Groups[3].Value), int.Parse(m.Groups[1].Value), int.Parse(m.Groups[2].Value), h,
+                    m.Groups[5].Success ? int.Parse(m.Groups[5].Value) : 0, m.Groups[6].Success ? int.Parse(m.Groups[6].Value) : 0);
+                return "'" + d.ToString("yyyy-MM-dd HH:mm:ss", CultureInfo.InvariantCulture) + "'";
+            }
+            catch (ArgumentOutOfRangeException) { return lit; }
+        }
+
+        /// <summary>create [or alter] proc|procedure, alter proc|procedure: returns the index of the name token, or -1.</summary>
+        internal static int CreateProcName(List<Tok> t, out bool drop)
+        {
+            int a = First(t);
+            drop = Word(t, a, "drop");
+            if (Word(t, a, "create")) { a = Next(t, a); if (Word(t, a, "or")) a = Next(t, Next(t, a)); }
+            else if (Word(t, a, "alter") || drop) a = Next(t, a);
+            else return -1;
+            if (!(Word(t, a, "proc") || Word(t, a, "procedure"))) return -1;
+            a = Next(t, a);
+            if (drop && Word(t, a, "if") && Word(t, Next(t, a), "exists")) a = Next(t, Next(t, a));
+            return a >= 0 && t[a].Kind == TK.Word ? a : -1;
+        }
+
+        /// <summary>Reads a possibly qualified name (db.schema.name, db..name) starting at i; returns the last part.</summary>
+        internal static string ReadName(List<Tok> t, ref int i)
+        {
+            string name = Unbracket(t[i].Text);
+            while (Sym(t, Next(t, i), '.'))
+            {
+                int j = Next(t, i);
+                while (Sym(t, Next(t, j), '.')) j = Next(t, j);
+                j = Next(t, j);
+                if (j < 0 || t[j].Kind != TK.Word) break;
+                i = j;
+                name = Unbracket(t[i].Text);
+            }
+            return name;
+        }
+
+        /// <summary>Splits a batch into statements on ';' outside strings; a create procedure/trigger with begin..end stays whole.</summary>
+        public static List<string> SplitStatements(string sql)
+        {
+            var t = Tokenize(sql ?? "");
+            var res = new List<string>();
+            int i = 0;
+            while (true)
+            {
+                int f = Next(t, i - 1);
+                if (f < 0) break;
+                if (Sym(t, f, ';')) { i = f + 1; continue; }
+                int e = StatementEnd(t, f);
+                int endPos = e < t.Count ? t[e].Pos : sql.Length;
+                string stmt = sql.Substring(t[f].Pos, endPos - t[f].Pos).Trim();
+                if (stmt.Length > 0) res.Add(stmt);
+                i = e + 1;
+            }
+            return res;
+        }
+
+        static int StatementEnd(List<Tok> t, int f)
+        {
+            int s = f;
+            if (Word(t, s, "create")) { s = Next(t, s); if (Word(t, s, "or")) s = Next(t, Next(t, s)); }
+            else if (Word(t, s, "alter")) s = Next(t, s);
+            bool proc = s != f && (Word(t, s, "proc") || Word(t, s, "procedure"));
+            bool trig = s != f && (Word(t, s, "trigger") || (Word(t, s, "temp") && Word(t, Next(t, s), "trigger")));
+            bool sawAs = false;
+            int depth = 0, block = 0;
+            for (int k = f; k < t.Count; k++)
+            {
+                if (t[k].Trivia) continue;
+                if (Sym(t, k, '(')) depth++;
+                else if (Sym(t, k, ')')) depth--;
+                else if (Sym(t, k, ';') && block == 0) return k;
+                else if (proc && !sawAs && depth == 0 && Word(t, k, "as"))
+                {
+                    sawAs = true;
+                    if (!Word(t, Next(t, k), "begin")) return t.Count; // body without begin..end runs to the end of the batch
+                }
+                else if ((trig || (proc && sawAs)) && t[k].Kind == TK.Word)
+                {
+                    if (t[k].Low == "begin" && !Word(t, Next(t, k), "tran") && !Word(t, Next(t, k), "transaction")) block++;
+                    else if (t[k].Low == "case" && block > 0) block++;
+                    else if (t[k].Low == "end" && block > 0 && --block == 0) return k + 1;
+                }
+            }
+            return t.Count;
+        }
+    }
+}

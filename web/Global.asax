@@ -1,0 +1,1 @@
+<%@ Application Inherits="Fendetec.GlobalApplication" Language="C#" %>

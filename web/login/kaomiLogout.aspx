@@ -1,0 +1,1 @@
+<%@ Page Language="C#" MasterPageFile="~/masterpages/global.master" Inherits="FendetecLogout" AutoEventWireup="true" %>
