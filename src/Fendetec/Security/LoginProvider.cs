@@ -44,62 +44,17 @@ namespace Fendetec.Security
                 obj_db = new karomidb(str_companyid, glbfunctions.karomienterprisedirectory());
                 obj_db.open(obj_db.sessionconn, obj_db.dbtype);
 
-                obj_user = new user();
-                obj_user.db = obj_db;
-                if (str_username.Contains("@"))
-                {
-                    obj_user.loadbymailid(str_username);
-                }
-                else
-                {
-                    obj_user.loaduserbyname(str_username);
-                }
-                if (!obj_user.ifexists)
-                {
-                    int_loginstatusid = 2;
-                    return false;
-                }
+                int_loginstatusid = checkuser(obj_db, str_username, str_password, out obj_user);
                 str_karomiuserid = obj_user.user_kid;
                 str_usertenantid = obj_user.tenantid;
-                obj_db.loadtenantdetails(str_usertenantid);
-
-                if (obj_user.isactivated != 1)
+                if (int_loginstatusid != 0)
                 {
-                    int_loginstatusid = 20;
-                    return false;
-                }
-                if (obj_user.userlocked == 3)
-                {
-                    int_loginstatusid = 49;
                     return false;
                 }
 
                 passwordpolicy obj_policy = new passwordpolicy();
                 obj_policy.db = obj_db;
                 obj_policy.load();
-                if (Check_fendetecPassword(obj_user.password, str_password) != 0)
-                {
-                    int_loginstatusid = 21;
-                    obj_db.Execute("insert into " + obj_db.sessiondb + "portal_user_incorrect (user_kid, attempt_date) values (@p0, getdate())", obj_user.user_kid);
-                    string str_attempts = "";
-                    int int_attempts = 0;
-                    int int_allowed = 0;
-                    obj_db.GetSingleValue("select count(user_kid) from " + obj_db.sessiondb + "portal_user_incorrect" + obj_db.nolock + "where user_kid=@p0 and attempt_date > dateadd(mi, -30, getdate())", 0, ref str_attempts, obj_user.user_kid);
-                    int.TryParse(str_attempts, out int_attempts);
-                    if (int.TryParse(obj_policy.incorrectattempt, out int_allowed) && int_allowed > 0 && int_attempts >= int_allowed)
-                    {
-                        obj_user.lockuser(obj_user.user_kid);
-                        int_loginstatusid = 49;
-                    }
-                    return false;
-                }
-
-                if (checklicense(obj_db, str_usertenantid) != 0)
-                {
-                    int_loginstatusid = 19;
-                    return false;
-                }
-
                 int int_expirydays = 0;
                 string str_setdate = "";
                 DateTime dt_setdate;
@@ -110,14 +65,13 @@ namespace Fendetec.Security
                 }
                 obj_policy.Dispose();
 
-                obj_db.Execute("delete from " + obj_db.sessiondb + "portal_user_incorrect where user_kid=@p0", obj_user.user_kid);
                 str_karomisessionid = glbfunctions.getuniquenumber(obj_user.user_kid);
                 if (obj_db.Execute("insert into " + obj_db.sessiondb + "portal_session (session_id, user_kid, company_id, session_logged_in_time) values (@p0, @p1, @p2, getdate())", str_karomisessionid, obj_user.user_kid, str_companyid) != 0)
                 {
                     str_karomisessionid = "";
+                    int_loginstatusid = -1;
                     return false;
                 }
-                int_loginstatusid = 0;
                 return true;
             }
             catch (Exception ex)
@@ -137,6 +91,75 @@ namespace Fendetec.Security
                     obj_db.Dispose();
                 }
             }
+        }
+
+        /// <summary>
+        /// Checks a user's name and password (an e-signature) on obj_db without opening a session: 0 when they
+        /// are right, else the status code of ValidateUser, also in int_userstatus and str_userstatus.
+        /// </summary>
+        public int CheckuserbyName(string str_username, string str_password, string str_authenticationtype, string str_companyid, string str_domain, karomidb obj_db, ref string str_userkid, ref string str_userstatus, ref int int_userstatus)
+        {
+            user obj_user = null;
+            int_userstatus = checkuser(obj_db, str_username, str_password, out obj_user);
+            str_userkid = obj_user.user_kid;
+            str_userstatus = int_userstatus.ToString();
+            obj_user.Dispose();
+            return int_userstatus;
+        }
+
+        /// <summary>
+        /// The status of a sign-in with these credentials: 0, or 2, 20, 49, 21 or 19 (see the class). A wrong
+        /// password is recorded and locks the user at the policy's incorrect attempts; a right one clears them.
+        /// </summary>
+        private int checkuser(karomidb obj_db, string str_username, string str_password, out user obj_user)
+        {
+            obj_user = new user();
+            obj_user.db = obj_db;
+            if (str_username.Contains("@"))
+            {
+                obj_user.loadbymailid(str_username);
+            }
+            else
+            {
+                obj_user.loaduserbyname(str_username);
+            }
+            if (!obj_user.ifexists)
+            {
+                return 2;
+            }
+            obj_db.loadtenantdetails(obj_user.tenantid);
+            if (obj_user.isactivated != 1)
+            {
+                return 20;
+            }
+            if (obj_user.userlocked == 3)
+            {
+                return 49;
+            }
+            if (Check_fendetecPassword(obj_user.password, str_password) != 0)
+            {
+                passwordpolicy obj_policy = new passwordpolicy();
+                obj_policy.db = obj_db;
+                obj_policy.load();
+                obj_db.Execute("insert into " + obj_db.sessiondb + "portal_user_incorrect (user_kid, attempt_date) values (@p0, getdate())", obj_user.user_kid);
+                string str_attempts = "";
+                int int_attempts = 0;
+                int int_allowed = 0;
+                obj_db.GetSingleValue("select count(user_kid) from " + obj_db.sessiondb + "portal_user_incorrect" + obj_db.nolock + "where user_kid=@p0 and attempt_date > dateadd(mi, -30, getdate())", 0, ref str_attempts, obj_user.user_kid);
+                int.TryParse(str_attempts, out int_attempts);
+                if (int.TryParse(obj_policy.incorrectattempt, out int_allowed) && int_allowed > 0 && int_attempts >= int_allowed)
+                {
+                    obj_user.lockuser(obj_user.user_kid);
+                    return 49;
+                }
+                return 21;
+            }
+            if (checklicense(obj_db, obj_user.tenantid) != 0)
+            {
+                return 19;
+            }
+            obj_db.Execute("delete from " + obj_db.sessiondb + "portal_user_incorrect where user_kid=@p0", obj_user.user_kid);
+            return 0;
         }
 
         /// <summary>

@@ -144,21 +144,24 @@ namespace Fendetec.Security
             int int_history = 0;
             int.TryParse(obj_policy.length, out int_length);
             int.TryParse(obj_policy.history, out int_history);
+            bool bool_special = obj_policy.special == "1";
+            bool bool_uppercase = obj_policy.uppercase == "1";
+            bool bool_alphanumeric = obj_policy.alphanumeric == "1";
             obj_policy.Dispose();
 
             if (str_newpassword.Length < int_length)
             {
                 return 58;
             }
-            if (obj_policy.special == "1" && str_newpassword.All(char.IsLetterOrDigit))
+            if (bool_special && str_newpassword.All(char.IsLetterOrDigit))
             {
                 return 59;
             }
-            if (obj_policy.uppercase == "1" && !str_newpassword.Any(char.IsUpper))
+            if (bool_uppercase && !str_newpassword.Any(char.IsUpper))
             {
                 return 60;
             }
-            if (obj_policy.alphanumeric == "1" && !(str_newpassword.Any(char.IsLetter) && str_newpassword.Any(char.IsDigit)))
+            if (bool_alphanumeric && !(str_newpassword.Any(char.IsLetter) && str_newpassword.Any(char.IsDigit)))
             {
                 return 81;
             }
