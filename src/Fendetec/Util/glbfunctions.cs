@@ -52,6 +52,14 @@ namespace Fendetec.Util
         {
             return (DateTime.Now.ToString("yyMMddHHmmss") + Guid.NewGuid().ToString("N")).Substring(0, 30).ToUpper();
         }
+
+        /// <summary>
+        /// Text made fit for one line of a JSON answer: line breaks and tabs become spaces.
+        /// </summary>
+        public static string formatjson(string str_text)
+        {
+            return str_text == null ? null : str_text.Replace("\r\n", " ").Replace('\n', ' ').Replace('\r', ' ').Replace('\t', ' ');
+        }
         #endregion methods
     }
 }

@@ -2,6 +2,8 @@ using System;
 using System.Configuration;
 using System.Data;
 using System.Data.Common;
+using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace Fendetec.Util
 {
@@ -31,6 +33,8 @@ namespace Fendetec.Util
         private string str_sysdateformat = "";
         private int int_transactionstatus = 0;
         private dberror obj_error = new dberror();
+        private Dictionary<string, object> obj_namedvalues = new Dictionary<string, object>();
+        private bool bool_logall = false;
         #endregion variables
 
         #region constructor
@@ -61,6 +65,11 @@ namespace Fendetec.Util
         public string localeid { get { return str_localeid; } }
         public int transactionstatus { get { return int_transactionstatus; } }
         public dberror error { get { return obj_error; } }
+        /// <summary>
+        /// Named values (such as "@cond0") bound on every command whose text names them: how the
+        /// conditions and variables of a view reach its query as parameters.
+        /// </summary>
+        public Dictionary<string, object> namedvalues { get { return obj_namedvalues; } }
 
         public string sessionconn { get { return ConfigurationManager.ConnectionStrings[str_connectionname].ConnectionString; } }
         public string dbtype { get { return ConfigurationManager.ConnectionStrings[str_connectionname].ProviderName; } }
@@ -164,6 +173,12 @@ namespace Fendetec.Util
         #endregion tenant
 
         #region commands
+        /// <summary>From now on every statement this db runs is written to the error log.</summary>
+        public void logall()
+        {
+            bool_logall = true;
+        }
+
         private DbCommand createcommand(string str_sql, object[] obj_values)
         {
             DbCommand obj_command = obj_connection.CreateCommand();
@@ -175,6 +190,20 @@ namespace Fendetec.Util
                 obj_parameter.ParameterName = "@p" + i;
                 obj_parameter.Value = obj_values[i] ?? DBNull.Value;
                 obj_command.Parameters.Add(obj_parameter);
+            }
+            foreach (KeyValuePair<string, object> obj_value in obj_namedvalues)
+            {
+                if (Regex.IsMatch(str_sql, Regex.Escape(obj_value.Key) + @"\b"))
+                {
+                    DbParameter obj_parameter = obj_command.CreateParameter();
+                    obj_parameter.ParameterName = obj_value.Key;
+                    obj_parameter.Value = obj_value.Value ?? DBNull.Value;
+                    obj_command.Parameters.Add(obj_parameter);
+                }
+            }
+            if (bool_logall)
+            {
+                errorlogger.logmessage("karomidb: " + str_sql);
             }
             return obj_command;
         }

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Fendetec.Util;
-using Fendetec.Global;
 using Newtonsoft.Json;
 using System.Collections.Generic;
 using System.Linq;

@@ -3,13 +3,8 @@ using System.Collections.Generic;
 using System.IO.Compression;
 
 using Fendetec.Application;
-using Fendetec.ApplicationException;
 using Fendetec.Security;
-using Fendetec.Metadata;
 using Fendetec.Util;
-using Fendetec.DocCompMetadata;
-using Fendetec.Compare;
-using MetaMergeBase;
 
 namespace Fendetec.Version5.User
 {
