@@ -140,3 +140,15 @@ create table artwork_usersetting (
   link_valid int not null
 )
 go
+
+-- J10 masters: the user's time zone (user.gettimezone)
+create table portal_geo (
+  geo_index int not null primary key,
+  geo_time decimal(5,2) not null,
+  geo_display nvarchar(50) not null,
+  geo_place nvarchar(200) null
+)
+go
+
+alter table portal_user add timezone int null
+go

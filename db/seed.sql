@@ -37,3 +37,13 @@ insert into portal_msg_email_template (template_id, template_name, message_body)
 go
 insert into portal_msg_email_template (template_id, template_name, message_body) values ('0011RESETPWDLINKTEMPLATE000001', 'Forgot password', '<html><body><p>{DEAR_USER}</p>{CONTENT}<p>{FREE_TOCONTACT} support@fendetec.test {FURTHER_HELP}</p><p>{HELPLINK}</p></body></html>')
 go
+
+-- J10 masters: time zones, and the seeded users' own
+insert into portal_geo (geo_index, geo_time, geo_display, geo_place) values (1, 0, '(UTC)', 'Coordinated Universal Time')
+go
+insert into portal_geo (geo_index, geo_time, geo_display, geo_place) values (5, 5.30, '(UTC+05:30)', 'Chennai, Kolkata, Mumbai, New Delhi')
+go
+update portal_user set timezone=5 where user_kid in ('U0001', 'U0002')
+go
+update portal_user set timezone=1 where user_kid='U0003'
+go

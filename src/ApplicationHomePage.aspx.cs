@@ -6,21 +6,13 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
-using Fendetec.Global;
 using Fendetec.Util;
-using Fendetec.Presentation;
 using Fendetec.Security;
-using Fendetec.DMS;
-using Fendetec.DMS.SqlStorage;
 using Fendetec.Workflow;
-using Fendetec.Distribution;
-using Fendetec.Search;
-using FendetecViewer.Core;
 using System.Resources;
 using Fendetec;
 using System.Security.Cryptography;
 
-using Fendetec.GridUtility;
 
 
 

@@ -1,12 +1,9 @@
-using Fendetec.Application;
 using System;
 using System.Web;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using LAMBDADIAG = System.Diagnostics;
 using System.Web.UI.WebControls;
-using ManageArtworkBase.admin;
-using KAROMIVIEWLib;
 
 public partial class Contenttype : System.Web.UI.Page
 {

@@ -1,15 +1,10 @@
 using System;
 using System.Xml.XPath;
 using System.Web;
-using Fendetec.Global;
 using Fendetec.Util;
-using Fendetec.Presentation;
 using Fendetec.Security;
-using Fendetec.DMS;
-using Fendetec.DMS.SqlStorage;
 using Fendetec.Workflow;
 using System.Web.UI.WebControls;
-using Fendetec.Search;
 
 
 public class dms : System.Web.UI.Page

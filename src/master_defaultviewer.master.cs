@@ -7,7 +7,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using Fendetec.Util;
 using Fendetec.Security;
-using Fendetec.DMS.SqlStorage;
 
 public partial class master_defaultviewer : System.Web.UI.MasterPage
 {

@@ -30,6 +30,7 @@ namespace Fendetec.Security
         private string str_localeid = "";
         private string str_userculture = "";
         private string str_stylesheet = "";
+        private string str_geo_time = "";
         #endregion variables
 
         #region properties
@@ -53,6 +54,8 @@ namespace Fendetec.Security
         public string localeid { get { return str_localeid; } }
         public string userculture { get { return str_userculture; } }
         public string stylesheet { get { return str_stylesheet; } }
+        /// <summary>The UTC offset of the user's time zone as hours.minutes (5.3 is +05:30), set by gettimezone.</summary>
+        public string geo_time { get { return str_geo_time; } }
         #endregion properties
 
         #region load
@@ -111,6 +114,19 @@ namespace Fendetec.Security
         public int getquestiondataset(ref DataSet obj_ds)
         {
             return obj_db.GetDataSet("select question_id, question from " + obj_db.sessiondb + "portal_securityquestion" + obj_db.nolock, out obj_ds);
+        }
+
+        /// <summary>
+        /// The UTC offset of the loaded user's time zone (portal_user.timezone, a portal_geo row); zero when
+        /// the user has none.
+        /// </summary>
+        public TimeSpan gettimezone()
+        {
+            obj_db.GetSingleValue("select portal_geo.geo_time from " + obj_db.sessiondb + "portal_user portal_user" + obj_db.nolock + "inner join " + obj_db.datadb + "portal_geo portal_geo" + obj_db.nolock + "on portal_geo.geo_index=portal_user.timezone where portal_user.user_kid=@p0", 0, ref str_geo_time, str_user_kid);
+            decimal dec_offset = 0;
+            decimal.TryParse(str_geo_time, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out dec_offset);
+            int int_hours = (int)decimal.Truncate(dec_offset);
+            return new TimeSpan(int_hours, (int)Math.Round((dec_offset - int_hours) * 100), 0);
         }
 
         public bool checkrole(string str_roleid)

@@ -37,6 +37,7 @@ namespace Fendetec.Util
         public string weburi { get { return getnodevalue("weburi"); } }
         public string virtualfolderpath { get { return getnodevalue("virtualfolderpath"); } }
         public string title { get { return getnodevalue("title"); } }
+        public string companyname { get { return getnodevalue("companyname"); } }
         public string locale { get { return getnodevalue("locale"); } }
         public string localeid { get { return getnodevalue("localeid"); } }
         public string mailsendor { get { return getnodevalue("mailsendor"); } }
