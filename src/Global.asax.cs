@@ -42,6 +42,22 @@ namespace Fendetec
                 obj_page.PreInit += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), obj_page, obj_method);
             }
         }
+
+        protected void Application_Error(object sender, EventArgs e)
+        {
+            // The masters redirect from their constructor. Mono hands the redirect's ThreadAbortException on
+            // as the page's error (wrapped, as the master is made by reflection) instead of ending the request,
+            // so the redirect that is under way is kept.
+            Exception obj_error = Server.GetLastError();
+            while (obj_error != null && !(obj_error is System.Threading.ThreadAbortException))
+            {
+                obj_error = obj_error.InnerException;
+            }
+            if (obj_error != null && Response.IsRequestBeingRedirected)
+            {
+                Server.ClearError();
+            }
+        }
         #endregion
 
         #region Helpers
