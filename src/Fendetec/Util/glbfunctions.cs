@@ -53,6 +53,24 @@ namespace Fendetec.Util
             return (DateTime.Now.ToString("yyMMddHHmmss") + Guid.NewGuid().ToString("N")).Substring(0, 30).ToUpper();
         }
 
+        /// <summary>A key as getuniquenumber(str_seed) gives, for a row of obj_db.</summary>
+        public static string getuniquenumber(string str_seed, karomidb obj_db)
+        {
+            return getuniquenumber(str_seed);
+        }
+
+        /// <summary>Text with the XML special characters written as entities, as names are kept.</summary>
+        public static string encodexml(string str_text)
+        {
+            return str_text == null ? null : System.Security.SecurityElement.Escape(str_text);
+        }
+
+        /// <summary>The reverse of encodexml.</summary>
+        public static string decodexml(string str_text)
+        {
+            return str_text == null ? null : str_text.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
+        }
+
         /// <summary>
         /// Text made fit for one line of a JSON answer: line breaks and tabs become spaces.
         /// </summary>
