@@ -7,9 +7,7 @@ using Fendetec.Artwork;
 using Fendetec.Util;
 using Fendetec.Version5.Session;
 using Fendetec.Security;
-using valrilio.Controllers.DMS;
 using Fendetec.Version5.Reports;
-using valrilio.Util;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 
