@@ -140,3 +140,221 @@ create table artwork_usersetting (
   link_valid int not null
 )
 go
+
+-- J15 reports
+create table appl_master (
+  appl_id varchar(30) not null primary key,
+  appl_name nvarchar(200) not null,
+  tenant_id varchar(30) not null
+)
+go
+
+create table appl_version (
+  version_id varchar(30) not null primary key,
+  appl_id varchar(30) not null
+)
+go
+
+create table appl_primary_repository (
+  appl_version_id varchar(30) not null,
+  repository_id varchar(30) not null,
+  box_id varchar(30) not null,
+  folder_id varchar(30) not null,
+  tenant_id varchar(30) not null
+)
+go
+
+create table appl_link_data (
+  version_id varchar(30) not null,
+  object_type varchar(10) not null,
+  link_data varchar(30) not null
+)
+go
+
+create table application_contenttype_map (
+  applicationid varchar(30) not null,
+  contenttypeid varchar(30) not null,
+  tenantid varchar(30) not null
+)
+go
+
+create table kb_contenttype_items (
+  content_typeid varchar(30) not null,
+  item_id varchar(30) not null
+)
+go
+
+create table form_version (
+  version_id varchar(30) not null primary key,
+  table_name varchar(100) not null
+)
+go
+
+create table form_parameter (
+  form_version_id varchar(30) not null,
+  element_id varchar(100) not null,
+  column_name varchar(200) not null,
+  isattribute int not null,
+  iscollection int not null,
+  collection_attribute_id varchar(30) null,
+  parent varchar(100) null
+)
+go
+
+create table form_data_master (
+  master_id varchar(30) not null primary key,
+  form_data_id varchar(30) not null
+)
+go
+
+-- the data table of form version FRV0000000000000000000000000001 and the table of its repeated field "market"
+create table f_v5appform_v1 (
+  form_data_id varchar(30) not null primary key,
+  assetversionname nvarchar(200) null,
+  brand nvarchar(200) null
+)
+go
+
+create table f_v5appform_v1_market (
+  form_data_id varchar(30) not null,
+  market varchar(30) null
+)
+go
+
+create table portal_collection_attribute_master (
+  attribute_id varchar(30) not null primary key,
+  displayname nvarchar(200) not null
+)
+go
+
+create table portal_collection_list (
+  collection_id varchar(30) not null primary key,
+  collectionname nvarchar(200) not null,
+  attribute_id varchar(30) not null
+)
+go
+
+create table asset_master (
+  assetid varchar(30) not null primary key,
+  issystem int not null
+)
+go
+
+create table asset_version (
+  assetid varchar(30) not null,
+  assetname nvarchar(200) not null
+)
+go
+
+create table kb_repository (
+  repository_id varchar(30) not null primary key
+)
+go
+
+create table kb_box (
+  box_id varchar(30) not null primary key,
+  tenant_id varchar(30) not null
+)
+go
+
+create table kb_folder (
+  folderid varchar(30) not null primary key,
+  box_id varchar(30) not null
+)
+go
+
+create table kb_file (
+  fileid varchar(30) not null primary key,
+  folderid varchar(30) not null,
+  binflag int not null default 0,
+  added_date datetime not null
+)
+go
+
+create table kb_contentdatalink (
+  item_id varchar(30) not null,
+  item_type varchar(10) not null,
+  repository_id varchar(30) not null,
+  master_id varchar(30) not null
+)
+go
+
+-- one row a month: dmonth 'January 2026', sdate its first second, edate its last
+create table portal_date (
+  dmonth varchar(30) not null,
+  sdate datetime not null,
+  edate datetime not null
+)
+go
+
+create table wf_definition (
+  definition_id varchar(30) not null primary key,
+  definition_name nvarchar(200) not null
+)
+go
+
+create table wf_definition_activity (
+  process_id varchar(30) not null,
+  activity_id varchar(30) not null,
+  activity_name nvarchar(200) not null,
+  activity_type int not null
+)
+go
+
+create table wf_package (
+  package_id varchar(30) not null primary key,
+  definition_id varchar(30) not null,
+  tenant_id varchar(30) not null,
+  package_status int not null,
+  package_createddate datetime not null,
+  package_completeddate datetime null
+)
+go
+
+create table wf_instance (
+  instance_id varchar(30) not null primary key,
+  package_id varchar(30) not null
+)
+go
+
+create table wf_workitem (
+  instance_id varchar(30) not null,
+  activity_id varchar(30) not null,
+  activity_name nvarchar(200) not null,
+  workitem_type int not null,
+  workitem_status int not null,
+  instance_no int not null
+)
+go
+
+create table wf_workitem_history (
+  workitem_history_id varchar(30) not null primary key,
+  instance_id varchar(30) not null,
+  activity_id varchar(30) not null,
+  activity_name nvarchar(200) not null,
+  workitem_type int not null,
+  workitem_asd datetime null,
+  workitem_aed datetime null
+)
+go
+
+create table wf_participant_history (
+  workitem_history_id varchar(30) not null,
+  participant_name varchar(30) not null,
+  participant_type int not null,
+  participant_aed datetime null
+)
+go
+
+create table artwork_checklistitems (
+  checklistid varchar(30) not null primary key,
+  name nvarchar(400) not null
+)
+go
+
+create table artwork_checklist (
+  package_id varchar(30) not null,
+  checklist_itemid varchar(30) not null,
+  action_status int not null
+)
+go

@@ -37,3 +37,148 @@ insert into portal_msg_email_template (template_id, template_name, message_body)
 go
 insert into portal_msg_email_template (template_id, template_name, message_body) values ('0011RESETPWDLINKTEMPLATE000001', 'Forgot password', '<html><body><p>{DEAR_USER}</p>{CONTENT}<p>{FREE_TOCONTACT} support@fendetec.test {FURTHER_HELP}</p><p>{HELPLINK}</p></body></html>')
 go
+
+-- J15 reports: application APP…1 (version APV…1) with its primary repository, content type and form; files added in
+-- several months (one in the bin and one of a system asset, which the reports leave out); workflow definitions DEF…1
+-- and DEF…2; requests of DEF…1 in three months, in progress (1) and completed (2), with their work items, history
+-- and reject reasons. Dates are relative to the day the database is made.
+insert into appl_master (appl_id, appl_name, tenant_id) values ('APP0000000000000000000000000001', 'Artwork', 'T0001')
+go
+insert into appl_version (version_id, appl_id) values ('APV000000000000000000000000001', 'APP0000000000000000000000000001')
+go
+insert into kb_repository (repository_id) values ('REP000000000000000000000000001')
+go
+insert into kb_box (box_id, tenant_id) values ('BOX000000000000000000000000001', 'T0001')
+go
+insert into kb_folder (folderid, box_id) values ('FLD000000000000000000000000001', 'BOX000000000000000000000000001')
+go
+insert into appl_primary_repository (appl_version_id, repository_id, box_id, folder_id, tenant_id) values ('APV000000000000000000000000001', 'REP000000000000000000000000001', 'BOX000000000000000000000000001', 'FLD000000000000000000000000001', 'T0001')
+go
+insert into appl_link_data (version_id, object_type, link_data) values ('APV000000000000000000000000001', '9001', 'DEF0000000000000000000000000001')
+go
+insert into appl_link_data (version_id, object_type, link_data) values ('APV000000000000000000000000001', '9001', 'DEF0000000000000000000000000002')
+go
+insert into application_contenttype_map (applicationid, contenttypeid, tenantid) values ('APP0000000000000000000000000001', 'CTY000000000000000000000000001', 'T0001')
+go
+insert into kb_contenttype_items (content_typeid, item_id) values ('CTY000000000000000000000000001', 'FRV000000000000000000000000001')
+go
+insert into form_version (version_id, table_name) values ('FRV000000000000000000000000001', 'f_v5appform_v1')
+go
+insert into portal_collection_attribute_master (attribute_id, displayname) values ('ATT000000000000000000000000001', 'Brand')
+go
+insert into portal_collection_attribute_master (attribute_id, displayname) values ('ATT000000000000000000000000002', 'Market')
+go
+insert into portal_collection_list (collection_id, collectionname, attribute_id) values ('COL000000000000000000000000001', 'Europe', 'ATT000000000000000000000000002')
+go
+insert into portal_collection_list (collection_id, collectionname, attribute_id) values ('COL000000000000000000000000002', 'Asia', 'ATT000000000000000000000000002')
+go
+insert into form_parameter (form_version_id, element_id, column_name, isattribute, iscollection, collection_attribute_id, parent) values ('FRV000000000000000000000000001', 'brand', 'f_v5appform_v1.brand', 1, 1, 'ATT000000000000000000000000001', null)
+go
+insert into form_parameter (form_version_id, element_id, column_name, isattribute, iscollection, collection_attribute_id, parent) values ('FRV000000000000000000000000001', 'market', 'f_v5appform_v1_market.market', 1, 1, 'ATT000000000000000000000000002', 'markets')
+go
+insert into asset_master (assetid, issystem) values ('AST000000000000000000000000001', 0)
+go
+insert into asset_master (assetid, issystem) values ('AST000000000000000000000000002', 1)
+go
+insert into asset_version (assetid, assetname) values ('AST000000000000000000000000001', 'Label')
+go
+insert into asset_version (assetid, assetname) values ('AST000000000000000000000000002', 'System template')
+go
+insert into kb_file (fileid, folderid, binflag, added_date) values ('FIL000000000000000000000000001', 'FLD000000000000000000000000001', 0, dateadd(month, -1, getdate()))
+go
+insert into kb_file (fileid, folderid, binflag, added_date) values ('FIL000000000000000000000000002', 'FLD000000000000000000000000001', 0, dateadd(month, -1, getdate()))
+go
+insert into kb_file (fileid, folderid, binflag, added_date) values ('FIL000000000000000000000000003', 'FLD000000000000000000000000001', 0, dateadd(month, -2, getdate()))
+go
+insert into kb_file (fileid, folderid, binflag, added_date) values ('FIL000000000000000000000000004', 'FLD000000000000000000000000001', 0, dateadd(month, -4, getdate()))
+go
+insert into kb_file (fileid, folderid, binflag, added_date) values ('FIL000000000000000000000000005', 'FLD000000000000000000000000001', 0, dateadd(month, -4, getdate()))
+go
+insert into kb_file (fileid, folderid, binflag, added_date) values ('FIL000000000000000000000000006', 'FLD000000000000000000000000001', 1, dateadd(month, -1, getdate()))
+go
+insert into kb_file (fileid, folderid, binflag, added_date) values ('FIL000000000000000000000000007', 'FLD000000000000000000000000001', 0, dateadd(month, -2, getdate()))
+go
+insert into kb_contentdatalink (item_id, item_type, repository_id, master_id) select fileid, '2002', 'REP000000000000000000000000001', 'MST' + substring(fileid, 4, 27) from kb_file
+go
+insert into form_data_master (master_id, form_data_id) select 'MST' + substring(fileid, 4, 27), 'FDT' + substring(fileid, 4, 27) from kb_file
+go
+insert into f_v5appform_v1 (form_data_id, assetversionname, brand) values ('FDT000000000000000000000000001', 'Label', 'Acme')
+go
+insert into f_v5appform_v1 (form_data_id, assetversionname, brand) values ('FDT000000000000000000000000002', 'Label', 'Zenith')
+go
+insert into f_v5appform_v1 (form_data_id, assetversionname, brand) values ('FDT000000000000000000000000003', 'Label', 'Acme')
+go
+insert into f_v5appform_v1 (form_data_id, assetversionname, brand) values ('FDT000000000000000000000000004', 'Label', 'Acme')
+go
+insert into f_v5appform_v1 (form_data_id, assetversionname, brand) values ('FDT000000000000000000000000005', 'Label', 'Zenith')
+go
+insert into f_v5appform_v1 (form_data_id, assetversionname, brand) values ('FDT000000000000000000000000006', 'Label', 'Acme')
+go
+insert into f_v5appform_v1 (form_data_id, assetversionname, brand) values ('FDT000000000000000000000000007', 'System template', 'Acme')
+go
+insert into f_v5appform_v1_market (form_data_id, market) select form_data_id, case when brand = 'Zenith' or form_data_id = 'FDT000000000000000000000000001' then 'COL000000000000000000000000001' else 'COL000000000000000000000000002' end from f_v5appform_v1
+go
+with months (n) as (select -24 union all select n + 1 from months where n < 12)
+insert into portal_date (dmonth, sdate, edate)
+select datename(month, d) + ' ' + datename(year, d), d, dateadd(second, -1, dateadd(month, 1, d))
+from (select dateadd(month, n, dateadd(month, datediff(month, 0, getdate()), 0)) as d from months) as m
+go
+
+insert into wf_definition (definition_id, definition_name) values ('DEF0000000000000000000000000001', 'Artwork approval')
+go
+insert into wf_definition (definition_id, definition_name) values ('DEF0000000000000000000000000002', 'Change request')
+go
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF0000000000000000000000000001', '1', 'Start', 3)
+go
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF0000000000000000000000000001', 'ACT000000000000000000000000001', 'Design', 3)
+go
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF0000000000000000000000000001', 'ACT000000000000000000000000002', 'Review', 3)
+go
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000001', 'DEF0000000000000000000000000001', 'T0001', 1, dateadd(month, -1, getdate()), null)
+go
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000002', 'DEF0000000000000000000000000001', 'T0001', 1, dateadd(month, -2, getdate()), null)
+go
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000003', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -3, getdate()), dateadd(day, 4, dateadd(month, -3, getdate())))
+go
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000004', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -2, getdate()), dateadd(day, 10, dateadd(month, -2, getdate())))
+go
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000005', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -1, getdate()), dateadd(day, 2, dateadd(month, -1, getdate())))
+go
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000006', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -1, getdate()), dateadd(day, 10, dateadd(month, -1, getdate())))
+go
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000007', 'DEF0000000000000000000000000002', 'T0001', 1, dateadd(month, -1, getdate()), null)
+go
+insert into wf_instance (instance_id, package_id) select 'INS' + substring(package_id, 4, 27), package_id from wf_package
+go
+-- work items (type 3): one a step and iteration; status 1 is waiting, 2 done
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) select instance_id, 'ACT000000000000000000000000001', 'Design', 3, case when package_id = 'PKG000000000000000000000000001' then 1 else 2 end, 1 from wf_instance
+go
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) select instance_id, 'ACT000000000000000000000000002', 'Review', 3, case when package_id in ('PKG000000000000000000000000002', 'PKG000000000000000000000000007') then 1 else 2 end, 1 from wf_instance where package_id <> 'PKG000000000000000000000000001'
+go
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) values ('INS000000000000000000000000003', 'ACT000000000000000000000000001', 'Design', 3, 2, 2)
+go
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) values ('INS000000000000000000000000006', 'ACT000000000000000000000000001', 'Design', 3, 2, 2)
+go
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) values ('INS000000000000000000000000006', 'ACT000000000000000000000000001', 'Design', 3, 2, 3)
+go
+-- history of the completed requests: Design (one day, by jsmith), then Review (two hours, by admin)
+insert into wf_workitem_history (workitem_history_id, instance_id, activity_id, activity_name, workitem_type, workitem_asd, workitem_aed) select 'WHD' + substring(package_id, 4, 27), 'INS' + substring(package_id, 4, 27), 'ACT000000000000000000000000001', 'Design', 3, package_createddate, dateadd(day, 1, package_createddate) from wf_package where package_status = 2
+go
+insert into wf_workitem_history (workitem_history_id, instance_id, activity_id, activity_name, workitem_type, workitem_asd, workitem_aed) select 'WHR' + substring(package_id, 4, 27), 'INS' + substring(package_id, 4, 27), 'ACT000000000000000000000000002', 'Review', 3, dateadd(day, 1, package_createddate), dateadd(hour, 26, package_createddate) from wf_package where package_status = 2
+go
+insert into wf_participant_history (workitem_history_id, participant_name, participant_type, participant_aed) select workitem_history_id, case when activity_name = 'Design' then 'U0002' else 'U0001' end, 5, workitem_aed from wf_workitem_history
+go
+insert into artwork_checklistitems (checklistid, name) values ('CHK000000000000000000000000001', 'Wrong colour')
+go
+insert into artwork_checklistitems (checklistid, name) values ('CHK000000000000000000000000002', 'Missing barcode')
+go
+insert into artwork_checklistitems (checklistid, name) values ('CHK000000000000000000000000003', 'Typo')
+go
+insert into artwork_checklist (package_id, checklist_itemid, action_status) values ('PKG000000000000000000000000003', 'CHK000000000000000000000000001', 1)
+go
+insert into artwork_checklist (package_id, checklist_itemid, action_status) values ('PKG000000000000000000000000006', 'CHK000000000000000000000000001', 1)
+go
+insert into artwork_checklist (package_id, checklist_itemid, action_status) values ('PKG000000000000000000000000006', 'CHK000000000000000000000000002', 1)
+go
+insert into artwork_checklist (package_id, checklist_itemid, action_status) values ('PKG000000000000000000000000003', 'CHK000000000000000000000000003', 0)
+go

@@ -112,6 +112,12 @@ namespace SqlServerStandIn
                 var k = t[i];
                 if (k.Trivia) continue;
                 if (k.Kind == TK.Str) { k.Text = DateLiteral(k.Text); continue; }
+                if (k.Kind == TK.Sym && k.Text == "+") // '+' beside a string literal concatenates (a chain of non-literals is left to SQLite)
+                {
+                    int l = Prev(t, i), r = Next(t, i);
+                    if ((l >= 0 && t[l].Kind == TK.Str) || (r >= 0 && t[r].Kind == TK.Str)) k.Text = "||";
+                    continue;
+                }
                 if (k.Kind == TK.Var)
                 {
                     if (k.Low == "@@identity") k.Text = "last_insert_rowid()";
@@ -138,7 +144,7 @@ namespace SqlServerStandIn
                         }
                         break;
                     case "isnull": if (call) k.Text = "ifnull"; break;
-                    case "left": case "right": if (call) k.Text = "tsql_" + k.Low; break;
+                    case "left": case "right": case "round": if (call) k.Text = "tsql_" + k.Low; break;
                     case "scope_identity": if (call && Sym(t, Next(t, j), ')')) k.Text = "last_insert_rowid"; break;
                     case "dateadd": case "datediff": case "datepart": case "datename":
                         if (call)

@@ -214,6 +214,54 @@ namespace SqlServerStandIn
         [SqliteFunction(Name = "day", Arguments = 1, FuncType = FunctionType.Scalar)]
         sealed class Day : SqliteFunction { public override object Invoke(object[] a) { var d = ToDate(a[0]); return d == null ? (object)DBNull.Value : (long)d.Value.Day; } }
 
+        [SqliteFunction(Name = "datename", Arguments = 2, FuncType = FunctionType.Scalar)]
+        sealed class DateName : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                var d = ToDate(a[1]);
+                if (d == null) return DBNull.Value;
+                string p = Part(a[0]);
+                if (p == "month") return d.Value.ToString("MMMM", Us);
+                if (p == "weekday") return d.Value.ToString("dddd", Us);
+                return DatePart(p, d.Value).ToString(Inv);
+            }
+        }
+
+        /// <summary>round(x, n[, f]): keeps an integer an integer, as SQL Server does (SQLite's round gives a real).</summary>
+        [SqliteFunction(Name = "tsql_round", Arguments = -1, FuncType = FunctionType.Scalar)]
+        sealed class Round : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                if (a.Length < 2 || Null(a[0]) || Null(a[1])) return DBNull.Value;
+                int n = (int)ToLong(a[1]);
+                bool truncate = a.Length > 2 && !Null(a[2]) && ToLong(a[2]) != 0;
+                if (a[0] is long)
+                {
+                    if (n >= 0) return a[0];
+                    long unit = (long)Math.Pow(10, -n), v = (long)a[0], rest = v % unit;
+                    return v - rest + (!truncate && Math.Abs(rest) * 2 >= unit ? Math.Sign(v) * unit : 0);
+                }
+                double x = Convert.ToDouble(a[0], Inv), f = Math.Pow(10, n);
+                return truncate ? Math.Truncate(x * f) / f : Math.Round(x * f, MidpointRounding.AwayFromZero) / f;
+            }
+        }
+
+        /// <summary>str(x[, length[, decimals]]): the number right-aligned in length characters ('*' when it doesn't fit).</summary>
+        [SqliteFunction(Name = "str", Arguments = -1, FuncType = FunctionType.Scalar)]
+        sealed class Str : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                if (Null(a[0])) return DBNull.Value;
+                int len = a.Length > 1 ? (int)ToLong(a[1]) : 10, dec = a.Length > 2 ? (int)ToLong(a[2]) : 0;
+                double x = Math.Round(Convert.ToDouble(a[0], Inv), dec, MidpointRounding.AwayFromZero);
+                string s = x.ToString("F" + dec, Inv);
+                return s.Length > len ? new string('*', len) : s.PadLeft(len);
+            }
+        }
+
         [SqliteFunction(Name = "len", Arguments = 1, FuncType = FunctionType.Scalar)]
         sealed class Len : SqliteFunction { public override object Invoke(object[] a) { return Null(a[0]) ? (object)DBNull.Value : (long)Text(a[0]).TrimEnd(' ').Length; } }
 
