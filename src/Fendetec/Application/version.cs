@@ -60,7 +60,7 @@ namespace Fendetec.Application
             int int_return = obj_db.Execute("insert into " + obj_db.datadb + "portal_sys_views (view_id, view_name, display_name, object_type, item_id, relationship_id, view_type, tenant_id, rs_xml, view_url, openin, sqltype, access_type, disableexporttoexcel, createdby) values (@p0, @p1, @p2, @p3, @p4, '', '1', @p5, @p6, @p7, @p8, @p9, @p10, @p11, @p12)", str_viewid, str_viewname, str_displayname, str_objecttype, str_itemid, obj_db.tenantid, str_rsxml, str_viewurl, int_openin, int_sqltype, int_accesstype, int_disableexporttoexcel, str_userkid);
             if (int_return == 0)
             {
-                int_return = obj_db.Execute("insert into " + obj_db.datadb + "appl_link_data (version_id, link_data, link_type) values (@p0, @p1, '2101')", str_id, str_viewid);
+                int_return = obj_db.Execute("insert into " + obj_db.datadb + "appl_link_data (version_id, link_data, object_type) values (@p0, @p1, '2101')", str_id, str_viewid);
             }
             if (int_return == 0)
             {
