@@ -39,7 +39,15 @@ create table portal_user (
   language_id varchar(10) null,
   locale_id varchar(10) null,
   user_culture varchar(20) null,
-  stylesheet nvarchar(100) null
+  stylesheet nvarchar(100) null,
+  dob varchar(20) null,
+  doj varchar(20) null,
+  employeeid nvarchar(50) null,
+  sex varchar(10) null,
+  mobileno varchar(30) null,
+  location_id varchar(30) null,
+  department_id varchar(30) null,
+  timezone int null
 )
 go
 

@@ -56,6 +56,17 @@ namespace Fendetec.Security
             return int_return;
         }
 
+        /// <summary>Sets the tenant's policy (its row must not exist yet).</summary>
+        public int add(string str_expirein, string str_history, string str_length, string str_alphanumeric, string str_uppercase, string str_special, string str_incorrect, string str_resetattempts)
+        {
+            return obj_db.Execute("insert into " + obj_db.datadb + "portal_passwordpolicy (password_expirein, password_history, password_length, password_alphanumeric, password_uppercase, password_special, password_incorrect, pwd_reset_attempt, tenant_id) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8)", str_expirein, str_history, str_length, str_alphanumeric, str_uppercase, str_special, str_incorrect, str_resetattempts, obj_db.tenantid);
+        }
+
+        public int edit(string str_expirein, string str_history, string str_length, string str_alphanumeric, string str_uppercase, string str_special, string str_incorrect, string str_resetattempts)
+        {
+            return obj_db.Execute("update " + obj_db.datadb + "portal_passwordpolicy set password_expirein=@p0, password_history=@p1, password_length=@p2, password_alphanumeric=@p3, password_uppercase=@p4, password_special=@p5, password_incorrect=@p6, pwd_reset_attempt=@p7 where tenant_id=@p8", str_expirein, str_history, str_length, str_alphanumeric, str_uppercase, str_special, str_incorrect, str_resetattempts, obj_db.tenantid);
+        }
+
         public void Dispose()
         {
             obj_db = null;

@@ -12,7 +12,7 @@ namespace Fendetec.Security
     public class user : IDisposable
     {
         #region variables
-        private const string str_columns = "user_kid, user_id_fendetec, user_lastname, user_mailid, tenant_id, kusertype, user_isactivated, user_locked, user_password, securityquestion, language_id, locale_id, user_culture, stylesheet";
+        private const string str_columns = "user_kid, user_id_fendetec, user_lastname, user_mailid, tenant_id, kusertype, user_isactivated, user_locked, user_password, securityquestion, language_id, locale_id, user_culture, stylesheet, dob, doj, employeeid, sex, mobileno, timezone";
 
         private karomidb obj_db;
         private bool bool_ifexists = false;
@@ -31,6 +31,13 @@ namespace Fendetec.Security
         private string str_userculture = "";
         private string str_stylesheet = "";
         private string str_geo_time = "";
+        private string str_geo_display = "";
+        private string str_dob = "";
+        private string str_doj = "";
+        private string str_employeeid = "";
+        private string str_sex = "";
+        private string str_mobileno = "";
+        private string str_timezone = "";
         #endregion variables
 
         #region properties
@@ -56,6 +63,17 @@ namespace Fendetec.Security
         public string stylesheet { get { return str_stylesheet; } }
         /// <summary>The UTC offset of the user's time zone as hours.minutes (5.3 is +05:30), set by gettimezone.</summary>
         public string geo_time { get { return str_geo_time; } }
+        /// <summary>The name of the user's time zone, such as (UTC+05:30), set by gettimezone.</summary>
+        public string geo_display { get { return str_geo_display; } }
+        /// <summary>The user's name as shown (the name column of portal_user).</summary>
+        public string fullname { get { return str_lastname; } }
+        public string dob { get { return str_dob; } }
+        public string doj { get { return str_doj; } }
+        public string employeeid { get { return str_employeeid; } }
+        public string sex { get { return str_sex; } }
+        public string mobileno { get { return str_mobileno; } }
+        /// <summary>The user's time zone: a geo_index of portal_geo.</summary>
+        public string timezone { get { return str_timezone; } }
         #endregion properties
 
         #region load
@@ -104,6 +122,12 @@ namespace Fendetec.Security
                 str_localeid = obj_row["locale_id"].ToString();
                 str_userculture = obj_row["user_culture"].ToString();
                 str_stylesheet = obj_row["stylesheet"].ToString();
+                str_dob = obj_row["dob"].ToString();
+                str_doj = obj_row["doj"].ToString();
+                str_employeeid = obj_row["employeeid"].ToString();
+                str_sex = obj_row["sex"].ToString();
+                str_mobileno = obj_row["mobileno"].ToString();
+                str_timezone = obj_row["timezone"].ToString();
             }
             return int_return;
         }
@@ -122,7 +146,12 @@ namespace Fendetec.Security
         /// </summary>
         public TimeSpan gettimezone()
         {
-            obj_db.GetSingleValue("select portal_geo.geo_time from " + obj_db.sessiondb + "portal_user portal_user" + obj_db.nolock + "inner join " + obj_db.datadb + "portal_geo portal_geo" + obj_db.nolock + "on portal_geo.geo_index=portal_user.timezone where portal_user.user_kid=@p0", 0, ref str_geo_time, str_user_kid);
+            DataSet obj_ds = null;
+            if (obj_db.GetDataSet("select portal_geo.geo_time, portal_geo.geo_display from " + obj_db.sessiondb + "portal_user portal_user" + obj_db.nolock + "inner join " + obj_db.datadb + "portal_geo portal_geo" + obj_db.nolock + "on portal_geo.geo_index=portal_user.timezone where portal_user.user_kid=@p0", out obj_ds, str_user_kid) == 0 && obj_ds.Tables[0].Rows.Count > 0)
+            {
+                str_geo_time = obj_ds.Tables[0].Rows[0]["geo_time"].ToString();
+                str_geo_display = obj_ds.Tables[0].Rows[0]["geo_display"].ToString();
+            }
             decimal dec_offset = 0;
             decimal.TryParse(str_geo_time, System.Globalization.NumberStyles.Number, System.Globalization.CultureInfo.InvariantCulture, out dec_offset);
             int int_hours = (int)decimal.Truncate(dec_offset);
@@ -210,6 +239,79 @@ namespace Fendetec.Security
             return obj_db.Execute("update " + obj_db.sessiondb + "portal_user" + obj_db.rowlock + "set user_locked=3 where user_kid=@p0", str_userkid);
         }
         #endregion password
+
+        #region administration
+        /// <summary>
+        /// Adds a user of tenant str_tenantid, active and unlocked, with the given password (kept
+        /// hashed) and role. 5 when the login name is taken; str_userkid gets the new user's key.
+        /// </summary>
+        public int add(string str_domain, string str_loginname, string str_password, string str_mailid, string str_fullname, string str_roleid, string str_locationid, string str_departmentid, string str_dob, string str_doj, string str_empno, string str_sex, string str_languageid, string str_geo, int int_usertype, string str_tenantid, ref string str_userkid)
+        {
+            string str_count = "";
+            obj_db.GetSingleValue("select count(user_kid) from " + obj_db.sessiondb + "portal_user" + obj_db.nolock + "where user_id_fendetec=@p0", 0, ref str_count, str_loginname);
+            if (str_count != "0")
+            {
+                return 5;
+            }
+            string str_stored = new password().hashpassword(str_password);
+            str_userkid = glbfunctions.getuniquenumber(str_loginname);
+            int int_return = obj_db.Execute("insert into " + obj_db.sessiondb + "portal_user (user_kid, user_id_fendetec, user_id_nt, user_lastname, user_mailid, tenant_id, kusertype, user_isactivated, user_locked, user_password, password_setdate, language_id, user_culture, dob, doj, employeeid, sex, timezone, location_id, department_id) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, 1, 0, @p7, getdate(), @p8, 'en-US', @p9, @p10, @p11, @p12, @p13, @p14, @p15)", str_userkid, str_loginname, str_domain, str_fullname, str_mailid, str_tenantid, int_usertype, str_stored, str_languageid, str_dob, str_doj, str_empno, str_sex, str_geo == "" ? null : str_geo, str_locationid, str_departmentid);
+            if (int_return == 0 && !string.IsNullOrEmpty(str_roleid))
+            {
+                int_return = obj_db.Execute("insert into " + obj_db.sessiondb + "portal_roleuser (role_id, tenant_id, user_kid) values (@p0, @p1, @p2)", str_roleid, str_tenantid, str_userkid);
+            }
+            return int_return;
+        }
+
+        /// <summary>Changes the loaded user's details; a role given replaces the user's roles.</summary>
+        public int edit(string str_fullname, string str_mailid, string str_locationid, string str_departmentid, string str_roleid, string str_dob, string str_doj, string str_empno, string str_sex, string str_languageid, string str_geo, string str_mobileno)
+        {
+            int int_return = obj_db.Execute("update " + obj_db.sessiondb + "portal_user" + obj_db.rowlock + "set user_lastname=@p0, user_mailid=@p1, location_id=@p2, department_id=@p3, dob=@p4, doj=@p5, employeeid=@p6, sex=@p7, language_id=@p8, timezone=@p9, mobileno=@p10 where user_kid=@p11", str_fullname, str_mailid, str_locationid, str_departmentid, str_dob, str_doj, str_empno, str_sex, str_languageid, str_geo == "" ? null : str_geo, str_mobileno, str_user_kid);
+            if (int_return == 0 && !string.IsNullOrEmpty(str_roleid))
+            {
+                int_return = obj_db.Execute("delete from " + obj_db.sessiondb + "portal_roleuser where user_kid=@p0", str_user_kid);
+                if (int_return == 0)
+                {
+                    int_return = obj_db.Execute("insert into " + obj_db.sessiondb + "portal_roleuser (role_id, tenant_id, user_kid) values (@p0, @p1, @p2)", str_roleid, str_tenantid, str_user_kid);
+                }
+            }
+            return int_return;
+        }
+
+        public int activateuser(string str_userkid)
+        {
+            return obj_db.Execute("update " + obj_db.sessiondb + "portal_user" + obj_db.rowlock + "set user_isactivated=1 where user_kid=@p0", str_userkid);
+        }
+
+        public int deactivateuser(string str_userkid)
+        {
+            return obj_db.Execute("update " + obj_db.sessiondb + "portal_user" + obj_db.rowlock + "set user_isactivated=2 where user_kid=@p0", str_userkid);
+        }
+
+        /// <summary>Unlocks the user and forgets the user's wrong sign-in attempts.</summary>
+        public int unlockuser(string str_userkid)
+        {
+            int int_return = obj_db.Execute("update " + obj_db.sessiondb + "portal_user" + obj_db.rowlock + "set user_locked=0 where user_kid=@p0", str_userkid);
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("delete from " + obj_db.sessiondb + "portal_user_incorrect where user_kid=@p0", str_userkid);
+            }
+            return int_return;
+        }
+
+        /// <summary>Loads into obj_admin the primary user (user type 1) of the loaded user's tenant.</summary>
+        public int loadadminuser(ref user obj_admin)
+        {
+            string str_adminkid = "";
+            int int_return = obj_db.GetSingleValue("select user_kid from " + obj_db.sessiondb + "portal_user" + obj_db.nolock + "where tenant_id=@p0 and kusertype=1", 0, ref str_adminkid, str_tenantid);
+            if (obj_admin == null)
+            {
+                obj_admin = new user();
+            }
+            obj_admin.db = obj_db;
+            return int_return == 0 ? obj_admin.loaduser(str_adminkid) : int_return;
+        }
+        #endregion administration
 
         #region destructors
         public void Dispose()
