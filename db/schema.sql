@@ -6,7 +6,9 @@ create table portal_tenant (
   company_id varchar(30) not null,
   locale varchar(20) null,
   locale_id varchar(10) null,
-  licensed_users int not null
+  licensed_users int not null,
+  utc_flag int not null default 0,
+  cfr_flag int not null default 0
 )
 go
 
@@ -158,12 +160,12 @@ create table portal_geo (
 )
 go
 
-alter table portal_user add timezone int null
-
 -- J15 reports
 create table appl_master (
   appl_id varchar(30) not null primary key,
   appl_name nvarchar(200) not null,
+  disp_name nvarchar(200) null,
+  version_no int null,
   tenant_id varchar(30) not null
 )
 go
@@ -205,12 +207,15 @@ go
 
 create table form_version (
   version_id varchar(30) not null primary key,
+  form_name nvarchar(200) null,
   table_name varchar(100) not null
 )
 go
 
 create table form_parameter (
   form_version_id varchar(30) not null,
+  parameter_id varchar(30) null,
+  display_type int null,
   element_id varchar(100) not null,
   column_name varchar(200) not null,
   isattribute int not null,
@@ -226,7 +231,7 @@ create table form_data_master (
 )
 go
 
--- the data table of form version FRV0000000000000000000000000001 and the table of its repeated field "market"
+-- the data table of form version FRV000000000000000000000000001 and the table of its repeated field "market"
 create table f_v5appform_v1 (
   form_data_id varchar(30) not null primary key,
   assetversionname nvarchar(200) null,
@@ -337,6 +342,7 @@ create table wf_instance (
 go
 
 create table wf_workitem (
+  workitem_id varchar(30) null,
   instance_id varchar(30) not null,
   activity_id varchar(30) not null,
   activity_name nvarchar(200) not null,
@@ -375,5 +381,140 @@ create table artwork_checklist (
   package_id varchar(30) not null,
   checklist_itemid varchar(30) not null,
   action_status int not null
+)
+go
+
+-- J13 tree and views, J14 dashboard
+create table appl_module_tree (
+  treeid varchar(30) not null primary key,
+  module_id int not null,
+  applicationid varchar(30) not null
+)
+go
+
+-- a tree's labels: its root has level 1, the folders below it level 2 and 3
+create table appl_tree_label (
+  labelid varchar(30) not null primary key,
+  tree_id varchar(30) not null,
+  parent_labelid varchar(30) null,
+  text nvarchar(200) not null,
+  lid int not null,
+  level int not null
+)
+go
+
+-- the objects filed under a label: 2101 view, 2102 report, 1702 form, 9001 workflow
+create table appl_treeitems (
+  treeid varchar(30) not null,
+  labelid varchar(30) not null,
+  objectid varchar(30) not null,
+  objecttype varchar(10) not null,
+  order_id int not null
+)
+go
+
+-- the objects a user may reach, through one of the user's security instances
+create table portal_objectsecurity (
+  objectid varchar(30) not null,
+  user_kid varchar(30) not null,
+  instance_id varchar(30) null
+)
+go
+
+create table appl_security (
+  object_id varchar(30) not null,
+  Security_id varchar(30) not null,
+  Primary_perm varchar(1) not null
+)
+go
+
+-- a view: its query is model/Query/CommandText of rs_xml; access_type 0 opens it to everyone
+create table portal_sys_views (
+  view_id varchar(30) not null primary key,
+  view_name nvarchar(200) not null,
+  display_name nvarchar(200) not null,
+  object_type varchar(10) null,
+  item_id varchar(30) null,
+  relationship_id varchar(30) null,
+  view_type varchar(10) null,
+  tenant_id varchar(30) null,
+  rs_xml nvarchar(max) null,
+  rs_tempxml nvarchar(max) null,
+  view_url nvarchar(400) null,
+  openin int null,
+  sqltype int not null default 1,
+  access_type int not null default 0,
+  disableexporttoexcel int null,
+  createdby varchar(30) null
+)
+go
+
+-- a view's columns; display_type 1 number, 2 text, 4 date
+create table portal_sys_view_display_parameter (
+  view_id varchar(30) not null,
+  parameter_id varchar(30) not null,
+  column_name varchar(100) not null,
+  display_name nvarchar(200) not null,
+  display_type int not null,
+  hidden int not null default 0,
+  width varchar(10) null,
+  sort_direction varchar(4) null,
+  order_id int not null,
+  showlistparam varchar(1) null,
+  showtileparam varchar(1) null,
+  orderlist int null,
+  ordertile int null
+)
+go
+
+create table portal_sys_view_display_thumb (
+  view_id varchar(30) not null,
+  thumb_parameter_id varchar(30) not null,
+  thumb_default_parameter_id varchar(30) not null,
+  thumb_option int null
+)
+go
+
+-- a view's saved filter: each row takes the caller's value named cond_exttype
+create table portal_sys_view_input_parameter (
+  view_id varchar(30) not null,
+  parameter_id varchar(30) not null,
+  condition_type varchar(10) not null,
+  condition_extend varchar(10) null,
+  condition_text nvarchar(200) null,
+  cond_exttype varchar(50) not null,
+  order_id int not null
+)
+go
+
+create table portal_sys_reports (
+  report_id varchar(30) not null primary key,
+  report_name nvarchar(200) not null,
+  report_url nvarchar(400) null,
+  access_type int not null default 0
+)
+go
+
+create table wf_participant (
+  workitem_id varchar(30) not null,
+  participant_name varchar(30) not null
+)
+go
+
+create table comments (
+  commentid varchar(30) not null primary key,
+  discussionid varchar(30) null,
+  comments nvarchar(max) not null,
+  added_by varchar(30) not null,
+  added_date datetime not null,
+  visibility varchar(1) null
+)
+go
+
+create table commentattributes (
+  objectid varchar(30) not null,
+  relatedobjectid varchar(30) null,
+  relatedobjecttype varchar(10) null,
+  relatedparentobjectid varchar(30) null
 )
 go

@@ -46,14 +46,15 @@ go
 update portal_user set timezone=5 where user_kid in ('U0001', 'U0002')
 go
 update portal_user set timezone=1 where user_kid='U0003'
+go
 
 -- J15 reports: application APP…1 (version APV…1) with its primary repository, content type and form; files added in
 -- several months (one in the bin and one of a system asset, which the reports leave out); workflow definitions DEF…1
 -- and DEF…2; requests of DEF…1 in three months, in progress (1) and completed (2), with their work items, history
 -- and reject reasons. Dates are relative to the day the database is made.
-insert into appl_master (appl_id, appl_name, tenant_id) values ('APP0000000000000000000000000001', 'Artwork', 'T0001')
+insert into appl_master (appl_id, appl_name, tenant_id) values ('APP000000000000000000000000001', 'Artwork', 'T0001')
 go
-insert into appl_version (version_id, appl_id) values ('APV000000000000000000000000001', 'APP0000000000000000000000000001')
+insert into appl_version (version_id, appl_id) values ('APV000000000000000000000000001', 'APP000000000000000000000000001')
 go
 insert into kb_repository (repository_id) values ('REP000000000000000000000000001')
 go
@@ -63,11 +64,11 @@ insert into kb_folder (folderid, box_id) values ('FLD000000000000000000000000001
 go
 insert into appl_primary_repository (appl_version_id, repository_id, box_id, folder_id, tenant_id) values ('APV000000000000000000000000001', 'REP000000000000000000000000001', 'BOX000000000000000000000000001', 'FLD000000000000000000000000001', 'T0001')
 go
-insert into appl_link_data (version_id, object_type, link_data) values ('APV000000000000000000000000001', '9001', 'DEF0000000000000000000000000001')
+insert into appl_link_data (version_id, object_type, link_data) values ('APV000000000000000000000000001', '9001', 'DEF000000000000000000000000001')
 go
-insert into appl_link_data (version_id, object_type, link_data) values ('APV000000000000000000000000001', '9001', 'DEF0000000000000000000000000002')
+insert into appl_link_data (version_id, object_type, link_data) values ('APV000000000000000000000000001', '9001', 'DEF000000000000000000000000002')
 go
-insert into application_contenttype_map (applicationid, contenttypeid, tenantid) values ('APP0000000000000000000000000001', 'CTY000000000000000000000000001', 'T0001')
+insert into application_contenttype_map (applicationid, contenttypeid, tenantid) values ('APP000000000000000000000000001', 'CTY000000000000000000000000001', 'T0001')
 go
 insert into kb_contenttype_items (content_typeid, item_id) values ('CTY000000000000000000000000001', 'FRV000000000000000000000000001')
 go
@@ -133,29 +134,29 @@ select datename(month, d) + ' ' + datename(year, d), d, dateadd(second, -1, date
 from (select dateadd(month, n, dateadd(month, datediff(month, 0, getdate()), 0)) as d from months) as m
 go
 
-insert into wf_definition (definition_id, definition_name) values ('DEF0000000000000000000000000001', 'Artwork approval')
+insert into wf_definition (definition_id, definition_name) values ('DEF000000000000000000000000001', 'Artwork approval')
 go
-insert into wf_definition (definition_id, definition_name) values ('DEF0000000000000000000000000002', 'Change request')
+insert into wf_definition (definition_id, definition_name) values ('DEF000000000000000000000000002', 'Change request')
 go
-insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF0000000000000000000000000001', '1', 'Start', 3)
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF000000000000000000000000001', '1', 'Start', 3)
 go
-insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF0000000000000000000000000001', 'ACT000000000000000000000000001', 'Design', 3)
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF000000000000000000000000001', 'ACT000000000000000000000000001', 'Design', 3)
 go
-insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF0000000000000000000000000001', 'ACT000000000000000000000000002', 'Review', 3)
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type) values ('DEF000000000000000000000000001', 'ACT000000000000000000000000002', 'Review', 3)
 go
-insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000001', 'DEF0000000000000000000000000001', 'T0001', 1, dateadd(month, -1, getdate()), null)
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000001', 'DEF000000000000000000000000001', 'T0001', 1, dateadd(month, -1, getdate()), null)
 go
-insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000002', 'DEF0000000000000000000000000001', 'T0001', 1, dateadd(month, -2, getdate()), null)
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000002', 'DEF000000000000000000000000001', 'T0001', 1, dateadd(month, -2, getdate()), null)
 go
-insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000003', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -3, getdate()), dateadd(day, 4, dateadd(month, -3, getdate())))
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000003', 'DEF000000000000000000000000001', 'T0001', 2, dateadd(month, -3, getdate()), dateadd(day, 4, dateadd(month, -3, getdate())))
 go
-insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000004', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -2, getdate()), dateadd(day, 10, dateadd(month, -2, getdate())))
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000004', 'DEF000000000000000000000000001', 'T0001', 2, dateadd(month, -2, getdate()), dateadd(day, 10, dateadd(month, -2, getdate())))
 go
-insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000005', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -1, getdate()), dateadd(day, 2, dateadd(month, -1, getdate())))
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000005', 'DEF000000000000000000000000001', 'T0001', 2, dateadd(month, -1, getdate()), dateadd(day, 2, dateadd(month, -1, getdate())))
 go
-insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000006', 'DEF0000000000000000000000000001', 'T0001', 2, dateadd(month, -1, getdate()), dateadd(day, 10, dateadd(month, -1, getdate())))
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000006', 'DEF000000000000000000000000001', 'T0001', 2, dateadd(month, -1, getdate()), dateadd(day, 10, dateadd(month, -1, getdate())))
 go
-insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000007', 'DEF0000000000000000000000000002', 'T0001', 1, dateadd(month, -1, getdate()), null)
+insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate, package_completeddate) values ('PKG000000000000000000000000007', 'DEF000000000000000000000000002', 'T0001', 1, dateadd(month, -1, getdate()), null)
 go
 insert into wf_instance (instance_id, package_id) select 'INS' + substring(package_id, 4, 27), package_id from wf_package
 go
@@ -190,4 +191,74 @@ go
 insert into artwork_checklist (package_id, checklist_itemid, action_status) values ('PKG000000000000000000000000006', 'CHK000000000000000000000000002', 1)
 go
 insert into artwork_checklist (package_id, checklist_itemid, action_status) values ('PKG000000000000000000000000003', 'CHK000000000000000000000000003', 0)
+go
+
+-- J13 tree and views, J14 dashboard: a second application; the workflow module tree (9) of APP…1 with the
+-- view "My tasks" at its root and "All requests" in the folder "Requests"; the users' rights on them and on the
+-- definitions; who works on each work item; comments on two requests.
+insert into appl_master (appl_id, appl_name, disp_name, version_no, tenant_id) values ('APP000000000000000000000000002', 'Labels', 'Labels', 1, 'T0001')
+go
+update wf_workitem set workitem_id = 'WKI' + substring(instance_id, 18, 13) + right(activity_id, 1) + cast(instance_no as varchar(2))
+go
+insert into wf_participant (workitem_id, participant_name) select workitem_id, case when workitem_status = 1 or activity_name = 'Design' then 'U0002' else 'U0001' end from wf_workitem
+go
+insert into appl_module_tree (treeid, module_id, applicationid) values ('TRE000000000000000000000000001', 9, 'APP000000000000000000000000001')
+go
+insert into appl_tree_label (labelid, tree_id, parent_labelid, text, lid, level) values ('LBL000000000000000000000000001', 'TRE000000000000000000000000001', '', 'Workflow', 1, 1)
+go
+insert into appl_tree_label (labelid, tree_id, parent_labelid, text, lid, level) values ('LBL000000000000000000000000002', 'TRE000000000000000000000000001', 'LBL000000000000000000000000001', 'Requests', 1, 2)
+go
+insert into appl_treeitems (treeid, labelid, objectid, objecttype, order_id) values ('TRE000000000000000000000000001', 'LBL000000000000000000000000001', 'VIW000000000000000000000000001', '2101', 1)
+go
+insert into appl_treeitems (treeid, labelid, objectid, objecttype, order_id) values ('TRE000000000000000000000000001', 'LBL000000000000000000000000002', 'VIW000000000000000000000000002', '2101', 1)
+go
+insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, view_url, sqltype, access_type, rs_xml) values ('VIW000000000000000000000000001', 'mytasks', 'My tasks', '9', 'DEF000000000000000000000000001', '1', 'T0001', '/fendetec/workflow/default.aspx', 1, 0,
+'<model><datasetname>My tasks</datasetname><Query><CommandText>select wf_package.package_id, wf_definition.definition_name, wf_workitem.activity_name, wf_package.package_createddate from wf_workitem inner join wf_participant on wf_participant.workitem_id = wf_workitem.workitem_id and wf_participant.participant_name = @userkid inner join wf_instance on wf_instance.instance_id = wf_workitem.instance_id inner join wf_package on wf_package.package_id = wf_instance.package_id inner join wf_definition on wf_definition.definition_id = wf_package.definition_id where wf_workitem.workitem_status = 1</CommandText></Query></model>')
+go
+insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, view_url, sqltype, access_type, rs_xml) values ('VIW000000000000000000000000002', 'allrequests', 'All requests', '9', 'DEF000000000000000000000000001', '1', 'T0001', '/fendetec/workflow/default.aspx', 1, 1,
+'<model><datasetname>All requests</datasetname><Query><CommandText>select wf_package.package_id, wf_definition.definition_name, wf_package.package_status, wf_package.package_createddate from wf_package inner join wf_definition on wf_definition.definition_id = wf_package.definition_id where wf_package.tenant_id = @tenantid</CommandText></Query></model>')
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id, showlistparam, showtileparam, orderlist, ordertile) values ('VIW000000000000000000000000001', 'PRM000000000000000000000000001', 'package_id', 'Request', 2, 0, '200', null, 1, '1', '1', 1, 1)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id) values ('VIW000000000000000000000000001', 'PRM000000000000000000000000002', 'definition_name', 'Workflow', 2, 0, null, null, 2)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id) values ('VIW000000000000000000000000001', 'PRM000000000000000000000000005', 'activity_name', 'Step', 2, 0, null, null, 3)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id) values ('VIW000000000000000000000000001', 'PRM000000000000000000000000004', 'package_createddate', 'Created', 4, 0, null, 'desc', 4)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id) values ('VIW000000000000000000000000002', 'PRM000000000000000000000000001', 'package_id', 'Request', 2, 0, '200', 'asc', 1)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id) values ('VIW000000000000000000000000002', 'PRM000000000000000000000000002', 'definition_name', 'Workflow', 2, 0, null, null, 2)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id) values ('VIW000000000000000000000000002', 'PRM000000000000000000000000003', 'package_status', 'Status', 1, 1, null, null, 3)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, width, sort_direction, order_id) values ('VIW000000000000000000000000002', 'PRM000000000000000000000000004', 'package_createddate', 'Created', 4, 0, null, null, 4)
+go
+insert into portal_sys_view_input_parameter (view_id, parameter_id, condition_type, condition_extend, condition_text, cond_exttype, order_id) values ('VIW000000000000000000000000002', 'PRM000000000000000000000000003', 'eq', '', 'Status', 'status', 1)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection) values ('DEF000000000000000000000000001', 'PRM000000000000000000000000001', 2, 'package_id', 'package_id', 0, 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection) values ('DEF000000000000000000000000001', 'PRM000000000000000000000000002', 2, 'definition_name', 'definition_name', 0, 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection) values ('DEF000000000000000000000000001', 'PRM000000000000000000000000003', 1, 'package_status', 'package_status', 0, 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection) values ('DEF000000000000000000000000001', 'PRM000000000000000000000000004', 4, 'package_createddate', 'package_createddate', 0, 0)
+go
+insert into portal_objectsecurity (objectid, user_kid, instance_id) select objectid, user_kid, null from (select 'LBL000000000000000000000000001' as objectid union all select 'LBL000000000000000000000000002' union all select 'VIW000000000000000000000000001' union all select 'VIW000000000000000000000000002') as objects cross join (select 'U0001' as user_kid union all select 'U0002') as users
+go
+insert into portal_objectsecurity (objectid, user_kid, instance_id) values ('DEF000000000000000000000000001', 'U0002', 'SEC000000000000000000000000001')
+go
+insert into portal_objectsecurity (objectid, user_kid, instance_id) values ('DEF000000000000000000000000002', 'U0002', 'SEC000000000000000000000000001')
+go
+insert into appl_security (object_id, Security_id, Primary_perm) values ('DEF000000000000000000000000001', 'SEC000000000000000000000000001', '2')
+go
+insert into appl_security (object_id, Security_id, Primary_perm) values ('DEF000000000000000000000000002', 'SEC000000000000000000000000001', '3')
+go
+insert into comments (commentid, discussionid, comments, added_by, added_date, visibility) values ('CMT000000000000000000000000001', 'DSC000000000000000000000000001', 'Please use the new logo', 'U0001', dateadd(day, -3, getdate()), '1')
+go
+insert into comments (commentid, discussionid, comments, added_by, added_date, visibility) values ('CMT000000000000000000000000002', 'DSC000000000000000000000000002', 'Uploaded the revised label', 'U0002', dateadd(day, -1, getdate()), '1')
+go
+insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, relatedparentobjectid) values ('CMT000000000000000000000000001', 'PKG000000000000000000000000001', '9', 'PKG000000000000000000000000001')
+go
+insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, relatedparentobjectid) values ('CMT000000000000000000000000002', 'PKG000000000000000000000000002', '9', 'PKG000000000000000000000000002')
 go

@@ -115,7 +115,7 @@ namespace SqlServerStandIn
                 if (k.Kind == TK.Sym && k.Text == "+") // '+' beside a string literal concatenates (a chain of non-literals is left to SQLite)
                 {
                     int l = Prev(t, i), r = Next(t, i);
-                    if ((l >= 0 && t[l].Kind == TK.Str) || (r >= 0 && t[r].Kind == TK.Str)) k.Text = "||";
+                    if ((l >= 0 && t[l].Kind == TK.Str) || (r >= 0 && t[r].Kind == TK.Str)) { k.Text = "||"; Concat(t, i, -1); Concat(t, i, 1); }
                     continue;
                 }
                 if (k.Kind == TK.Var)
@@ -204,6 +204,16 @@ namespace SqlServerStandIn
                             if (c > 0) { t[j].Text = "(" + t[j].Text; t[c].Text += ")"; }
                         }
                         break;
+                    case "offset": // offset n rows fetch next m rows only -> limit m offset n
+                        {
+                            int n = Next(t, i), rows = Next(t, n), fetch = Next(t, rows), next = Next(t, fetch), m = Next(t, next), rows2 = Next(t, m), only = Next(t, rows2);
+                            if (n > 0 && t[n].Kind == TK.Num && Word(t, fetch, "fetch") && m > 0 && t[m].Kind == TK.Num && Word(t, only, "only"))
+                            {
+                                k.Text = "limit " + t[m].Text + " offset " + t[n].Text;
+                                Blank(t, n, only);
+                            }
+                        }
+                        break;
                     case "set": // set nocount on, set ansi_nulls off, ...
                         if (j > 0 && t[j].Kind == TK.Word && (Word(t, Next(t, j), "on") || Word(t, Next(t, j), "off"))) Blank(t, i, Next(t, j));
                         break;
@@ -232,6 +242,22 @@ namespace SqlServerStandIn
                 t[target].Text += " limit " + n;
             }
             return Render(t);
+        }
+
+        static readonly HashSet<string> ExprEnd = new HashSet<string> { "select", "from", "where", "as", "and", "or", "then", "else", "when", "end", "order", "group", "having", "union", "on", "join", "is", "like", "in", "between", "asc", "desc", "into", "values", "set" };
+
+        /// <summary>The other '+' of the expression that a concatenating '+' is in (same parenthesis level) concatenate too.</summary>
+        static void Concat(List<Tok> t, int i, int step)
+        {
+            int depth = 0;
+            for (int x = i + step; x >= 0 && x < t.Count; x += step)
+            {
+                if (t[x].Trivia) continue;
+                if (Sym(t, x, step > 0 ? '(' : ')')) depth++;
+                else if (Sym(t, x, step > 0 ? ')' : '(')) { if (--depth < 0) return; }
+                else if (depth == 0 && (Sym(t, x, ',') || Sym(t, x, ';') || (t[x].Kind == TK.Word && ExprEnd.Contains(t[x].Low)))) return;
+                else if (depth == 0 && t[x].Kind == TK.Sym && t[x].Text == "+") t[x].Text = "||";
+            }
         }
 
         static int TopLevel(List<Tok> t, int open, char c)

@@ -11,9 +11,9 @@ namespace Fendetec.Tests
     [Collection("site")]
     public class ReportTests
     {
-        private const string App = "\"APP0000000000000000000000000001\"";
-        private const string Def1 = "\"DEF0000000000000000000000000001\"";
-        private const string Def2 = "\"DEF0000000000000000000000000002\"";
+        private const string App = "\"APP000000000000000000000000001\"";
+        private const string Def1 = "\"DEF000000000000000000000000001\"";
+        private const string Def2 = "\"DEF000000000000000000000000002\"";
         private readonly Browser browser = new Browser().SignIn("jsmith", "User@1234");
         private readonly string session;
 
@@ -67,7 +67,7 @@ namespace Fendetec.Tests
             int[][] rows = { new[] { 2, -5 }, new[] { 2, -5 }, new[] { 3, -13 } };
             for (int i = 0; i < rows.Length; i++)
             {
-                Site.Sql("insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate) values (@p0, 'DEF0000000000000000000000000002', 'T0001', @p1, dateadd(month, @p2, getdate()))", "PKGTEST" + i, rows[i][0], rows[i][1]);
+                Site.Sql("insert into wf_package (package_id, definition_id, tenant_id, package_status, package_createddate) values (@p0, 'DEF000000000000000000000000002', 'T0001', @p1, dateadd(month, @p2, getdate()))", "PKGTEST" + i, rows[i][0], rows[i][1]);
             }
             try
             {

@@ -42,7 +42,7 @@ namespace Fendetec.Application
         /// </summary>
         public int getparameters(string str_objecttype, string str_objectid, string str_relationshipid, ref DataSet obj_ds)
         {
-            return obj_db.GetDataSet("select parameter_id, column_name, display_type, element_id from " + obj_db.datadb + "form_parameter" + obj_db.nolock + "where version_id=@p0", out obj_ds, str_objectid);
+            return obj_db.GetDataSet("select parameter_id, column_name, display_type, element_id from " + obj_db.datadb + "form_parameter" + obj_db.nolock + "where form_version_id=@p0", out obj_ds, str_objectid);
         }
 
         /// <summary>
