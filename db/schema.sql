@@ -8,7 +8,8 @@ create table portal_tenant (
   locale_id varchar(10) null,
   licensed_users int not null,
   utc_flag int not null default 0,
-  cfr_flag int not null default 0
+  cfr_flag int not null default 0,
+  pharma_flag int not null default 0
 )
 go
 
@@ -147,7 +148,8 @@ go
 
 create table artwork_usersetting (
   userkid varchar(30) not null primary key,
-  link_valid int not null
+  link_valid int not null,
+  unique_number int not null default 0
 )
 go
 
@@ -172,7 +174,8 @@ go
 
 create table appl_version (
   version_id varchar(30) not null primary key,
-  appl_id varchar(30) not null
+  appl_id varchar(30) not null,
+  version_no int null
 )
 go
 
@@ -181,7 +184,8 @@ create table appl_primary_repository (
   repository_id varchar(30) not null,
   box_id varchar(30) not null,
   folder_id varchar(30) not null,
-  tenant_id varchar(30) not null
+  tenant_id varchar(30) not null,
+  search_id varchar(30) null
 )
 go
 
@@ -247,7 +251,10 @@ go
 
 create table portal_collection_attribute_master (
   attribute_id varchar(30) not null primary key,
-  displayname nvarchar(200) not null
+  displayname nvarchar(200) not null,
+  attributename nvarchar(200) null,
+  collectiontypeid varchar(30) null,
+  tenant_id varchar(30) null
 )
 go
 
@@ -270,20 +277,33 @@ create table asset_version (
 )
 go
 
+-- storage_path: the repository's folder on disk, from the install folder when it is not rooted
 create table kb_repository (
-  repository_id varchar(30) not null primary key
+  repository_id varchar(30) not null primary key,
+  repository_name nvarchar(200) null,
+  storage_path nvarchar(400) null,
+  storage_type int null
 )
 go
 
 create table kb_box (
   box_id varchar(30) not null primary key,
-  tenant_id varchar(30) not null
+  tenant_id varchar(30) not null,
+  repository_id varchar(30) null,
+  box_name nvarchar(200) null,
+  storage_path nvarchar(400) null,
+  storage_type int null
 )
 go
 
+-- a box's root folder has parent_id '' and vpath ''; a folder's vpath is its parent's and \<folder_name>
 create table kb_folder (
   folderid varchar(30) not null primary key,
-  box_id varchar(30) not null
+  box_id varchar(30) not null,
+  folder_name nvarchar(200) null,
+  parent_id varchar(30) null,
+  vpath nvarchar(400) null,
+  description nvarchar(400) null
 )
 go
 
@@ -421,10 +441,16 @@ create table portal_objectsecurity (
 )
 go
 
+-- object_type 21: an application's security; Entity_type u (user) or c (no_of_col collections); Ext_perm bits 1 DMS, 2 workflow, 4 reports
 create table appl_security (
   object_id varchar(30) not null,
   Security_id varchar(30) not null,
-  Primary_perm varchar(1) not null
+  Primary_perm varchar(1) not null,
+  object_type varchar(10) null,
+  Entity_type varchar(1) null,
+  tenant_id varchar(30) null,
+  Ext_perm int null,
+  no_of_col int null
 )
 go
 
@@ -516,5 +542,94 @@ create table commentattributes (
   relatedobjectid varchar(30) null,
   relatedobjecttype varchar(10) null,
   relatedparentobjectid varchar(30) null
+)
+go
+
+-- J6 create a tenant, J11 my applications, J12 developer console
+create table tenant_master (
+  tenant_id varchar(30) not null primary key,
+  tenant_name nvarchar(200) not null,
+  tenant_isactivated int not null,
+  tenant_type int not null
+)
+go
+
+create table portal_group (
+  group_id varchar(30) not null primary key,
+  group_name nvarchar(200) not null,
+  group_type varchar(10) null,
+  parent_id varchar(30) null,
+  tenant_id varchar(30) not null,
+  created_by varchar(30) null
+)
+go
+
+create table portal_groupuser (
+  group_id varchar(30) not null,
+  user_kid varchar(30) not null
+)
+go
+
+-- rights on the objects of a box: entity_type u (user) or g (group); inherit 1 when they come from the parent
+create table kb_rights (
+  object_id varchar(30) not null,
+  object_type varchar(10) not null,
+  box_id varchar(30) not null,
+  entity_id varchar(30) not null,
+  entity_type varchar(1) not null,
+  security int not null,
+  deny int not null,
+  inherit int not null,
+  tenant_id varchar(30) not null
+)
+go
+
+create table appl_treesearchitems (
+  treeid varchar(30) not null,
+  objectid varchar(30) not null,
+  objecttype varchar(10) not null,
+  tenant_id varchar(30) not null
+)
+go
+
+-- the application versions shared with a tenant
+create table appl_tenant_map (
+  appl_versionid varchar(30) not null,
+  tenant_id varchar(30) not null,
+  tenantdbid varchar(30) null
+)
+go
+
+create table appl_security_list (
+  Security_id varchar(30) not null,
+  Entity_id varchar(30) not null
+)
+go
+
+create table portal_collection_user (
+  collection_id varchar(30) not null,
+  user_kid varchar(30) not null
+)
+go
+
+create table form_uniquenumber (
+  snno int not null,
+  form_name varchar(100) not null,
+  tenant_id varchar(30) not null
+)
+go
+
+create table portal_tabs (
+  tab_id varchar(30) not null primary key,
+  tab_name nvarchar(200) not null,
+  appl_versionid varchar(30) not null
+)
+go
+
+create table artwork_settings (
+  userkid varchar(30) not null,
+  brand_tag varchar(100) null,
+  skuname_tag varchar(100) null,
+  theme nvarchar(100) null
 )
 go

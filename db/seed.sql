@@ -262,3 +262,53 @@ insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, rel
 go
 insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, relatedparentobjectid) values ('CMT000000000000000000000000002', 'PKG000000000000000000000000002', '9', 'PKG000000000000000000000000002')
 go
+
+-- J2 signup gateway, J6 create a tenant: the signup user (SIGNUPUSER / Signup@123) who signs in at ManageArtworksSignup.aspx,
+-- the install's repository (its boxes on disk under web/App_Data/storage) and the tenant's box, the welcome mail, and a
+-- second tenant in the tenant list. J11, J12: both applications shared with T0001, Artwork for jsmith himself and Labels
+-- for his collection Europe, the views and tabs of Artwork's version that a new tenant's user gets rights on.
+insert into portal_user (user_kid, user_id_fendetec, user_id_nt, user_lastname, user_mailid, tenant_id, kusertype, user_isactivated, user_locked, user_password, password_setdate, language_id, locale_id, user_culture, stylesheet, timezone)
+values ('U0004', 'SIGNUPUSER', 'SIGNUPUSER', 'signupuser', 'signup@fendetec.test', 'T0001', 4, 1, 0, 'pbkdf2$10000$lX3nvCruOGsqWvCMvwHJtw==$vI/0YaRvoQwH/PE8ZpZEZLfzLOgTkwJT3VoHtZ7YAY4=', getdate(), '1033', '1033', 'en-US', 'default', 1)
+go
+insert into artwork_usersetting (userkid, link_valid) values ('U0004', 3)
+go
+insert into tenant_master (tenant_id, tenant_name, tenant_isactivated, tenant_type) values ('T0001', 'Fendetec demo', 1, 1)
+go
+insert into portal_tenant (tenant_id, tenant_name, company_id, locale, locale_id, licensed_users) values ('T0002', 'Fendetec trial', '0001', 'en-US', '1033', 5)
+go
+insert into tenant_db (tenant_id, tenantdbid) values ('T0002', '1')
+go
+insert into tenant_master (tenant_id, tenant_name, tenant_isactivated, tenant_type) values ('T0002', 'Fendetec trial', 0, 2)
+go
+update kb_repository set repository_name='Artwork', storage_path='App_Data\storage', storage_type=1 where repository_id='REP000000000000000000000000001'
+go
+update kb_box set repository_id='REP000000000000000000000000001', box_name='Fendetec demo', storage_path='App_Data\storage\Fendetec demo', storage_type=1 where box_id='BOX000000000000000000000000001'
+go
+insert into portal_msg_email_template (template_id, template_name, message_body) values ('001372A1C6KQ6LAMFSG1KXY768W2CG', 'Signup welcome', '<html><body><p>{USERS}</p>{CONTENT}<p>{FREE_TOCONTACT} support@fendetec.test {FURTHER_HELP}</p><p>{HELPLINK}</p></body></html>')
+go
+update appl_master set disp_name='Artwork', version_no=1 where appl_id='APP000000000000000000000000001'
+go
+update appl_version set version_no=1
+go
+insert into appl_version (version_id, appl_id, version_no) values ('APV000000000000000000000000002', 'APP000000000000000000000000002', 1)
+go
+insert into appl_tenant_map (appl_versionid, tenant_id, tenantdbid) select version_id, 'T0001', '1' from appl_version
+go
+insert into appl_security (object_id, Security_id, Primary_perm, object_type, Entity_type, tenant_id, Ext_perm, no_of_col) values ('APP000000000000000000000000001', 'SEC000000000000000000000000002', '1', '21', 'u', 'T0001', 7, 1)
+go
+insert into appl_security (object_id, Security_id, Primary_perm, object_type, Entity_type, tenant_id, Ext_perm, no_of_col) values ('APP000000000000000000000000002', 'SEC000000000000000000000000003', '1', '21', 'c', 'T0001', 3, 1)
+go
+insert into appl_security_list (Security_id, Entity_id) values ('SEC000000000000000000000000002', 'U0002')
+go
+insert into appl_security_list (Security_id, Entity_id) values ('SEC000000000000000000000000003', 'COL000000000000000000000000001')
+go
+insert into portal_collection_user (collection_id, user_kid) values ('COL000000000000000000000000001', 'U0002')
+go
+update portal_collection_attribute_master set attributename=lower(displayname), collectiontypeid='1', tenant_id='T0001'
+go
+insert into appl_link_data (version_id, object_type, link_data) select 'APV000000000000000000000000001', '2101', view_id from portal_sys_views
+go
+insert into portal_tabs (tab_id, tab_name, appl_versionid) values ('TAB000000000000000000000000001', 'Home', 'APV000000000000000000000000001')
+go
+insert into portal_tabs (tab_id, tab_name, appl_versionid) values ('TAB000000000000000000000000002', 'Documents', 'APV000000000000000000000000001')
+go

@@ -12,7 +12,6 @@ using System.Web.UI.HtmlControls;
 using Fendetec.Util;
 using Fendetec.Artwork;
 using Fendetec.Security;
-using Fendetec.Applicationbase;
 
 public partial class ManageArtworksSignup :  System.Web.UI.Page
 {

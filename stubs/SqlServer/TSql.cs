@@ -241,10 +241,69 @@ namespace SqlServerStandIn
                 int target = Prev(t, e);
                 t[target].Text += " limit " + n;
             }
+            DerivedColumns(t);
+            Apply(t);
             return Render(t);
         }
 
+        /// <summary>(select …|values …) alias(a, b) -> (with alias(a, b) as (…) select * from alias) alias</summary>
+        static void DerivedColumns(List<Tok> t)
+        {
+            for (int close = 0; close < t.Count; close++)
+            {
+                if (!Sym(t, close, ')')) continue;
+                int alias = Next(t, close), open = Next(t, alias);
+                if (alias < 0 || t[alias].Kind != TK.Word || NotAlias.Contains(t[alias].Low) || !Sym(t, open, '(')) continue;
+                int end = MatchClose(t, open), start = -1;
+                for (int x = close - 1, depth = 0; x >= 0 && start < 0; x--)
+                {
+                    if (Sym(t, x, ')')) depth++;
+                    else if (Sym(t, x, '(') && depth-- == 0) start = x;
+                }
+                int first = Next(t, start);
+                if (end < 0 || start < 0 || !(Word(t, first, "select") || Word(t, first, "values"))) continue;
+                bool names = true;
+                for (int x = Next(t, open); x > 0 && x < end && names; x = Next(t, x)) names = t[x].Kind == TK.Word || Sym(t, x, ',');
+                if (!names) continue;
+                string name = t[alias].Text + "(" + Join(t, open + 1, end - 1) + ")";
+                Blank(t, open, end);
+                t[start].Text = "(with " + name + " as (";
+                t[close].Text = ") select * from " + t[alias].Text + ")";
+            }
+        }
+
+        /// <summary>
+        /// outer|cross apply (select … from … where cond) alias -> left join|join (select … from …) alias on cond: the
+        /// applied query's where may name the outer query and the columns the applied query selects.
+        /// </summary>
+        static void Apply(List<Tok> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+            {
+                if (!(Word(t, i, "outer") || Word(t, i, "cross")) || !Word(t, Next(t, i), "apply")) continue;
+                int open = Next(t, Next(t, i)), close = Sym(t, open, '(') ? MatchClose(t, open) : -1, alias = Next(t, close), where = -1;
+                if (close < 0 || alias < 0 || t[alias].Kind != TK.Word) continue;
+                for (int x = open + 1, depth = 0; x < close; x++)
+                {
+                    if (Sym(t, x, '(')) depth++;
+                    else if (Sym(t, x, ')')) depth--;
+                    else if (depth == 0 && t[x].Kind == TK.Word && !t[x].Gone)
+                    {
+                        if (t[x].Low == "where") where = x;
+                        else if (where > 0 && (t[x].Low == "group" || t[x].Low == "order" || t[x].Low == "union")) where = -2;
+                    }
+                }
+                if (where < 0) continue;
+                string cond = Join(t, where + 1, close - 1);
+                Blank(t, where, close - 1);
+                t[i].Text = t[i].Low == "outer" ? "left" : "";
+                t[Next(t, i)].Text = "join";
+                t[alias].Text += " on " + cond;
+            }
+        }
+
         static readonly HashSet<string> ExprEnd = new HashSet<string> { "select", "from", "where", "as", "and", "or", "then", "else", "when", "end", "order", "group", "having", "union", "on", "join", "is", "like", "in", "between", "asc", "desc", "into", "values", "set" };
+        static readonly HashSet<string> NotAlias = new HashSet<string>(ExprEnd) { "not", "exists", "over", "case", "by", "limit", "offset" };
 
         /// <summary>The other '+' of the expression that a concatenating '+' is in (same parenthesis level) concatenate too.</summary>
         static void Concat(List<Tok> t, int i, int step)

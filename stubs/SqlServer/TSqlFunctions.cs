@@ -249,6 +249,18 @@ namespace SqlServerStandIn
         }
 
         /// <summary>str(x[, length[, decimals]]): the number right-aligned in length characters ('*' when it doesn't fit).</summary>
+        /// <summary>power(x, y): of x's type, as T-SQL gives it (an integer for an integer x).</summary>
+        [SqliteFunction(Name = "power", Arguments = 2, FuncType = FunctionType.Scalar)]
+        sealed class Power : SqliteFunction
+        {
+            public override object Invoke(object[] a)
+            {
+                if (Null(a[0]) || Null(a[1])) return DBNull.Value;
+                double r = Math.Pow(Convert.ToDouble(a[0], Inv), Convert.ToDouble(a[1], Inv));
+                return a[0] is long ? (object)(long)r : r;
+            }
+        }
+
         [SqliteFunction(Name = "str", Arguments = -1, FuncType = FunctionType.Scalar)]
         sealed class Str : SqliteFunction
         {

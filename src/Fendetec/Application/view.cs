@@ -1,4 +1,5 @@
 using System;
+using System.Xml;
 using Fendetec.Util;
 
 namespace Fendetec.Application
@@ -12,10 +13,15 @@ namespace Fendetec.Application
         private karomidb obj_db;
         private Fendetec.Security.user obj_loggedinuser;
         private string str_id = "";
+        private string str_moduleid = "";
+        private string str_versionid = "";
 
         public karomidb db { set { obj_db = value; } }
         public Fendetec.Security.user loggedinuser { set { obj_loggedinuser = value; } }
         public string id { get { return str_id; } }
+        /// <summary>The module (9 workflow, 17 forms, 2 DMS) and the application version the view is used in.</summary>
+        public string moduleid { set { str_moduleid = value; } }
+        public string versionid { set { str_versionid = value; } }
 
         public int load(string str_viewid)
         {
@@ -34,6 +40,25 @@ namespace Fendetec.Application
         public int publishexternalview()
         {
             return obj_db.Execute("update " + obj_db.datadb + "portal_sys_views set rs_xml=rs_tempxml where view_id=@p0 and rs_tempxml is not null", str_id);
+        }
+
+        /// <summary>
+        /// Gives each entity of str_securityxml (&lt;items&gt;&lt;item value="user key" …/&gt;&lt;/items&gt;) the right to open
+        /// the loaded view (portal_objectsecurity, which clientview checks).
+        /// </summary>
+        public int addrights(string str_securityxml)
+        {
+            XmlDocument obj_xml = new XmlDocument();
+            obj_xml.LoadXml(str_securityxml);
+            int int_return = str_id == "" ? -1 : 0;
+            foreach (XmlElement obj_item in obj_xml.SelectNodes("/items/item"))
+            {
+                if (int_return == 0)
+                {
+                    int_return = obj_db.Execute("insert into " + obj_db.datadb + "portal_objectsecurity (objectid, user_kid, instance_id) values (@p0, @p1, null)", str_id, obj_item.GetAttribute("value"));
+                }
+            }
+            return int_return;
         }
 
         public void Dispose()

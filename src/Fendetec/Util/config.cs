@@ -44,6 +44,12 @@ namespace Fendetec.Util
         #endregion properties
 
         #region methods
+        /// <summary>The search server's URL (key solrurl).</summary>
+        public string solrurl()
+        {
+            return getnodevalue("solrurl");
+        }
+
         /// <summary>
         /// The text of the key's element, or "" when the key is absent.
         /// </summary>

@@ -314,8 +314,13 @@ namespace Fendetec.Util
             }
         }
 
+        /// <summary>Commits the open transaction; with none open each statement has already been kept.</summary>
         public void committran()
         {
+            if (obj_transaction == null)
+            {
+                return;
+            }
             try
             {
                 obj_transaction.Commit();
@@ -329,8 +334,13 @@ namespace Fendetec.Util
             obj_transaction = null;
         }
 
+        /// <summary>Rolls the open transaction back; with none open there is nothing to undo.</summary>
         public void rollbacktran()
         {
+            if (obj_transaction == null)
+            {
+                return;
+            }
             try
             {
                 obj_transaction.Rollback();

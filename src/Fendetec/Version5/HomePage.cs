@@ -772,7 +772,7 @@ namespace Fendetec.Version5
                     user.db = obj_tenantdb;
                     if (emailId.Length <= 30)
                     {
-                        intStatusCode = user.add(str_xmldata, loginId, password, emailId, userName, roleId, str_address1, str_address2, str_address3, str_logo, str_user_email, str_contenttext, languageId, str_timezoneid, 1, tenantId, out userKid);
+                        intStatusCode = user.add(str_xmldata, loginId, password, emailId, userName, roleId, str_address1, str_address2, str_address3, str_logo, str_user_email, str_contenttext, languageId, str_timezoneid, 1, tenantId, ref userKid);
                         if (intStatusCode != 0)
                         {
                             return -1;
@@ -786,7 +786,7 @@ namespace Fendetec.Version5
                     else
                     {
                         intStatusCode = user.add(str_xmldata, "computer", password, "computer", userName, roleId, str_address1, str_address2,
-                            str_address3, str_logo, str_user_email, str_contenttext, languageId, str_timezoneid, 1, tenantId, out userKid);
+                            str_address3, str_logo, str_user_email, str_contenttext, languageId, str_timezoneid, 1, tenantId, ref userKid);
                         if (intStatusCode != 0)
                         {
                             return -1;
@@ -1272,7 +1272,7 @@ namespace Fendetec.Version5
                         obj_folder = obj_sqlbox.rootfolder;
                         if (obj_folder != null)
                         {
-                            int_status = obj_folder.addchildfolder(str_companyname, "", out obj_folder1);
+                            int_status = obj_folder.addchildfolder(str_companyname, "", ref obj_folder1);
                             if (int_status != 0)
                             {
                                 return int_status;
@@ -1287,6 +1287,10 @@ namespace Fendetec.Version5
                             }
                             obj_folder1 = null;
                             obj_folder.Dispose();
+                            if (int_status == 0)
+                            {
+                                int_status = create_group(str_companyname, ref obj_newuser, ref obj_tenantdb);
+                            }
                             if (int_status == 0)
                             {
                                 int_status = addsecurity(str_box_id, str_folder_id, str_companyname);

@@ -249,15 +249,14 @@ namespace valrilio.Controllers.home_page
                 // no status set.
                 if (data.data != null)
                 {
-                    // The return value of AddTenant is ignored. Whether or not the tenant was
-                    // added, the response carries no status.
-                    homePage.AddTenant(data.data);
+                    // The answer is AddTenant's: its message says whether the tenant was added.
+                    result = homePage.AddTenant(data.data);
                 }
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed, so the caller gets the same status-less
-                // response as on success.
+                // Exceptions are logged and swallowed, so the caller gets a response with no
+                // status or message set.
                 errorlogger.logerror(ex, ex.StackTrace);
             }
             return result;
