@@ -181,7 +181,8 @@ create table appl_primary_repository (
   repository_id varchar(30) not null,
   box_id varchar(30) not null,
   folder_id varchar(30) not null,
-  tenant_id varchar(30) not null
+  tenant_id varchar(30) not null,
+  search_id varchar(30) null
 )
 go
 
@@ -208,7 +209,10 @@ go
 create table form_version (
   version_id varchar(30) not null primary key,
   form_name nvarchar(200) null,
-  table_name varchar(100) not null
+  table_name varchar(100) not null,
+  form_id varchar(30) null,
+  form_model ntext null,
+  tenant_id varchar(30) null
 )
 go
 
@@ -221,13 +225,24 @@ create table form_parameter (
   isattribute int not null,
   iscollection int not null,
   collection_attribute_id varchar(30) null,
-  parent varchar(100) null
+  parent varchar(100) null,
+  display_name nvarchar(200) null,
+  element_type varchar(50) null,
+  isrepeat int null
 )
 go
 
 create table form_data_master (
   master_id varchar(30) not null primary key,
-  form_data_id varchar(30) not null
+  form_data_id varchar(30) not null,
+  form_version_id varchar(30) null,
+  model_xml ntext null,
+  current_versionno int null,
+  lastcheckedinversion int null,
+  datastatus int null,
+  lastcheckedoutby varchar(30) null,
+  created_by varchar(30) null,
+  created_date datetime null
 )
 go
 
@@ -235,7 +250,9 @@ go
 create table f_v5appform_v1 (
   form_data_id varchar(30) not null primary key,
   assetversionname nvarchar(200) null,
-  brand nvarchar(200) null
+  brand nvarchar(200) null,
+  assettypevid varchar(30) null,
+  description nvarchar(1000) null
 )
 go
 
@@ -254,36 +271,68 @@ go
 create table portal_collection_list (
   collection_id varchar(30) not null primary key,
   collectionname nvarchar(200) not null,
-  attribute_id varchar(30) not null
+  attribute_id varchar(30) not null,
+  collectiontypeid int null,
+  active varchar(1) null
 )
 go
 
 create table asset_master (
   assetid varchar(30) not null primary key,
-  issystem int not null
+  issystem int not null,
+  assetname nvarchar(200) null,
+  applicationid varchar(30) null,
+  currentversionno int null,
+  active int null,
+  indexasset varchar(1) null,
+  issearch varchar(1) null,
+  scope_objecttype int null,
+  scope_objectid varchar(30) null,
+  asset_parentversionid varchar(30) null,
+  content_typeid varchar(30) null,
+  tenant_id varchar(30) null
 )
 go
 
 create table asset_version (
   assetid varchar(30) not null,
-  assetname nvarchar(200) not null
+  assetname nvarchar(200) not null,
+  versionid varchar(30) null,
+  versionno int null,
+  schemaxml ntext null,
+  applicationid varchar(30) null,
+  tenantid varchar(30) null,
+  created_by varchar(30) null,
+  created_date datetime null
 )
 go
 
 create table kb_repository (
-  repository_id varchar(30) not null primary key
+  repository_id varchar(30) not null primary key,
+  repository_name nvarchar(200) null,
+  storage_path nvarchar(1000) null,
+  storage_type int null
 )
 go
 
 create table kb_box (
   box_id varchar(30) not null primary key,
-  tenant_id varchar(30) not null
+  tenant_id varchar(30) not null,
+  repository_id varchar(30) null,
+  box_name nvarchar(200) null,
+  storage_path nvarchar(1000) null,
+  storage_type int null,
+  root_folderid varchar(30) null
 )
 go
 
 create table kb_folder (
   folderid varchar(30) not null primary key,
-  box_id varchar(30) not null
+  box_id varchar(30) not null,
+  repository_id varchar(30) null,
+  folder_name nvarchar(200) null,
+  parent_folderid varchar(30) null,
+  vpath nvarchar(1000) null
 )
 go
 
@@ -291,7 +340,25 @@ create table kb_file (
   fileid varchar(30) not null primary key,
   folderid varchar(30) not null,
   binflag int not null default 0,
-  added_date datetime not null
+  added_date datetime not null,
+  box_id varchar(30) null,
+  repository_id varchar(30) null,
+  file_name nvarchar(400) null,
+  title nvarchar(400) null,
+  description nvarchar(1000) null,
+  extension varchar(20) null,
+  content_typeid varchar(30) null,
+  doctype int null,
+  added_by varchar(30) null,
+  current_state int null,
+  currentversion int null,
+  lastcheckedinby varchar(30) null,
+  lastcheckedindate datetime null,
+  lastcheckedinversion int null,
+  lastcheckedoutby varchar(30) null,
+  vpath nvarchar(1000) null,
+  filesize int null,
+  archive_status int null
 )
 go
 
@@ -299,7 +366,8 @@ create table kb_contentdatalink (
   item_id varchar(30) not null,
   item_type varchar(10) not null,
   repository_id varchar(30) not null,
-  master_id varchar(30) not null
+  master_id varchar(30) not null,
+  version_id varchar(30) null
 )
 go
 
@@ -517,4 +585,127 @@ create table commentattributes (
   relatedobjecttype varchar(10) null,
   relatedparentobjectid varchar(30) null
 )
+go
+
+-- J16/J17/J27 DMS files: versions and their content on disk, content types, supported extensions, form data
+-- versions, DMS rights, the search queue and asset types
+create table kb_version (
+  versionid varchar(30) not null primary key,
+  fileid varchar(30) not null,
+  version_no int not null,
+  versiontitle nvarchar(400) null,
+  status int not null,
+  checkin_indate datetime null,
+  user_kid varchar(30) null,
+  published_date datetime null,
+  contentguid varchar(32) null,
+  archive_status int null,
+  archive_substatus varchar(30) null,
+  superseded_by varchar(30) null,
+  created_date datetime null
+)
+go
+
+-- storage_file: the content's file, relative to its box's storage path
+create table kb_content (
+  rowguid varchar(32) not null primary key,
+  contentlength int not null,
+  contenttype nvarchar(200) null,
+  storage_file nvarchar(1000) not null,
+  added_date datetime not null
+)
+go
+
+-- the extensions the DMS stores
+create table kb_contentmap (
+  extension varchar(20) not null primary key,
+  mimetype nvarchar(200) not null
+)
+go
+
+create table kb_contenttypes (
+  content_typeid varchar(30) not null primary key,
+  typename nvarchar(200) not null
+)
+go
+
+-- an object's content types (object_type 2003 a folder); isdefault 1 is the one its new files take
+create table kb_ref_contenttype (
+  object_id varchar(30) not null,
+  object_type varchar(10) not null,
+  content_typeid varchar(30) not null,
+  isdefault int not null
+)
+go
+
+create table form_data_version (
+  version_id varchar(30) not null primary key,
+  master_id varchar(30) not null,
+  form_data_id varchar(30) not null,
+  model_xml ntext null,
+  version_no int null,
+  created_date datetime null
+)
+go
+
+create table form_master (
+  form_id varchar(30) not null primary key,
+  form_name nvarchar(200) not null
+)
+go
+
+create table portal_collection_user (
+  collection_id varchar(30) not null,
+  user_kid varchar(30) not null
+)
+go
+
+-- the rights on a DMS object (a box): Ext_perm the DMSSecurity bits, given to those of kb_dmssecurity_list (entity_type
+-- 'u' a user, 'C' a collection)
+create table kb_dmssecurity (
+  security_id varchar(30) not null primary key,
+  object_id varchar(30) not null,
+  object_type varchar(10) null,
+  Primary_perm int null,
+  Ext_perm int not null,
+  no_of_col int null,
+  tenant_id varchar(30) not null
+)
+go
+
+create table kb_dmssecurity_list (
+  security_id varchar(30) not null,
+  entity_type varchar(2) not null,
+  entity_id varchar(30) not null
+)
+go
+
+create table kb_searchqueue (
+  queue_id varchar(30) not null primary key,
+  user_kid varchar(30) not null,
+  object_id varchar(30) not null,
+  object_type varchar(10) not null,
+  module_id varchar(10) null,
+  status int not null,
+  tenant_id varchar(30) null,
+  added_date datetime not null
+)
+go
+
+-- the collection attributes of a version's form, for the search (insert_kb_attr_coll)
+create table kb_attr_coll (
+  versionid varchar(30) not null,
+  form_version_id varchar(30) not null,
+  attribute_id varchar(30) not null
+)
+go
+
+create procedure insert_kb_attr_coll
+  @versionid varchar(30), @formversionid varchar(30)
+as
+begin
+  delete from kb_attr_coll where versionid = @versionid;
+  insert into kb_attr_coll (versionid, form_version_id, attribute_id)
+  select @versionid, form_version_id, collection_attribute_id from form_parameter where form_version_id = @formversionid and iscollection = 1 and collection_attribute_id is not null;
+end
 go

@@ -262,3 +262,75 @@ insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, rel
 go
 insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, relatedparentobjectid) values ('CMT000000000000000000000000002', 'PKG000000000000000000000000002', '9', 'PKG000000000000000000000000002')
 go
+
+-- J16/J17/J27 DMS files: repository REP…1 keeps its files under App_Data\dms of the install folder, the tenant's box
+-- BOX…1 in its sub folder; application APP…2 ("Labels", version APV…2) gets folder FLD…2 of that box as its primary
+-- folder; both applications' folders take content type CTY…1, the form "v5appform" (FRV…1); APP…2 has the asset types
+-- "Carton" (AST…3: brand, description) and "Leaflet" (AST…4: brand, markets); the extensions the DMS stores; the
+-- collection "Design team" (jsmith) may view, upload, update, share and download in the box, other users may not.
+update kb_repository set repository_name = 'Fendetec', storage_path = 'App_Data\dms', storage_type = 1 where repository_id = 'REP000000000000000000000000001'
+go
+update kb_box set repository_id = 'REP000000000000000000000000001', box_name = 'Fendetec demo', storage_path = 'App_Data\dms\Fendetec demo', storage_type = 1, root_folderid = 'FLD000000000000000000000000010' where box_id = 'BOX000000000000000000000000001'
+go
+insert into kb_folder (folderid, box_id, repository_id, folder_name, parent_folderid, vpath) values ('FLD000000000000000000000000010', 'BOX000000000000000000000000001', 'REP000000000000000000000000001', 'root', '', '/root')
+go
+update kb_folder set repository_id = 'REP000000000000000000000000001', folder_name = 'Artwork', parent_folderid = 'FLD000000000000000000000000010', vpath = '/root/Artwork' where folderid = 'FLD000000000000000000000000001'
+go
+insert into kb_folder (folderid, box_id, repository_id, folder_name, parent_folderid, vpath) values ('FLD000000000000000000000000002', 'BOX000000000000000000000000001', 'REP000000000000000000000000001', 'Labels', 'FLD000000000000000000000000010', '/root/Labels')
+go
+insert into appl_version (version_id, appl_id) values ('APV000000000000000000000000002', 'APP000000000000000000000000002')
+go
+insert into appl_primary_repository (appl_version_id, repository_id, box_id, folder_id, tenant_id) values ('APV000000000000000000000000002', 'REP000000000000000000000000001', 'BOX000000000000000000000000001', 'FLD000000000000000000000000002', 'T0001')
+go
+insert into application_contenttype_map (applicationid, contenttypeid, tenantid) values ('APP000000000000000000000000002', 'CTY000000000000000000000000001', 'T0001')
+go
+insert into kb_contenttypes (content_typeid, typename) values ('CTY000000000000000000000000001', 'Artwork')
+go
+insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('FLD000000000000000000000000001', '2003', 'CTY000000000000000000000000001', 1)
+go
+insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('FLD000000000000000000000000002', '2003', 'CTY000000000000000000000000001', 1)
+go
+insert into form_master (form_id, form_name) values ('FRM000000000000000000000000001', 'v5appform')
+go
+update form_version set form_id = 'FRM000000000000000000000000001', form_name = 'v5appform', tenant_id = 'T0001', form_model =
+'<model><instance><assettypevid/><assetversionname/><brand/><description/><markets><row><market/></row></markets></instance><bind nodeset="assettypevid" etype="hidden"/><bind nodeset="assetversionname" displayname="Asset type"/><bind nodeset="assetversionname" readonly="true()"/><bind nodeset="brand" displayname="Brand"/><bind nodeset="brand" etype="text"/><bind nodeset="brand" required="true()"/><bind nodeset="brand" maxlength="200"/><bind nodeset="description" displayname="Description"/><bind nodeset="description" etype="textarea"/><bind nodeset="markets" minoccurs="0"/><bind nodeset="markets/market" displayname="Market"/><bind nodeset="markets/market" etype="select"/></model>'
+where version_id = 'FRV000000000000000000000000001'
+go
+update form_parameter set display_name = 'Brand', element_type = 'text', isrepeat = 0 where form_version_id = 'FRV000000000000000000000000001' and element_id = 'brand'
+go
+update form_parameter set display_name = 'Market', element_type = 'select', isrepeat = 0 where form_version_id = 'FRV000000000000000000000000001' and element_id = 'market'
+go
+insert into form_parameter (form_version_id, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000000001', 'assettypevid', 'f_v5appform_v1.assettypevid', 0, 0, null, 'Asset type version', 'hidden', 0)
+go
+insert into form_parameter (form_version_id, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000000001', 'assetversionname', 'f_v5appform_v1.assetversionname', 0, 0, null, 'Asset type', 'text', 0)
+go
+insert into form_parameter (form_version_id, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000000001', 'description', 'f_v5appform_v1.description', 0, 0, null, 'Description', 'textarea', 0)
+go
+insert into form_parameter (form_version_id, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000000001', 'markets', 'f_v5appform_v1_market', 0, 0, null, 'Markets', 'repeat', 1)
+go
+insert into asset_master (assetid, issystem, assetname, applicationid, currentversionno, active, indexasset, issearch, scope_objecttype, scope_objectid, asset_parentversionid, content_typeid, tenant_id) values ('AST000000000000000000000000003', 0, 'Carton', 'APP000000000000000000000000002', 1, 1, '1', '1', 0, '', 'FRV000000000000000000000000001', 'CTY000000000000000000000000001', 'T0001')
+go
+insert into asset_master (assetid, issystem, assetname, applicationid, currentversionno, active, indexasset, issearch, scope_objecttype, scope_objectid, asset_parentversionid, content_typeid, tenant_id) values ('AST000000000000000000000000004', 0, 'Leaflet', 'APP000000000000000000000000002', 1, 1, '1', '1', 0, '', 'FRV000000000000000000000000001', 'CTY000000000000000000000000001', 'T0001')
+go
+insert into asset_version (assetid, assetname, versionid, versionno, applicationid, tenantid, created_by, created_date, schemaxml) values ('AST000000000000000000000000003', 'Carton', 'ASV000000000000000000000000003', 1, 'APP000000000000000000000000002', 'T0001', 'U0001', getdate(),
+'<model><instance><assettypevid/><assetversionname/><brand/><description/></instance><bind nodeset="assettypevid" etype="hidden"/><bind nodeset="assetversionname" displayname="Asset type"/><bind nodeset="brand" displayname="Brand"/><bind nodeset="brand" etype="text"/><bind nodeset="brand" required="true()"/><bind nodeset="description" displayname="Description"/><bind nodeset="description" etype="textarea"/></model>')
+go
+insert into asset_version (assetid, assetname, versionid, versionno, applicationid, tenantid, created_by, created_date, schemaxml) values ('AST000000000000000000000000004', 'Leaflet', 'ASV000000000000000000000000004', 1, 'APP000000000000000000000000002', 'T0001', 'U0001', getdate(),
+'<model><instance><assettypevid/><assetversionname/><brand/><markets><row><market/></row></markets></instance><bind nodeset="assettypevid" etype="hidden"/><bind nodeset="assetversionname" displayname="Asset type"/><bind nodeset="brand" displayname="Brand"/><bind nodeset="brand" etype="text"/><bind nodeset="markets" minoccurs="0"/><bind nodeset="markets/market" displayname="Market"/><bind nodeset="markets/market" etype="select"/></model>')
+go
+insert into kb_contentmap (extension, mimetype) values ('pdf', 'application/pdf')
+go
+insert into kb_contentmap (extension, mimetype) values ('png', 'image/png')
+go
+insert into kb_contentmap (extension, mimetype) values ('jpg', 'image/jpeg')
+go
+insert into kb_contentmap (extension, mimetype) values ('txt', 'text/plain')
+go
+insert into portal_collection_list (collection_id, collectionname, attribute_id, collectiontypeid, active) values ('COL000000000000000000000000003', 'Design team', '', 1, '1')
+go
+insert into portal_collection_user (collection_id, user_kid) values ('COL000000000000000000000000003', 'U0002')
+go
+insert into kb_dmssecurity (security_id, object_id, object_type, Primary_perm, Ext_perm, no_of_col, tenant_id) values ('SEC000000000000000000000000002', 'BOX000000000000000000000000001', '2004', 1, 31, 1, 'T0001')
+go
+insert into kb_dmssecurity_list (security_id, entity_type, entity_id) values ('SEC000000000000000000000000002', 'C', 'COL000000000000000000000000003')
+go

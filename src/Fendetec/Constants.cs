@@ -19,5 +19,7 @@ namespace Fendetec
         /// <summary>The first row or column.</summary>
         public const int FIRST_INDEX = 0;
         public const int COUNT_ZERO = 0;
+        /// <summary>The return code of a method that is done (as RETURN_SUCCESS).</summary>
+        public const int sucess = 0;
     }
 }

@@ -34,6 +34,8 @@ namespace Fendetec.Util
         public string installdir { get { return str_installdir; } }
         public string companyid { get { return str_companyid; } }
         public string tenantid { get { return str_tenantid; } set { str_tenantid = value; } }
+        /// <summary>The tenant's name (karomidb.loadtenantdetails sets it).</summary>
+        public string tenantname { get; set; }
         public string weburi { get { return getnodevalue("weburi"); } }
         public string virtualfolderpath { get { return getnodevalue("virtualfolderpath"); } }
         public string title { get { return getnodevalue("title"); } }
@@ -41,6 +43,8 @@ namespace Fendetec.Util
         public string locale { get { return getnodevalue("locale"); } }
         public string localeid { get { return getnodevalue("localeid"); } }
         public string mailsendor { get { return getnodevalue("mailsendor"); } }
+        /// <summary>How users sign in again for an e-signature (key authenticationtype).</summary>
+        public string getauthenticationtype { get { return getnodevalue("authenticationtype"); } }
         #endregion properties
 
         #region methods
@@ -51,6 +55,12 @@ namespace Fendetec.Util
         {
             XmlNode obj_node = obj_xml.DocumentElement.SelectSingleNode(str_key);
             return obj_node == null ? "" : obj_node.InnerText;
+        }
+
+        /// <summary>The URL of the tenant's search core: key solrurl, then the tenant id.</summary>
+        public string solrtenanturl()
+        {
+            return getnodevalue("solrurl").TrimEnd('/') + "/" + str_tenantid;
         }
 
         /// <summary>

@@ -6,5 +6,7 @@ namespace Fendetec.Util
     public class dberror
     {
         public string description { get; set; }
+        /// <summary>The error's text (as description).</summary>
+        public string message { get { return description; } }
     }
 }

@@ -71,6 +71,13 @@ namespace Fendetec.Util
             return str_text == null ? null : str_text.Replace("&lt;", "<").Replace("&gt;", ">").Replace("&quot;", "\"").Replace("&apos;", "'").Replace("&amp;", "&");
         }
 
+        /// <summary>The extension of a file name, without the dot ("" when it has none): "a.PDF" gives "PDF".</summary>
+        public static string getFileExtension(string str_filename)
+        {
+            string str_extension = Path.GetExtension(str_filename ?? "");
+            return str_extension.Length > 0 ? str_extension.Substring(1) : "";
+        }
+
         /// <summary>
         /// Text made fit for one line of a JSON answer: line breaks and tabs become spaces.
         /// </summary>

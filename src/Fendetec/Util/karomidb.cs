@@ -141,6 +141,7 @@ namespace Fendetec.Util
                 DataRow obj_row = obj_ds.Tables[0].Rows[0];
                 this.str_tenantid = str_tenantid;
                 obj_serverconfig.tenantid = str_tenantid;
+                obj_serverconfig.tenantname = obj_row["tenant_name"].ToString();
                 if (obj_row["locale"].ToString() != "")
                 {
                     str_locale = obj_row["locale"].ToString();
@@ -305,7 +306,7 @@ namespace Fendetec.Util
             try
             {
                 obj_transaction = obj_connection.BeginTransaction();
-                int_transactionstatus = 0;
+                int_transactionstatus = 1;
             }
             catch (Exception ex)
             {

@@ -37,6 +37,46 @@ namespace Fendetec.Workflow
             return int_return;
         }
 
+        #region workflow engine
+        // Starting a request and building its forms belong to the workflow engine, which is not part of this build:
+        // these log it and return -1.
+        public int linkparent { get; set; }
+        public string defaultxml { get; set; }
+        public int defversionno { get { return 0; } }
+        public Fendetec.Global.pageconfig getpageconfig { get { return null; } }
+
+        public int createworkflow(string str_definitionid, string str_objectname, string str_modelxml, string str_options, string str_messagexml, string str_objectid, string str_objecttype, int int_priority, string str_attachments, string str_comments, ref string str_packageid, ref int int_packageversion)
+        {
+            return engine("createworkflow");
+        }
+
+        public int getactivityforms(string str_activityid, ref DataSet obj_ds)
+        {
+            return engine("getactivityforms");
+        }
+
+        public int getdisabledelement(string str_activityid, ref DataSet obj_ds)
+        {
+            return engine("getdisabledelement");
+        }
+
+        public int relatedmodulexml(string str_relatedmodulexml, string str_objectid, ref string str_modelxml)
+        {
+            return engine("relatedmodulexml");
+        }
+
+        public int startactivityxml(ref string str_modelxml)
+        {
+            return engine("startactivityxml");
+        }
+
+        private int engine(string str_method)
+        {
+            errorlogger.logmessage("Fendetec.Workflow.definition." + str_method + ": the workflow engine is not part of this build");
+            return -1;
+        }
+        #endregion workflow engine
+
         public void Dispose()
         {
             obj_db = null;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using Fendetec.Core;
 using Fendetec.Util;
 using Fendetec.Security;
 using Fendetec.Version5.Security;

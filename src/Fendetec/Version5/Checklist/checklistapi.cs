@@ -901,7 +901,7 @@ namespace Fendetec.Version5.Checklist
                                 if (usercountvalue > 0)
                                 {
                                     DataSet securitydataset = null;
-                                    this.db.GetStoredProcedureDataSet(this.db.datadb + "wf_checklist_security '" + EscapeSqlValue(packageId) + "','" + EscapeSqlValue(formVersionId) + "','" + EscapeSqlValue(securityCollectionId) + "','" + EscapeSqlValue(attributeId) + "','" + EscapeSqlValue(SelectedfileId) + "'", ref securitydataset);
+                                    this.db.GetStoredProcedureDataSet(this.db.datadb + "wf_checklist_security '" + EscapeSqlValue(packageId) + "','" + EscapeSqlValue(formVersionId) + "','" + EscapeSqlValue(securityCollectionId) + "','" + EscapeSqlValue(attributeId) + "','" + EscapeSqlValue(SelectedfileId) + "'", out securitydataset);
                                     if (securitydataset != null)
                                     {
                                         if (securitydataset.Tables[0].Rows.Count > 0)

@@ -1,4 +1,5 @@
 using Fendetec.Artwork;
+using Fendetec.DMS;
 using Fendetec.DMS.SqlStorage;
 using Fendetec.Forms;
 using Fendetec.Global;

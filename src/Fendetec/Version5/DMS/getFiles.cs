@@ -1928,7 +1928,7 @@ namespace Fendetec.Version5.DMS
             {
                 collectionName = Util.glbfunctions.encodexml(collectionName);
                 str_sql = "select collection_icon_id from " + this.obj_db.datadb + "portal_collection_list " + obj_db.nolock + " where attribute_id='" + SqlEscape(attributeId) + "' and collectionname='" + SqlEscape(collectionName) + "'";
-                int_return = obj_db.GetSingleValue(str_sql, 0, out collectionIconId);
+                int_return = obj_db.GetSingleValue(str_sql, 0, ref collectionIconId);
             }
             catch (Exception exp)
             {
@@ -2201,7 +2201,7 @@ namespace Fendetec.Version5.DMS
                                     if (str_sqlCollectionUser != null && str_sqlCollectionUser != string.Empty)
                                     {
                                         string str_collectionUser = string.Empty;
-                                        int_return = this.obj_db.GetSingleValue(str_sqlCollectionUser, 0, out str_collectionUser);
+                                        int_return = this.obj_db.GetSingleValue(str_sqlCollectionUser, 0, ref str_collectionUser);
 
                                         if (int_return == 0 && str_collectionUser != null && str_collectionUser != string.Empty)
                                         {

@@ -275,7 +275,7 @@ namespace Fendetec.Version5.XmlJson
         /// </summary>
         /// <param name="obj"></param>
         /// <returns></returns>
-        public string ObjecttoJsonConversion(Object obj)
+        public string ObjecttoJsonConversion(object obj)
         {
             string json = string.Empty;
             try

@@ -25,7 +25,7 @@ namespace Fendetec.Version5.workflow
     {
         #region declaration
         private karomidb obj_db;
-        private Security.user obj_user;
+        private user obj_user;
         private bool IsDisposed;
 
         #endregion
@@ -48,7 +48,7 @@ namespace Fendetec.Version5.workflow
             }
         }
 
-        public Security.user loggeduser
+        public user loggeduser
         {
             get
             {
@@ -1895,7 +1895,7 @@ namespace Fendetec.Version5.workflow
                     int.TryParse(str_count_attempt, out failedAttempts);
                     if (int_count >= failedAttempts)
                     {
-                        Fendetec.Security.user obj_user = new Security.user();
+                        Fendetec.Security.user obj_user = new user();
                         obj_user.db = obj_db;
                         iRetVal = obj_user.lockuser(userKid);
                         obj_user.Dispose();

@@ -1,21 +1,16 @@
-using Annotationeer;
 using Fendetec.Application;
 using Fendetec.Artwork;
-using Fendetec.CoreBase;
 using Fendetec.Security;
 using Fendetec.Util;
 using Fendetec.Version5;
 using Fendetec.Version5.Application;
 using Fendetec.Version5.DMS;
 using Fendetec.Version5.DMS.Assets;
-using Fendetec.Version5.ErrorLogging;
 using Fendetec.Version5.Object;
 using Fendetec.Version5.Security;
 using Fendetec.Version5.Session;
 using Fendetec.Version5.Xml;
 using Fendetec.Workflow;
-using Fendetec.Workflow.Version5.Notifier.Message;
-using Fendetec.Workflow.Version5.Notifier.MsgP;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;
@@ -351,7 +346,7 @@ namespace valrilio.Controllers.dms
             AssetTypeStructure resultassetTypeJson = new AssetTypeStructure();
             List<AssetTypeStructure> ListResultassetTypeJson = new List<AssetTypeStructure>();
             AssetTypeVersion assetTypeVersion = new AssetTypeVersion();
-            application applicationDb = new application();
+            var applicationDb = new Fendetec.Application.application();
 
             int returnval = 0;
             string applicationId = string.Empty;
