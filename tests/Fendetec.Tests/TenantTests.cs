@@ -59,8 +59,8 @@ namespace Fendetec.Tests
             Assert.Contains("/fendetec/HomePage/UserLogin.aspx", new Browser().SignIn("jane", "Welcome@123").Location);
             Assert.Contains("Welcome@123", Site.Sql("select body from portal_msg_email where to_address='jane@acme.test' and tenant_id=@p0", tenant));
             string box = Site.Sql("select box_id from kb_box where box_name='Acme' and tenant_id=@p0", tenant);
-            Assert.Equal("Acme", Site.Sql("select folder_name from kb_folder where box_id=@p0 and parent_id<>''", box));
-            Assert.True(Directory.Exists(Path.Combine(Site.Root, "web/App_Data/storage/Acme/Acme")));
+            Assert.Equal("/root/Acme", Site.Sql("select vpath from kb_folder where box_id=@p0 and folder_name='Acme'", box));
+            Assert.True(Directory.Exists(Path.Combine(Site.Root, "web/App_Data/dms/Acme/Acme")));
             Assert.Equal("APV000000000000000000000000001", Site.Sql("select appl_versionid from appl_tenant_map where tenant_id=@p0", tenant));
             Assert.Equal("Company name already exist", create("Acme", "joe@acme.test", "joe"));
             Assert.Equal("Mail id already exist", create("Acme Two", "jane@acme.test", "jane2"));

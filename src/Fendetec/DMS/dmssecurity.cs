@@ -43,7 +43,7 @@ namespace Fendetec.DMS
             {
                 if (int_return == 0)
                 {
-                    int_return = obj_db.Execute("insert into " + obj_db.datadb + "kb_rights (object_id, object_type, box_id, entity_id, entity_type, security, deny, inherit, tenant_id) select folderid, '2003', @p0, @p1, @p2, @p3, @p4, 1, @p5 from " + obj_db.datadb + "kb_folder where parent_id=@p6", str_boxid, obj_item.GetAttribute("value"), obj_item.GetAttribute("type"), obj_item.GetAttribute("security"), obj_item.GetAttribute("deny"), obj_db.tenantid, str_objectid);
+                    int_return = obj_db.Execute("insert into " + obj_db.datadb + "kb_rights (object_id, object_type, box_id, entity_id, entity_type, security, deny, inherit, tenant_id) select folderid, '2003', @p0, @p1, @p2, @p3, @p4, 1, @p5 from " + obj_db.datadb + "kb_folder where parent_folderid=@p6", str_boxid, obj_item.GetAttribute("value"), obj_item.GetAttribute("type"), obj_item.GetAttribute("security"), obj_item.GetAttribute("deny"), obj_db.tenantid, str_objectid);
                 }
             }
             if (int_return == 0 && int_inherit == 1)

@@ -1,7 +1,7 @@
 namespace Fendetec.Global
 {
     /// <summary>
-    /// The texts of status codes, as Fendetec.Security.constants gives them (global\language\status_lang).
+    /// The texts of status codes (loadlanguage, getstatustext): the same language file as Fendetec.Security.constants.
     /// </summary>
     public class errorconstants : Fendetec.Security.constants
     {

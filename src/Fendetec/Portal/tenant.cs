@@ -8,8 +8,8 @@ namespace Fendetec.Portal
 {
     /// <summary>
     /// A tenant of the company: its rows in portal_tenant (name, locale, licensed users, flags), tenant_master
-    /// (the tenant list with its state and type) and tenant_db (the database that holds its data), and its
-    /// box in the install's repository (server config key repositoryid). Methods return 0 when done.
+    /// (the tenant list with its state and type) and tenant_db (the database that holds its data), its admin, and
+    /// its box in the install's repository (server config key repositoryid). Methods return 0 when done.
     /// </summary>
     public class tenant : IDisposable
     {
@@ -43,10 +43,9 @@ namespace Fendetec.Portal
 
         /// <summary>
         /// Adds a tenant of int_licensedusers licensed users (what sign-in checks), of type int_tenanttype, whose
-        /// data sits in database str_dbid; the db then speaks for the new tenant, and the tenant's box (named as
-        /// the tenant, under the repository's storage path) is made. The admin's name, password, time zone, mail
-        /// and role are the ones addadmin then takes; the tenant does not keep them. str_tenantid gets the new
-        /// tenant's id.
+        /// data sits in database str_dbid; the db then speaks for the new tenant. The admin's name, password, time
+        /// zone, mail and role are the ones addadmin then takes; the tenant does not keep them. str_tenantid gets
+        /// the new tenant's id.
         /// </summary>
         public int add(string str_tenantname, int int_tenanttype, string str_dbid, string str_username, string str_password, int int_timezone, string str_emailid, string str_param7, string str_param8, string str_param9, string str_param10, string str_param11, string str_param12, string str_roleid, int int_licensedusers, int int_cfrflag, int int_pharmaflag, out string str_tenantid)
         {
@@ -65,10 +64,6 @@ namespace Fendetec.Portal
             {
                 int_return = obj_db.loadtenantdetails(str_tenantid);
             }
-            if (int_return == 0)
-            {
-                int_return = addbox(str_tenantname);
-            }
             if (int_return != 0 && this.str_tenantid != "")
             {
                 rollbacktenant();
@@ -76,11 +71,13 @@ namespace Fendetec.Portal
             return int_return;
         }
 
-        private int addbox(string str_tenantname)
+        /// <summary>The tenant's box, named as the tenant, under the repository's storage path; obj_admin owns it.</summary>
+        private int addbox(string str_tenantname, user obj_admin)
         {
             sqlrepository obj_repository = new sqlrepository();
             sqlbox obj_box = null;
             obj_repository.db = obj_db;
+            obj_repository.loggedinuser = obj_admin;
             int int_return = obj_repository.load(obj_db.serverconfig.getnodevalue("repositoryid"));
             if (int_return == 0 && obj_repository.ifexists)
             {
@@ -113,8 +110,8 @@ namespace Fendetec.Portal
 
         /// <summary>
         /// Adds the tenant's admin (user type int_usertype) through user.add, in the time zone str_geoindex
-        /// (int_timezone when that is empty). 19, as sign-in, when the tenant's active users already reach
-        /// int_licensedusers. str_userkid gets the admin's key.
+        /// (int_timezone when that is empty), and the tenant's box. 19, as sign-in, when the tenant's active users
+        /// already reach int_licensedusers. str_userkid gets the admin's key.
         /// </summary>
         public int addadmin(string str_tenantname, int int_usertype, string str_dbid, string str_username, string str_password, int int_timezone, string str_emailid, string str_param7, string str_param8, string str_param9, string str_param10, string str_param11, string str_param12, string str_roleid, int int_licensedusers, string str_geoindex, out string str_userkid)
         {
@@ -130,6 +127,14 @@ namespace Fendetec.Portal
             user obj_user = new user();
             obj_user.db = obj_db;
             int int_return = obj_user.add("", str_username, str_password, str_emailid, str_username, str_roleid, "", "", "", "", "", "", obj_db.localeid, str_geoindex == "" ? int_timezone.ToString() : str_geoindex, int_usertype, str_tenantid, ref str_userkid);
+            if (int_return == 0)
+            {
+                int_return = obj_user.loaduser(str_userkid);
+            }
+            if (int_return == 0)
+            {
+                int_return = addbox(str_tenantname, obj_user);
+            }
             obj_user.Dispose();
             return int_return;
         }
