@@ -518,3 +518,98 @@ create table commentattributes (
   relatedparentobjectid varchar(30) null
 )
 go
+
+-- J7 profile, J8 user administration, J9 password policy: the roles a user is given (user.add, user.edit), the
+-- user's collections, the audit trail (msg_event_history, its actions in portal_msg_actions), and the names of
+-- the objects the audit and the user's rights name (UserProfile.GetObjectName)
+alter table portal_roleuser add tenant_id varchar(30) null
+go
+alter table portal_collection_attribute_master add attributename nvarchar(200) null
+go
+create table portal_collection_user (
+  collection_id varchar(30) not null,
+  user_kid varchar(30) not null,
+  tenant_id varchar(30) null
+)
+go
+
+create table portal_msg_actions (
+  internal_id int not null primary key,
+  action_desc nvarchar(100) not null
+)
+go
+
+create table msg_event_history (
+  action_id int not null,
+  event_date datetime not null,
+  object_id varchar(30) null,
+  object_type varchar(10) null,
+  event_xml ntext null,
+  performed_by varchar(30) not null
+)
+go
+
+alter table kb_repository add repository_name nvarchar(200) null
+go
+alter table kb_box add box_name nvarchar(200) null
+go
+alter table kb_folder add folder_name nvarchar(200) null
+go
+alter table kb_file add title nvarchar(400) null
+go
+alter table form_data_master add form_version_id varchar(30) null
+go
+create table form_data_version (
+  version_id varchar(30) not null,
+  master_id varchar(30) not null,
+  form_data_id varchar(30) null
+)
+go
+
+create table kb_contenttypes (
+  content_typeid varchar(30) not null primary key,
+  typename nvarchar(200) not null
+)
+go
+
+create table appl_relation (
+  relation_id varchar(30) not null primary key,
+  relation_name nvarchar(200) not null
+)
+go
+
+create table portal_tabs (
+  tab_id varchar(30) not null primary key,
+  tab_name nvarchar(200) not null
+)
+go
+
+create table portal_group (
+  group_id varchar(30) not null primary key,
+  group_name nvarchar(200) not null
+)
+go
+
+create table portal_role_master (
+  role_id varchar(30) not null primary key,
+  role_name nvarchar(200) not null
+)
+go
+
+create table portal_department (
+  department_id varchar(30) not null primary key,
+  department_name nvarchar(200) not null
+)
+go
+
+create table portal_pages (
+  page_id varchar(30) not null primary key,
+  page_name nvarchar(200) not null
+)
+go
+
+create table portal_stylesheet (
+  stylesheet_id varchar(30) not null primary key,
+  stylesheet_name nvarchar(200) not null
+)
+go

@@ -262,3 +262,37 @@ insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, rel
 go
 insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, relatedparentobjectid) values ('CMT000000000000000000000000002', 'PKG000000000000000000000000002', '9', 'PKG000000000000000000000000002')
 go
+
+-- J7 profile, J8 user administration: more time zones and languages to choose from; the mail that gives a new
+-- user the link to create a password; jsmith's collections (Brand: Acme; Market: Europe, Asia), and the actions
+-- jsmith took in the last days (the profile's audit shows the last ten days), with the objects they name.
+insert into portal_geo (geo_index, geo_time, geo_display, geo_place) values (2, -5, '(UTC-05:00)', 'Eastern Time (US and Canada)')
+go
+insert into portal_geo (geo_index, geo_time, geo_display, geo_place) values (3, 1, '(UTC+01:00)', 'Amsterdam, Berlin, Paris, Rome')
+go
+insert into portal_languages (locale_id, language_name, culture) values ('1031', 'German', 'de-DE')
+go
+insert into portal_languages (locale_id, language_name, culture) values ('1036', 'French', 'fr-FR')
+go
+insert into portal_msg_email_template (template_id, template_name, message_body) values ('001CV1BTQ1XMTIWMD7BW2KZJG82DB4', 'Create password', '<html><body><h3>{title}</h3><p>{users}</p><h4>{heading}</h4><p>{content}<p>{FREE_TOCONTACT} support@fendetec.test {FURTHER_HELP}</p><p>{ManageArtworks Team}</p><p>{HELPLINK}</p></body></html>')
+go
+update portal_collection_attribute_master set attributename = displayname
+go
+insert into portal_collection_list (collection_id, collectionname, attribute_id) values ('COL000000000000000000000000003', 'Acme', 'ATT000000000000000000000000001')
+go
+insert into portal_collection_user (collection_id, user_kid, tenant_id) values ('COL000000000000000000000000001', 'U0002', 'T0001')
+go
+insert into portal_collection_user (collection_id, user_kid, tenant_id) values ('COL000000000000000000000000002', 'U0002', 'T0001')
+go
+insert into portal_collection_user (collection_id, user_kid, tenant_id) values ('COL000000000000000000000000003', 'U0002', 'T0001')
+go
+insert into portal_msg_actions (internal_id, action_desc) values (1, 'REQUEST_STARTED')
+go
+insert into portal_msg_actions (internal_id, action_desc) values (2, 'VIEW_OPENED')
+go
+insert into msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (1, dateadd(day, -2, getdate()), 'PKG000000000000000000000000001', '9011', 'U0002')
+go
+insert into msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (2, dateadd(hour, -3, getdate()), 'VIW000000000000000000000000001', '2101', 'U0002')
+go
+insert into msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (2, dateadd(day, -20, getdate()), 'VIW000000000000000000000000002', '2101', 'U0002')
+go

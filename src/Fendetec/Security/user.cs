@@ -243,7 +243,7 @@ namespace Fendetec.Security
         #region administration
         /// <summary>
         /// Adds a user of tenant str_tenantid, active and unlocked, with the given password (kept
-        /// hashed) and role. 5 when the login name is taken; str_userkid gets the new user's key.
+        /// hashed, the first of its password history) and role. 5 when the login name is taken; str_userkid gets the new user's key.
         /// </summary>
         public int add(string str_domain, string str_loginname, string str_password, string str_mailid, string str_fullname, string str_roleid, string str_locationid, string str_departmentid, string str_dob, string str_doj, string str_empno, string str_sex, string str_languageid, string str_geo, int int_usertype, string str_tenantid, ref string str_userkid)
         {
@@ -256,6 +256,10 @@ namespace Fendetec.Security
             string str_stored = new password().hashpassword(str_password);
             str_userkid = glbfunctions.getuniquenumber(str_loginname);
             int int_return = obj_db.Execute("insert into " + obj_db.sessiondb + "portal_user (user_kid, user_id_fendetec, user_id_nt, user_lastname, user_mailid, tenant_id, kusertype, user_isactivated, user_locked, user_password, password_setdate, language_id, user_culture, dob, doj, employeeid, sex, timezone, location_id, department_id) values (@p0, @p1, @p2, @p3, @p4, @p5, @p6, 1, 0, @p7, getdate(), @p8, 'en-US', @p9, @p10, @p11, @p12, @p13, @p14, @p15)", str_userkid, str_loginname, str_domain, str_fullname, str_mailid, str_tenantid, int_usertype, str_stored, str_languageid, str_dob, str_doj, str_empno, str_sex, str_geo == "" ? null : str_geo, str_locationid, str_departmentid);
+            if (int_return == 0)
+            {
+                int_return = insertpwd(str_userkid, str_stored); //the first password opens the history, as sign-in's first-login check expects
+            }
             if (int_return == 0 && !string.IsNullOrEmpty(str_roleid))
             {
                 int_return = obj_db.Execute("insert into " + obj_db.sessiondb + "portal_roleuser (role_id, tenant_id, user_kid) values (@p0, @p1, @p2)", str_roleid, str_tenantid, str_userkid);

@@ -20,6 +20,8 @@ namespace Fendetec.DMS.SqlStorage
         public bool ifexists { get { return bool_ifexists; } }
         public string versiontitle { get { return str_versiontitle; } }
         public string versionno { get { return str_versionno; } }
+        /// <summary>The version's title, as versiontitle.</summary>
+        public string title { get { return str_versiontitle; } }
 
         /// <summary>0 when the version was found.</summary>
         public int load(string str_versionid)

@@ -636,6 +636,7 @@ namespace Fendetec.Version5.User
             {
                 geoDetails.geo = GetTimeZoneOptions();
                 geoDetails.language = GetLanguageOptions();
+                int_status = 0;
             }
             catch (Exception ex)
             {
@@ -1070,7 +1071,7 @@ namespace Fendetec.Version5.User
                 }
                 else
                 {
-                    objPwdPolicy.add(passwordExpiry, passwordHistory, passwordLength, alphaNumeric, upperCase, specialCharacter, incorrectPwdAttempt, pwdResetAttempts);
+                    int_status = objPwdPolicy.add(passwordExpiry, passwordHistory, passwordLength, alphaNumeric, upperCase, specialCharacter, incorrectPwdAttempt, pwdResetAttempts);
                     if (int_status == 0)
                     {
                         objResponse.errormessage = "Password policy added successfully";

@@ -130,7 +130,7 @@ namespace Fendetec.Version5.User
 
             try
             {
-                if (loggedinuser.userlocked < 3)
+                if (loggedinuser.userlocked == 3)
                 {
                     status = true;
                 }
@@ -152,7 +152,7 @@ namespace Fendetec.Version5.User
                 // db.datadb is placed directly before each table name and db.nolock after the
                 // alias; every query in this class builds its table references this way.
                 string strSql = "select portal_geo.geo_display + ' ' + portal_geo.geo_place as geo_name from " + db.datadb + " portal_geo " + db.nolock + " where portal_geo.geo_index=" + loggedinuser.timezone;
-                intResult = db.GetSingleValue(strSql, 0, out geo);
+                intResult = db.GetSingleValue(strSql, 0, ref geo);
             }
             catch (Exception exGeo)
             {
@@ -170,7 +170,7 @@ namespace Fendetec.Version5.User
             try
             {
                 string strSql = "select portal_languages.language_name from " + db.datadb + " portal_languages " + db.nolock + " where portal_languages.locale_id=" + loggedinuser.languageid;
-                intResult = db.GetSingleValue(strSql, 0, out language);
+                intResult = db.GetSingleValue(strSql, 0, ref language);
             }
             catch (Exception exGeo)
             {
@@ -190,7 +190,7 @@ namespace Fendetec.Version5.User
                 // Sessions are sorted newest first and only the top row is taken, so this is the
                 // most recent login time.
                 string strSql = "select top 1 session_logged_in_time from " + db.datadb + " portal_session " + db.nolock + " where user_kid='" + EscapeSqlValue(loggedinuser.user_kid) + "' order by session_logged_in_time desc";
-                intResult = db.GetSingleValue(strSql, 0, out loginStatus);
+                intResult = db.GetSingleValue(strSql, 0, ref loginStatus);
                 // UserJson is only used for date conversion and is disposed right after.
                 UserJson userjsonobj = new UserJson() { loggedinuser = loggedinuser, db = obj_db };
                 // The same variable is passed as input and output, so the raw database value is
@@ -310,6 +310,7 @@ namespace Fendetec.Version5.User
                     // One converter serves all rows and is disposed after the loop.
                     UserJson userjsonobj = new UserJson();
                     userjsonobj.loggedinuser = loggedinuser;
+                    userjsonobj.db = obj_db;
                     foreach (DataRow dr in objAudtDataSet.Tables[0].Rows)
                     {
                         string strAuditDate = string.Empty;
