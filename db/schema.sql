@@ -247,7 +247,10 @@ go
 
 create table portal_collection_attribute_master (
   attribute_id varchar(30) not null primary key,
-  displayname nvarchar(200) not null
+  displayname nvarchar(200) not null,
+  attributename nvarchar(200) null,
+  collectiontypeid varchar(30) null,
+  tenant_id varchar(30) null
 )
 go
 
@@ -270,20 +273,33 @@ create table asset_version (
 )
 go
 
+-- storage_path: the repository's folder on disk, from the install folder when it is not rooted
 create table kb_repository (
-  repository_id varchar(30) not null primary key
+  repository_id varchar(30) not null primary key,
+  repository_name nvarchar(200) null,
+  storage_path nvarchar(400) null,
+  storage_type int null
 )
 go
 
 create table kb_box (
   box_id varchar(30) not null primary key,
-  tenant_id varchar(30) not null
+  tenant_id varchar(30) not null,
+  repository_id varchar(30) null,
+  box_name nvarchar(200) null,
+  storage_path nvarchar(400) null,
+  storage_type int null
 )
 go
 
+-- a box's root folder has parent_id '' and vpath ''; a folder's vpath is its parent's and \<folder_name>
 create table kb_folder (
   folderid varchar(30) not null primary key,
-  box_id varchar(30) not null
+  box_id varchar(30) not null,
+  folder_name nvarchar(200) null,
+  parent_id varchar(30) null,
+  vpath nvarchar(400) null,
+  description nvarchar(400) null
 )
 go
 
@@ -524,12 +540,9 @@ go
 -- the objects the audit and the user's rights name (UserProfile.GetObjectName)
 alter table portal_roleuser add tenant_id varchar(30) null
 go
-alter table portal_collection_attribute_master add attributename nvarchar(200) null
-go
 create table portal_collection_user (
   collection_id varchar(30) not null,
-  user_kid varchar(30) not null,
-  tenant_id varchar(30) null
+  user_kid varchar(30) not null
 )
 go
 
@@ -549,12 +562,6 @@ create table msg_event_history (
 )
 go
 
-alter table kb_repository add repository_name nvarchar(200) null
-go
-alter table kb_box add box_name nvarchar(200) null
-go
-alter table kb_folder add folder_name nvarchar(200) null
-go
 alter table kb_file add title nvarchar(400) null
 go
 alter table form_data_master add form_version_id varchar(30) null
@@ -580,13 +587,18 @@ go
 
 create table portal_tabs (
   tab_id varchar(30) not null primary key,
-  tab_name nvarchar(200) not null
+  tab_name nvarchar(200) not null,
+  appl_versionid varchar(30) not null
 )
 go
 
 create table portal_group (
   group_id varchar(30) not null primary key,
-  group_name nvarchar(200) not null
+  group_name nvarchar(200) not null,
+  group_type varchar(10) null,
+  parent_id varchar(30) null,
+  tenant_id varchar(30) not null,
+  created_by varchar(30) null
 )
 go
 

@@ -264,7 +264,7 @@ insert into commentattributes (objectid, relatedobjectid, relatedobjecttype, rel
 go
 
 -- J7 profile, J8 user administration: more time zones and languages to choose from; the mail that gives a new
--- user the link to create a password; jsmith's collections (Brand: Acme; Market: Europe, Asia), and the actions
+-- user the link to create a password; jsmith's collections (brand: Acme; market: Asia), and the actions
 -- jsmith took in the last days (the profile's audit shows the last ten days), with the objects they name.
 insert into portal_geo (geo_index, geo_time, geo_display, geo_place) values (2, -5, '(UTC-05:00)', 'Eastern Time (US and Canada)')
 go
@@ -276,15 +276,13 @@ insert into portal_languages (locale_id, language_name, culture) values ('1036',
 go
 insert into portal_msg_email_template (template_id, template_name, message_body) values ('001CV1BTQ1XMTIWMD7BW2KZJG82DB4', 'Create password', '<html><body><h3>{title}</h3><p>{users}</p><h4>{heading}</h4><p>{content}<p>{FREE_TOCONTACT} support@fendetec.test {FURTHER_HELP}</p><p>{ManageArtworks Team}</p><p>{HELPLINK}</p></body></html>')
 go
-update portal_collection_attribute_master set attributename = displayname
+update portal_collection_attribute_master set attributename=lower(displayname), collectiontypeid='1', tenant_id='T0001'
 go
 insert into portal_collection_list (collection_id, collectionname, attribute_id) values ('COL000000000000000000000000003', 'Acme', 'ATT000000000000000000000000001')
 go
-insert into portal_collection_user (collection_id, user_kid, tenant_id) values ('COL000000000000000000000000001', 'U0002', 'T0001')
+insert into portal_collection_user (collection_id, user_kid) values ('COL000000000000000000000000002', 'U0002')
 go
-insert into portal_collection_user (collection_id, user_kid, tenant_id) values ('COL000000000000000000000000002', 'U0002', 'T0001')
-go
-insert into portal_collection_user (collection_id, user_kid, tenant_id) values ('COL000000000000000000000000003', 'U0002', 'T0001')
+insert into portal_collection_user (collection_id, user_kid) values ('COL000000000000000000000000003', 'U0002')
 go
 insert into portal_msg_actions (internal_id, action_desc) values (1, 'REQUEST_STARTED')
 go

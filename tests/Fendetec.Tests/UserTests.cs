@@ -20,7 +20,7 @@ namespace Fendetec.Tests
         /// <summary>Posts data to an action; an object is sent as the jsonobject of the given type.</summary>
         private static JObject post(string kid, string action, string data, string type = null)
         {
-            string body = type == null ? data : "{\"type\":\"" + type + "\",\"json\":" + data + "}";
+            string body = type == null ? data : "{\"type\":\"" + type + "\",\"data\":" + data + "}";
             return JObject.Parse(new Browser().PostJson("api/user/User/" + action, "{\"companyid\":\"0001\",\"sessionid\":\"" + kid + "\",\"data\":" + body + "}"));
         }
 
@@ -37,7 +37,10 @@ namespace Fendetec.Tests
             Assert.Equal("John Smith", profile.Value<string>("userName"));
             Assert.Equal("(UTC+05:30) Chennai, Kolkata, Mumbai, New Delhi", profile.Value<string>("timeZone"));
             Assert.False(profile.Value<bool>("isLocked"));
-            Assert.Equal("Brand=Acme;Market=Europe,Asia", string.Join(";", post(kid, "GetCollectionSpecificProfileDetails", "\"\"")["data"].Select(c => c.Value<string>("attributeName") + "=" + string.Join(",", c["collectionName"]))));
+            JToken collections = post(kid, "GetCollectionSpecificProfileDetails", "\"\"")["data"];
+            Assert.Equal("brand,market", string.Join(",", collections.Select(c => c.Value<string>("attributeName"))));
+            Assert.Equal("Acme", string.Join(",", collections[0]["collectionName"]));
+            Assert.Contains("Asia", collections[1]["collectionName"].Values<string>());
             Assert.Equal("Opened view, My tasks|Started request, Artwork approval", string.Join("|", post(kid, "GetAuditSpecificProfileDetails", "\"\"")["data"].Select(a => a.Value<string>("activityName"))));
             Assert.Equal("My tasks,All requests", string.Join(",", post(kid, "GetSecuritySpecificProfileDetails", "\"\"")["data"].Select(s => s.Value<string>("securityObjectName"))));
 

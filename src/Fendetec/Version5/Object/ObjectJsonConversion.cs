@@ -1,54 +1,48 @@
 using System;
 using System.Linq;
-using Fendetec.Security;
 using Fendetec.Util;
-using Newtonsoft.Json.Linq;
 
 namespace Fendetec.Version5.Object
 {
-    /// <summary>
-    /// Turns the jsonobject of an API request into the object it names. Only public classes of the
-    /// business layer (namespace Fendetec.Version5) with a constructor without parameters are made.
-    /// </summary>
+    /// <summary>Turns a posted jsonobject into an instance of the class it names.</summary>
     public class ObjectJsonConversion : IDisposable
     {
         #region variables
         private karomidb obj_db;
-        private user obj_loggedinuser;
+        private Fendetec.Security.user obj_loggedinuser;
         #endregion variables
 
-        #region properties
         public karomidb db { set { obj_db = value; } }
-        public user loggedinuser { set { obj_loggedinuser = value; } }
-        #endregion properties
+        public Fendetec.Security.user loggedinuser { set { obj_loggedinuser = value; } }
 
         #region methods
         /// <summary>
-        /// 0 and the object in obj_object; -1 (obj_object null) when the type is unknown or the
-        /// json does not fit it.
+        /// obj_result is obj_json's data as an instance of T or, when T is object, of the product's class that
+        /// obj_json.type names (by its name, or its full name where two classes share a name). 0 when converted, -1
+        /// when not.
         /// </summary>
-        public int JsontoObject(jsonobject obj_json, out object obj_object)
+        public int JsontoObject<T>(jsonobject obj_json, out T obj_result)
         {
-            obj_object = null;
+            obj_result = default(T);
             try
             {
-                if (obj_json == null || string.IsNullOrEmpty(obj_json.type))
+                Type obj_type = typeof(T);
+                if (obj_type == typeof(object))
                 {
+                    Type[] obj_types = typeof(ObjectJsonConversion).Assembly.GetTypes().Where(t => t.FullName == obj_json.type || t.Name == obj_json.type).ToArray();
+                    obj_type = obj_types.Length == 1 ? obj_types[0] : obj_types.FirstOrDefault(t => t.FullName == obj_json.type);
+                }
+                if (obj_type == null || obj_json.data == null)
+                {
+                    errorlogger.logmessage("ObjectJsonConversion.JsontoObject: no object of type " + obj_json.type);
                     return -1;
                 }
-                Type[] arr_types = typeof(ObjectJsonConversion).Assembly.GetTypes().Where(t => t.IsClass && t.IsPublic && !t.IsAbstract && t.Namespace != null && t.Namespace.StartsWith("Fendetec.Version5") && (t.Name == obj_json.type || t.FullName == obj_json.type) && t.GetConstructor(Type.EmptyTypes) != null).ToArray();
-                if (arr_types.Length != 1)
-                {
-                    errorlogger.logmessage("ObjectJsonConversion.JsontoObject: no single type " + obj_json.type);
-                    return -1;
-                }
-                obj_object = (obj_json.json ?? new JObject()).ToObject(arr_types[0]);
-                return obj_object == null ? -1 : 0;
+                obj_result = (T)obj_json.data.ToObject(obj_type);
+                return 0;
             }
             catch (Exception ex)
             {
-                errorlogger.logerror(ex, "ObjectJsonConversion.JsontoObject");
-                obj_object = null;
+                errorlogger.logerror(ex, "ObjectJsonConversion.JsontoObject " + (obj_json == null ? "" : obj_json.type));
                 return -1;
             }
         }
@@ -56,7 +50,6 @@ namespace Fendetec.Version5.Object
         public void Dispose()
         {
             obj_db = null;
-            obj_loggedinuser = null;
         }
         #endregion methods
     }

@@ -2,19 +2,13 @@ using Newtonsoft.Json.Linq;
 
 namespace Fendetec.Version5.Object
 {
-    #region jsonobject
-
     /// <summary>
-    /// The data of an API request whose object the action only learns from the request itself:
-    /// type names the class (its name, or its full name where the name is shared, such as
-    /// "UserJson" or "Fendetec.Version5.Collection.CollectionType") and json holds the object's
-    /// properties. ObjectJsonConversion.JsontoObject turns it into that object.
+    /// A posted object whose class the client names: type is the class's name (as "MasterFormFields") and data the
+    /// object as JSON. ObjectJsonConversion.JsontoObject turns it into an instance of that class.
     /// </summary>
     public class jsonobject
     {
         public string type { get; set; }
-        public JToken json { get; set; }
+        public JToken data { get; set; }
     }
-
-    #endregion jsonobject
 }
