@@ -41,7 +41,9 @@ namespace Fendetec.Tests
             Assert.Equal("brand,market", string.Join(",", collections.Select(c => c.Value<string>("attributeName"))));
             Assert.Equal("Acme", string.Join(",", collections[0]["collectionName"]));
             Assert.Contains("Asia", collections[1]["collectionName"].Values<string>());
-            Assert.Equal("Opened view, My tasks|Started request, Artwork approval", string.Join("|", post(kid, "GetAuditSpecificProfileDetails", "\"\"")["data"].Select(a => a.Value<string>("activityName"))));
+            JToken audit = post(kid, "GetAuditSpecificProfileDetails", "\"\"")["data"];
+            Assert.Equal("Opened view, My tasks|Started request, Artwork approval", string.Join("|", audit.Select(a => a.Value<string>("activityName"))));
+            Assert.DoesNotContain(audit, a => a.Value<string>("activityDate") == "");
             Assert.Equal("My tasks,All requests", string.Join(",", post(kid, "GetSecuritySpecificProfileDetails", "\"\"")["data"].Select(s => s.Value<string>("securityObjectName"))));
 
             SignInTests.AddUser("U9701", "changer", 4);
