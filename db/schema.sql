@@ -96,7 +96,8 @@ go
 
 create table portal_roleuser (
   role_id varchar(30) not null,
-  user_kid varchar(30) not null
+  user_kid varchar(30) not null,
+  tenant_id varchar(30) null
 )
 go
 
@@ -338,7 +339,9 @@ create table kb_folder (
   repository_id varchar(30) null,
   folder_name nvarchar(200) null,
   parent_folderid varchar(30) null,
-  vpath nvarchar(1000) null
+  vpath nvarchar(1000) null,
+  parent_id varchar(30) null,
+  description nvarchar(400) null
 )
 go
 
@@ -802,5 +805,51 @@ create table artwork_settings (
   brand_tag varchar(100) null,
   skuname_tag varchar(100) null,
   theme nvarchar(100) null
+)
+go
+
+create table portal_msg_actions (
+  internal_id int not null primary key,
+  action_desc nvarchar(100) not null
+)
+go
+
+create table msg_event_history (
+  action_id int not null,
+  event_date datetime not null,
+  object_id varchar(30) null,
+  object_type varchar(10) null,
+  event_xml ntext null,
+  performed_by varchar(30) not null
+)
+go
+
+create table appl_relation (
+  relation_id varchar(30) not null primary key,
+  relation_name nvarchar(200) not null
+)
+go
+
+create table portal_role_master (
+  role_id varchar(30) not null primary key,
+  role_name nvarchar(200) not null
+)
+go
+
+create table portal_department (
+  department_id varchar(30) not null primary key,
+  department_name nvarchar(200) not null
+)
+go
+
+create table portal_pages (
+  page_id varchar(30) not null primary key,
+  page_name nvarchar(200) not null
+)
+go
+
+create table portal_stylesheet (
+  stylesheet_id varchar(30) not null primary key,
+  stylesheet_name nvarchar(200) not null
 )
 go

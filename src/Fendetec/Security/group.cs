@@ -1,4 +1,5 @@
 using System;
+using System.Data;
 using Fendetec.Util;
 
 namespace Fendetec.Security
@@ -12,12 +13,17 @@ namespace Fendetec.Security
         private karomidb obj_db;
         private user obj_loggedinuser;
         private string str_groupid = "";
+        private string str_groupname = "";
+        private bool bool_ifexists = false;
         #endregion variables
 
         #region properties
         public karomidb db { set { obj_db = value; } }
         public user loggedinuser { set { obj_loggedinuser = value; } }
         public string groupid { get { return str_groupid; } }
+        public string groupname { get { return str_groupname; } }
+        /// <summary>Whether loadbyid found the group.</summary>
+        public bool ifexists { get { return bool_ifexists; } }
         #endregion properties
 
         #region methods
@@ -43,6 +49,21 @@ namespace Fendetec.Security
         public int loadbyname(string str_groupname)
         {
             return obj_db.GetSingleValue("select group_id from " + obj_db.sessiondb + "portal_group" + obj_db.nolock + "where group_name=@p0 and tenant_id=@p1", 0, ref str_groupid, str_groupname, obj_db.tenantid);
+        }
+
+        /// <summary>Loads the group str_groupid. 0 when the query ran; ifexists tells whether it was found.</summary>
+        public int loadbyid(string str_groupid)
+        {
+            DataSet obj_ds = null;
+            bool_ifexists = false;
+            int int_return = obj_db.GetDataSet("select group_id, group_name from " + obj_db.sessiondb + "portal_group" + obj_db.nolock + "where group_id=@p0", out obj_ds, str_groupid);
+            if (int_return == 0 && obj_ds.Tables[0].Rows.Count > 0)
+            {
+                bool_ifexists = true;
+                this.str_groupid = obj_ds.Tables[0].Rows[0]["group_id"].ToString();
+                str_groupname = obj_ds.Tables[0].Rows[0]["group_name"].ToString();
+            }
+            return int_return;
         }
 
         public void Dispose()

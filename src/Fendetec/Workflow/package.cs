@@ -21,6 +21,8 @@ namespace Fendetec.Workflow
         public Fendetec.Security.user loggedinuser { set { obj_loggedinuser = value; } }
         public bool ifexists { get { return obj_row != null; } }
         public string definitionid { get { return obj_row == null ? null : obj_row["definition_id"].ToString(); } }
+        /// <summary>The name of the request's definition (wf_definition).</summary>
+        public string definitionname { get { return obj_row == null ? null : obj_row["definition_name"].ToString(); } }
         /// <summary>The version of the workflow engine the definition was made for (0: none known).</summary>
         public int defversionno { get { return 0; } }
         /// <summary>The request's form data (none outside the workflow engine).</summary>
@@ -32,7 +34,7 @@ namespace Fendetec.Workflow
         {
             DataSet obj_ds = null;
             obj_row = null;
-            int int_return = obj_db.GetDataSet("select package_id, definition_id, package_status from " + obj_db.datadb + "wf_package" + obj_db.nolock + "where package_id=@p0", out obj_ds, str_packageid);
+            int int_return = obj_db.GetDataSet("select wf_package.package_id, wf_package.definition_id, wf_package.package_status, wf_definition.definition_name from " + obj_db.datadb + "wf_package" + obj_db.nolock + "left join " + obj_db.datadb + "wf_definition" + obj_db.nolock + "on wf_definition.definition_id=wf_package.definition_id where wf_package.package_id=@p0", out obj_ds, str_packageid);
             if (int_return == 0 && obj_ds.Tables[0].Rows.Count > 0)
             {
                 obj_row = obj_ds.Tables[0].Rows[0];
