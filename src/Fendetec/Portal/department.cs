@@ -1,41 +1,14 @@
-using System;
-using System.Data;
 using Fendetec.Util;
 
 namespace Fendetec.Portal
 {
-    /// <summary>
-    /// A department of the tenant (portal_department).
-    /// </summary>
-    public class department : IDisposable
+    /// <summary>A department of the tenant (portal_department).</summary>
+    public class department : namedrow
     {
-        private karomidb obj_db;
-        private Fendetec.Security.user obj_loggedinuser;
-        private bool bool_ifexists = false;
-        private string str_name = "";
-
-        public karomidb db { set { obj_db = value; } }
-        public Fendetec.Security.user loggedinuser { set { obj_loggedinuser = value; } }
-        public bool ifexists { get { return bool_ifexists; } }
-        public string departmentname { get { return str_name; } }
-
-        /// <summary>0 when the query ran; ifexists tells whether the department was found.</summary>
-        public int load(string str_id)
+        public department() : base("portal_department", "department_id", "department_name")
         {
-            DataSet obj_ds = null;
-            bool_ifexists = false;
-            int int_return = obj_db.GetDataSet("select department_name from " + obj_db.datadb + "portal_department" + obj_db.nolock + "where department_id=@p0", out obj_ds, str_id);
-            if (int_return == 0 && obj_ds.Tables[0].Rows.Count > 0)
-            {
-                bool_ifexists = true;
-                str_name = obj_ds.Tables[0].Rows[0][0].ToString();
-            }
-            return int_return;
         }
 
-        public void Dispose()
-        {
-            obj_db = null;
-        }
+        public string departmentname { get { return name; } }
     }
 }
