@@ -256,7 +256,8 @@ create table f_v5appform_v1 (
   assetversionname nvarchar(200) null,
   brand nvarchar(200) null,
   assettypevid varchar(30) null,
-  description nvarchar(1000) null
+  description nvarchar(1000) null,
+  smtag_file_type nvarchar(100) null
 )
 go
 
@@ -367,7 +368,8 @@ create table kb_file (
   lastcheckedoutby varchar(30) null,
   vpath nvarchar(1000) null,
   filesize int null,
-  archive_status int null
+  archive_status int null,
+  viewurl nvarchar(1000) null
 )
 go
 
@@ -634,7 +636,8 @@ go
 -- the extensions the DMS stores
 create table kb_contentmap (
   extension varchar(20) not null primary key,
-  mimetype nvarchar(200) not null
+  mimetype nvarchar(200) not null,
+  doc_groupid varchar(30) null
 )
 go
 
@@ -851,5 +854,91 @@ go
 create table portal_stylesheet (
   stylesheet_id varchar(30) not null primary key,
   stylesheet_name nvarchar(200) not null
+)
+go
+
+-- J18/J34 registered viewers, J19/J20 shared links, J20/J18 what a frame shows (renditions) and the system folders of
+-- versions, J21 file types.
+-- a shared link: link_url is the page that resolve.aspx hands the link on to; it expires artwork_usersetting.link_valid
+-- days after createddate
+create table artwork_sharelink (
+  parent_link_id varchar(30) not null,
+  link_id varchar(30) not null primary key,
+  link_userid varchar(30) not null,
+  link_createdby nvarchar(200) null,
+  object_id varchar(30) not null,
+  link_url nvarchar(1000) not null,
+  createddate datetime not null default getdate()
+)
+go
+
+-- the registered viewers (isenabled 1 offers them) and the document ids each takes: an extension (document_type 2014)
+-- or a document group (2015)
+create table kb_file_viewer (
+  viewer_id varchar(30) not null primary key,
+  viewer_name nvarchar(200) not null,
+  viewer_url nvarchar(1000) not null,
+  isenabled int not null
+)
+go
+
+create table kb_viewer_extensionlist (
+  viewer_id varchar(30) not null,
+  document_id varchar(30) not null,
+  document_name nvarchar(200) not null,
+  document_type varchar(10) not null
+)
+go
+
+-- a group of extensions (kb_contentmap.doc_groupid); group_name is a text key of the DMS pages
+create table kb_documentgroup (
+  doc_groupid varchar(30) not null primary key,
+  group_name nvarchar(200) not null
+)
+go
+
+-- renditions of a document id (extension 2014 or document group 2015) everywhere (renditiontype 35), in a repository
+-- (36) or in a box (37); per event (3 view, 22 download, 35 share) outputcontent 2 shows the rendition's output, the
+-- file of the version's system folder named after the rendition
+create table kb_rendition (
+  rendition_id varchar(30) not null primary key,
+  rendition_name nvarchar(200) not null,
+  document_id varchar(30) not null,
+  document_type varchar(10) not null,
+  convertor_id varchar(30) null,
+  useraccesstype varchar(10) null,
+  viewer_id varchar(30) null,
+  renditiontype int not null,
+  repository_id varchar(30) null,
+  box_id varchar(30) null
+)
+go
+
+create table kb_rendition_config (
+  rendition_id varchar(30) not null,
+  event_id varchar(10) not null,
+  inputcontent int not null,
+  outputcontent int not null
+)
+go
+
+-- the system folders of a version, each with one file (storage_file, relative to the box's storage path)
+create table kb_sysfolder (
+  sysfolderid varchar(30) not null primary key,
+  versionid varchar(30) not null,
+  folder_name nvarchar(200) not null,
+  filename nvarchar(400) not null,
+  contenttype nvarchar(200) null,
+  contentlength int not null,
+  storage_file nvarchar(1000) not null
+)
+go
+
+-- the file types of artwork files (the form field smtag_file_type names one)
+create table f_artwork_filetype_v1 (
+  form_data_id varchar(30) not null primary key,
+  filetype nvarchar(100) not null,
+  key_name nvarchar(100) not null,
+  filetype_id int not null
 )
 go

@@ -410,3 +410,31 @@ insert into msg_event_history (action_id, event_date, object_id, object_type, pe
 go
 insert into msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (2, dateadd(day, -20, getdate()), 'VIW000000000000000000000000002', '2101', 'U0002')
 go
+
+-- J18/J34 registered viewers, J19 share mail, J20 shared links, J21 file types: the PDF viewer takes the extension
+-- pdf, the image viewer the document group "Images" (png, jpg); the share mail; the form field smtag_file_type of
+-- FRV…1 and the file types it names. artwork_usersetting.link_valid (above) is how many days a shared link lasts.
+insert into kb_documentgroup (doc_groupid, group_name) values ('DGP000000000000000000000000801', 'DOCGROUP_IMAGES')
+go
+update kb_contentmap set doc_groupid = 'DGP000000000000000000000000801' where extension in ('png', 'jpg')
+go
+insert into kb_file_viewer (viewer_id, viewer_name, viewer_url, isenabled) values ('VIW000000000000000000000000801', 'PDF viewer', '/fendetec/viewerlibrary/pages/pdfviewer.aspx', 1)
+go
+insert into kb_file_viewer (viewer_id, viewer_name, viewer_url, isenabled) values ('VIW000000000000000000000000802', 'Image viewer', '/fendetec/viewerlibrary/pages/imageviewer.aspx', 1)
+go
+insert into kb_viewer_extensionlist (viewer_id, document_id, document_name, document_type) values ('VIW000000000000000000000000801', 'pdf', 'pdf', '2014')
+go
+insert into kb_viewer_extensionlist (viewer_id, document_id, document_name, document_type) values ('VIW000000000000000000000000802', 'DGP000000000000000000000000801', 'DOCGROUP_IMAGES', '2015')
+go
+insert into portal_msg_email_template (template_id, template_name, message_body) values ('0011T272F27A78OUVABEG5WG0SMXWG', 'Share files', '<html><body><h3>{title}</h3><p>{users}</p><h4>{heading}</h4><p>{content}<p>{FREE_TOCONTACT} support@fendetec.test {FURTHER_HELP}</p><p>{ManageArtworks Team}</p><p>{HELPLINK}</p></body></html>')
+go
+update form_version set form_model = replace(form_model, '<description/>', '<description/><smtag_file_type/>') where version_id = 'FRV000000000000000000000000001'
+go
+insert into form_parameter (form_version_id, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000000001', 'smtag_file_type', 'f_v5appform_v1.smtag_file_type', 0, 0, null, 'File type', 'select', 0)
+go
+insert into f_artwork_filetype_v1 (form_data_id, filetype, key_name, filetype_id) values ('FDT000000000000000000000000801', 'Artwork', 'AW', 1)
+go
+insert into f_artwork_filetype_v1 (form_data_id, filetype, key_name, filetype_id) values ('FDT000000000000000000000000802', 'Proof report', 'PR', 8)
+go
+insert into kb_contentmap (extension, mimetype) values ('mp4', 'video/mp4')
+go

@@ -6,12 +6,10 @@ using System.Xml.XPath;
 using System.Web;
 using Fendetec.Global;
 using Fendetec.Util;
-using Fendetec.Presentation;
 using Fendetec.Security;
 using Fendetec.DMS;
 using Fendetec.DMS.SqlStorage;
 using Fendetec.Workflow;
-using Fendetec.Distribution;
 using Fendetec.Search;
 using System.Web.UI.WebControls;
 

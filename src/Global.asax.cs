@@ -41,6 +41,22 @@ namespace Fendetec
             {
                 obj_page.PreInit += (EventHandler)Delegate.CreateDelegate(typeof(EventHandler), obj_page, obj_method);
             }
+            // Response.End aborts the thread; when the page catches that in a catch block that has a finally, Mono
+            // at times does not raise it again at the block's end, and the page goes on rendering after the content
+            // it ended with. The abort is still requested then, so the response is ended again at the next step.
+            if (obj_page != null)
+            {
+                EventHandler obj_endagain = (obj_sender, obj_args) =>
+                {
+                    if ((System.Threading.Thread.CurrentThread.ThreadState & System.Threading.ThreadState.AbortRequested) != 0)
+                    {
+                        HttpContext.Current.Response.End();
+                    }
+                };
+                obj_page.InitComplete += obj_endagain;
+                obj_page.LoadComplete += obj_endagain;
+                obj_page.PreRenderComplete += obj_endagain;
+            }
         }
 
         protected void Application_Error(object sender, EventArgs e)

@@ -9,22 +9,11 @@ using System.Web.UI;
 using System.Web.UI.WebControls;
 using System.Web.UI.HtmlControls;
 using System.Xml.Serialization;
-using Fendetec.Components;
 using Fendetec.Util;
 using Fendetec.Security;
 using Fendetec.Artwork;
-using Fendetec.Objects;
-using Fendetec.Metadata;
-using Fendetec.Image;
-using Fendetec.Library;
-using Fendetec.FC;
 using Fendetec.DMS;
 using Fendetec.DMS.SqlStorage;
-using Fendetec.Artwork.Edit;
-using Fendetec.Artwork.Markup;
-using Fendetec.Storage;
-using Fendetec.Proof;
-using Fendetec.Storage.Archive;
 
 
 /// <summary>

@@ -7,7 +7,6 @@ using System.Web.UI.WebControls.WebParts;
 using System.Web.UI.HtmlControls;
 using System.IO;
 
-using Fendetec.Applicationbase;
 using Fendetec.Artwork;
 using Fendetec.DMS;
 using Fendetec.DMS.SqlStorage;

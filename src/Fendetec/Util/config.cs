@@ -63,6 +63,23 @@ namespace Fendetec.Util
             return obj_node == null ? "" : obj_node.InnerText;
         }
 
+        /// <summary>
+        /// The URL of page str_page ("/video/getthumb1.aspx") of the site for the current request's session:
+        /// &lt;virtualfolderpath&gt;&lt;page&gt;?kid=&lt;session id&gt;, so that callers append their values with "&amp;".
+        /// </summary>
+        public string createurl(string str_page)
+        {
+            System.Web.HttpContext obj_context = System.Web.HttpContext.Current;
+            string str_kid = obj_context == null ? "" : obj_context.Request.QueryString["kid"];
+            return virtualfolderpath + str_page + "?kid=" + System.Web.HttpUtility.UrlEncode(str_kid ?? "");
+        }
+
+        /// <summary>The folder of temporary files (key tempfolderpath, from the install folder unless rooted).</summary>
+        public string tempfolderpath()
+        {
+            return Path.Combine(str_installdir, getnodevalue("tempfolderpath").Replace('\\', Path.DirectorySeparatorChar));
+        }
+
         /// <summary>The URL of the tenant's search core: key solrurl, then the tenant id.</summary>
         public string solrtenanturl()
         {

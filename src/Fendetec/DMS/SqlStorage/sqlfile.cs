@@ -61,6 +61,10 @@ namespace Fendetec.DMS.SqlStorage
         public IFileContent nativecontent { get { return currentversion == null ? null : currentversion.nativecontent; } }
         public string metadataxml { get { return currentversion == null ? "" : currentversion.metadataxml; } }
         public string objectxml { get { return metadataxml; } }
+        /// <summary>The page that shows a virtual document (doctype 1).</summary>
+        public string viewurl { get { return value("viewurl"); } }
+        /// <summary>Whether the current version's thumbnail (199x199) was made.</summary>
+        public bool thumbcreatestatus { get { return thumbcontent("199x199") != null; } }
         #endregion properties
 
         #region methods
@@ -243,6 +247,22 @@ namespace Fendetec.DMS.SqlStorage
         public byte[] thumbcontent(string str_thumbid)
         {
             return currentversion == null ? null : currentversion.thumbcontent(str_thumbid);
+        }
+
+        /// <summary>The file of the current version's system folder str_sysfolderid (null when there is none).</summary>
+        public sysfile gethiddencontentbyid(string str_sysfolderid)
+        {
+            return currentversion == null ? null : currentversion.gethiddencontent("sysfolderid", str_sysfolderid);
+        }
+
+        /// <summary>
+        /// Records event str_eventid (an action id in hexadecimal, portal_msg_actions) on the file in the event history,
+        /// by the logged-in user.
+        /// </summary>
+        public int raisevent(string str_eventid)
+        {
+            return obj_db.Execute("insert into " + obj_db.logdb + "msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (@p0, getdate(), @p1, '2002', @p2)",
+                Convert.ToInt32(str_eventid, 16), id, obj_loggedinuser.user_kid);
         }
 
         /// <summary>Marks the file obsolete (archive status int_archivestatus) from version str_versionid on.</summary>

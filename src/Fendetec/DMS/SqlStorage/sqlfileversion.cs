@@ -73,7 +73,10 @@ namespace Fendetec.DMS.SqlStorage
         /// <summary>The content a download gives: the stored content.</summary>
         public IFileContent downloadcontent { get { return nativecontent; } }
 
-        /// <summary>The model XML of the version's metadata ("" when it has none).</summary>
+        /// <summary>
+        /// The model XML of the version's metadata (&lt;model&gt;&lt;instance&gt;…, "" when it has none); the form data
+        /// keeps the instance alone.
+        /// </summary>
         public string metadataxml
         {
             get
@@ -84,7 +87,7 @@ namespace Fendetec.DMS.SqlStorage
                     obj_db.GetSingleValue("select form_data_version.model_xml from " + obj_db.datadb + "kb_contentdatalink" + obj_db.nolock + "inner join " + obj_db.datadb + "form_data_version" + obj_db.nolock +
                         "on form_data_version.version_id=kb_contentdatalink.version_id and form_data_version.master_id=kb_contentdatalink.master_id where kb_contentdatalink.item_id=@p0 and kb_contentdatalink.item_type='2010'", 0, ref str_xml, id);
                 }
-                return str_xml;
+                return str_xml.StartsWith("<instance") ? "<model>" + str_xml + "</model>" : str_xml;
             }
         }
         #endregion properties
@@ -134,6 +137,26 @@ namespace Fendetec.DMS.SqlStorage
             }
             string str_path = Path.Combine(sqlrepository.fullpath(value("box_storagepath")), value("storage_file").Replace('\\', Path.DirectorySeparatorChar)) + "_" + str_thumbid;
             return File.Exists(str_path) ? File.ReadAllBytes(str_path) : null;
+        }
+
+        /// <summary>The file of the version's system folder str_foldername (null when it has none).</summary>
+        public sysfile gethiddencontentbyfolder(string str_foldername)
+        {
+            return gethiddencontent("folder_name", str_foldername);
+        }
+
+        /// <summary>The file of the version's system folder whose str_column is str_value (null when there is none).</summary>
+        internal sysfile gethiddencontent(string str_column, string str_value)
+        {
+            DataSet obj_ds = null;
+            if (!ifexists || obj_db.GetDataSet("select filename, contentlength, contenttype, storage_file from " + obj_db.datadb + "kb_sysfolder" + obj_db.nolock + "where versionid=@p0 and " + str_column + "=@p1", out obj_ds, id, str_value) != 0 || obj_ds.Tables[0].Rows.Count == 0)
+            {
+                return null;
+            }
+            DataRow obj_sysrow = obj_ds.Tables[0].Rows[0];
+            int int_length;
+            int.TryParse(obj_sysrow["contentlength"].ToString(), out int_length);
+            return new sysfile(obj_sysrow["filename"].ToString(), new IFileContent(Path.Combine(sqlrepository.fullpath(value("box_storagepath")), obj_sysrow["storage_file"].ToString().Replace('\\', Path.DirectorySeparatorChar)), int_length, obj_sysrow["contenttype"].ToString()));
         }
 
         /// <summary>Marks the version superseded by str_supersededby (archive status int_archivestatus).</summary>

@@ -75,6 +75,23 @@ namespace Fendetec.DMS.SqlStorage
         }
 
         /// <summary>
+        /// The repository and box that hold object str_objectid of type str_objecttype (2002 a file, 2010 a version).
+        /// </summary>
+        public int getrepositorydetailsbytype(string str_objectid, string str_objecttype, ref string str_repositoryid, ref string str_boxid)
+        {
+            DataSet obj_ds = null;
+            string str_fileid = str_objecttype == "2010" ? "(select fileid from " + obj_db.datadb + "kb_version where versionid=@p0)" : "@p0";
+            int int_return = obj_db.GetDataSet("select kb_box.repository_id, kb_box.box_id from " + obj_db.datadb + "kb_file" + obj_db.nolock + "inner join " + obj_db.datadb + "kb_box" + obj_db.nolock + "on kb_box.box_id=kb_file.box_id where kb_file.fileid=" + str_fileid, out obj_ds, str_objectid);
+            if (int_return != 0 || obj_ds.Tables[0].Rows.Count == 0)
+            {
+                return -1;
+            }
+            str_repositoryid = obj_ds.Tables[0].Rows[0]["repository_id"].ToString();
+            str_boxid = obj_ds.Tables[0].Rows[0]["box_id"].ToString();
+            return 0;
+        }
+
+        /// <summary>
         /// A storage path on disk: a rooted path as it is, any other from the install folder.
         /// </summary>
         public static string fullpath(string str_storagepath)

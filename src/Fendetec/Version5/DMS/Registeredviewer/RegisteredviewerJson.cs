@@ -1,15 +1,9 @@
 using System;
 using System.Collections.Generic;
-using Fendetec.Common;
 using Fendetec.Util;
 using Fendetec.Artwork;
-using Fendetec.Admin;
-using Fendetec.PlatformWebService;
 using Fendetec.Global;
 using Fendetec.DMS;
-using Fendetec.ECommerce;
-using Fendetec.QCTask;
-using Fendetec.CMS;
 using System.Data;
 using Fendetec.Security;
 

@@ -43,6 +43,7 @@ namespace Fendetec.Version5.DMS.Registeredviewer
         public string sysfoldername;
         public string viewerurl;
         public bool fileNotGenerated;
+        public string systemfilename;
     }
 
 }

@@ -1,0 +1,34 @@
+using System;
+using System.Data;
+using Fendetec.Util;
+
+namespace Fendetec.DMS
+{
+    /// <summary>The extensions the DMS stores (kb_contentmap), each a document id of type 2014.</summary>
+    public class contentmap : IDisposable
+    {
+        #region variables
+        private karomidb obj_db;
+        private Fendetec.Security.user obj_loggedinuser;
+        #endregion variables
+
+        #region properties
+        public karomidb db { set { obj_db = value; } }
+        public Fendetec.Security.user loggedinuser { set { obj_loggedinuser = value; } }
+        #endregion properties
+
+        #region methods
+        /// <summary>The extensions as document_id, document_name (the extension) and document_type (2014).</summary>
+        public int getcontentmapobjects(ref DataSet obj_ds)
+        {
+            return obj_db.GetDataSet("select extension as document_id, extension as document_name, '2014' as document_type from " + obj_db.datadb + "kb_contentmap" + obj_db.nolock + "order by extension", out obj_ds);
+        }
+
+        public void Dispose()
+        {
+            obj_db = null;
+            obj_loggedinuser = null;
+        }
+        #endregion methods
+    }
+}

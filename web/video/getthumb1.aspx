@@ -1,0 +1,1 @@
+<%@ Page Language="C#" MasterPageFile="~/masterpages/defaultempty.master" Inherits="dms_filemanager_file_getthumbb" AutoEventWireup="true" %>
