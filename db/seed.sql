@@ -438,3 +438,6 @@ insert into f_artwork_filetype_v1 (form_data_id, filetype, key_name, filetype_id
 go
 insert into kb_contentmap (extension, mimetype) values ('mp4', 'video/mp4')
 go
+-- the content type of the tenant's box (applicationsetting.primaryContentTypeId, which names the share mail's asset type)
+insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('BOX000000000000000000000000001', '2004', 'CTY000000000000000000000000001', 0)
+go

@@ -49,12 +49,27 @@ namespace SqlServerStandIn
                 else if (c == '"') { i = SkipQuoted(s, i, '"'); k = TK.Word; }
                 else if (c == '[') { int e = s.IndexOf(']', i + 1); i = e < 0 ? n : e + 1; k = TK.Word; }
                 else if (c == '@') { i++; while (i < n && (IsWordChar(s[i]) || s[i] == '@')) i++; k = TK.Var; }
-                else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1]))) { while (i < n && (char.IsLetterOrDigit(s[i]) || s[i] == '.')) i++; k = TK.Num; }
+                else if (char.IsDigit(c) || (c == '.' && i + 1 < n && char.IsDigit(s[i + 1]))) { i = NumEnd(s, i); k = TK.Num; }
                 else if (char.IsLetter(c) || c == '_' || c == '#') { while (i < n && IsWordChar(s[i])) i++; k = TK.Word; }
                 else { i++; k = TK.Sym; }
                 list.Add(new Tok(k, s.Substring(st, i - st), st, i));
+                if (k == TK.Num && i < n && IsWordChar(s[i])) list.Add(new Tok(TK.Space, " ", i, i)); // "1where": T-SQL ends the number there
             }
             return list;
+        }
+
+        /// <summary>The end of a number: digits and '.', an exponent (1e5, 2E-3) or hex (0x1F); a letter after it starts a word.</summary>
+        static int NumEnd(string s, int i)
+        {
+            int n = s.Length;
+            if (s[i] == '0' && i + 1 < n && (s[i + 1] == 'x' || s[i + 1] == 'X')) { i += 2; while (i < n && Uri.IsHexDigit(s[i])) i++; return i; }
+            while (i < n && (char.IsDigit(s[i]) || s[i] == '.')) i++;
+            if (i + 1 < n && (s[i] == 'e' || s[i] == 'E') && (char.IsDigit(s[i + 1]) || ((s[i + 1] == '+' || s[i + 1] == '-') && i + 2 < n && char.IsDigit(s[i + 2]))))
+            {
+                i += 2;
+                while (i < n && char.IsDigit(s[i])) i++;
+            }
+            return i;
         }
 
         static bool IsWordChar(char c) { return char.IsLetterOrDigit(c) || c == '_' || c == '$' || c == '#'; }
