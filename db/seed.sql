@@ -411,9 +411,10 @@ go
 insert into msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (2, dateadd(day, -20, getdate()), 'VIW000000000000000000000000002', '2101', 'U0002')
 go
 
--- J18/J34 registered viewers, J19 share mail, J20 shared links, J21 file types: the PDF viewer takes the extension
--- pdf, the image viewer the document group "Images" (png, jpg); the share mail; the form field smtag_file_type of
--- FRV…1 and the file types it names. artwork_usersetting.link_valid (above) is how many days a shared link lasts.
+-- J18/J34 registered viewers, J19 share mail, J20 shared links, J21 file types, J22 videos: the PDF viewer takes the
+-- extension pdf, the image viewer the document group "Images" (png, jpg); the share mail; the form field
+-- smtag_file_type of FRV…1 and the file types it names; mp4 files are stored. artwork_usersetting.link_valid (above) is
+-- how many days a shared link lasts.
 insert into kb_documentgroup (doc_groupid, group_name) values ('DGP000000000000000000000000801', 'DOCGROUP_IMAGES')
 go
 update kb_contentmap set doc_groupid = 'DGP000000000000000000000000801' where extension in ('png', 'jpg')
