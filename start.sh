@@ -1,6 +1,7 @@
 #!/bin/bash
 # Starts the site: fastcgi-mono-server4 (the ASP.NET host, /fendetec -> web/) behind a private nginx on
-# 127.0.0.1:$FENDETEC_PORT (default 8080). Builds nothing: run the README's build step first.
+# 127.0.0.1:$FENDETEC_PORT (default 8080), and the Solr stand-in (stubs/Solr) on 127.0.0.1:$FENDETEC_SOLR_PORT (default
+# port + 2000; the server config's solrurl names it). Builds nothing: run the README's build step first.
 # Everything it writes at run time goes under run/; stop.sh stops exactly the processes started here.
 set -u
 
@@ -9,6 +10,7 @@ WEB_DIR="$ROOT_DIR/web"
 RUN_DIR="$ROOT_DIR/run"
 PORT="${FENDETEC_PORT:-8080}"
 FCGI_PORT="${FENDETEC_FCGI_PORT:-$((PORT + 1000))}"
+export FENDETEC_SOLR_PORT="${FENDETEC_SOLR_PORT:-$((PORT + 2000))}"
 URL="http://127.0.0.1:$PORT/fendetec/login/login.aspx"
 WAIT_SECONDS="${FENDETEC_START_TIMEOUT:-90}"
 export MONO_IOMAP=all
@@ -23,21 +25,26 @@ alive() {
     tr '\0' ' ' < "/proc/$pid/cmdline" 2>/dev/null | grep -q -- "$name"
 }
 
-if alive "$RUN_DIR/fastcgi.pid" fastcgi-mono-server4 && alive "$RUN_DIR/nginx.pid" nginx; then
+if alive "$RUN_DIR/fastcgi.pid" fastcgi-mono-server4 && alive "$RUN_DIR/nginx.pid" nginx && alive "$RUN_DIR/solr.pid" SolrStandIn; then
     echo "Already running (fastcgi PID $(cat "$RUN_DIR/fastcgi.pid"), nginx PID $(cat "$RUN_DIR/nginx.pid")): $URL"
     exit 0
 fi
-if alive "$RUN_DIR/fastcgi.pid" fastcgi-mono-server4 || alive "$RUN_DIR/nginx.pid" nginx; then
-    echo "Half running (one of run/fastcgi.pid, run/nginx.pid is dead): run ./stop.sh first." >&2
+if alive "$RUN_DIR/fastcgi.pid" fastcgi-mono-server4 || alive "$RUN_DIR/nginx.pid" nginx || alive "$RUN_DIR/solr.pid" SolrStandIn; then
+    echo "Half running (one of run/fastcgi.pid, run/nginx.pid, run/solr.pid is dead): run ./stop.sh first." >&2
     exit 1
 fi
-rm -f "$RUN_DIR/fastcgi.pid" "$RUN_DIR/nginx.pid"
+rm -f "$RUN_DIR/fastcgi.pid" "$RUN_DIR/nginx.pid" "$RUN_DIR/solr.pid"
 
 for tool in mono fastcgi-mono-server4 nginx curl; do
     command -v "$tool" >/dev/null || { echo "Missing $tool (see README)." >&2; exit 1; }
 done
 if [ ! -f "$WEB_DIR/bin/Fendetec.dll" ]; then
     echo "web/bin/Fendetec.dll is missing: build first (see README)." >&2
+    exit 1
+fi
+SOLR_EXE="$(ls -t "$ROOT_DIR"/stubs/Solr/bin/*/*/SolrStandIn.exe "$ROOT_DIR"/stubs/Solr/bin/*/SolrStandIn.exe 2>/dev/null | head -n 1)"
+if [ -z "$SOLR_EXE" ]; then
+    echo "stubs/Solr/bin/…/SolrStandIn.exe is missing: build first (see README)." >&2
     exit 1
 fi
 
@@ -77,6 +84,9 @@ fi
 
 #region Start
 # setsid: each server leads its own process group, so it outlives this shell and stop.sh can end the group
+mkdir -p "$RUN_DIR"
+setsid mono "$SOLR_EXE" "$FENDETEC_SOLR_PORT" "$RUN_DIR/solr.log" >"$RUN_DIR/solr-out.log" 2>&1 </dev/null &
+echo $! > "$RUN_DIR/solr.pid"
 cd "$WEB_DIR"
 setsid fastcgi-mono-server4 --applications="/fendetec:$WEB_DIR" --socket="tcp:127.0.0.1:$FCGI_PORT" --printlog \
     >"$RUN_DIR/fastcgi.log" 2>&1 </dev/null &
@@ -90,12 +100,12 @@ code=000
 deadline=$((SECONDS + WAIT_SECONDS))
 while [ "$SECONDS" -lt "$deadline" ]; do
     sleep 1
-    if ! alive "$RUN_DIR/fastcgi.pid" fastcgi-mono-server4 || ! alive "$RUN_DIR/nginx.pid" nginx; then
+    if ! alive "$RUN_DIR/fastcgi.pid" fastcgi-mono-server4 || ! alive "$RUN_DIR/nginx.pid" nginx || ! alive "$RUN_DIR/solr.pid" SolrStandIn; then
         break
     fi
     code="$(curl -s -o /dev/null -m $((deadline - SECONDS + 1)) -w '%{http_code}' "$URL")"
     if [ "$code" != "000" ] && [ "$code" != "502" ]; then
-        echo "Up (HTTP $code): $URL"
+        echo "Up (HTTP $code): $URL (Solr stand-in: http://127.0.0.1:$FENDETEC_SOLR_PORT/solr/)"
         exit 0
     fi
 done
@@ -105,6 +115,6 @@ echo "The site did not come up (last HTTP code $code)." >&2
 echo "--- run/fastcgi.log (tail) ---" >&2
 tail -n 40 "$RUN_DIR/fastcgi.log" >&2
 echo "--- run/nginx-error.log (tail) ---" >&2
-tail -n 20 "$RUN_DIR/nginx-error.log" "$RUN_DIR/nginx.log" >&2 2>/dev/null
+tail -n 20 "$RUN_DIR/nginx-error.log" "$RUN_DIR/nginx.log" "$RUN_DIR/solr-out.log" >&2 2>/dev/null
 "$ROOT_DIR/stop.sh" >&2
 exit 1

@@ -1,6 +1,6 @@
 #!/bin/bash
-# Stops the site started by start.sh: only the processes named in run/fastcgi.pid and run/nginx.pid (and the
-# process groups they lead, as start.sh starts them with setsid). Nothing else is touched.
+# Stops the site started by start.sh: only the processes named in run/fastcgi.pid, run/nginx.pid and run/solr.pid
+# (and the process groups they lead, as start.sh starts them with setsid). Nothing else is touched.
 set -u
 
 ROOT_DIR="$(cd "$(dirname "${BASH_SOURCE[0]}")" && pwd)"
@@ -38,4 +38,5 @@ stop_one() {
 
 stop_one "$RUN_DIR/nginx.pid" nginx
 stop_one "$RUN_DIR/fastcgi.pid" fastcgi-mono-server4
+stop_one "$RUN_DIR/solr.pid" SolrStandIn
 exit 0

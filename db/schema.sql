@@ -169,7 +169,8 @@ create table appl_master (
   appl_name nvarchar(200) not null,
   disp_name nvarchar(200) null,
   version_no int null,
-  tenant_id varchar(30) not null
+  tenant_id varchar(30) not null,
+  default_flag int null
 )
 go
 
@@ -271,7 +272,9 @@ create table portal_collection_attribute_master (
   displayname nvarchar(200) not null,
   attributename nvarchar(200) null,
   collectiontypeid varchar(30) null,
-  tenant_id varchar(30) null
+  tenant_id varchar(30) null,
+  created_by varchar(30) null,
+  created_date datetime null
 )
 go
 
@@ -280,7 +283,16 @@ create table portal_collection_list (
   collectionname nvarchar(200) not null,
   attribute_id varchar(30) not null,
   collectiontypeid int null,
-  active varchar(1) null
+  active varchar(1) null,
+  tenant_id varchar(30) null,
+  application_id varchar(30) null,
+  description nvarchar(1000) null,
+  operator varchar(10) null,
+  collection_icon_id varchar(30) null,
+  created_by varchar(30) null,
+  created_date datetime null,
+  lastmodifiedby varchar(30) null,
+  lastmodified_date datetime null
 )
 go
 
@@ -671,7 +683,10 @@ go
 
 create table portal_collection_user (
   collection_id varchar(30) not null,
-  user_kid varchar(30) not null
+  user_kid varchar(30) not null,
+  tenant_id varchar(30) null,
+  createdby varchar(30) null,
+  createddate datetime null
 )
 go
 
@@ -851,5 +866,51 @@ go
 create table portal_stylesheet (
   stylesheet_id varchar(30) not null primary key,
   stylesheet_name nvarchar(200) not null
+)
+go
+
+-- J36, J37, J38 collections: the types of collection attributes and lists, the lists an aggregate collection holds
+create table portal_collection_type (
+  collectiontypeid int not null primary key,
+  collectiontypename nvarchar(200) not null
+)
+go
+
+create table portal_collection_list_aggregate (
+  parentcollectionid varchar(30) not null,
+  childcollectionid varchar(30) not null
+)
+go
+
+-- J41, J42: the fields of a form whose values are collections of an attribute (a master-data form's new record adds
+-- its value as a collection; the search facets them); the collections a box's search is secured by
+create table metadata_collections (
+  formversionid varchar(30) not null,
+  fieldname varchar(100) not null,
+  attribute_id varchar(30) null,
+  classificationid varchar(30) null
+)
+go
+
+-- J40 the searches of an application's version (appl_link_data 2104) over the boxes of a repository
+create table portal_sys_search_master (
+  search_id varchar(30) not null primary key,
+  search_name nvarchar(200) null,
+  objectid varchar(30) not null
+)
+go
+
+create table kb_firewall (
+  boxid varchar(30) not null,
+  collectionid varchar(30) not null,
+  security_rights int null
+)
+go
+
+-- J42 the data table of the master-data form "brandmaster" (form version FRV…1001)
+create table f_brandmaster_v1 (
+  form_data_id varchar(30) not null primary key,
+  brand nvarchar(200) null,
+  owner nvarchar(200) null
 )
 go

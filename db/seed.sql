@@ -410,3 +410,143 @@ insert into msg_event_history (action_id, event_date, object_id, object_type, pe
 go
 insert into msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (2, dateadd(day, -20, getdate()), 'VIW000000000000000000000000002', '2101', 'U0002')
 go
+
+-- J36, J37, J38 collections: the types of attributes and lists; the attributes brand (master data: its lists come from
+-- the brandmaster form's records) and market, two lists each, with their users; the aggregate "Global" of the markets;
+-- a view of brand's lists (its display name names the attribute) for the collection administration. Icons are kept
+-- as files of the asset type "Icon Asset" of the system application (APP…1001, the default one: default_flag 0) in
+-- its folder "Icons" of the tenant's box.
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (1, 'System')
+go
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (2, 'Group')
+go
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (3, 'Metadata')
+go
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (4, 'Master data')
+go
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (5, 'Aggregate')
+go
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (6, 'My collection')
+go
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (7, 'All collection')
+go
+insert into portal_collection_type (collectiontypeid, collectiontypename) values (8, 'Linked collection')
+go
+update portal_collection_attribute_master set collectiontypeid = case when attribute_id = 'ATT000000000000000000000000001' then '4' else '3' end, created_by = 'U0001', created_date = getdate()
+go
+update portal_collection_list set tenant_id = 'T0001', application_id = 'ALL', active = '1', created_by = 'U0001', created_date = getdate() where tenant_id is null
+go
+update portal_collection_list set collectiontypeid = 3 where attribute_id = 'ATT000000000000000000000000002'
+go
+update portal_collection_list set collectiontypeid = 4 where attribute_id = 'ATT000000000000000000000000001'
+go
+insert into portal_collection_list (collection_id, collectionname, attribute_id, collectiontypeid, active, tenant_id, application_id, created_by, created_date) values ('COL000000000000000000000001001', 'Zenith', 'ATT000000000000000000000000001', 4, '1', 'T0001', 'ALL', 'U0001', getdate())
+go
+insert into portal_collection_list (collection_id, collectionname, attribute_id, collectiontypeid, active, tenant_id, application_id, operator, created_by, created_date) values ('COL000000000000000000000001002', 'Global', '', 5, '1', 'T0001', 'ALL', 'or', 'U0001', getdate())
+go
+insert into portal_collection_list_aggregate (parentcollectionid, childcollectionid) values ('COL000000000000000000000001002', 'COL000000000000000000000000001')
+go
+insert into portal_collection_list_aggregate (parentcollectionid, childcollectionid) values ('COL000000000000000000000001002', 'COL000000000000000000000000002')
+go
+update portal_collection_user set tenant_id = 'T0001', createdby = 'U0001', createddate = getdate() where tenant_id is null
+go
+insert into portal_collection_user (collection_id, user_kid, tenant_id, createdby, createddate) values ('COL000000000000000000000001001', 'U0001', 'T0001', 'U0001', getdate())
+go
+insert into portal_collection_user (collection_id, user_kid, tenant_id, createdby, createddate) values ('COL000000000000000000000000001', 'U0001', 'T0001', 'U0001', getdate())
+go
+insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, sqltype, access_type, rs_xml) values ('VIW000000000000000000000001002', 'brandlists', 'brand', '2105', 'ATT000000000000000000000000001', '1', 'T0001', 1, 0,
+'<model><datasetname>brand</datasetname><Query><CommandText>select collection_id, collectionname, active, collection_icon_id from portal_collection_list where attribute_id = ''ATT000000000000000000000000001'' and tenant_id = @tenantid</CommandText></Query></model>')
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, sort_direction, order_id) values ('VIW000000000000000000000001002', 'PRM000000000000000000000001011', 'collectionname', 'Collection', 2, 0, 'asc', 1)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, order_id) values ('VIW000000000000000000000001002', 'PRM000000000000000000000001012', 'active', 'Active', 2, 0, 2)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, order_id) values ('VIW000000000000000000000001002', 'PRM000000000000000000000001013', 'collection_icon_id', 'Icon', 2, 1, 3)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, order_id) values ('VIW000000000000000000000001002', 'PRM000000000000000000000001014', 'collection_id', 'Id', 2, 1, 4)
+go
+insert into appl_master (appl_id, appl_name, disp_name, version_no, tenant_id, default_flag) values ('APP000000000000000000000001001', 'System', 'System', 1, 'ALL', 0)
+go
+insert into appl_version (version_id, appl_id, version_no) values ('APV000000000000000000000001001', 'APP000000000000000000000001001', 1)
+go
+insert into kb_folder (folderid, box_id, repository_id, folder_name, parent_folderid, vpath) values ('FLD000000000000000000000001001', 'BOX000000000000000000000000001', 'REP000000000000000000000000001', 'Icons', 'FLD000000000000000000000000010', '/root/Icons')
+go
+insert into appl_primary_repository (appl_version_id, repository_id, box_id, folder_id, tenant_id) values ('APV000000000000000000000001001', 'REP000000000000000000000000001', 'BOX000000000000000000000000001', 'FLD000000000000000000000001001', 'T0001')
+go
+insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('FLD000000000000000000000001001', '2003', 'CTY000000000000000000000000001', 1)
+go
+insert into asset_master (assetid, issystem, assetname, applicationid, currentversionno, active, indexasset, issearch, scope_objecttype, scope_objectid, asset_parentversionid, content_typeid, tenant_id) values ('AST000000000000000000000001001', 1, 'Icon Asset', 'APP000000000000000000000001001', 1, 1, '0', '0', 0, '', 'FRV000000000000000000000000001', 'CTY000000000000000000000000001', 'T0001')
+go
+insert into asset_version (assetid, assetname, versionid, versionno, applicationid, tenantid, created_by, created_date, schemaxml) values ('AST000000000000000000000001001', 'Icon Asset', 'ASV000000000000000000000001001', 1, 'APP000000000000000000000001001', 'T0001', 'U0001', getdate(),
+'<model><instance><assettypevid/><assetversionname/></instance><bind nodeset="assettypevid" etype="hidden"/><bind nodeset="assetversionname" displayname="Asset type"/><bind nodeset="assetversionname" readonly="true()"/></model>')
+go
+
+-- J39, J40 security: Asia may view and download in the tenant's box (2024); admin has full control (8) of the
+-- brandmaster form and jsmith may read, write and modify (7) its records; jsmith's rights on the workflow
+-- definitions get their object type (the views' 9), user list and extended rights (initiate and approve).
+insert into kb_dmssecurity (security_id, object_id, object_type, Primary_perm, Ext_perm, no_of_col, tenant_id) values ('SEC000000000000000000000001001', 'BOX000000000000000000000000001', '2024', 1, 17, 1, 'T0001')
+go
+insert into kb_dmssecurity_list (security_id, entity_type, entity_id) values ('SEC000000000000000000000001001', 'c', 'COL000000000000000000000000002')
+go
+insert into appl_security (object_id, Security_id, Primary_perm, object_type, Entity_type, tenant_id, Ext_perm, no_of_col) values ('FRM000000000000000000000001001', 'SEC000000000000000000000001002', '8', '1702', 'u', 'T0001', 0, 1)
+go
+insert into appl_security (object_id, Security_id, Primary_perm, object_type, Entity_type, tenant_id, Ext_perm, no_of_col) values ('FRM000000000000000000000001001', 'SEC000000000000000000000001003', '7', '1702', 'u', 'T0001', 0, 1)
+go
+insert into appl_security_list (Security_id, Entity_id) values ('SEC000000000000000000000001002', 'U0001')
+go
+insert into appl_security_list (Security_id, Entity_id) values ('SEC000000000000000000000001003', 'U0002')
+go
+insert into portal_objectsecurity (objectid, user_kid, instance_id) values ('FRM000000000000000000000001001', 'U0001', 'SEC000000000000000000000001002')
+go
+insert into portal_objectsecurity (objectid, user_kid, instance_id) values ('FRM000000000000000000000001001', 'U0002', 'SEC000000000000000000000001003')
+go
+update appl_security set object_type = '9', Entity_type = 'u', tenant_id = 'T0001', Ext_perm = 3, no_of_col = 1 where Security_id = 'SEC000000000000000000000000001'
+go
+insert into appl_security_list (Security_id, Entity_id) values ('SEC000000000000000000000000001', 'U0002')
+go
+
+-- J41 the Solr probe's tree (001PS1…) searches the form v5appform, whose brand and market are collection fields; the
+-- probe's box (001VJ1…) is secured by the market Europe.
+insert into appl_treesearchitems (treeid, objectid, objecttype, tenant_id) values ('001PS1T231XMTJDM8C3MHDWBD2ZNQ8', 'FRV000000000000000000000000001', '1702', 'T0001')
+go
+insert into metadata_collections (formversionid, fieldname, attribute_id, classificationid) values ('FRV000000000000000000000000001', 'brand', 'ATT000000000000000000000000001', 'brand')
+go
+insert into metadata_collections (formversionid, fieldname, attribute_id, classificationid) values ('FRV000000000000000000000000001', 'market', 'ATT000000000000000000000000002', 'market')
+go
+insert into kb_firewall (boxid, collectionid, security_rights) values ('001VJ1V236V5X715FNPC15K0JMH7Z4', 'COL000000000000000000000000001', 1)
+go
+
+-- J42 the master-data form "brandmaster" (FRV…1001, linked to Artwork's version) whose new records' brands become
+-- lists of the attribute brand, its view "Brands" and two records.
+insert into form_master (form_id, form_name) values ('FRM000000000000000000000001001', 'brandmaster')
+go
+insert into form_version (version_id, form_name, table_name, form_id, tenant_id, form_model) values ('FRV000000000000000000000001001', 'brandmaster', 'f_brandmaster_v1', 'FRM000000000000000000000001001', 'T0001',
+'<model><instance><brand/><owner/></instance><bind nodeset="brand" displayname="Brand"/><bind nodeset="brand" etype="text"/><bind nodeset="brand" required="true()"/><bind nodeset="owner" displayname="Owner"/><bind nodeset="owner" etype="text"/></model>')
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, display_name, element_type, isrepeat) values ('FRV000000000000000000000001001', 'PRM000000000000000000000001001', 2, 'brand', 'f_brandmaster_v1.brand', 0, 0, 'Brand', 'text', 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, display_name, element_type, isrepeat) values ('FRV000000000000000000000001001', 'PRM000000000000000000000001002', 2, 'owner', 'f_brandmaster_v1.owner', 0, 0, 'Owner', 'text', 0)
+go
+insert into metadata_collections (formversionid, fieldname, attribute_id) values ('FRV000000000000000000000001001', 'brand', 'ATT000000000000000000000000001')
+go
+insert into appl_link_data (version_id, object_type, link_data) values ('APV000000000000000000000000001', '1702', 'FRV000000000000000000000001001')
+go
+insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, sqltype, access_type, rs_xml) values ('VIW000000000000000000000001001', 'brands', 'Brands', '1702', 'FRV000000000000000000000001001', '1', 'T0001', 1, 0,
+'<model><datasetname>Brands</datasetname><Query><CommandText>select form_data_master.master_id, f_brandmaster_v1.brand, f_brandmaster_v1.owner from form_data_master inner join f_brandmaster_v1 on f_brandmaster_v1.form_data_id = form_data_master.form_data_id where form_data_master.form_version_id = ''FRV000000000000000000000001001''</CommandText></Query></model>')
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, sort_direction, order_id) values ('VIW000000000000000000000001001', 'PRM000000000000000000000001001', 'brand', 'Brand', 2, 0, 'asc', 1)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, order_id) values ('VIW000000000000000000000001001', 'PRM000000000000000000000001002', 'owner', 'Owner', 2, 0, 2)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, order_id) values ('VIW000000000000000000000001001', 'PRM000000000000000000000001003', 'master_id', 'Record', 2, 1, 3)
+go
+insert into form_data_master (master_id, form_data_id, form_version_id, model_xml, current_versionno, lastcheckedinversion, datastatus, created_by, created_date) values ('MST000000000000000000000001001', 'FDT000000000000000000000001001', 'FRV000000000000000000000001001', '<model><instance><brand>Acme</brand><owner>Acme Corporation</owner></instance></model>', 1, 1, 0, 'U0001', getdate())
+go
+insert into form_data_master (master_id, form_data_id, form_version_id, model_xml, current_versionno, lastcheckedinversion, datastatus, created_by, created_date) values ('MST000000000000000000000001002', 'FDT000000000000000000000001002', 'FRV000000000000000000000001001', '<model><instance><brand>Zenith</brand><owner>Zenith Ltd</owner></instance></model>', 1, 1, 0, 'U0001', getdate())
+go
+insert into form_data_version (version_id, master_id, form_data_id, model_xml, version_no, created_date) select 'FDV' + substring(master_id, 4, 27), master_id, form_data_id, model_xml, 1, created_date from form_data_master where form_version_id = 'FRV000000000000000000000001001'
+go
+insert into f_brandmaster_v1 (form_data_id, brand, owner) values ('FDT000000000000000000000001001', 'Acme', 'Acme Corporation')
+go
+insert into f_brandmaster_v1 (form_data_id, brand, owner) values ('FDT000000000000000000000001002', 'Zenith', 'Zenith Ltd')
+go

@@ -1,5 +1,6 @@
 // Part of the SQL Server stand-in (a stand-in for Microsoft SQL Server that runs T-SQL on SQLite), not product code.
 using System;
+using System.Collections.Generic;
 using System.Data;
 using System.Data.Common;
 using Mono.Data.Sqlite;
@@ -61,8 +62,18 @@ namespace SqlServerStandIn
         {
             c.Connection = connection.Inner;
             c.Transaction = InnerTransaction;
-            c.CommandText = TSql.Translate(CommandText);
+            c.CommandText = TSql.Translate(CommandText, Columns);
             return !TSql.IsBlank(c.CommandText);
+        }
+
+        /// <summary>A table's columns, lower case (none for a name that is no table).</summary>
+        ICollection<string> Columns(string table)
+        {
+            var names = new HashSet<string>();
+            using (var c = new SqliteCommand("pragma table_info(\"" + table.Replace("\"", "") + "\")", connection.Inner, InnerTransaction))
+            using (var r = c.ExecuteReader())
+                while (r.Read()) names.Add(r.GetString(1).ToLowerInvariant());
+            return names;
         }
 
         /// <summary>Handles create/drop procedure and procedure calls; false for ordinary statements.</summary>

@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -103,8 +104,8 @@ namespace SqlServerStandIn
             return sb.ToString();
         }
 
-        /// <summary>Rewrites a T-SQL text into SQLite SQL.</summary>
-        public static string Translate(string sql)
+        /// <summary>Rewrites a T-SQL text into SQLite SQL; columns gives a table's columns (for the columns of a join's on).</summary>
+        public static string Translate(string sql, Func<string, ICollection<string>> columns = null)
         {
             var t = Tokenize(sql ?? "");
             for (int i = 0; i < t.Count; i++)
@@ -243,7 +244,75 @@ namespace SqlServerStandIn
             }
             DerivedColumns(t);
             Apply(t);
+            if (columns != null) QualifyOn(t, columns);
+            NoCase(t);
             return Render(t);
+        }
+
+        static readonly HashSet<string> JoinWords = new HashSet<string> { "inner", "left", "right", "full", "outer", "cross", "join" };
+        static readonly HashSet<string> OnEnd = new HashSet<string>(JoinWords) { "where", "group", "order", "having", "union", "on", "limit" };
+
+        /// <summary>
+        /// An unqualified column in a join's on names a column of the tables joined so far (SQL Server's scope); SQLite
+        /// looks in all the tables of the from, so a column that a later table also has is qualified here.
+        /// </summary>
+        static void QualifyOn(List<Tok> t, Func<string, ICollection<string>> columns)
+        {
+            for (int on = 0; on < t.Count; on++)
+            {
+                if (!Word(t, on, "on") || t[on].Gone) continue;
+                int from = -1;
+                for (int x = Prev(t, on); x >= 0 && from < 0; x = Prev(t, x))
+                {
+                    if (Sym(t, x, ')')) { int depth = 0; for (; x >= 0; x--) { if (Sym(t, x, ')')) depth++; else if (Sym(t, x, '(') && --depth == 0) break; } }
+                    else if (Sym(t, x, '(') || x < 0) break;
+                    else if (Word(t, x, "from")) from = x;
+                }
+                if (from < 0) continue;
+                var scope = new List<KeyValuePair<string, ICollection<string>>>();
+                var all = new List<ICollection<string>>();
+                int end = t.Count;
+                for (int x = Next(t, from), depth = 0; x > 0; x = Next(t, x))
+                {
+                    if (Sym(t, x, '(')) { if (Word(t, Next(t, x), "select")) { x = MatchClose(t, x); if (x < 0) break; continue; } depth++; continue; }
+                    if (Sym(t, x, ')')) { if (depth-- == 0) { end = x; break; } continue; }
+                    if (depth > 0) continue;
+                    if (Sym(t, x, ';') || (t[x].Kind == TK.Word && x > on && (t[x].Low == "where" || t[x].Low == "group" || t[x].Low == "order" || t[x].Low == "union"))) { end = x; break; }
+                    bool table = x == Next(t, from) || Word(t, Prev(t, x), "join") || Sym(t, Prev(t, x), ',');
+                    if (!table || t[x].Kind != TK.Word) continue;
+                    int a = Next(t, x);
+                    if (Word(t, a, "as")) a = Next(t, a);
+                    string alias = a > 0 && t[a].Kind == TK.Word && !NotAlias.Contains(t[a].Low) && !OnEnd.Contains(t[a].Low) ? t[a].Text : Unbracket(t[x].Text);
+                    ICollection<string> cols = columns(Unbracket(t[x].Text));
+                    all.Add(cols);
+                    if (x < on) scope.Add(new KeyValuePair<string, ICollection<string>>(alias, cols));
+                }
+                for (int x = Next(t, on), depth = 0; x > 0 && x < end; x = Next(t, x))
+                {
+                    if (Sym(t, x, '(')) { if (Word(t, Next(t, x), "select")) x = MatchClose(t, x); else depth++; if (x < 0) break; continue; }
+                    if (Sym(t, x, ')')) { depth--; continue; }
+                    if (depth == 0 && t[x].Kind == TK.Word && OnEnd.Contains(t[x].Low)) break;
+                    if (t[x].Kind != TK.Word || Sym(t, Next(t, x), '(') || Sym(t, Next(t, x), '.') || Sym(t, Prev(t, x), '.')) continue;
+                    string name = Unbracket(t[x].Low);
+                    var owners = scope.Where(s => s.Value.Contains(name)).ToList();
+                    if (owners.Count == 1 && all.Count(c => c.Contains(name)) > 1) t[x].Text = owners[0].Key + "." + t[x].Text;
+                }
+            }
+        }
+
+        static readonly HashSet<string> TextTypes = new HashSet<string> { "char", "nchar", "varchar", "nvarchar", "text", "ntext" };
+
+        /// <summary>create table: text columns compare as SQL Server's default collation does, ignoring case.</summary>
+        static void NoCase(List<Tok> t)
+        {
+            int c = First(t);
+            if (!Word(t, c, "create") || !Word(t, Next(t, c), "table")) return;
+            for (int i = Next(t, Next(t, c)); i > 0; i = Next(t, i))
+            {
+                if (t[i].Kind != TK.Word || !TextTypes.Contains(t[i].Low) || Prev(t, i) < 0 || t[Prev(t, i)].Kind != TK.Word) continue;
+                int last = Sym(t, Next(t, i), '(') ? MatchClose(t, Next(t, i)) : i;
+                if (last > 0) t[last].Text += " collate nocase";
+            }
         }
 
         /// <summary>(select …|values …) alias(a, b) -> (with alias(a, b) as (…) select * from alias) alias</summary>

@@ -72,6 +72,27 @@ namespace Fendetec.Application
             return int_return;
         }
 
+        /// <summary>
+        /// The objects of a module that the version links (appl_link_data), one row each: 0 object id, 1 its version,
+        /// 2 object type, 3 name. Module 17 forms (link: a form version; object: its form), 9 workflow definitions,
+        /// 25 views.
+        /// </summary>
+        public int getobjectbymodule(string str_moduleid, ref DataSet obj_ds)
+        {
+            string str_link = " from " + obj_db.datadb + "appl_link_data" + obj_db.nolock;
+            switch (str_moduleid)
+            {
+                case "17":
+                    return obj_db.GetDataSet("select form_version.form_id, form_version.version_id, appl_link_data.object_type, form_version.form_name" + str_link + "inner join " + obj_db.datadb + "form_version" + obj_db.nolock + "on form_version.version_id=appl_link_data.link_data where appl_link_data.version_id=@p0 and appl_link_data.object_type='1702' order by form_version.form_name", out obj_ds, str_id);
+                case "9":
+                    return obj_db.GetDataSet("select wf_definition.definition_id, appl_link_data.version_id, appl_link_data.object_type, wf_definition.definition_name" + str_link + "inner join " + obj_db.datadb + "wf_definition" + obj_db.nolock + "on wf_definition.definition_id=appl_link_data.link_data where appl_link_data.version_id=@p0 and appl_link_data.object_type='9001' order by wf_definition.definition_name", out obj_ds, str_id);
+                case "25":
+                    return obj_db.GetDataSet("select portal_sys_views.view_id, appl_link_data.version_id, appl_link_data.object_type, portal_sys_views.display_name" + str_link + "inner join " + obj_db.datadb + "portal_sys_views" + obj_db.nolock + "on portal_sys_views.view_id=appl_link_data.link_data where appl_link_data.version_id=@p0 and appl_link_data.object_type='2101' order by portal_sys_views.display_name", out obj_ds, str_id);
+            }
+            obj_ds = null;
+            return -1;
+        }
+
         public void Dispose()
         {
             obj_db = null;

@@ -152,6 +152,61 @@ namespace Fendetec.Forms
             return int_return;
         }
 
+        /// <summary>Checks the record out to the logged-in user (datastates.checkedout).</summary>
+        public int checkout()
+        {
+            int int_return = obj_db.Execute("update " + obj_db.datadb + "form_data_master set datastatus=@p0, lastcheckedoutby=@p1 where master_id=@p2", (int)datastates.checkedout, obj_loggedinuser.user_kid, id);
+            return int_return == 0 ? load(id) : int_return;
+        }
+
+        /// <summary>Checks the record in: its model as it stands becomes its next version (form_data_version).</summary>
+        public int checkin()
+        {
+            string str_masterid = id;
+            int int_version;
+            int.TryParse(value("current_versionno"), out int_version);
+            int_version++;
+            int int_return = obj_db.Execute("insert into " + obj_db.datadb + "form_data_version (version_id, master_id, form_data_id, model_xml, version_no, created_date) select @p0, master_id, form_data_id, model_xml, @p1, getdate() from " + obj_db.datadb + "form_data_master where master_id=@p2",
+                glbfunctions.getuniquenumber(obj_loggedinuser.user_kid), int_version, str_masterid);
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("update " + obj_db.datadb + "form_data_master set current_versionno=@p0, lastcheckedinversion=@p0, datastatus=@p1, lastcheckedoutby=null where master_id=@p2", int_version, (int)datastates.checkedin, str_masterid);
+            }
+            return int_return == 0 ? load(str_masterid) : int_return;
+        }
+
+        /// <summary>Deletes the record: its rows in the form's tables, its versions and its master.</summary>
+        public int trash()
+        {
+            DataSet obj_ds = null;
+            string str_masterid = id;
+            int int_return = obj_db.GetDataSet("select distinct column_name from " + obj_db.datadb + "form_parameter" + obj_db.nolock + "where form_version_id=@p0", out obj_ds, formversionid);
+            List<string> str_tables = new List<string>();
+            for (int i = 0; int_return == 0 && i < obj_ds.Tables[0].Rows.Count; i++)
+            {
+                string str_column = obj_ds.Tables[0].Rows[i][0].ToString();
+                string str_table = str_column.IndexOf('.') < 0 ? "" : str_column.Substring(0, str_column.IndexOf('.'));
+                if (str_table != "" && !str_tables.Contains(str_table.ToLower()))
+                {
+                    str_tables.Add(str_table.ToLower());
+                    int_return = obj_db.Execute("delete from " + obj_db.datadb + str_table + " where form_data_id=@p0", formdataid);
+                }
+            }
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("delete from " + obj_db.datadb + "form_data_version where master_id=@p0", str_masterid);
+            }
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("delete from " + obj_db.datadb + "form_data_master where master_id=@p0", str_masterid);
+            }
+            if (int_return == 0)
+            {
+                obj_row = null;
+            }
+            return int_return;
+        }
+
         private string value(string str_column)
         {
             return obj_row == null ? null : obj_row[str_column].ToString();

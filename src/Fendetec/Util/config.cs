@@ -48,10 +48,10 @@ namespace Fendetec.Util
         #endregion properties
 
         #region methods
-        /// <summary>The search server's URL (key solrurl).</summary>
+        /// <summary>The search server's URL (key solrurl; %NAME% in it is the environment variable NAME, as start.sh sets it).</summary>
         public string solrurl()
         {
-            return getnodevalue("solrurl");
+            return Environment.ExpandEnvironmentVariables(getnodevalue("solrurl"));
         }
 
         /// <summary>
@@ -66,7 +66,7 @@ namespace Fendetec.Util
         /// <summary>The URL of the tenant's search core: key solrurl, then the tenant id.</summary>
         public string solrtenanturl()
         {
-            return getnodevalue("solrurl").TrimEnd('/') + "/" + str_tenantid;
+            return solrurl().TrimEnd('/') + "/" + str_tenantid;
         }
 
         /// <summary>

@@ -360,6 +360,8 @@ namespace Fendetec.Util
         public void logerror(Exception ex, string str_functionname, string str_details)
         {
             obj_error.description = ex.Message;
+            obj_error.source = ex.Source;
+            obj_error.functionname = str_functionname;
             errorlogger.logerror(ex, str_functionname + " " + str_details);
         }
         #endregion errors

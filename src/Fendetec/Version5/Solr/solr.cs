@@ -1,7 +1,5 @@
 using System;
 using Fendetec.Application;
-using Fendetec.ApplicationException;
-using Fendetec.DocCompMetadata;
 using Fendetec.Security;
 using Fendetec.Util;
 using System.Text;
@@ -95,7 +93,7 @@ namespace Fendetec.Version5.Solr
 
                 if (dsSolr != null)
                 {
-                    solrurl = "http://192.168.0.14:8983/solr/0012I4OZ4Z8GY31JY12PFTZ4/select?";
+                    solrurl = obj_db.serverconfig.solrurl() + "/0012I4OZ4Z8GY31JY12PFTZ4/select?";
                     QueryStringHelper qshelper = new QueryStringHelper();
                     JToken respHeader = new JObject();
 
