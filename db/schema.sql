@@ -206,7 +206,8 @@ go
 
 create table kb_contenttype_items (
   content_typeid varchar(30) not null,
-  item_id varchar(30) not null
+  item_id varchar(30) not null,
+  item_type varchar(10) null
 )
 go
 
@@ -216,7 +217,8 @@ create table form_version (
   table_name varchar(100) not null,
   form_id varchar(30) null,
   form_model ntext null,
-  tenant_id varchar(30) null
+  tenant_id varchar(30) null,
+  version_no int null
 )
 go
 
@@ -232,7 +234,8 @@ create table form_parameter (
   parent varchar(100) null,
   display_name nvarchar(200) null,
   element_type varchar(50) null,
-  isrepeat int null
+  isrepeat int null,
+  classification_name nvarchar(200) null
 )
 go
 
@@ -640,7 +643,10 @@ go
 
 create table kb_contenttypes (
   content_typeid varchar(30) not null primary key,
-  typename nvarchar(200) not null
+  type_name nvarchar(200) not null,
+  description nvarchar(1000) null,
+  category_type int null,
+  viewable int null
 )
 go
 
@@ -649,7 +655,8 @@ create table kb_ref_contenttype (
   object_id varchar(30) not null,
   object_type varchar(10) not null,
   content_typeid varchar(30) not null,
-  isdefault int not null
+  isdefault int not null,
+  added_by varchar(30) null
 )
 go
 
@@ -665,7 +672,14 @@ go
 
 create table form_master (
   form_id varchar(30) not null primary key,
-  form_name nvarchar(200) not null
+  form_name nvarchar(200) not null,
+  display_name nvarchar(200) null,
+  form_type varchar(10) null,
+  locale_id varchar(10) null,
+  created_by varchar(30) null,
+  form_html ntext null,
+  form_script ntext null,
+  form_model ntext null
 )
 go
 
@@ -851,5 +865,207 @@ go
 create table portal_stylesheet (
   stylesheet_id varchar(30) not null primary key,
   stylesheet_name nvarchar(200) not null
+)
+go
+
+-- J28 content types, J29 display fields, J30 browse settings, J31 convertors, J32 profiles, J33 renditions,
+-- J35 asset-processor extensions
+create table kb_appl_contenttype (
+  application_id varchar(30) not null,
+  content_typeid varchar(30) not null,
+  added_by varchar(30) null,
+  added_date datetime null,
+  tenant_id varchar(30) null
+)
+go
+
+-- the views a form is shown with (load_status 1: always loaded)
+create table form_view (
+  form_id varchar(30) not null,
+  appl_version_id varchar(30) not null,
+  view_id varchar(30) not null,
+  load_status int not null
+)
+go
+
+create table portal_sys_controltypes (
+  controltypeid varchar(30) not null primary key,
+  controltypename nvarchar(100) not null,
+  description nvarchar(400) null,
+  active_status varchar(1) not null,
+  displayname nvarchar(100) null
+)
+go
+
+-- the terms fields are classified by; facet_name is the field the search facets on
+create table portal_classification (
+  classification_id varchar(30) not null primary key,
+  classification_name nvarchar(200) not null,
+  facet_name nvarchar(200) null
+)
+go
+
+-- the texts of an object's tags in each language (the field names of a form version)
+create table portal_globaltagbytag (
+  object_id varchar(30) not null,
+  object_type varchar(10) not null,
+  tag_name nvarchar(200) not null,
+  language varchar(20) not null,
+  tag_value nvarchar(1000) null
+)
+go
+
+-- the texts of the pages of an object type (object_id '' for all its objects)
+create table portal_pageconfig (
+  object_id varchar(30) not null,
+  object_type varchar(10) not null,
+  text_key varchar(100) not null,
+  text_value nvarchar(400) not null
+)
+go
+
+create table artwork_displayfields (
+  userkid varchar(30) not null,
+  assettypeid varchar(30) not null,
+  metadataid varchar(100) not null,
+  position varchar(10) not null,
+  tenantid varchar(30) not null,
+  displaytype int not null,
+  applicationid varchar(30) not null
+)
+go
+
+create table kb_browse_setting (
+  browseid varchar(30) not null primary key,
+  browsename nvarchar(200) not null,
+  tenantid varchar(30) not null,
+  collectionid varchar(30) null,
+  created_date datetime null,
+  created_by varchar(30) null,
+  applicationid varchar(30) not null,
+  active int not null,
+  parent_versionid varchar(30) null,
+  isdefault int not null
+)
+go
+
+create table kb_browse_fields (
+  browseid varchar(30) not null,
+  metadatafield_id varchar(100) not null,
+  position int not null
+)
+go
+
+-- document groups (kinds of files: images, documents …); group_name is a text key of the DMS pages (2001)
+create table kb_documentgroup (
+  doc_groupid varchar(30) not null primary key,
+  group_name varchar(100) not null
+)
+go
+
+create table portal_eventprocessor (
+  processor_id varchar(30) not null primary key,
+  processor_name nvarchar(200) not null
+)
+go
+
+-- the document types (a document group, type 2015, or an extension, type 2014) a processor takes
+create table kb_assetprocessor_inputlist (
+  processor_id varchar(30) not null,
+  document_id varchar(30) not null,
+  document_name nvarchar(200) null,
+  document_type varchar(10) not null
+)
+go
+
+-- the events an object type (2001 DMS) of a module can be subscribed to; lang_key names the event in global_lang
+create table portal_msg_subscribeevents (
+  module_id varchar(10) not null,
+  object_type varchar(10) not null,
+  event_name nvarchar(100) not null,
+  lang_key varchar(100) not null,
+  event_id varchar(10) not null
+)
+go
+
+create table kb_thumbnails (
+  thumb_id varchar(30) not null primary key,
+  thumb_text nvarchar(100) not null
+)
+go
+
+create table kb_profilemaster (
+  profile_id varchar(30) not null primary key,
+  profile_name nvarchar(200) not null,
+  assetprocessorid varchar(30) not null,
+  settings ntext null,
+  isenable int not null,
+  tenant_id varchar(30) null
+)
+go
+
+-- a conversion job: on event_id, files of document_id go through processor_id with profile_id; convertor_type 35
+-- global, 36 a repository's, 37 a box's
+create table kb_convertor (
+  convertor_id varchar(30) not null primary key,
+  convertor_name nvarchar(200) not null,
+  document_id varchar(30) null,
+  document_type varchar(10) null,
+  processor_id varchar(30) null,
+  profile_id varchar(30) null,
+  assettype_id varchar(30) null,
+  event_id varchar(10) null,
+  convertor_type int not null,
+  repository_id varchar(30) null,
+  box_id varchar(30) null,
+  tenant_id varchar(30) null
+)
+go
+
+-- the lowest access (1 read … 4 full control) that may view (readcontent) and download (allowdown) a rendition
+create table kb_rights_config (
+  readcontent int not null,
+  allowdown int not null
+)
+go
+
+create table kb_file_viewer (
+  viewer_id varchar(30) not null primary key,
+  viewer_name nvarchar(200) not null,
+  isenabled int not null
+)
+go
+
+create table kb_viewer_extensionlist (
+  viewer_id varchar(30) not null,
+  document_id varchar(30) not null,
+  document_name nvarchar(200) null,
+  document_type varchar(10) not null
+)
+go
+
+-- a rendition: which output of convertor_id a user of access useraccesstype (2016 read … 2019 full control) gets
+-- for files of document_id; rendition_type 35 global, 36 a repository's, 37 a box's
+create table kb_rendition (
+  rendition_id varchar(30) not null primary key,
+  rendition_name nvarchar(200) not null,
+  document_id varchar(30) null,
+  document_type varchar(10) null,
+  rendition_type int not null,
+  convertor_id varchar(30) null,
+  useraccesstype varchar(10) null,
+  viewer_id varchar(30) null,
+  repository_id varchar(30) null,
+  box_id varchar(30) null,
+  tenant_id varchar(30) null
+)
+go
+
+-- a rendition's content for each event (3 view, 22 download, 35 share): the input it takes and the output it gives
+create table kb_rendition_config (
+  rendition_id varchar(30) not null,
+  event_id varchar(10) not null,
+  inputcontent int not null,
+  outputcontent int not null
 )
 go

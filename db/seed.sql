@@ -284,7 +284,7 @@ insert into appl_primary_repository (appl_version_id, repository_id, box_id, fol
 go
 insert into application_contenttype_map (applicationid, contenttypeid, tenantid) values ('APP000000000000000000000000002', 'CTY000000000000000000000000001', 'T0001')
 go
-insert into kb_contenttypes (content_typeid, typename) values ('CTY000000000000000000000000001', 'Artwork')
+insert into kb_contenttypes (content_typeid, type_name) values ('CTY000000000000000000000000001', 'Artwork')
 go
 insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('FLD000000000000000000000000001', '2003', 'CTY000000000000000000000000001', 1)
 go

@@ -36,6 +36,13 @@ namespace Fendetec.Application
             return int_return;
         }
 
+        /// <summary>The tenant's applications: appl_id, disp_name and the version_id of each.</summary>
+        public int getallitems(ref DataSet obj_ds)
+        {
+            return obj_db.GetDataSet("select appl_master.appl_id, appl_master.disp_name, appl_version.version_id from " + obj_db.datadb + "appl_master" + obj_db.nolock +
+                "inner join " + obj_db.datadb + "appl_version" + obj_db.nolock + "on appl_version.appl_id=appl_master.appl_id where appl_master.tenant_id=@p0 order by appl_master.disp_name", out obj_ds, obj_db.tenantid);
+        }
+
         public void Dispose()
         {
             obj_db = null;

@@ -61,6 +61,12 @@ namespace Fendetec.Application
             return int_return;
         }
 
+        /// <summary>The loaded view's parameters (its columns): parameter_id, and element_id the element each shows.</summary>
+        public int getparameters(ref System.Data.DataSet obj_ds)
+        {
+            return obj_db.GetDataSet("select parameter_id, column_name as element_id from " + obj_db.datadb + "portal_sys_view_display_parameter" + obj_db.nolock + "where view_id=@p0 order by order_id", out obj_ds, str_id);
+        }
+
         public void Dispose()
         {
             obj_db = null;

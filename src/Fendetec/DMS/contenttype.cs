@@ -37,11 +37,34 @@ namespace Fendetec.DMS
                 "on kb_contenttypes.content_typeid=kb_ref_contenttype.content_typeid where kb_ref_contenttype.object_id=@p0 and kb_ref_contenttype.object_type=@p1 and kb_ref_contenttype.isdefault=1", str_objectid, str_objecttype);
         }
 
+        /// <summary>
+        /// Adds a content type of category int_categorytype; obj_contenttype is the new one, loaded. str_param4 to
+        /// str_param7 are attributes this install keeps no column for and are taken as given.
+        /// </summary>
+        public int add(string str_typename, string str_description, int int_categorytype, string str_param4, string str_param5, string str_param6, string str_param7, int int_viewable, ref contenttype obj_contenttype)
+        {
+            string str_contenttypeid = glbfunctions.getuniquenumber("CONTENTTYPE");
+            int int_return = obj_db.Execute("insert into " + obj_db.datadb + "kb_contenttypes (content_typeid, type_name, description, category_type, viewable) values (@p0, @p1, @p2, @p3, @p4)",
+                str_contenttypeid, str_typename, str_description, int_categorytype, int_viewable);
+            if (int_return == 0)
+            {
+                obj_contenttype = this;
+                int_return = load(str_contenttypeid);
+            }
+            return int_return;
+        }
+
+        /// <summary>Adds item str_itemid of type str_itemtype (1702 a form version) to the loaded content type.</summary>
+        public int addcontenttypeitems(string str_itemid, string str_itemtype)
+        {
+            return obj_db.Execute("insert into " + obj_db.datadb + "kb_contenttype_items (content_typeid, item_id, item_type) values (@p0, @p1, @p2)", id, str_itemid, str_itemtype);
+        }
+
         private int loadwhere(string str_fromwhere, params object[] obj_values)
         {
             DataSet obj_ds = null;
             obj_row = null;
-            int int_return = obj_db.GetDataSet("select kb_contenttypes.content_typeid, kb_contenttypes.typename " + str_fromwhere, out obj_ds, obj_values);
+            int int_return = obj_db.GetDataSet("select kb_contenttypes.content_typeid, kb_contenttypes.type_name as typename " + str_fromwhere, out obj_ds, obj_values);
             if (int_return == 0 && obj_ds.Tables[0].Rows.Count > 0)
             {
                 obj_row = obj_ds.Tables[0].Rows[0];

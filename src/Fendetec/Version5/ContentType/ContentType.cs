@@ -12,7 +12,6 @@ using System.Web.UI.WebControls.WebParts;
 using Fendetec.Util;
 using Fendetec.Security;
 using System.Collections.Generic;
-using Fendetec.Email;
 using Fendetec.DMS;
 using System.Xml;
 using System.Security;

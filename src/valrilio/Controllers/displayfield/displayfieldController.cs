@@ -1,22 +1,13 @@
 using System;
 using System.Net.Http;
 using System.Web.Http;
-using Fendetec.Version5.ARTSession;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using Fendetec.Version5.Definition;
-using Fendetec.Version5.Outbox;
 using Fendetec.Artwork;
 using Fendetec.Util;
-using Fendetec.Version5.Version;
-using Fendetec.Version5.ARTResource;
-using Fendetec.mq;
 using Fendetec.Security;
 using Fendetec.Version5.Tree;
-using Fendetec.Version5.Article;
-using Fendetec.Version5.appointmentcalendar;
 using Fendetec.Version5.Metadata;
-using Fendetec.Version5.PageMove;
 using Fendetec.Version5.Session;
 
 namespace valrilio.Controllers.displayfield

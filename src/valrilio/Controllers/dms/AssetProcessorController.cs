@@ -1,4 +1,5 @@
 using Fendetec.Artwork;
+using Fendetec.Security;
 using Fendetec.Util;
 using Fendetec.Version5.DMS.Assetprocessor;
 using Fendetec.Version5.Object;

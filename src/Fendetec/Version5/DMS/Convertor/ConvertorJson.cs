@@ -566,7 +566,7 @@ namespace Fendetec.Version5.DMS.Convertor
                 objadminrepository.db = obj_db;
                 // An empty filter is passed to getitems, and every row it returns is listed.
                 // Column 0 is read as the id and column 1 as the name.
-                objadminrepository.getitems("", out obj_ds);
+                objadminrepository.getitems("", ref obj_ds);
                 objadminrepository.Dispose();
 
                 if (obj_ds != null && obj_ds.Tables[0].Rows.Count > 0)

@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Fendetec.Common;
 using Fendetec.Util;
 using Fendetec.Artwork;
-using Fendetec.Admin;
-using Fendetec.PlatformWebService;
 using Fendetec.Global;
 using Fendetec.DMS;
-using Fendetec.ECommerce;
-using Fendetec.QCTask;
-using Fendetec.CMS;
 using System.Data;
 using Fendetec.Security;
-using Fendetec.Handlers;
 
 namespace Fendetec.Version5.DMS.Profile
 {
