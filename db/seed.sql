@@ -410,3 +410,107 @@ insert into msg_event_history (action_id, event_date, object_id, object_type, pe
 go
 insert into msg_event_history (action_id, event_date, object_id, object_type, performed_by) values (2, dateadd(day, -20, getdate()), 'VIW000000000000000000000000002', '2101', 'U0002')
 go
+-- J28 content types: both applications have content type CTY…1 (its form FRM…1 published as FRV…1, whose fields
+-- brand and description are classified), shown with Artwork's two views; the control types and page texts of the
+-- DMS administration. J29-J35: document groups, asset processors and the document types they take, events,
+-- resolutions, profiles, convertors, viewers, the rights that renditions follow and two renditions.
+insert into kb_appl_contenttype (application_id, content_typeid, added_by, added_date, tenant_id) values ('APP000000000000000000000000001', 'CTY000000000000000000000000001', 'U0001', getdate(), 'T0001')
+go
+insert into kb_appl_contenttype (application_id, content_typeid, added_by, added_date, tenant_id) values ('APP000000000000000000000000002', 'CTY000000000000000000000000001', 'U0001', getdate(), 'T0001')
+go
+update kb_contenttypes set description = 'Artwork files', category_type = 1, viewable = 0 where content_typeid = 'CTY000000000000000000000000001'
+go
+update kb_contenttype_items set item_type = '1702' where content_typeid = 'CTY000000000000000000000000001'
+go
+update form_master set display_name = 'Artwork', form_type = '2', locale_id = '1033', created_by = 'U0001', form_html = '<html></html>', form_script = '', form_model = (select form_model from form_version where version_id = 'FRV000000000000000000000000001') where form_id = 'FRM000000000000000000000000001'
+go
+update form_version set version_no = 1 where version_id = 'FRV000000000000000000000000001'
+go
+update form_parameter set parameter_id = 'PRM000000000000000000000000901', classification_name = 'brand' where form_version_id = 'FRV000000000000000000000000001' and element_id = 'brand'
+go
+update form_parameter set parameter_id = 'PRM000000000000000000000000902', classification_name = 'description' where form_version_id = 'FRV000000000000000000000000001' and element_id = 'description'
+go
+insert into portal_classification (classification_id, classification_name, facet_name) values ('CLS000000000000000000000000901', 'brand', 'brand')
+go
+insert into portal_classification (classification_id, classification_name, facet_name) values ('CLS000000000000000000000000902', 'description', 'description')
+go
+insert into form_view (form_id, appl_version_id, view_id, load_status) values ('FRM000000000000000000000000001', 'APV000000000000000000000000001', 'VIW000000000000000000000000001', 1)
+go
+insert into form_view (form_id, appl_version_id, view_id, load_status) values ('FRM000000000000000000000000001', 'APV000000000000000000000000001', 'VIW000000000000000000000000002', 1)
+go
+insert into portal_sys_controltypes (controltypeid, controltypename, description, active_status, displayname) values ('CTL000000000000000000000000901', 'textbox', 'One line of text', '1', 'Text box')
+go
+insert into portal_sys_controltypes (controltypeid, controltypename, description, active_status, displayname) values ('CTL000000000000000000000000902', 'textarea', 'Several lines of text', '1', 'Text area')
+go
+insert into portal_sys_controltypes (controltypeid, controltypename, description, active_status, displayname) values ('CTL000000000000000000000000903', 'select', 'One value of a list', '1', 'Drop-down list')
+go
+insert into portal_sys_controltypes (controltypeid, controltypename, description, active_status, displayname) values ('CTL000000000000000000000000904', 'date', 'A date', '0', 'Date')
+go
+insert into portal_pageconfig (object_id, object_type, text_key, text_value) values ('', '2001', 'DMS_SECURITY_READ', 'Read')
+go
+insert into portal_pageconfig (object_id, object_type, text_key, text_value) values ('', '2001', 'DMS_SECURITY_WRITE', 'Write')
+go
+insert into portal_pageconfig (object_id, object_type, text_key, text_value) values ('', '2001', 'DMS_SECURITY_MODIFY', 'Modify')
+go
+insert into portal_pageconfig (object_id, object_type, text_key, text_value) values ('', '2001', 'DMS_SECURITY_FULLCONTROL', 'Full control')
+go
+insert into portal_pageconfig (object_id, object_type, text_key, text_value) values ('', '2001', 'DOCGROUP_IMAGES', 'Images')
+go
+insert into portal_pageconfig (object_id, object_type, text_key, text_value) values ('', '2001', 'DOCGROUP_DOCUMENTS', 'Documents')
+go
+insert into kb_documentgroup (doc_groupid, group_name) values ('DGR000000000000000000000000901', 'DOCGROUP_IMAGES')
+go
+insert into kb_documentgroup (doc_groupid, group_name) values ('DGR000000000000000000000000902', 'DOCGROUP_DOCUMENTS')
+go
+insert into portal_eventprocessor (processor_id, processor_name) values ('001YV85UMR3BJV34', 'Images')
+go
+insert into portal_eventprocessor (processor_id, processor_name) values ('001YV85UMR3BJPDF', 'PDF')
+go
+insert into portal_eventprocessor (processor_id, processor_name) values ('001YV85UMR3BJPEG', 'JPEG')
+go
+insert into portal_eventprocessor (processor_id, processor_name) values ('001YV85UMR3CQQAR', 'Video')
+go
+insert into portal_eventprocessor (processor_id, processor_name) values ('001YV85UMR3CQQAO', 'Zip')
+go
+insert into kb_assetprocessor_inputlist (processor_id, document_id, document_name, document_type) values ('001YV85UMR3BJV34', 'DGR000000000000000000000000901', 'DOCGROUP_IMAGES', '2015')
+go
+insert into kb_assetprocessor_inputlist (processor_id, document_id, document_name, document_type) values ('001YV85UMR3BJV34', 'png', 'png', '2014')
+go
+insert into kb_assetprocessor_inputlist (processor_id, document_id, document_name, document_type) values ('001YV85UMR3BJPDF', 'pdf', 'pdf', '2014')
+go
+insert into portal_msg_subscribeevents (module_id, object_type, event_name, lang_key, event_id) values ('2', '2001', 'fileupload', 'EVENT_FILEUPLOAD', '20')
+go
+insert into portal_msg_subscribeevents (module_id, object_type, event_name, lang_key, event_id) values ('2', '2001', 'filecheckin', 'EVENT_FILECHECKIN', '24')
+go
+insert into kb_thumbnails (thumb_id, thumb_text) values ('199x199', '199 x 199')
+go
+insert into kb_thumbnails (thumb_id, thumb_text) values ('800x600', '800 x 600')
+go
+insert into kb_profilemaster (profile_id, profile_name, assetprocessorid, settings, isenable, tenant_id) values ('PRF000000000000000000000000901', 'Web preview', '001YV85UMR3BJV34', '<setting><conversion output="jpg" content="native"><watermark set="true" resolution="800x600"><visibletext>on</visibletext><content>Preview</content><textopacity>40</textopacity></watermark></conversion></setting>', 1, 'T0001')
+go
+insert into kb_profilemaster (profile_id, profile_name, assetprocessorid, settings, isenable, tenant_id) values ('PRF000000000000000000000000902', 'Thumbnail', '001YV85UMR3BJV34', '<setting><conversion output="jpg" content="native"><watermark set="true" resolution="199x199"></watermark></conversion></setting>', 1, 'T0001')
+go
+insert into kb_convertor (convertor_id, convertor_name, document_id, document_type, processor_id, profile_id, assettype_id, event_id, convertor_type, repository_id, box_id, tenant_id) values ('CNV000000000000000000000000901', 'PNG preview', 'png', '2014', '001YV85UMR3BJV34', 'PRF000000000000000000000000901', '0', '20', 35, '', '', 'T0001')
+go
+insert into kb_convertor (convertor_id, convertor_name, document_id, document_type, processor_id, profile_id, assettype_id, event_id, convertor_type, repository_id, box_id, tenant_id) values ('CNV000000000000000000000000902', 'PNG thumbnail', 'png', '2014', '001YV85UMR3BJV34', 'PRF000000000000000000000000902', '0', '24', 37, 'REP000000000000000000000000001', 'BOX000000000000000000000000001', 'T0001')
+go
+insert into kb_rights_config (readcontent, allowdown) values (1, 2)
+go
+insert into kb_file_viewer (viewer_id, viewer_name, isenabled) values ('VWR000000000000000000000000901', 'Image viewer', 1)
+go
+insert into kb_file_viewer (viewer_id, viewer_name, isenabled) values ('VWR000000000000000000000000902', 'PDF viewer', 1)
+go
+insert into kb_viewer_extensionlist (viewer_id, document_id, document_name, document_type) values ('VWR000000000000000000000000901', 'png', 'png', '2014')
+go
+insert into kb_viewer_extensionlist (viewer_id, document_id, document_name, document_type) values ('VWR000000000000000000000000902', 'pdf', 'pdf', '2014')
+go
+insert into kb_rendition (rendition_id, rendition_name, document_id, document_type, rendition_type, convertor_id, useraccesstype, viewer_id, repository_id, box_id, tenant_id) values ('REN000000000000000000000000901', 'PNG preview for readers', 'png', '2014', 35, 'CNV000000000000000000000000901', '2016', 'VWR000000000000000000000000901', '', '', 'T0001')
+go
+insert into kb_rendition (rendition_id, rendition_name, document_id, document_type, rendition_type, convertor_id, useraccesstype, viewer_id, repository_id, box_id, tenant_id) values ('REN000000000000000000000000902', 'PNG thumbnail in the box', 'png', '2014', 37, 'CNV000000000000000000000000902', '2017', 'VWR000000000000000000000000901', 'REP000000000000000000000000001', 'BOX000000000000000000000000001', 'T0001')
+go
+insert into kb_rendition_config (rendition_id, event_id, inputcontent, outputcontent) values ('REN000000000000000000000000901', '3', 1, 2)
+go
+insert into kb_rendition_config (rendition_id, event_id, inputcontent, outputcontent) values ('REN000000000000000000000000901', '22', 1, 1)
+go
+insert into kb_rendition_config (rendition_id, event_id, inputcontent, outputcontent) values ('REN000000000000000000000000902', '3', 1, 2)
+go

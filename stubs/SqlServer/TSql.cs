@@ -216,6 +216,17 @@ namespace SqlServerStandIn
                         break;
                     case "set": // set nocount on, set ansi_nulls off, ...
                         if (j > 0 && t[j].Kind == TK.Word && (Word(t, Next(t, j), "on") || Word(t, Next(t, j), "off"))) Blank(t, i, Next(t, j));
+                        else if (Word(t, Prev(t, Prev(t, i)), "update")) // update t set t.c = … -> update t set c = …
+                        {
+                            int depth = 0;
+                            for (int x = j; x > 0; x = Next(t, x))
+                            {
+                                if (Sym(t, x, '(')) depth++;
+                                else if (Sym(t, x, ')')) depth--;
+                                else if (depth == 0 && (Word(t, x, "where") || Word(t, x, "from") || Sym(t, x, ';'))) break;
+                                else if (depth == 0 && t[x].Kind == TK.Word && Sym(t, x + 1, '.') && (Prev(t, x) == i || Sym(t, Prev(t, x), ',')) && Sym(t, Next(t, x + 2), '=')) Blank(t, x, x + 1);
+                            }
+                        }
                         break;
                 }
             }

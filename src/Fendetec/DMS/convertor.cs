@@ -25,6 +25,7 @@ namespace Fendetec.DMS
         #endregion properties
 
         #region methods
+        /// <summary>Loads the tenant's convertor; -1 when it has none of that id.</summary>
         public int load(string str_convertorid)
         {
             DataSet obj_ds = null;
@@ -34,7 +35,7 @@ namespace Fendetec.DMS
             {
                 obj_row = obj_ds.Tables[0].Rows[0];
             }
-            return int_return;
+            return int_return == 0 && obj_row == null ? -1 : int_return;
         }
 
         /// <summary>Adds a convertor; 9001 when the tenant has a convertor of that name. str_message tells the outcome.</summary>

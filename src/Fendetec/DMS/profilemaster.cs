@@ -24,6 +24,7 @@ namespace Fendetec.DMS
         #endregion properties
 
         #region methods
+        /// <summary>Loads the tenant's profile; -1 when it has none of that id.</summary>
         public int load(string str_profileid)
         {
             DataSet obj_ds = null;
@@ -33,7 +34,7 @@ namespace Fendetec.DMS
             {
                 obj_row = obj_ds.Tables[0].Rows[0];
             }
-            return int_return;
+            return int_return == 0 && obj_row == null ? -1 : int_return;
         }
 
         /// <summary>Adds a profile of processor str_processorid; 8001 when the tenant has a profile of that name. str_profileid is the new one's id.</summary>

@@ -26,6 +26,7 @@ namespace Fendetec.DMS
         #endregion properties
 
         #region methods
+        /// <summary>Loads the tenant's rendition; -1 when it has none of that id.</summary>
         public int load(string str_renditionid)
         {
             DataSet obj_ds = null;
@@ -35,7 +36,7 @@ namespace Fendetec.DMS
             {
                 obj_row = obj_ds.Tables[0].Rows[0];
             }
-            return int_return;
+            return int_return == 0 && obj_row == null ? -1 : int_return;
         }
 
         /// <summary>Adds a rendition; 8001 when the tenant has a rendition of that name. str_renditionid is the new one's id.</summary>

@@ -157,13 +157,13 @@ namespace valrilio.Controllers.contenttype
                     contentType.loggedinuser = loggedinuser;
                     string successMsg = string.Empty;
                     string errorMsg = string.Empty;
-                    // errorMsg is filled by AddContentType, but the response carries successMsg,
-                    // which is always empty at this point.
+                    // errorMsg receives the new content type's id; the response carries
+                    // ContentType.message, which tells why an application was refused.
                     rescode = contentType.AddContentType(contentTypeJson, out errorMsg);
                     if (rescode != -1)
                     {
                         res.requeststatus = status.SUCCESS;
-                        res.errormessage = successMsg;
+                        res.errormessage = contentType.message;
                         res.data = rescode;
                         return res;
                     }

@@ -247,6 +247,7 @@ namespace Fendetec.Version5.DMS.Convertor
 
                 assettypelistdetails.assettypelist = assettypelist;
                 assettypelist = null;
+                i_result = 0;
             }
             catch (Exception obj_ex)
             {
@@ -310,6 +311,7 @@ namespace Fendetec.Version5.DMS.Convertor
                 }
                 contypelistdetails.convertortypelist = convertorlist;
                 convertorlist = null;
+                i_result = 0;
             }
             catch (Exception obj_ex)
             {
@@ -356,6 +358,7 @@ namespace Fendetec.Version5.DMS.Convertor
 
                 assetprocessorlistDetails.assetprocessorlist = assetprocessorlist;
                 assetprocessorlist = null;
+                i_result = 0;
             }
             catch (Exception obj_ex)
             {
@@ -428,6 +431,7 @@ namespace Fendetec.Version5.DMS.Convertor
                     }
                 }
                 profilelistdetails.profilelist = profilelist;
+                i_result = 0;
             }
             catch (Exception obj_ex)
             {
@@ -507,6 +511,7 @@ namespace Fendetec.Version5.DMS.Convertor
 
                 eventlistdetails.eventlist = eventlist;
                 eventlist = null;
+                i_result = 0;
             }
             catch (Exception obj_ex)
             {
@@ -582,6 +587,7 @@ namespace Fendetec.Version5.DMS.Convertor
                 obj_ds = null;
                 replistdetails.replist = replist;
                 replist = null;
+                i_result = 0;
             }
             catch (Exception obj_ex)
             {

@@ -881,6 +881,7 @@ namespace Fendetec.Version5.DMS.Rendition
                 replistDS = null;
                 replistdetails.replist = replist;
                 replist = null;
+                result = 0;
             }
             catch (Exception ex)
             {
@@ -931,6 +932,7 @@ namespace Fendetec.Version5.DMS.Rendition
 
                 boxlistdetails.boxlist = boxlist;
                 boxlist = null;
+                result = 0;
             }
             catch (Exception ex)
             {
