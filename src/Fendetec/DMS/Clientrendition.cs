@@ -58,9 +58,9 @@ namespace Fendetec.DMS
             int int_return = obj_db.GetSingleValue("select top 1 kb_rendition.rendition_name from " + obj_db.datadb + "kb_version" + obj_db.nolock + "inner join " + obj_db.datadb + "kb_file" + obj_db.nolock + "on kb_file.fileid=kb_version.fileid" +
                 " left join " + obj_db.datadb + "kb_contentmap" + obj_db.nolock + "on lower(kb_contentmap.extension)=lower(kb_file.extension)" +
                 " inner join " + obj_db.datadb + "kb_rendition" + obj_db.nolock + "on ((kb_rendition.document_type='2014' and lower(kb_rendition.document_id)=lower(kb_file.extension)) or (kb_rendition.document_type='2015' and kb_rendition.document_id=kb_contentmap.doc_groupid))" +
-                " and (kb_rendition.renditiontype=35 or (kb_rendition.renditiontype=36 and kb_rendition.repository_id=kb_file.repository_id) or (kb_rendition.renditiontype=37 and kb_rendition.box_id=kb_file.box_id))" +
+                " and (kb_rendition.rendition_type=35 or (kb_rendition.rendition_type=36 and kb_rendition.repository_id=kb_file.repository_id) or (kb_rendition.rendition_type=37 and kb_rendition.box_id=kb_file.box_id))" +
                 " inner join " + obj_db.datadb + "kb_rendition_config" + obj_db.nolock + "on kb_rendition_config.rendition_id=kb_rendition.rendition_id and kb_rendition_config.event_id=@p1 and kb_rendition_config.outputcontent=2" +
-                " where kb_version.versionid=@p0 order by kb_rendition.renditiontype desc", 0, ref str_rendition, str_objectid, int_frame.ToString());
+                " where kb_version.versionid=@p0 order by kb_rendition.rendition_type desc", 0, ref str_rendition, str_objectid, int_frame.ToString());
             bool_isnative = str_rendition == null || str_rendition == "";
             str_sysfoldername = bool_isnative ? "" : str_rendition;
             return int_return;
