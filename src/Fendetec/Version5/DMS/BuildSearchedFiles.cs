@@ -781,7 +781,7 @@ namespace Fendetec.Version5.DMS
             try
             {
                 query = "select count(*) from " + obj_db.datadb + "kb_favourite " + obj_db.nolock + " where objectid='" + EscapeSqlValue(fileId) + "'";
-                int_reval = obj_db.GetSingleValue(query, 0, out strresult);
+                int_reval = obj_db.GetSingleValue(query, 0, ref strresult);
                 if (int_reval == 0 && strresult != null && strresult != string.Empty)
                 {
                     int.TryParse(strresult, out intresult);
