@@ -404,7 +404,9 @@ go
 
 create table wf_definition (
   definition_id varchar(30) not null primary key,
-  definition_name nvarchar(200) not null
+  definition_name nvarchar(200) not null,
+  version_no int null,
+  customscript_path nvarchar(400) null
 )
 go
 
@@ -412,7 +414,9 @@ create table wf_definition_activity (
   process_id varchar(30) not null,
   activity_id varchar(30) not null,
   activity_name nvarchar(200) not null,
-  activity_type int not null
+  activity_type int not null,
+  parallel int null,
+  esignature int null
 )
 go
 
@@ -422,13 +426,20 @@ create table wf_package (
   tenant_id varchar(30) not null,
   package_status int not null,
   package_createddate datetime not null,
-  package_completeddate datetime null
+  package_completeddate datetime null,
+  created_by varchar(30) null,
+  package_name nvarchar(400) null,
+  object_id varchar(30) null,
+  object_type varchar(10) null,
+  priority int null
 )
 go
 
 create table wf_instance (
   instance_id varchar(30) not null primary key,
-  package_id varchar(30) not null
+  package_id varchar(30) not null,
+  process_id varchar(30) null,
+  instance_status int null
 )
 go
 
@@ -439,7 +450,9 @@ create table wf_workitem (
   activity_name nvarchar(200) not null,
   workitem_type int not null,
   workitem_status int not null,
-  instance_no int not null
+  instance_no int not null,
+  workitem_asd datetime null,
+  workitem_aed datetime null
 )
 go
 
@@ -450,7 +463,9 @@ create table wf_workitem_history (
   activity_name nvarchar(200) not null,
   workitem_type int not null,
   workitem_asd datetime null,
-  workitem_aed datetime null
+  workitem_aed datetime null,
+  workitem_id varchar(30) null,
+  instance_no int null
 )
 go
 
@@ -458,7 +473,8 @@ create table wf_participant_history (
   workitem_history_id varchar(30) not null,
   participant_name varchar(30) not null,
   participant_type int not null,
-  participant_aed datetime null
+  participant_aed datetime null,
+  transition_name nvarchar(200) null
 )
 go
 
@@ -471,7 +487,9 @@ go
 create table artwork_checklist (
   package_id varchar(30) not null,
   checklist_itemid varchar(30) not null,
-  action_status int not null
+  action_status int not null,
+  workitemid varchar(30) null,
+  commit_status int null
 )
 go
 
@@ -594,7 +612,13 @@ go
 
 create table wf_participant (
   workitem_id varchar(30) not null,
-  participant_name varchar(30) not null
+  participant_name varchar(30) not null,
+  participant_instance_id varchar(30) null,
+  participant_id varchar(30) null,
+  participant_type int null,
+  participant_status int null,
+  transition_id varchar(30) null,
+  participant_aed datetime null
 )
 go
 
@@ -604,7 +628,10 @@ create table comments (
   comments nvarchar(max) not null,
   added_by varchar(30) not null,
   added_date datetime not null,
-  visibility varchar(1) null
+  visibility varchar(1) null,
+  discussiontitle nvarchar(400) null,
+  replyto varchar(30) null,
+  tenantid varchar(30) null
 )
 go
 
@@ -612,7 +639,8 @@ create table commentattributes (
   objectid varchar(30) not null,
   relatedobjectid varchar(30) null,
   relatedobjecttype varchar(10) null,
-  relatedparentobjectid varchar(30) null
+  relatedparentobjectid varchar(30) null,
+  objecttype varchar(10) null
 )
 go
 
@@ -1001,5 +1029,131 @@ create table f_brandmaster_v1 (
   form_data_id varchar(30) not null primary key,
   brand nvarchar(200) null,
   owner nvarchar(200) null
+)
+go
+
+-- J43-J47 workflow engine: a definition's transitions, participants (type 1 the initiator, 5 a user), forms and
+-- the elements an activity may not change; a request's transition instances, its form records, the files its
+-- steps recorded; e-signature attempts; delegations (Fendetec.Workflow.designate); the forms of the seeded
+-- definitions
+create table wf_definition_transition (
+  process_id varchar(30) not null,
+  transition_id varchar(30) not null,
+  from_activity_id varchar(30) not null,
+  to_activity_id varchar(30) not null,
+  transition_name nvarchar(200) not null,
+  display_name nvarchar(200) not null,
+  confirm_message nvarchar(400) null,
+  transit_url nvarchar(400) null
+)
+go
+
+create table wf_definition_participant (
+  process_id varchar(30) not null,
+  activity_id varchar(30) not null,
+  participant_id varchar(30) not null,
+  participant_name varchar(30) null,
+  participant_type int not null
+)
+go
+
+create table wf_definition_form (
+  process_id varchar(30) not null,
+  activity_id varchar(30) not null,
+  form_version_id varchar(30) not null,
+  form_name nvarchar(200) not null
+)
+go
+
+create table wf_definition_readonly (
+  process_id varchar(30) not null,
+  activity_id varchar(30) not null,
+  form_name nvarchar(200) not null,
+  element_id varchar(100) not null
+)
+go
+
+create table wf_transition (
+  transition_instance_id varchar(30) not null primary key,
+  instance_id varchar(30) not null,
+  from_workitem_id varchar(30) not null,
+  to_workitem_id varchar(30) not null,
+  transition_id varchar(30) null,
+  transition_name nvarchar(200) null,
+  display_name nvarchar(200) null,
+  confirm_message nvarchar(400) null,
+  transit_url nvarchar(400) null
+)
+go
+
+create table wf_formdatalink (
+  item_id varchar(30) not null,
+  form_version_id varchar(30) not null,
+  master_id varchar(30) not null
+)
+go
+
+create table wf_file_history (
+  package_id varchar(30) not null,
+  workitemid varchar(30) null,
+  addedby varchar(30) not null,
+  addeddate datetime not null,
+  fileid varchar(30) not null,
+  fileversionid varchar(30) not null,
+  iteration int null,
+  fileaction varchar(20) null,
+  filetype nvarchar(200) null
+)
+go
+
+create table artwork_elogin_attempts (
+  user_id_fendetec nvarchar(200) not null,
+  user_kid varchar(30) not null,
+  issuccess int not null,
+  comment nvarchar(max) null,
+  attempt_date datetime not null,
+  definition_id varchar(30) null,
+  package_id varchar(30) null,
+  workitem_id varchar(30) null,
+  participant_id varchar(30) null,
+  reason nvarchar(max) null
+)
+go
+
+create table wf_user_schedule (
+  schedule_id varchar(30) not null primary key,
+  user_kid varchar(30) not null,
+  from_date datetime null,
+  to_date datetime null,
+  item_id varchar(30) null,
+  isactivate int not null,
+  created_by varchar(30) null,
+  created_date datetime null
+)
+go
+
+create table wf_user_schedule_allot (
+  schedule_id varchar(30) not null,
+  alloted_userid varchar(30) not null
+)
+go
+
+create table f_artworkrequest_v1 (
+  form_data_id varchar(30) not null primary key,
+  title nvarchar(400) null,
+  brand nvarchar(200) null
+)
+go
+
+create table f_artworkrequest_v1_documents (
+  form_data_id varchar(30) not null,
+  file_id varchar(30) null
+)
+go
+
+create table f_changerequest_v1 (
+  form_data_id varchar(30) not null primary key,
+  summary nvarchar(400) null,
+  reason nvarchar(1000) null
 )
 go

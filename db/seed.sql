@@ -213,7 +213,7 @@ go
 insert into appl_treeitems (treeid, labelid, objectid, objecttype, order_id) values ('TRE000000000000000000000000001', 'LBL000000000000000000000000002', 'VIW000000000000000000000000002', '2101', 1)
 go
 insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, view_url, sqltype, access_type, rs_xml) values ('VIW000000000000000000000000001', 'mytasks', 'My tasks', '9', 'DEF000000000000000000000000001', '1', 'T0001', '/fendetec/workflow/default.aspx', 1, 0,
-'<model><datasetname>My tasks</datasetname><Query><CommandText>select wf_package.package_id, wf_definition.definition_name, wf_workitem.activity_name, wf_package.package_createddate from wf_workitem inner join wf_participant on wf_participant.workitem_id = wf_workitem.workitem_id and wf_participant.participant_name = @userkid inner join wf_instance on wf_instance.instance_id = wf_workitem.instance_id inner join wf_package on wf_package.package_id = wf_instance.package_id inner join wf_definition on wf_definition.definition_id = wf_package.definition_id where wf_workitem.workitem_status = 1</CommandText></Query></model>')
+'<model><datasetname>My tasks</datasetname><Query><CommandText>select wf_package.package_id, wf_definition.definition_name, wf_workitem.activity_name, wf_package.package_createddate, wf_workitem.workitem_id from wf_workitem inner join wf_participant on wf_participant.workitem_id = wf_workitem.workitem_id and wf_participant.participant_name = @userkid and wf_participant.participant_status = 1 inner join wf_instance on wf_instance.instance_id = wf_workitem.instance_id inner join wf_package on wf_package.package_id = wf_instance.package_id inner join wf_definition on wf_definition.definition_id = wf_package.definition_id where wf_workitem.workitem_status = 1</CommandText></Query></model>')
 go
 insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, view_url, sqltype, access_type, rs_xml) values ('VIW000000000000000000000000002', 'allrequests', 'All requests', '9', 'DEF000000000000000000000000001', '1', 'T0001', '/fendetec/workflow/default.aspx', 1, 1,
 '<model><datasetname>All requests</datasetname><Query><CommandText>select wf_package.package_id, wf_definition.definition_name, wf_package.package_status, wf_package.package_createddate from wf_package inner join wf_definition on wf_definition.definition_id = wf_package.definition_id where wf_package.tenant_id = @tenantid</CommandText></Query></model>')
@@ -581,4 +581,96 @@ go
 insert into f_brandmaster_v1 (form_data_id, brand, owner) values ('FDT000000000000000000000001001', 'Acme', 'Acme Corporation')
 go
 insert into f_brandmaster_v1 (form_data_id, brand, owner) values ('FDT000000000000000000000001002', 'Zenith', 'Zenith Ltd')
+go
+
+-- J43-J47 workflow engine: the seeded requests' instances and participants take their definition and state; DEF…1
+-- (Artwork approval: Start, Design by jsmith, Review by admin with an e-signature, which may not change the title,
+-- then the end, activity 2; Review may reject back to Design) and DEF…2 (Change request: Start, then Assess by admin
+-- and jsmith in parallel, which accepts to the end or returns to Start), each with its start form (artworkrequest:
+-- title, brand and its documents, files of the DMS; changerequest: summary, reason); the history view of each
+-- definition; the work item in "My tasks"; T0001 asks for e-signatures; the folder of the tenant's box that a
+-- request's files are uploaded to.
+update wf_instance set process_id = (select definition_id from wf_package where wf_package.package_id = wf_instance.package_id), instance_status = (select case when package_status = 1 then 1 else 2 end from wf_package where wf_package.package_id = wf_instance.package_id)
+go
+update wf_participant set participant_instance_id = 'PIN' + substring(workitem_id, 4, 27), participant_type = 5, participant_status = (select case when workitem_status = 1 then 1 else 2 end from wf_workitem where wf_workitem.workitem_id = wf_participant.workitem_id)
+go
+update wf_definition set version_no = 4 where definition_id = 'DEF000000000000000000000000001'
+go
+update wf_definition_activity set esignature = 1 where process_id = 'DEF000000000000000000000000001' and activity_id = 'ACT000000000000000000000000002'
+go
+update portal_tenant set cfr_flag = 1 where tenant_id = 'T0001'
+go
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type, parallel) values ('DEF000000000000000000000000001', '2', 'End', 2, null)
+go
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type, parallel) values ('DEF000000000000000000000000002', '1', 'Start', 3, null)
+go
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type, parallel) values ('DEF000000000000000000000000002', 'ACT000000000000000000000001101', 'Assess', 3, 1)
+go
+insert into wf_definition_activity (process_id, activity_id, activity_name, activity_type, parallel) values ('DEF000000000000000000000000002', '2', 'End', 2, null)
+go
+insert into wf_definition_transition (process_id, transition_id, from_activity_id, to_activity_id, transition_name, display_name, confirm_message) values ('DEF000000000000000000000000001', 'TRN000000000000000000000001101', '1', 'ACT000000000000000000000000001', 'submit', 'Submit', null)
+go
+insert into wf_definition_transition (process_id, transition_id, from_activity_id, to_activity_id, transition_name, display_name, confirm_message) values ('DEF000000000000000000000000001', 'TRN000000000000000000000001102', 'ACT000000000000000000000000001', 'ACT000000000000000000000000002', 'sendforreview', 'Send for review', null)
+go
+insert into wf_definition_transition (process_id, transition_id, from_activity_id, to_activity_id, transition_name, display_name, confirm_message) values ('DEF000000000000000000000000001', 'TRN000000000000000000000001103', 'ACT000000000000000000000000002', '2', 'approve', 'Approve', 'Approve the artwork?')
+go
+insert into wf_definition_transition (process_id, transition_id, from_activity_id, to_activity_id, transition_name, display_name, confirm_message) values ('DEF000000000000000000000000001', 'TRN000000000000000000000001104', 'ACT000000000000000000000000002', 'ACT000000000000000000000000001', 'reject', 'Reject', null)
+go
+insert into wf_definition_transition (process_id, transition_id, from_activity_id, to_activity_id, transition_name, display_name, confirm_message) values ('DEF000000000000000000000000002', 'TRN000000000000000000000001105', '1', 'ACT000000000000000000000001101', 'submit', 'Submit', null)
+go
+insert into wf_definition_transition (process_id, transition_id, from_activity_id, to_activity_id, transition_name, display_name, confirm_message) values ('DEF000000000000000000000000002', 'TRN000000000000000000000001106', 'ACT000000000000000000000001101', '2', 'accept', 'Accept', null)
+go
+insert into wf_definition_transition (process_id, transition_id, from_activity_id, to_activity_id, transition_name, display_name, confirm_message) values ('DEF000000000000000000000000002', 'TRN000000000000000000000001107', 'ACT000000000000000000000001101', '1', 'return', 'Return', null)
+go
+insert into wf_definition_participant (process_id, activity_id, participant_id, participant_name, participant_type) values ('DEF000000000000000000000000001', '1', 'PAR000000000000000000000001101', null, 1)
+go
+insert into wf_definition_participant (process_id, activity_id, participant_id, participant_name, participant_type) values ('DEF000000000000000000000000001', 'ACT000000000000000000000000001', 'PAR000000000000000000000001102', 'U0002', 5)
+go
+insert into wf_definition_participant (process_id, activity_id, participant_id, participant_name, participant_type) values ('DEF000000000000000000000000001', 'ACT000000000000000000000000002', 'PAR000000000000000000000001103', 'U0001', 5)
+go
+insert into wf_definition_participant (process_id, activity_id, participant_id, participant_name, participant_type) values ('DEF000000000000000000000000002', '1', 'PAR000000000000000000000001104', null, 1)
+go
+insert into wf_definition_participant (process_id, activity_id, participant_id, participant_name, participant_type) values ('DEF000000000000000000000000002', 'ACT000000000000000000000001101', 'PAR000000000000000000000001105', 'U0001', 5)
+go
+insert into wf_definition_participant (process_id, activity_id, participant_id, participant_name, participant_type) values ('DEF000000000000000000000000002', 'ACT000000000000000000000001101', 'PAR000000000000000000000001106', 'U0002', 5)
+go
+insert into form_version (version_id, form_name, table_name, tenant_id, form_model) values ('FRV000000000000000000000001101', 'artworkrequest', 'f_artworkrequest_v1', 'T0001',
+'<model><instance><title/><brand/><documents/></instance><bind nodeset="title" displayname="Title"/><bind nodeset="title" etype="text"/><bind nodeset="title" required="true()"/><bind nodeset="brand" displayname="Brand"/><bind nodeset="brand" etype="text"/><bind nodeset="documents" displayname="Documents"/><bind nodeset="documents/file_id" displayname="Document"/><bind nodeset="documents/file_id" etype="file"/></model>')
+go
+insert into form_version (version_id, form_name, table_name, tenant_id, form_model) values ('FRV000000000000000000000001102', 'changerequest', 'f_changerequest_v1', 'T0001',
+'<model><instance><summary/><reason/></instance><bind nodeset="summary" displayname="Summary"/><bind nodeset="summary" etype="text"/><bind nodeset="reason" displayname="Reason"/><bind nodeset="reason" etype="textarea"/></model>')
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000001101', 'PRM000000000000000000000001101', 2, 'title', 'f_artworkrequest_v1.title', 0, 0, null, 'Title', 'text', 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000001101', 'PRM000000000000000000000001102', 2, 'brand', 'f_artworkrequest_v1.brand', 0, 0, null, 'Brand', 'text', 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000001101', 'PRM000000000000000000000001103', 2, 'documents', 'f_artworkrequest_v1_documents', 0, 0, null, 'Documents', 'repeat', 1)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000001101', 'PRM000000000000000000000001104', 18, 'file_id', 'f_artworkrequest_v1_documents.file_id', 0, 0, 'PRM000000000000000000000001103', 'Document', 'file', 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000001102', 'PRM000000000000000000000001105', 2, 'summary', 'f_changerequest_v1.summary', 0, 0, null, 'Summary', 'text', 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection, parent, display_name, element_type, isrepeat) values ('FRV000000000000000000000001102', 'PRM000000000000000000000001106', 2, 'reason', 'f_changerequest_v1.reason', 0, 0, null, 'Reason', 'textarea', 0)
+go
+insert into wf_definition_form (process_id, activity_id, form_version_id, form_name) values ('DEF000000000000000000000000001', '1', 'FRV000000000000000000000001101', 'artworkrequest')
+go
+insert into wf_definition_form (process_id, activity_id, form_version_id, form_name) values ('DEF000000000000000000000000002', '1', 'FRV000000000000000000000001102', 'changerequest')
+go
+insert into wf_definition_readonly (process_id, activity_id, form_name, element_id) values ('DEF000000000000000000000000001', 'ACT000000000000000000000000002', 'artworkrequest', 'title')
+go
+insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, sqltype, access_type, rs_xml) values ('VIW000000000000000000000001101', 'history', 'History', '9', 'DEF000000000000000000000000001', '2', 'T0001', 1, 0,
+'<model><datasetname>History</datasetname><Query><CommandText>select wf_workitem_history.activity_name as [workitem.name], wf_participant_history.transition_name as [link.name], portal_user.user_lastname as [participant.fullname], wf_workitem_history.workitem_asd as [workitem.actualstartdate], wf_participant_history.participant_aed as [workitem.actualenddate], wf_workitem_history.workitem_id as [workitem.workitemid], wf_workitem_history.instance_no as [workitem.instanceno], wf_participant_history.participant_aed as sortdate from wf_workitem_history inner join wf_instance on wf_instance.instance_id = wf_workitem_history.instance_id inner join wf_participant_history on wf_participant_history.workitem_history_id = wf_workitem_history.workitem_history_id inner join portal_user on portal_user.user_kid = wf_participant_history.participant_name where wf_instance.package_id = @wf_packageid union all select wf_workitem.activity_name, wf_transition.display_name, portal_user.user_lastname, wf_workitem.workitem_asd, wf_participant.participant_aed, wf_workitem.workitem_id, wf_workitem.instance_no, isnull(wf_participant.participant_aed, getdate()) from wf_workitem inner join wf_instance on wf_instance.instance_id = wf_workitem.instance_id inner join wf_participant on wf_participant.workitem_id = wf_workitem.workitem_id and wf_participant.participant_status in (1, 2) inner join portal_user on portal_user.user_kid = wf_participant.participant_name left join wf_transition on wf_transition.transition_instance_id = wf_participant.transition_id where wf_instance.package_id = @wf_packageid and wf_workitem.workitem_status = 1</CommandText></Query></model>')
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, sort_direction, order_id) values ('VIW000000000000000000000001101', 'PRM000000000000000000000001110', 'sortdate', 'Date', 4, 1, 'asc', 1)
+go
+insert into portal_sys_views (view_id, view_name, display_name, object_type, item_id, view_type, tenant_id, sqltype, access_type, rs_xml) values ('VIW000000000000000000000001102', 'history', 'History', '9', 'DEF000000000000000000000000002', '2', 'T0001', 1, 0,
+'<model><datasetname>History</datasetname><Query><CommandText>select wf_workitem_history.activity_name as [workitem.name], wf_participant_history.transition_name as [link.name], portal_user.user_lastname as [participant.fullname], wf_workitem_history.workitem_asd as [workitem.actualstartdate], wf_participant_history.participant_aed as [workitem.actualenddate], wf_workitem_history.workitem_id as [workitem.workitemid], wf_workitem_history.instance_no as [workitem.instanceno], wf_participant_history.participant_aed as sortdate from wf_workitem_history inner join wf_instance on wf_instance.instance_id = wf_workitem_history.instance_id inner join wf_participant_history on wf_participant_history.workitem_history_id = wf_workitem_history.workitem_history_id inner join portal_user on portal_user.user_kid = wf_participant_history.participant_name where wf_instance.package_id = @wf_packageid union all select wf_workitem.activity_name, wf_transition.display_name, portal_user.user_lastname, wf_workitem.workitem_asd, wf_participant.participant_aed, wf_workitem.workitem_id, wf_workitem.instance_no, isnull(wf_participant.participant_aed, getdate()) from wf_workitem inner join wf_instance on wf_instance.instance_id = wf_workitem.instance_id inner join wf_participant on wf_participant.workitem_id = wf_workitem.workitem_id and wf_participant.participant_status in (1, 2) inner join portal_user on portal_user.user_kid = wf_participant.participant_name left join wf_transition on wf_transition.transition_instance_id = wf_participant.transition_id where wf_instance.package_id = @wf_packageid and wf_workitem.workitem_status = 1</CommandText></Query></model>')
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, sort_direction, order_id) values ('VIW000000000000000000000001102', 'PRM000000000000000000000001110', 'sortdate', 'Date', 4, 1, 'asc', 1)
+go
+insert into portal_sys_view_display_parameter (view_id, parameter_id, column_name, display_name, display_type, hidden, sort_direction, order_id) values ('VIW000000000000000000000000001', 'PRM000000000000000000000001111', 'workitem_id', 'Work item', 2, 1, null, 5)
+go
+insert into kb_folder (folderid, box_id, repository_id, folder_name, parent_folderid, vpath) values ('FLD000000000000000000000001101', 'BOX000000000000000000000000001', 'REP000000000000000000000000001', 'Fendetec demo', 'FLD000000000000000000000000010', '/root/Fendetec demo')
+go
+insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('FLD000000000000000000000001101', '2003', 'CTY000000000000000000000000001', 1)
 go

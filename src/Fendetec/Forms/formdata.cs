@@ -9,7 +9,8 @@ namespace Fendetec.Forms
     /// <summary>
     /// A record of a form (form_data_master): its row in the form's table (form_version.table_name) and, for each
     /// repeated group, its rows in the group's table. form_parameter maps each element of the instance to its
-    /// column ("table.column"); a column of a repeated group names the group in parent ("group" or "form.group").
+    /// column ("table.column"); a column of a repeated group names the group in parent ("group", "form.group" or the
+    /// group's parameter_id).
     /// </summary>
     public class formdata : IDisposable
     {
@@ -79,7 +80,7 @@ namespace Fendetec.Forms
                 obj_xml.LoadXml(str_xml);
                 XmlNode obj_instance = obj_xml.DocumentElement.Name == "instance" ? obj_xml.DocumentElement : obj_xml.SelectSingleNode("//instance");
                 DataSet obj_ds = null;
-                int_return = obj_db.GetDataSet("select element_id, column_name, parent from " + obj_db.datadb + "form_parameter" + obj_db.nolock + "where form_version_id=@p0", out obj_ds, formversionid);
+                int_return = obj_db.GetDataSet("select form_parameter.element_id, form_parameter.column_name, isnull(parentparameter.element_id, form_parameter.parent) as parent from " + obj_db.datadb + "form_parameter" + obj_db.nolock + "left join " + obj_db.datadb + "form_parameter parentparameter" + obj_db.nolock + "on parentparameter.form_version_id=form_parameter.form_version_id and parentparameter.parameter_id=form_parameter.parent where form_parameter.form_version_id=@p0", out obj_ds, formversionid);
                 Dictionary<string, List<string[]>> obj_groups = new Dictionary<string, List<string[]>>();
                 foreach (DataRow obj_parameter in obj_ds.Tables[0].Rows)
                 {

@@ -184,7 +184,7 @@ namespace Fendetec.Version5.workflow
                     {
                         packageDefinitionID = objAssocdef.asoc_definitionid;
                         activityID = objAssocdef.activityid;
-                        string mapinfo = objAssocdef.param_mapping;
+                        string mapinfo = objAssocdef.param_mapping.ToString();
 
                         intretval = objAssocdef.MappedParam(associationID, definitionID, out paramsds);
 
