@@ -108,10 +108,6 @@ namespace Fendetec.Workflow
                     obj_package.loggedinuser = obj_loggedinuser;
                     int_return = obj_package.load(str_newid);
                 }
-                if (int_return == 0)
-                {
-                    int_return = obj_package.saveforms(str_modelxml, "");
-                }
                 string str_startid = "";
                 if (int_return == 0)
                 {
@@ -120,6 +116,10 @@ namespace Fendetec.Workflow
                 if (int_return == 0)
                 {
                     int_return = obj_package.activate(str_startid);
+                }
+                if (int_return == 0)
+                {
+                    int_return = obj_package.saveforms(str_modelxml, str_startid);
                 }
                 if (int_return == 0 && str_options != "0")
                 {
