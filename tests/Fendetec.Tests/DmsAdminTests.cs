@@ -60,7 +60,7 @@ namespace Fendetec.Tests
                 JObject datasets = post("contenttype/contenttype/GetDatasetMasterDetails", quote("APPJ28"));
                 Assert.Equal("VIW000000000000000000000000001:My tasks", names(datasets["data"]["selectedItems"], "viewId", "viewName"));
                 JObject master = post("contenttype/contenttype/GetMasterDetails", quote("APPJ28"));
-                Assert.Equal("package_id,definition_name,activity_name,package_createddate", string.Join(",", master["data"]["viewParamList"][0]["paramList"].Select(p => p["paramName"])));
+                Assert.Equal("package_id,definition_name,activity_name,package_createddate,workitem_id", string.Join(",", master["data"]["viewParamList"][0]["paramList"].Select(p => p["paramName"])));
                 Assert.Equal(3, master["data"]["controlList"].Count());
             }
             finally
