@@ -2,15 +2,12 @@ using System.Web.Http;
 using Fendetec;
 using Fendetec.Util;
 using Fendetec.Version5.Object;
-using Fendetec.Version5.Workflow;
 using Fendetec.Version5.Metadata;
 using Fendetec.Version5.User;
-using Fendetec.Version5.PageCollaborator;
 using System.Web;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Fendetec.Version5.DMS;
-using Fendetec.Metadata.storageAdapter;
 namespace valrilio.Controllers.application
 {
     /// <summary>

@@ -1,13 +1,9 @@
-using Fendetec.DM.Types;
 using Fendetec.DMS.SqlStorage;
 using Fendetec.Security;
 using Fendetec.Util;
 using Fendetec.Version5.Object;
-using Fendetec.Version5.Report;
 using Fendetec.Version5.Security;
-using Fendetec.Version5.NodeCollaborator;
 using System.Data.SqlClient;
-using Fendetec.DMS.storageAdapter;
 
 namespace Fendetec.Version5.DMS.Browse
 {
