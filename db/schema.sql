@@ -850,7 +850,8 @@ go
 
 create table portal_role_master (
   role_id varchar(30) not null primary key,
-  role_name nvarchar(200) not null
+  role_name nvarchar(200) not null,
+  role_full_name varchar(10) null
 )
 go
 
@@ -1001,5 +1002,40 @@ create table f_brandmaster_v1 (
   form_data_id varchar(30) not null primary key,
   brand nvarchar(200) null,
   owner nvarchar(200) null
+)
+go
+
+-- J24, J25 the viewer's annotations of a version (viewerAnnotations.aspx.cs): the annotation JSON and who added it
+create table artwork_annotations (
+  id int identity(1,1) primary key,
+  object_guid varchar(100) not null,
+  object_json nvarchar(max) null,
+  addedby varchar(30) not null,
+  addeddate datetime null,
+  modifieddate datetime null,
+  status varchar(10) null,
+  file_versionid varchar(30) not null,
+  object_type varchar(50) null,
+  page varchar(20) null,
+  workitem_id varchar(30) null,
+  participantinstance_id varchar(30) null
+)
+go
+
+-- J26 the image compares of two versions (ICPython.aspx.cs; its insert names no columns, so their order counts)
+create table artwork_autodiff (
+  srcfvid varchar(30) not null,
+  trgfvid varchar(30) not null,
+  adevifvid varchar(30) null,
+  aSrcfvid varchar(30) null,
+  aTrgfvid varchar(30) null,
+  reportid varchar(30) null,
+  deviJson nvarchar(max) null,
+  pagecount int null,
+  pageMap varchar(400) null,
+  isCusPaging varchar(10) null,
+  isManuval varchar(10) null,
+  created_date datetime null,
+  created_by varchar(30) null
 )
 go

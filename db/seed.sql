@@ -582,3 +582,15 @@ insert into f_brandmaster_v1 (form_data_id, brand, owner) values ('FDT0000000000
 go
 insert into f_brandmaster_v1 (form_data_id, brand, owner) values ('FDT000000000000000000000001002', 'Zenith', 'Zenith Ltd')
 go
+
+-- J24, J25: the viewer's roles (portal_role_master.role_name names an access area of viewerAnnotations.aspx.cs; role_full_name
+-- "WF" is a workflow role). admin holds both: he annotates no workflow step of his own (ViewWFAnnotation) and is not shown
+-- who else annotated a version (ViewWFOthersAnnotation); jsmith holds neither.
+insert into portal_role_master (role_id, role_name, role_full_name) values ('ROL000000000000000000000001401', 'View WF Annotation', 'WF')
+go
+insert into portal_role_master (role_id, role_name, role_full_name) values ('ROL000000000000000000000001402', 'View WF Others Annotation', 'WF')
+go
+insert into portal_roleuser (role_id, user_kid, tenant_id) values ('ROL000000000000000000000001401', 'U0001', 'T0001')
+go
+insert into portal_roleuser (role_id, user_kid, tenant_id) values ('ROL000000000000000000000001402', 'U0001', 'T0001')
+go

@@ -339,7 +339,7 @@ public class ICPython : System.Web.UI.Page
         {
 
             app = string.Format("\"{0}\" \"{1}\" \"{2}\"", cmd, cmdSafe(inputPng), cmdSafe(outPath));
-            si = new ProcessStartInfo("cmd.exe");
+            si = new ProcessStartInfo(new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany()).getnodevalue("commandshell"));
             si.UseShellExecute = false;
             si.RedirectStandardInput = true;
             si.RedirectStandardError = true;
@@ -618,7 +618,7 @@ public class ICPython : System.Web.UI.Page
         string filename = string.Empty;
         try
         {
-            MagickNET.Initialize("C:\\Program Files\\ImageMagick-6.9.3-Q16");
+            MagickNET.Initialize(obj_db.serverconfig.karomienterprisedirectory() + obj_db.serverconfig.getnodevalue("imagemagickpath"));
             OpenCL.IsEnabled = false;
             // to Set Density
             settings.Density = new Density(defaultDensity, defaultDensity);
@@ -670,9 +670,9 @@ public class ICPython : System.Web.UI.Page
 
                     for (int totalpage = 0; totalpage < minPageCount; totalpage++)
                     {
-                        string sourceimg = Path.Combine(outputPath, srcFileName_wo_ext + "_" + totalpage + ".png");
+                        string sourceimg = Path.Combine(outputPath, srcFileName_wo_ext + "_" + totalpage + ".png").Replace('\\', Path.DirectorySeparatorChar);
 
-                        string targetimg = Path.Combine(outputPath, trgFileName_wo_ext + "_" + totalpage + ".png");
+                        string targetimg = Path.Combine(outputPath, trgFileName_wo_ext + "_" + totalpage + ".png").Replace('\\', Path.DirectorySeparatorChar);
 
                         srcColl[totalpage].Write(sourceimg);
                         trgColl[totalpage].Write(targetimg);
@@ -766,7 +766,7 @@ public class ICPython : System.Web.UI.Page
         int pdfPage = 1;
         //Image Add Path
 
-        string karomilogoFile = HostingEnvironment.MapPath("~\\viewerlibrary\\assets\\images\\logo-small.png");
+        string karomilogoFile = HostingEnvironment.MapPath("~/viewerlibrary/assets/images/logo-small.png");
 
         //Date And Time
 
@@ -849,7 +849,7 @@ public class ICPython : System.Web.UI.Page
             tempDiffJson = null;
         }
 
-        str_outfilePath = Path.Combine(HostingEnvironment.MapPath("~/"), str_outfilePath.Substring(str_outfilePath.IndexOf("temp")));
+        str_outfilePath = Path.Combine(Path.GetDirectoryName(obj_db.serverconfig.tempfolderpath()), str_outfilePath.Substring(str_outfilePath.IndexOf("temp"))).Replace('\\', Path.DirectorySeparatorChar);
         
         List<string> images_src = new List<string>();
         List<string> images_trg = new List<string>();
@@ -2011,16 +2011,16 @@ public class ICPython : System.Web.UI.Page
         int debugval = 1;
         try
         {
-            cmd = @"C:\Python34\python.exe";
-            getWorkingdir = HostingEnvironment.MapPath(@"~\viewerlibrary\pages\ICPython\src\compareImage.py");
+            cmd = new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany()).getnodevalue("pythonpath");
+            getWorkingdir = glbfunctions.karomienterprisedirectory() + @"viewerlibrary\pages\ICPython\src\compareImage.py";
             srcFile = outPath + "\\source_" + srcPNum + ".png";
             trgFile = outPath + "\\target_" + trgPNum + ".png";
             outputxmlfile = "comparexml_" + srcPNum + "-" + trgPNum + ".xml";
             deviImageName = "deviation_" + srcPNum + "-" + trgPNum + ".png";
             aSrcImgName = "aSrc_" + srcPNum + ".png";
             aTrgImgName = "aTrg_" + trgPNum + ".png";
-            app = string.Format("\"{0}\" \"{1}\" --src \"{2}\" --tar \"{3}\" --out \"{4}\" --xml \"{5}\" --dev \"{6}\" --asource \"{7}\" --atarget \"{8}\" --cmptype \"{9}\" --debug \"{10}\"", cmd, getWorkingdir, cmdSafe(srcFile), cmdSafe(trgFile), cmdSafe(outPath), outputxmlfile, deviImageName, aSrcImgName, aTrgImgName, cmdSafe(cmpFileType), debugval);
-            si = new ProcessStartInfo("cmd.exe");
+            app = string.Format("\"{0}\" \"{1}\" --src \"{2}\" --tar \"{3}\" --out \"{4}\" --xml \"{5}\" --dev \"{6}\" --asource \"{7}\" --atarget \"{8}\" --cmptype \"{9}\" --debug \"{10}\"", cmd, getWorkingdir, cmdSafe(srcFile), cmdSafe(trgFile), cmdSafe(outPath), outputxmlfile, deviImageName, aSrcImgName, aTrgImgName, cmdSafe(cmpFileType), debugval).Replace('\\', Path.DirectorySeparatorChar);
+            si = new ProcessStartInfo(new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany()).getnodevalue("commandshell"));
             si.UseShellExecute = false;
             si.RedirectStandardInput = true;
             si.RedirectStandardError = true;
@@ -2205,16 +2205,16 @@ public class ICPython : System.Web.UI.Page
 
             if (isCusPaging)
             {
-                cmd = @"""C:/Program Files/gs/gs9.20/bin/gswin64.exe"" -dSAFER -dBATCH -dNOPAUSE -dFirstPage=" + page + " -dLastPage=" + page + " -sDEVICE=png16m -r600 -sOutputFile=";
+                cmd = "\"" + new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany()).getnodevalue("ghostscriptpath") + @""" -dSAFER -dBATCH -dNOPAUSE -dFirstPage=" + page + " -dLastPage=" + page + " -sDEVICE=png16m -r600 -sOutputFile=";
                 outPath = Path.Combine(outPath, (fType + page + ".png"));
             }
             else
             {
-                cmd = @"""C:/Program Files/gs/gs9.20/bin/gswin64.exe"" -dSAFER -dBATCH -dNOPAUSE -sDEVICE=png16m -r600 -sOutputFile=";
+                cmd = "\"" + new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany()).getnodevalue("ghostscriptpath") + @""" -dSAFER -dBATCH -dNOPAUSE -sDEVICE=png16m -r600 -sOutputFile=";
                 outPath = Path.Combine(outPath, (fType + @"%d.png"));
             }
-            app = string.Format("{0}\"{1}\" \"{2}\"", cmd, cmdSafe(outPath), cmdSafe(inputPdf));
-            si = new ProcessStartInfo("cmd.exe");
+            app = string.Format("{0}\"{1}\" \"{2}\"", cmd, cmdSafe(outPath), cmdSafe(inputPdf)).Replace('\\', Path.DirectorySeparatorChar);
+            si = new ProcessStartInfo(new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany()).getnodevalue("commandshell"));
             si.UseShellExecute = false;
             si.RedirectStandardInput = true;
             si.RedirectStandardError = true;
@@ -2693,7 +2693,7 @@ public class ICPython : System.Web.UI.Page
         {
             try
             {
-                System.IO.StreamWriter file = new System.IO.StreamWriter(@"E:\imagecompare\log.txt", true);
+                System.IO.StreamWriter file = new System.IO.StreamWriter(glbfunctions.karomienterprisedirectory() + new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany()).getnodevalue("imagecomparelog"), true);
                 file.WriteLine(str_message);
                 file.WriteLine();
                 file.WriteLine("----------------------------------------------------------------");

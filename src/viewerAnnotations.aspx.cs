@@ -712,7 +712,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
                 Directory.CreateDirectory(pdfDestfolderPath);
             }
 
-            AnnotationeerSaver saver = new AnnotationeerSaver();
+            AnnotationeerSaver.AnnotationeerSaver saver = new AnnotationeerSaver.AnnotationeerSaver();
             TimeSpan timespan = new TimeSpan(0, 0, 0, 0);
             saver.process(annotationeerImgPath, pdfFileSrcPath, pdfFileDestPath, annotations, timespan);
 

@@ -50,6 +50,8 @@ namespace Fendetec.Security
         public string tenantid { get { return str_tenantid; } }
         /// <summary>1 is the primary user (administrator) of a tenant, 4 a plain user.</summary>
         public int kusertype { get { return int_kusertype; } }
+        /// <summary>Whether the user is the primary user (administrator) of his tenant (kusertype 1).</summary>
+        public bool isadmin { get { return int_kusertype == 1; } }
         /// <summary>1 active, 2 deactivated, 0 not yet activated.</summary>
         public int isactivated { get { return int_isactivated; } }
         /// <summary>3 when locked.</summary>

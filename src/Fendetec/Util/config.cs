@@ -80,6 +80,18 @@ namespace Fendetec.Util
             return Path.Combine(str_installdir, getnodevalue("tempfolderpath").Replace('\\', Path.DirectorySeparatorChar));
         }
 
+        /// <summary>The folder of temporary files under its other name: the same folder as tempfolderpath().</summary>
+        public string karomienterprisetemppath()
+        {
+            return tempfolderpath();
+        }
+
+        /// <summary>The install folder (the site folder), as glbfunctions.karomienterprisedirectory() gives it.</summary>
+        public string karomienterprisedirectory()
+        {
+            return str_installdir;
+        }
+
         /// <summary>The URL of the tenant's search core: key solrurl, then the tenant id.</summary>
         public string solrtenanturl()
         {

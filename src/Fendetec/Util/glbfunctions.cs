@@ -78,6 +78,18 @@ namespace Fendetec.Util
             return str_extension.Length > 0 ? str_extension.Substring(1) : "";
         }
 
+        /// <summary>A file name without its extension: "label.v2.pdf" gives "label.v2".</summary>
+        public static string getfilename(string str_filename)
+        {
+            return Path.GetFileNameWithoutExtension(str_filename ?? "");
+        }
+
+        /// <summary>The MIME type of an extension without the dot: "pdf" gives "application/pdf".</summary>
+        public static string getcontenttype(string str_extension)
+        {
+            return System.Web.MimeMapping.GetMimeMapping("file." + (str_extension ?? ""));
+        }
+
         /// <summary>
         /// Text made fit for one line of a JSON answer: line breaks and tabs become spaces.
         /// </summary>

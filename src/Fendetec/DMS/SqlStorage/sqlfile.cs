@@ -33,7 +33,8 @@ namespace Fendetec.DMS.SqlStorage
         public string contenttypeid { get { return value("content_typeid"); } }
         public int doctype { get { return number("doctype"); } }
         public int status { get { return number("current_state"); } }
-        public int versionno { get { return number("currentversion"); } }
+        /// <summary>The number of the current version, as text (as sqlfileversion.versionno gives a version's).</summary>
+        public string versionno { get { return value("currentversion"); } }
         public int currentversionno { get { return number("currentversion"); } }
         public string archiveStatus { get { return value("archive_status"); } }
         public string addeddate { get { return obj_row == null ? null : sqlfileversion.datetext(obj_row["added_date"]); } }
@@ -48,7 +49,7 @@ namespace Fendetec.DMS.SqlStorage
                 if (obj_currentversion == null && ifexists)
                 {
                     string str_versionid = "";
-                    obj_db.GetSingleValue("select versionid from " + obj_db.datadb + "kb_version" + obj_db.nolock + "where fileid=@p0 and version_no=@p1", 0, ref str_versionid, id, versionno);
+                    obj_db.GetSingleValue("select versionid from " + obj_db.datadb + "kb_version" + obj_db.nolock + "where fileid=@p0 and version_no=@p1", 0, ref str_versionid, id, currentversionno);
                     obj_currentversion = new sqlfileversion();
                     obj_currentversion.db = obj_db;
                     obj_currentversion.loggedinuser = obj_loggedinuser;
@@ -158,7 +159,7 @@ namespace Fendetec.DMS.SqlStorage
             {
                 sqlfileversion obj_current = currentversion;
                 string str_versionid = glbfunctions.getuniquenumber(obj_loggedinuser.user_kid);
-                int int_versionno = versionno + 1;
+                int int_versionno = currentversionno + 1;
                 int_return = obj_db.Execute("insert into " + obj_db.datadb + "kb_version (versionid, fileid, version_no, versiontitle, status, user_kid, contentguid, archive_status, created_date) values (@p0, @p1, @p2, @p3, 1, @p4, @p5, 0, getdate())",
                     str_versionid, id, int_versionno, obj_current.versiontitle, obj_loggedinuser.user_kid, obj_current.contentguid);
                 if (int_return == 0)
