@@ -16,6 +16,9 @@ namespace Fendetec
         {
             // One route for every Web API controller; {module} is the controller's folder (GUIDE.md, Routes).
             GlobalConfiguration.Configure(config => config.Routes.MapHttpRoute("api", "api/{module}/{controller}/{action}"));
+            // Magick.NET's Linux native (ICPython.aspx.cs) carries a glib of its own: loaded after libgdiplus
+            // (System.Drawing) has brought the system's glib into the process, it aborts the process, so it is loaded first.
+            string str_magickfeatures = ImageMagick.MagickNET.Features;
         }
 
         protected void Application_PostMapRequestHandler(object sender, EventArgs e)

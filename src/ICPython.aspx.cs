@@ -867,7 +867,7 @@ public class ICPython : System.Web.UI.Page
                     string trgimg = Path.Combine(str_outfilePath, diffJson[i].TargetFile);
                     int srcCount = Int32.Parse(Path.GetFileNameWithoutExtension(diffJson[i].SourceFile).Split('_')[1]);
                     int trgCount = Int32.Parse(Path.GetFileNameWithoutExtension(diffJson[i].TargetFile).Split('_')[1]);
-                    string srctrgimg = deviation_img + "_" + srcCount + "-" + trgCount + ".png";
+                    string srctrgimg = (deviation_img + "_" + srcCount + "-" + trgCount + ".png").Replace('\\', Path.DirectorySeparatorChar);
 
                     System.Drawing.Image srcImage = resizeImage(System.Drawing.Image.FromFile(srcimg));
                     byte[] u3 = (byte[])new ImageConverter().ConvertTo(srcImage, typeof(byte[]));
