@@ -409,7 +409,8 @@ create table wf_definition (
   definition_id varchar(30) not null primary key,
   definition_name nvarchar(200) not null,
   version_no int null,
-  customscript_path nvarchar(400) null
+  customscript_path nvarchar(400) null,
+  tenant_id varchar(30) null
 )
 go
 
@@ -483,7 +484,13 @@ go
 
 create table artwork_checklistitems (
   checklistid varchar(30) not null primary key,
-  name nvarchar(400) not null
+  name nvarchar(400) not null,
+  displayname nvarchar(400) null,
+  status bit null,
+  description nvarchar(max) null,
+  addedby varchar(30) null,
+  addeddate datetime null,
+  tenant_id varchar(30) null
 )
 go
 
@@ -492,7 +499,13 @@ create table artwork_checklist (
   checklist_itemid varchar(30) not null,
   action_status int not null,
   workitemid varchar(30) null,
-  commit_status int null
+  commit_status bit null,
+  comments nvarchar(max) null,
+  addedby varchar(30) null,
+  addeddate datetime null,
+  fileversionid varchar(30) null,
+  activityname nvarchar(200) null,
+  iteration int null
 )
 go
 
@@ -1325,4 +1338,49 @@ create table f_changerequest_v1 (
   summary nvarchar(400) null,
   reason nvarchar(1000) null
 )
+go
+
+-- J52, J53 checklists: an item's security (the collections of each row, comma-separated, of which the user must be
+-- in one), the groups with their items and the definitions they apply to; wf_checklist_security answers a row when
+-- the request's form record (of the form version) holds the master-data collection as the value of its attribute's
+-- element
+create table checklist_collection (
+  checklistid varchar(30) not null,
+  collectionitems nvarchar(max) not null
+)
+go
+
+create table checklist_grouplist (
+  groupid varchar(30) not null primary key,
+  name nvarchar(400) not null,
+  status bit null,
+  addedby varchar(30) null,
+  addeddate datetime null,
+  tenant_id varchar(30) null
+)
+go
+
+create table artwork_group_checklistitems (
+  checklist_group_id varchar(30) not null,
+  checklist_id varchar(30) not null
+)
+go
+
+create table artwork_group_relateditems (
+  relateditem_id varchar(30) not null,
+  checklist_group_id varchar(30) not null
+)
+go
+
+create procedure wf_checklist_security
+  @packageid varchar(30), @formversionid varchar(30), @collectionid varchar(30), @attributeid varchar(30), @fileid varchar(30)
+as
+begin
+  select wf_formdatalink.master_id from wf_formdatalink
+  inner join form_data_master on form_data_master.master_id = wf_formdatalink.master_id
+  inner join portal_collection_list on portal_collection_list.collection_id = @collectionid and portal_collection_list.attribute_id = @attributeid
+  inner join portal_collection_attribute_master on portal_collection_attribute_master.attribute_id = @attributeid
+  where wf_formdatalink.item_id = @packageid and wf_formdatalink.form_version_id = @formversionid
+  and form_data_master.model_xml like '%<' + portal_collection_attribute_master.attributename + '>' + portal_collection_list.collectionname + '</' + portal_collection_attribute_master.attributename + '>%';
+end
 go

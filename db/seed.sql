@@ -771,3 +771,40 @@ insert into kb_folder (folderid, box_id, repository_id, folder_name, parent_fold
 go
 insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('FLD000000000000000000000001101', '2003', 'CTY000000000000000000000000001', 1)
 go
+
+-- J52, J53 checklists: two groups of two items each, secured to the seeded collections: "Artwork review" (the
+-- barcode for the market Europe, the logo for the brand Acme, a master-data collection that applies to a request of
+-- that brand) applies to the steps of DEF…1; "Print review" (the colours for the Design team, the legal text for Asia)
+-- to no definition
+update wf_definition set tenant_id = 'T0001'
+go
+insert into artwork_checklistitems (checklistid, name, displayname, status, description, addedby, addeddate, tenant_id) values ('CHK000000000000000000000001301', 'barcode', 'Barcode scans', 'True', N'The barcode scans at the grade asked', 'U0001', getdate(), 'T0001')
+go
+insert into artwork_checklistitems (checklistid, name, displayname, status, description, addedby, addeddate, tenant_id) values ('CHK000000000000000000000001302', 'logo', 'Brand logo approved', 'True', N'The logo is the brand''s approved one', 'U0001', getdate(), 'T0001')
+go
+insert into artwork_checklistitems (checklistid, name, displayname, status, description, addedby, addeddate, tenant_id) values ('CHK000000000000000000000001303', 'colours', 'Colours match', 'True', N'The colours match the proof', 'U0001', getdate(), 'T0001')
+go
+insert into artwork_checklistitems (checklistid, name, displayname, status, description, addedby, addeddate, tenant_id) values ('CHK000000000000000000000001304', 'legaltext', 'Legal text present', 'True', N'The legal text of the market is there', 'U0001', getdate(), 'T0001')
+go
+insert into checklist_collection (checklistid, collectionitems) values ('CHK000000000000000000000001301', 'COL000000000000000000000000001')
+go
+insert into checklist_collection (checklistid, collectionitems) values ('CHK000000000000000000000001302', 'COL000000000000000000000000004')
+go
+insert into checklist_collection (checklistid, collectionitems) values ('CHK000000000000000000000001303', 'COL000000000000000000000000003')
+go
+insert into checklist_collection (checklistid, collectionitems) values ('CHK000000000000000000000001304', 'COL000000000000000000000000002')
+go
+insert into checklist_grouplist (groupid, name, status, addedby, addeddate, tenant_id) values ('GRP000000000000000000000001301', 'Artwork review', 'True', 'U0001', getdate(), 'T0001')
+go
+insert into checklist_grouplist (groupid, name, status, addedby, addeddate, tenant_id) values ('GRP000000000000000000000001302', 'Print review', 'True', 'U0001', getdate(), 'T0001')
+go
+insert into artwork_group_checklistitems (checklist_group_id, checklist_id) values ('GRP000000000000000000000001301', 'CHK000000000000000000000001301')
+go
+insert into artwork_group_checklistitems (checklist_group_id, checklist_id) values ('GRP000000000000000000000001301', 'CHK000000000000000000000001302')
+go
+insert into artwork_group_checklistitems (checklist_group_id, checklist_id) values ('GRP000000000000000000000001302', 'CHK000000000000000000000001303')
+go
+insert into artwork_group_checklistitems (checklist_group_id, checklist_id) values ('GRP000000000000000000000001302', 'CHK000000000000000000000001304')
+go
+insert into artwork_group_relateditems (relateditem_id, checklist_group_id) values ('DEF000000000000000000000000001', 'GRP000000000000000000000001301')
+go

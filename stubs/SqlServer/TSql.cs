@@ -272,7 +272,15 @@ namespace SqlServerStandIn
             Apply(t);
             if (columns != null) QualifyOn(t, columns);
             NoCase(t);
+            DeleteFrom(t);
             return Render(t);
+        }
+
+        /// <summary>delete table … -> delete from table … (T-SQL's from is optional)</summary>
+        static void DeleteFrom(List<Tok> t)
+        {
+            for (int i = 0; i < t.Count; i++)
+                if (Word(t, i, "delete") && !t[i].Gone && (Prev(t, i) < 0 || Sym(t, Prev(t, i), ';') || Word(t, Prev(t, i), "begin")) && Next(t, i) > 0 && t[Next(t, i)].Kind == TK.Word && !Word(t, Next(t, i), "from")) t[i].Text += " from";
         }
 
         static readonly HashSet<string> JoinWords = new HashSet<string> { "inner", "left", "right", "full", "outer", "cross", "join" };
@@ -328,13 +336,23 @@ namespace SqlServerStandIn
 
         static readonly HashSet<string> TextTypes = new HashSet<string> { "char", "nchar", "varchar", "nvarchar", "text", "ntext" };
 
-        /// <summary>create table: text columns compare as SQL Server's default collation does, ignoring case.</summary>
+        /// <summary>
+        /// create table: text columns compare as SQL Server's default collation does, ignoring case; a bit column takes
+        /// 'True' and 'False' as 1 and 0, as SQL Server converts them (triggers after insert and update).
+        /// </summary>
         static void NoCase(List<Tok> t)
         {
             int c = First(t);
             if (!Word(t, c, "create") || !Word(t, Next(t, c), "table")) return;
-            for (int i = Next(t, Next(t, c)); i > 0; i = Next(t, i))
+            int name = Next(t, Next(t, c));
+            for (int i = name; i > 0; i = Next(t, i))
             {
+                if (Word(t, i, "bit") && Prev(t, i) > name && t[Prev(t, i)].Kind == TK.Word && (Sym(t, Prev(t, Prev(t, i)), '(') || Sym(t, Prev(t, Prev(t, i)), ',')))
+                {
+                    string table = t[name].Text, column = t[Prev(t, i)].Text, set = "begin update " + table + " set " + column + " = case lower(new." + column + ") when 'true' then 1 when 'false' then 0 else new." + column + " end where rowid = new.rowid; end";
+                    t[Prev(t, t.Count)].Text += "; create trigger \"__bit_" + table + "_" + column + "_i\" after insert on " + table + " when typeof(new." + column + ") = 'text' " + set +
+                        "; create trigger \"__bit_" + table + "_" + column + "_u\" after update of " + column + " on " + table + " when typeof(new." + column + ") = 'text' " + set;
+                }
                 if (t[i].Kind != TK.Word || !TextTypes.Contains(t[i].Low) || Prev(t, i) < 0 || t[Prev(t, i)].Kind != TK.Word) continue;
                 int last = Sym(t, Next(t, i), '(') ? MatchClose(t, Next(t, i)) : i;
                 if (last > 0) t[last].Text += " collate nocase";

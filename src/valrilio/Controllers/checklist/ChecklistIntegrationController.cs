@@ -7,19 +7,15 @@ using System.Net.Http.Headers;
 using Fendetec;
 using Fendetec.Util;
 using Fendetec.Version5.Object;
-using Fendetec.Version5.Workflow;
 using Fendetec.Version5.Metadata;
 using Fendetec.Version5.Checklist;
 using System.Data.SqlClient;
 using Fendetec.DMS.SqlStorage;
 using Fendetec.Version5.Session;
 using Fendetec.DMS;
-using Fendetec.DM;
-using Fendetec.DMS.storageAdapter;
-using Fendetec.DMS.Security;
 using Fendetec.Security;
 using Fendetec.Version5.DMS;
-using AnnotationeerSaver;
+using Artwork = Fendetec.Artwork;
 namespace valrilio.Controllers.checklist
 {
     /// <summary>
