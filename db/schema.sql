@@ -409,7 +409,27 @@ create table wf_definition (
   definition_id varchar(30) not null primary key,
   definition_name nvarchar(200) not null,
   version_no int null,
-  customscript_path nvarchar(400) null
+  customscript_path nvarchar(400) null,
+  definition_createdate datetime null,
+  definition_creator varchar(30) null,
+  definition_mode int null,
+  definition_limit int null,
+  definition_duration int null,
+  definition_duration_unit int null,
+  definition_editedby varchar(30) null,
+  definition_xml nvarchar(max) null,
+  definition_version int null,
+  def_category varchar(30) null,
+  module_linked varchar(30) null,
+  display_type int null,
+  ishidden int null,
+  image_path nvarchar(400) null,
+  def_description nvarchar(1000) null,
+  custom_scriptpath nvarchar(400) null,
+  def_type int null,
+  cur_versionid varchar(30) null,
+  def_versionno int null,
+  refered_dllpath nvarchar(400) null
 )
 go
 
@@ -468,7 +488,8 @@ create table wf_workitem_history (
   workitem_asd datetime null,
   workitem_aed datetime null,
   workitem_id varchar(30) null,
-  instance_no int null
+  instance_no int null,
+  workitem_status int null
 )
 go
 
@@ -1251,7 +1272,8 @@ create table wf_transition (
   transition_name nvarchar(200) null,
   display_name nvarchar(200) null,
   confirm_message nvarchar(400) null,
-  transit_url nvarchar(400) null
+  transit_url nvarchar(400) null,
+  loopback int not null default 0
 )
 go
 
@@ -1324,5 +1346,70 @@ create table f_changerequest_v1 (
   form_data_id varchar(30) not null primary key,
   summary nvarchar(400) null,
   reason nvarchar(1000) null
+)
+go
+
+-- J48-J51 workflow actions: associations of a definition with another definition or activity and their parameter
+-- mapping (over the definitions' processes and parameters), move settings, the tags of a definition's name, the
+-- transition a request last took (for pull back)
+create table wf_definition_process (
+  process_id varchar(30) not null,
+  definition_id varchar(30) not null,
+  access_type int not null
+)
+go
+
+create table wf_definition_parameter (
+  process_id varchar(30) not null,
+  parameter_id varchar(100) not null,
+  parameter_type int not null,
+  ismultiple int not null default 0
+)
+go
+
+create table wf_def_associations (
+  association_id varchar(30) not null primary key,
+  definition_id varchar(30) not null,
+  association_name nvarchar(200) not null,
+  confirm_msg nvarchar(400) null,
+  asoc_definitionid varchar(30) null,
+  param_mapping int null,
+  activity_id varchar(30) null
+)
+go
+
+create table wf_def_assoc_param (
+  association_id varchar(30) not null,
+  parameter_id varchar(100) not null,
+  assoc_param varchar(100) not null
+)
+go
+
+create table wf_move_config (
+  move_id varchar(30) not null primary key,
+  appl_id varchar(30) not null,
+  process_id varchar(30) not null,
+  active int not null,
+  tenantid varchar(30) not null
+)
+go
+
+create table wf_move_items (
+  move_id varchar(30) not null,
+  activity_id varchar(30) not null
+)
+go
+
+create table portal_tags (
+  object_id varchar(30) not null,
+  tag_name varchar(100) not null,
+  lang_1033 nvarchar(400) null
+)
+go
+
+create table wf_currenttransition (
+  instance_id varchar(30) not null,
+  from_workitemid varchar(30) not null,
+  to_workitemid varchar(30) not null
 )
 go

@@ -771,3 +771,33 @@ insert into kb_folder (folderid, box_id, repository_id, folder_name, parent_fold
 go
 insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('FLD000000000000000000000001101', '2003', 'CTY000000000000000000000000001', 1)
 go
+
+-- J48-J51 workflow actions: the seeded definitions' creator; DEF…1's start form parameter that its association with
+-- DEF…2 maps (its title becomes the change request's summary) and its association with its own activity Design;
+-- DEF…2's association with DEF…1 (unmapped); a move setting of Artwork over DEF…1's Design and Review
+update wf_definition set definition_creator = 'U0001', definition_createdate = getdate(), cur_versionid = definition_id
+go
+insert into wf_definition_process (process_id, definition_id, access_type) values ('DEF000000000000000000000000001', 'DEF000000000000000000000000001', 1)
+go
+insert into wf_definition_process (process_id, definition_id, access_type) values ('DEF000000000000000000000000002', 'DEF000000000000000000000000002', 1)
+go
+insert into wf_definition_parameter (process_id, parameter_id, parameter_type, ismultiple) values ('DEF000000000000000000000000001', 'artworkrequest.title', 1, 0)
+go
+insert into wf_definition_parameter (process_id, parameter_id, parameter_type, ismultiple) values ('DEF000000000000000000000000001', 'artworkrequest.brand', 1, 0)
+go
+insert into wf_definition_parameter (process_id, parameter_id, parameter_type, ismultiple) values ('DEF000000000000000000000000002', 'changerequest.summary', 1, 0)
+go
+insert into wf_def_associations (association_id, definition_id, association_name, confirm_msg, asoc_definitionid, param_mapping, activity_id) values ('ASC000000000000000000000001201', 'DEF000000000000000000000000001', 'Raise a change request', 'Start a change request for this artwork?', 'DEF000000000000000000000000002', 1, '1')
+go
+insert into wf_def_assoc_param (association_id, parameter_id, assoc_param) values ('ASC000000000000000000000001201', 'changerequest.summary', 'artworkrequest.title')
+go
+insert into wf_def_associations (association_id, definition_id, association_name, confirm_msg, asoc_definitionid, param_mapping, activity_id) values ('ASC000000000000000000000001202', 'DEF000000000000000000000000001', 'Redesign', 'Open the design again?', 'DEF000000000000000000000000001', 0, 'ACT000000000000000000000000001')
+go
+insert into wf_def_associations (association_id, definition_id, association_name, confirm_msg, asoc_definitionid, param_mapping, activity_id) values ('ASC000000000000000000000001203', 'DEF000000000000000000000000002', 'Raise an artwork request', null, 'DEF000000000000000000000000001', 0, '1')
+go
+insert into wf_move_config (move_id, appl_id, process_id, active, tenantid) values ('MOV000000000000000000000001201', 'APP000000000000000000000000001', 'DEF000000000000000000000000001', 1, 'T0001')
+go
+insert into wf_move_items (move_id, activity_id) values ('MOV000000000000000000000001201', 'ACT000000000000000000000000001')
+go
+insert into wf_move_items (move_id, activity_id) values ('MOV000000000000000000000001201', 'ACT000000000000000000000000002')
+go

@@ -27,6 +27,10 @@ namespace Fendetec.Security
 
         public karomidb db { set { obj_db = value; } }
         public user loggedinuser { set { obj_loggedinuser = value; } }
+        /// <summary>The name of the collection attribute (module) the users are grouped by.</summary>
+        public string attributename { get; set; }
+        /// <summary>The attribute of a participant or security item that names its list of this module (attributename_id).</summary>
+        public string attributekey { get { return attributename + "_id"; } }
 
         #region methods
         /// <summary>Replaces the rights on str_objectid by those of the security XML str_xml. 0 when done.</summary>

@@ -230,9 +230,10 @@ namespace Fendetec.Workflow
             return int_return;
         }
 
+        /// <summary>Forgets the loaded definition; the caller's db stays set (AssociateWorkflow starts a request with a definition after its using block).</summary>
         public void Dispose()
         {
-            obj_db = null;
+            bool_ifexists = false;
         }
         #endregion methods
     }

@@ -48,6 +48,16 @@ namespace Fendetec.Workflow
         public string definitionname { get { return value("definition_name"); } }
         /// <summary>The version of the workflow engine the definition was made for (4 keeps its read-only elements from the database).</summary>
         public int defversionno { get { int int_version; int.TryParse(value("version_no"), out int_version); return int_version; } }
+        /// <summary>The version of the request's definition (wf_definition.cur_versionid, "" for none).</summary>
+        public string versionid
+        {
+            get
+            {
+                string str_versionid = "";
+                obj_db.GetSingleValue("select cur_versionid from " + obj_db.datadb + "wf_definition where definition_id=@p0", 0, ref str_versionid, definitionid);
+                return str_versionid;
+            }
+        }
         /// <summary>The folder of the definition's own scripts ("" for none).</summary>
         public string customscriptpath { get { return value("customscript_path") ?? ""; } }
 
@@ -235,6 +245,14 @@ namespace Fendetec.Workflow
                         int_return = completeworkitem(str_workitemid);
                         if (int_return == 0)
                         {
+                            int_return = obj_db.Execute("delete from " + obj_db.datadb + "wf_currenttransition where instance_id=@p0", value("instance_id"));
+                        }
+                        if (int_return == 0)
+                        {
+                            int_return = obj_db.Execute("insert into " + obj_db.datadb + "wf_currenttransition (instance_id, from_workitemid, to_workitemid) values (@p0, @p1, @p2)", value("instance_id"), str_workitemid, obj_transition.Tables[0].Rows[0]["to_workitem_id"].ToString());
+                        }
+                        if (int_return == 0)
+                        {
                             int_return = reach(obj_transition.Tables[0].Rows[0]["to_workitem_id"].ToString());
                         }
                     }
@@ -397,7 +415,16 @@ namespace Fendetec.Workflow
         private int reach(string str_workitemid)
         {
             string str_activityid = "";
+            string str_open = "";
             int int_return = obj_db.GetSingleValue("select activity_id from " + obj_db.datadb + "wf_workitem where workitem_id=@p0", 0, ref str_activityid, str_workitemid);
+            if (int_return == 0)
+            {
+                int_return = obj_db.GetSingleValue("select count(*) from " + obj_db.datadb + "wf_workitem where workitem_id=@p0 and workitem_status=1", 0, ref str_open, str_workitemid);
+            }
+            if (int_return == 0 && str_open != "0")
+            {
+                return obj_db.Execute("update " + obj_db.datadb + "wf_participant set participant_status=1 where workitem_id=@p0 and participant_status=4", str_workitemid);
+            }
             if (int_return != 0 || str_activityid != "2")
             {
                 return int_return == 0 ? activate(str_workitemid) : int_return;
@@ -425,11 +452,91 @@ namespace Fendetec.Workflow
             }
             if (int_return == 0)
             {
-                int_return = obj_db.Execute("insert into " + obj_db.logdb + "wf_workitem_history (workitem_history_id, instance_id, activity_id, activity_name, workitem_type, workitem_asd, workitem_aed, workitem_id, instance_no) select @p0, instance_id, activity_id, activity_name, workitem_type, workitem_asd, workitem_aed, workitem_id, instance_no from " + obj_db.datadb + "wf_workitem where workitem_id=@p1", str_historyid, str_workitemid);
+                int_return = obj_db.Execute("insert into " + obj_db.logdb + "wf_workitem_history (workitem_history_id, instance_id, activity_id, activity_name, workitem_type, workitem_asd, workitem_aed, workitem_id, instance_no, workitem_status) select @p0, instance_id, activity_id, activity_name, workitem_type, workitem_asd, workitem_aed, workitem_id, instance_no, workitem_status from " + obj_db.datadb + "wf_workitem where workitem_id=@p1", str_historyid, str_workitemid);
             }
             if (int_return == 0)
             {
                 int_return = obj_db.Execute("insert into " + obj_db.logdb + "wf_participant_history (workitem_history_id, participant_name, participant_type, participant_aed, transition_name) select @p0, wf_participant.participant_name, wf_participant.participant_type, wf_participant.participant_aed, wf_transition.display_name from " + obj_db.datadb + "wf_participant left join " + obj_db.datadb + "wf_transition on wf_transition.transition_instance_id=wf_participant.transition_id where wf_participant.workitem_id=@p1 and wf_participant.participant_status=2", str_historyid, str_workitemid);
+            }
+            return int_return;
+        }
+
+        /// <summary>
+        /// Ends the running request (package status 3): its open work items close (status 9) and their participants who
+        /// have still to act with them (status 3); the history tells who terminated each. 0 when done.
+        /// </summary>
+        public int terminate()
+        {
+            DataSet obj_ds = null;
+            int int_return = obj_db.GetDataSet("select workitem_id from " + obj_db.datadb + "wf_workitem where instance_id=@p0 and workitem_status=1", out obj_ds, value("instance_id"));
+            for (int i = 0; int_return == 0 && i < obj_ds.Tables[0].Rows.Count; i++)
+            {
+                int_return = closeworkitem(obj_ds.Tables[0].Rows[i][0].ToString(), 9, "Terminated");
+            }
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("update " + obj_db.datadb + "wf_package set package_status=3, package_completeddate=getdate() where package_id=@p0", value("package_id"));
+            }
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("update " + obj_db.datadb + "wf_instance set instance_status=3 where instance_id=@p0", value("instance_id"));
+            }
+            return int_return;
+        }
+
+        /// <summary>
+        /// Takes the request back to work item str_workitemid, the step its last transition left (wf_currenttransition):
+        /// the work item that transition opened closes (status 9, "Pulled back") and the step's activity opens again.
+        /// 904001 when str_workitemid is not the step the request's last transition left.
+        /// </summary>
+        public int pullbackactivity(string str_workitemid, string str_comment)
+        {
+            DataSet obj_ds = null;
+            int int_return = obj_db.GetDataSet("select wf_currenttransition.to_workitemid from " + obj_db.datadb + "wf_currenttransition inner join " + obj_db.datadb + "wf_workitem on wf_workitem.workitem_id=wf_currenttransition.to_workitemid and wf_workitem.workitem_status=1 where wf_currenttransition.instance_id=@p0 and wf_currenttransition.from_workitemid=@p1", out obj_ds, value("instance_id"), str_workitemid);
+            if (int_return != 0)
+            {
+                return int_return;
+            }
+            if (obj_ds.Tables[0].Rows.Count == 0)
+            {
+                return 904001;
+            }
+            int_return = closeworkitem(obj_ds.Tables[0].Rows[0][0].ToString(), 9, "Pulled back");
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("delete from " + obj_db.datadb + "wf_currenttransition where instance_id=@p0", value("instance_id"));
+            }
+            return int_return == 0 ? invokeassociate(str_workitemid) : int_return;
+        }
+
+        /// <summary>Opens the activity of work item str_workitemid (a move): its pending work item, or its next iteration.</summary>
+        public int activateactivity(string str_workitemid)
+        {
+            return invokeassociate(str_workitemid);
+        }
+
+        /// <summary>
+        /// Closes open work item str_workitemid with status int_status for another action than a transition: its
+        /// participants who have still to act are closed (status 3) and its history tells who did it (str_action).
+        /// </summary>
+        internal int closeworkitem(string str_workitemid, int int_status, string str_action)
+        {
+            int int_return = obj_db.Execute("update " + obj_db.datadb + "wf_participant set participant_status=3 where workitem_id=@p0 and participant_status in (1, 4)", str_workitemid);
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("update " + obj_db.datadb + "wf_workitem set workitem_status=@p1, workitem_aed=getdate() where workitem_id=@p0", str_workitemid, int_status);
+            }
+            return int_return == 0 ? history(str_workitemid, str_action) : int_return;
+        }
+
+        /// <summary>Writes a step of work item str_workitemid to the history: the logged-in user did str_action.</summary>
+        internal int history(string str_workitemid, string str_action)
+        {
+            string str_historyid = glbfunctions.getuniquenumber(str_workitemid);
+            int int_return = obj_db.Execute("insert into " + obj_db.logdb + "wf_workitem_history (workitem_history_id, instance_id, activity_id, activity_name, workitem_type, workitem_asd, workitem_aed, workitem_id, instance_no, workitem_status) select @p0, instance_id, activity_id, activity_name, workitem_type, workitem_asd, getdate(), workitem_id, instance_no, workitem_status from " + obj_db.datadb + "wf_workitem where workitem_id=@p1", str_historyid, str_workitemid);
+            if (int_return == 0)
+            {
+                int_return = obj_db.Execute("insert into " + obj_db.logdb + "wf_participant_history (workitem_history_id, participant_name, participant_type, participant_aed, transition_name) values (@p0, @p1, 5, getdate(), @p2)", str_historyid, obj_loggedinuser.user_kid, str_action);
             }
             return int_return;
         }
