@@ -10,6 +10,8 @@ namespace Fendetec.Security
     public class constants : IDisposable
     {
         #region variables
+        /// <summary>The status code of a step that worked (0, as karomidb answers).</summary>
+        public const int success = 0;
         private language obj_language;
         #endregion variables
 

@@ -31,6 +31,8 @@ namespace Fendetec.DMS.SqlStorage
         public string boxid { get { return value("box_id"); } }
         public string folderid { get { return value("folderid"); } }
         public string contenttypeid { get { return value("content_typeid"); } }
+        /// <summary>The MIME type of the current version's content.</summary>
+        public string contenttype { get { return nativecontent == null ? null : nativecontent.contenttype; } }
         public int doctype { get { return number("doctype"); } }
         public int status { get { return number("current_state"); } }
         /// <summary>The number of the current version, as text (as sqlfileversion.versionno gives a version's).</summary>
