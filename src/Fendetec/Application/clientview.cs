@@ -274,7 +274,10 @@ namespace Fendetec.Application
             {
                 return int_return;
             }
-            getviewcount(ref int_count);
+            // getviewdataset gave the count query of the same filter; its variables are bound already
+            string str_count = "";
+            obj_db.GetSingleValue(str_countsql, 0, ref str_count);
+            int.TryParse(str_count, out int_count);
             List<string> datecolumns = new List<string>();
             foreach (DataRow obj_row in columns().Rows)
             {
