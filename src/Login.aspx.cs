@@ -97,11 +97,6 @@ public partial class Login : System.Web.UI.Page
                 if (lp.ValidateUser(Login1.UserName.ToString(), Login1.Password.ToString()))
                 {
                     getviewertype(str_Qdata, str_decryptdata, str_hashvalue, out str_viewtype, out str_url);
-                    if (!cookiekeyexists("_userKID"))
-                    {
-                        Response.Cookies["_userKID"]["0"] = lp.karomisessionid.ToString();
-                    }
-
                     if (str_viewtype == "" || str_viewtype == null)
                     {
                         if (lp.boolexpire == true)
@@ -132,6 +127,11 @@ public partial class Login : System.Web.UI.Page
                     else
                     {
                         str_url = str_url + "?kid=" + lp.karomisessionid.ToString() + "&ttype=11";
+                    }
+
+                    if (!cookiekeyexists("_userKID"))
+                    {
+                        Response.Cookies["_userKID"]["0"] = lp.karomisessionid.ToString();
                     }
 
                     if (cookiekeyexists("_hitLogin") && Request.Cookies["_hitLogin"] != null)

@@ -75,7 +75,7 @@ namespace Fendetec.Tests
         private static void grant(string kid, string objectId, string objectType, string module, string item)
         {
             string xml = rights(kid, objectId, objectType, module).Replace("</items>", item + "</items>");
-            Assert.Equal("0", post(kid, "security/Security/Addsecurity", "{\"securityType\":\"u\",\"objectType\":\"" + objectType + "\",\"objectId\":\"" + objectId + "\",\"objectModuleType\":\"" + module + "\",\"securityXml\":" + new JValue(xml).ToString(Newtonsoft.Json.Formatting.None) + ",\"collectionSecurity\":[]}")["requeststatus"].ToString());
+            Assert.Equal(((int)Fendetec.Artwork.status.success).ToString(), post(kid, "security/Security/Addsecurity", "{\"securityType\":\"u\",\"objectType\":\"" + objectType + "\",\"objectId\":\"" + objectId + "\",\"objectModuleType\":\"" + module + "\",\"securityXml\":" + new JValue(xml).ToString(Newtonsoft.Json.Formatting.None) + ",\"collectionSecurity\":[]}")["requeststatus"].ToString());
         }
 
         private static string securityOf(string kid, string objectId, string objectType, string module, string entity)
@@ -219,12 +219,15 @@ namespace Fendetec.Tests
             string record = view(kid, "VIW000000000000000000000001001").First(r => r.Value<string>("brand") == "J42 Initech").Value<string>("master_id");
             form = (JObject)post(kid, "form/Form/GetDataJson", "{\"formviewid\":\"VIW000000000000000000000001001\",\"formmasterid\":\"" + record + "\"}")["data"];
             form["instance"]["fields"][1]["value"] = "Initech Group";
-            Assert.Equal("0", post(kid, "form/Form/EditData", form.ToString())["requeststatus"].ToString());
+            Assert.Equal(((int)Fendetec.Artwork.status.success).ToString(), post(kid, "form/Form/EditData", form.ToString())["requeststatus"].ToString());
 
             form = (JObject)post(kid, "form/Form/GetDataJson", "{\"formviewid\":\"VIW000000000000000000000001001\",\"formmasterid\":\"" + record + "\"}")["data"];
             Assert.Equal("J42 Initech/Initech Group", form["instance"]["fields"][0]["value"] + "/" + form["instance"]["fields"][1]["value"]);
             Assert.Equal("2", Site.Sql("select current_versionno from form_data_master where master_id=@p0", record));
             Assert.Equal("4", Site.Sql("select collectiontypeid from portal_collection_list where collectionname='J42 Initech'"));
+
+            post(signin("admin", "Admin@123"), "form/Form/GetDeleteJson", "{\"formviewid\":\"\",\"formmasterid\":\"" + record + "\"}");
+            Assert.Equal("1", Site.Sql("select count(*) from form_data_master where master_id=@p0", record));
         }
     }
 }

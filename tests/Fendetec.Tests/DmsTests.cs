@@ -118,8 +118,10 @@ namespace Fendetec.Tests
 
             JToken listed = post(session, "LoadAssetType", "\"" + App + "\"")["data"].First(a => a["assetId"].ToString() == assetId);
             Assert.Equal("J27 sticker:0", listed["assetName"] + ":" + listed["active"]);
+            JObject updated = post(session, "UpdateAssetField", "{\"applicationId\":\"" + App + "\",\"assetVersionId\":\"" + added["data"]["assetVId"] + "\",\"field\":[{\"elementId\":\"description\",\"displayname\":\"Label text\"}],\"FieldProperties\":[\"displayname\"]}");
+            Assert.Equal(Ok + ":Label text", updated["requeststatus"] + ":" + updated["data"][0]["displayname"]);
             JObject fields = post(session, "GetAssetViewFields", "{\"assetVersionId\":\"" + added["data"]["assetVId"] + "\",\"start\":0,\"length\":10,\"draw\":1}");
-            Assert.Equal("description:Sticker text", string.Join(",", fields["data"]["fieldList"].Select(f => f["elementId"] + ":" + f["displayname"])));
+            Assert.Equal("description:Label text", string.Join(",", fields["data"]["fieldList"].Select(f => f["elementId"] + ":" + f["displayname"])));
         }
     }
 }

@@ -99,6 +99,10 @@ namespace Fendetec.Tests
             JToken comments = post(kid, "dashboard/Dashboard/GetAllCommentList", "\"\"");
             Assert.Equal("Uploaded the revised label:John Smith,Please use the new logo:Administrator", string.Join(",", comments.Select(c => c.Value<string>("comments") + ":" + c.Value<string>("userName"))));
             Assert.Equal("My tasks (3)", post(kid, "dashboard/Dashboard/GetCommonInboxObject", "\"" + MyTasks + "\"").Value<string>("text"));
+            foreach (string action in new[] { "GetNewDefinitionList", "GetAllCommentList", "GetCommonInboxObject" })
+            {
+                Assert.Contains("DMS.SESSIONDB_INVALID", new Browser().PostJson("api/dashboard/Dashboard/" + action, "{\"companyid\":\"0001\",\"sessionid\":\"NOSUCHSESSION\",\"data\":\"" + MyTasks + "\"}"));
+            }
             Assert.Equal("mytasks=3,allrequests=7", string.Join(",", post(kid, "admin/adminSetting/GetDashboardViewCount", "[\"" + MyTasks + "\",\"" + AllRequests + "\",\"VIW999\"]").Select(v => v.Value<string>("viewName") + "=" + v.Value<string>("viewCount"))));
         }
     }

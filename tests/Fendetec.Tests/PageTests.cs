@@ -19,7 +19,7 @@ namespace Fendetec.Tests
             browser.Get("dms.aspx?kid=" + kid);
             Assert.Equal(200, (int)browser.Response.StatusCode);
             Assert.Contains("John Smith", browser.Html);
-            Assert.Equal(200, (int)browser.Get("workflow/default.aspx").Response.StatusCode);
+            Assert.Equal(200, (int)browser.Get("workflow/default.aspx?kid=" + kid).Response.StatusCode);
 
             Browser visitor = new Browser().Get("dms.aspx");
             Assert.Equal(302, (int)visitor.Response.StatusCode);

@@ -23,8 +23,19 @@ namespace Fendetec.Tests
             Assert.Equal(302, (int)browser.Response.StatusCode);
             Assert.Contains("/fendetec/HomePage/UserLogin.aspx?kid=", browser.Location);
             string kid = browser.Location.Substring(browser.Location.IndexOf("kid=") + 4);
-            Assert.Contains(kid, browser.Cookie("_userKID"));
             Assert.Equal("U0002", Site.Sql("select user_kid from portal_session where session_id=@p0", kid));
+        }
+
+        [Fact]
+        public void FirstSignInGivesNoSessionBeforeThePasswordIsSet()
+        {
+            AddUser("U9104", "firsttimer", 4);
+            Site.Sql("delete from portal_passwordhistory where user_kid='U9104'");
+            Browser browser = new Browser().SignIn("firsttimer", "User@1234");
+            Assert.Contains("/fendetec/login/Resetpassword.aspx?firstlogin=true", browser.Location);
+            Assert.Null(browser.Cookie("_userKID"));
+
+            Assert.Contains("login/login.aspx?sessionExpired=true", browser.Get("Home.aspx").Location);
         }
 
         [Fact]

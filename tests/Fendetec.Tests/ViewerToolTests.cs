@@ -116,7 +116,7 @@ namespace Fendetec.Tests
             Assert.Equal(new[] { true, true }, asOther["allAnnotationList"].Select(a => (bool)a["isreadonly"]));
 
             JToken deleted = call(new Browser(), Annotations + "/DeleteAnnotation", new { ObjectID = guids[0], sessionid = admin, companyid = "0001" });
-            Assert.Equal(0, (int)deleted["requeststatus"]);
+            Assert.Equal((int)Fendetec.Artwork.status.success, (int)deleted["requeststatus"]);
             Assert.Equal(guids[1], Site.Sql("select group_concat(object_guid) from artwork_annotations where file_versionid=@p0", version));
         }
 

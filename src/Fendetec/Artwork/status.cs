@@ -5,8 +5,8 @@ namespace Fendetec.Artwork
     /// </summary>
     public enum status
     {
-        success,
         error,
+        success,
         failure,
         failed,
         fail,

@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Text.RegularExpressions;
 using System.Xml;
 
 namespace Fendetec.Util
@@ -99,24 +98,21 @@ namespace Fendetec.Util
         }
 
         /// <summary>
-        /// Checks a value from the client for markup and SQL: 0 when it is clean (or empty), -1 when it
-        /// holds &lt; &gt; quotes ; or --, unless bool_allowspecial, or is longer than int_maxlength.
+        /// Checks a value from the client, as WorkflowConversion.checkinput does: an empty value is refused when
+        /// bool_isempty, and so is one longer than int_maxlength. Answers errorval.returnval.inputvalid (0) or
+        /// inputinvalid (30000).
         /// </summary>
-        public int checkinput(string str_input, bool bool_allowspecial, int int_maxlength = 0)
+        public int checkinput(string str_input, bool bool_isempty, int int_maxlength = 0)
         {
-            if (str_input == null || str_input == "")
+            if (str_input == null || str_input.Trim() == "")
             {
-                return 0;
+                return bool_isempty ? (int)errorval.returnval.inputinvalid : (int)errorval.returnval.inputvalid;
             }
             if (int_maxlength > 0 && str_input.Length > int_maxlength)
             {
-                return -1;
+                return (int)errorval.returnval.inputinvalid;
             }
-            if (!bool_allowspecial && Regex.IsMatch(str_input, "[<>'\";]|--"))
-            {
-                return -1;
-            }
-            return 0;
+            return (int)errorval.returnval.inputvalid;
         }
 
         public void Dispose()

@@ -2,7 +2,7 @@ namespace Fendetec.Util
 {
     /// <summary>
     /// Return codes shared by the business layer: 0 is success (karomidb) and a valid input
-    /// (config.checkinput), -1 an invalid one.
+    /// (config.checkinput), 30000 an invalid one.
     /// </summary>
     public static class errorval
     {
@@ -10,7 +10,7 @@ namespace Fendetec.Util
         {
             success = 0,
             inputvalid = 0,
-            inputinvalid = -1
+            inputinvalid = 30000
         }
     }
 }

@@ -1085,6 +1085,7 @@ namespace Fendetec.Version5.ContentType
                         objFormView.add(formView.applicationVersionId, formView.viewId, formView.loadStatus);
                     }
                 }
+                retVal = 0;
 
             }
             catch (Exception ex)

@@ -107,12 +107,10 @@ namespace valrilio.Controllers.dashboard
                 objectCheckSession = null;
                 objectDashBoard.Dispose();
                 objectDashBoard = null;
-                // close() is called on the connection that getsessionbyid returned, so each
-                // request releases the database handle it was given.
-                karomidb.close();
-                karomidb = null;
-                userData.Dispose();
-                userData = null;
+                // close() is called on the connection that getsessionbyid returned, when it returned
+                // one, so each request releases the database handle it was given.
+                if (karomidb != null) { karomidb.close(); karomidb = null; }
+                if (userData != null) { userData.Dispose(); userData = null; }
             }
             return strJson;
         }
@@ -192,10 +190,8 @@ namespace valrilio.Controllers.dashboard
                 objectCheckSession = null;
                 objectDashBoard.Dispose();
                 objectDashBoard = null;
-                karomidb.close();
-                karomidb = null;
-                userData.Dispose();
-                userData = null;
+                if (karomidb != null) { karomidb.close(); karomidb = null; }
+                if (userData != null) { userData.Dispose(); userData = null; }
             }
             return strJson;
         }
@@ -274,10 +270,8 @@ namespace valrilio.Controllers.dashboard
                 objectCheckSession = null;
                 objectTree.Dispose();
                 objectTree = null;
-                karomidb.close();
-                karomidb = null;
-                userData.Dispose();
-                userData = null;
+                if (karomidb != null) { karomidb.close(); karomidb = null; }
+                if (userData != null) { userData.Dispose(); userData = null; }
             }
             return strJson;
         }

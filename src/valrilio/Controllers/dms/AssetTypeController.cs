@@ -849,12 +849,7 @@ namespace valrilio.Controllers.dms
 
                     data = JsonConvert.DeserializeObject<List<MetadataFields>>(fieldJson);
 
-                    // The return value of UpdateFieldProperty is not read. resp.requeststatus is
-                    // never set before the check below, so that check tests the default value of
-                    // the response.
-                    asset.UpdateFieldProperty(applicationId, AssetVersionId, data, fieldProp);
-
-                    if (resp.requeststatus == status.ok)
+                    if (asset.UpdateFieldProperty(applicationId, AssetVersionId, data, fieldProp) == 0)
                     {
                         resp.data = data;
                         resp.requeststatus = status.ok;
