@@ -130,6 +130,25 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void J49WithAnActiveDelegationTheNextStepOpensForTheDelegateAndNotTheDelegator()
+        {
+            string today = System.DateTime.Today.ToString("MM/dd/yyyy", System.Globalization.CultureInfo.InvariantCulture);
+            JObject item = new JObject { ["delegateFromUser"] = "U0002", ["delegateToUser"] = "U0001", ["delegateFromDate"] = today, ["delegateToDate"] = today, ["selectedDefinition"] = Def1, ["activeStatus"] = "on" };
+            Assert.Equal(0, wf(jsmith, "SaveDelegateItem", new JObject { ["type"] = "Fendetec.Version5.workflow.DelegateItem", ["data"] = item }).Value<int>("data"));
+            string package = start(jsmith, "Folder");
+            try
+            {
+                Assert.Equal("Design:1:1:U0001=1", items(package));
+            }
+            finally
+            {
+                delete(package);
+                Site.Sql("delete from wf_user_schedule_allot where schedule_id in (select schedule_id from wf_user_schedule where user_kid = 'U0002')");
+                Site.Sql("delete from wf_user_schedule where user_kid = 'U0002'");
+            }
+        }
+
+        [Fact]
         public void J50AMoveSettingIsSavedUpdatedDeactivatedAndRemoved()
         {
             JObject move = new JObject { ["applicationId"] = "APP000000000000000000000000002", ["definitionId"] = Def2, ["activityList"] = new JArray("ACT000000000000000000000001101"), ["activeStatus"] = true, ["actionType"] = "SAVE" };

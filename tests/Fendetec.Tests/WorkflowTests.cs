@@ -249,6 +249,24 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void J47AnotherUsersSignatureLeavesTheStepUnsigned()
+        {
+            string package = start(jsmith, Def1, "Label");
+            try
+            {
+                submit(jsmith, form(jsmith, workitem(jsmith, package)), "Send for review");
+                JObject review = form(admin, workitem(admin, package));
+                JObject signature = new JObject { ["packageDetails"] = review["wfelements"], ["password"] = "User@1234", ["comment"] = "Approved", ["reason"] = "Approval" };
+                Assert.True(post(jsmith, "AuthenticateBeforeSubmit", signature)["data"].Value<bool>("isValid"));
+                Assert.Equal(904010, submit(admin, review, "Approve").Value<int>("errorcode"));
+            }
+            finally
+            {
+                delete(package);
+            }
+        }
+
+        [Fact]
         public void AWorkItemSubmittedByAUserWhoIsNotItsParticipantIsRefused()
         {
             string package = start(jsmith, Def1, "Pouch");

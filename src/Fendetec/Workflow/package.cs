@@ -221,7 +221,7 @@ namespace Fendetec.Workflow
                     {
                         return ERR_NOTRANSITION;
                     }
-                    if (obj_step["esignature"].ToString() == "1" && !signed(str_workitemid, str_participantinstanceid))
+                    if (obj_step["esignature"].ToString() == "1" && !signed(str_workitemid, str_participantinstanceid, str_userkid))
                     {
                         return ERR_NOSIGNATURE;
                     }
@@ -370,7 +370,8 @@ namespace Fendetec.Workflow
         }
 
         /// <summary>
-        /// Opens work item str_workitemid: its participants, resolved from the activity's (the initiator for type 1),
+        /// Opens work item str_workitemid: its participants, resolved from the activity's (the initiator for type 1; past
+        /// the start, a user's active delegation of the definition covering today gives his part to its users instead),
         /// and an instance of each of the activity's transitions to the work item of the activity it leads to.
         /// </summary>
         internal int activate(string str_workitemid)
@@ -390,8 +391,14 @@ namespace Fendetec.Workflow
             {
                 DataRow obj_participant = obj_ds.Tables[0].Rows[i];
                 string str_userkid = obj_participant["participant_type"].ToString() == "1" ? value("created_by") : obj_participant["participant_name"].ToString();
-                int_return = obj_db.Execute("insert into " + obj_db.datadb + "wf_participant (workitem_id, participant_name, participant_instance_id, participant_id, participant_type, participant_status) values (@p0, @p1, @p2, @p3, 5, 1)",
-                    str_workitemid, str_userkid, glbfunctions.getuniquenumber(str_userkid), obj_participant["participant_id"]);
+                DataSet obj_delegates = null;
+                int_return = obj_db.GetDataSet("select wf_user_schedule_allot.alloted_userid from " + obj_db.datadb + "wf_user_schedule inner join " + obj_db.datadb + "wf_user_schedule_allot on wf_user_schedule_allot.schedule_id=wf_user_schedule.schedule_id where wf_user_schedule.user_kid=@p0 and wf_user_schedule.item_id=@p1 and wf_user_schedule.isactivate=1 and wf_user_schedule.from_date<=getdate() and dateadd(day, 1, wf_user_schedule.to_date)>getdate() and @p2<>'1'", out obj_delegates, str_userkid, definitionid, str_activityid);
+                for (int j = 0; int_return == 0 && j < Math.Max(1, obj_delegates.Tables[0].Rows.Count); j++)
+                {
+                    string str_kid = obj_delegates.Tables[0].Rows.Count == 0 ? str_userkid : obj_delegates.Tables[0].Rows[j][0].ToString();
+                    int_return = obj_db.Execute("insert into " + obj_db.datadb + "wf_participant (workitem_id, participant_name, participant_instance_id, participant_id, participant_type, participant_status) values (@p0, @p1, @p2, @p3, 5, 1)",
+                        str_workitemid, str_kid, glbfunctions.getuniquenumber(str_kid), obj_participant["participant_id"]);
+                }
             }
             if (int_return == 0)
             {
@@ -541,8 +548,8 @@ namespace Fendetec.Workflow
             return int_return;
         }
 
-        /// <summary>Whether participant instance str_participantinstanceid has signed work item str_workitemid (artwork_elogin_attempts, issuccess 0).</summary>
-        private bool signed(string str_workitemid, string str_participantinstanceid)
+        /// <summary>Whether user str_userkid has signed work item str_workitemid as participant instance str_participantinstanceid (artwork_elogin_attempts, issuccess 0).</summary>
+        private bool signed(string str_workitemid, string str_participantinstanceid, string str_userkid)
         {
             string str_cfr = "";
             string str_signed = "";
@@ -551,7 +558,7 @@ namespace Fendetec.Workflow
             {
                 return true;
             }
-            obj_db.GetSingleValue("select count(*) from " + obj_db.datadb + "artwork_elogin_attempts where workitem_id=@p0 and participant_id=@p1 and issuccess=0", 0, ref str_signed, str_workitemid, str_participantinstanceid);
+            obj_db.GetSingleValue("select count(*) from " + obj_db.datadb + "artwork_elogin_attempts where workitem_id=@p0 and participant_id=@p1 and user_kid=@p2 and issuccess=0", 0, ref str_signed, str_workitemid, str_participantinstanceid, str_userkid);
             return str_signed != "0" && str_signed != "";
         }
 
