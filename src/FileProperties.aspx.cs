@@ -181,7 +181,7 @@ public class ManageArtworksFileProperties : System.Web.UI.Page
                     else
                     {
                         displayimg = new System.Web.UI.WebControls.Image();
-                        displayimg.ImageUrl = obj_db.serverconfig.virtualfolderpath + "/fendetec/custom/ManageArtworksDev/assets/Images/icon_doctype/doctypeicons.png";
+                        displayimg.ImageUrl = obj_db.serverconfig.virtualfolderpath + "/custom/ManageArtworksDev/assets/Images/icon_doctype/doctypeicons.png";
                         displayimg.Attributes.Add("onerror", "imgError(this,'" + doctype_id + "','" + abb_type + "');");
                         displayimg.Width = 200;
                         displayimg.Height = 400;

@@ -128,10 +128,10 @@ public class ICPython : System.Web.UI.Page
         return value == null ? null : value.Replace("'", "''");
     }
 
-    /// Removes characters that could end a quoted argument or the command line
+    /// Removes characters that could end a quoted argument or the command line; puts $, ` and \ in single quotes, which sh still reads inside double quotes
     private static string cmdSafe(string value)
     {
-        return value == null ? null : value.Replace("\"", "").Replace("\r", "").Replace("\n", "");
+        return value == null ? null : value.Replace("\"", "").Replace("\r", "").Replace("\n", "").Replace("\\", "\"'\\'\"").Replace("$", "\"'$'\"").Replace("`", "\"'`'\"");
     }
 
     /// To check Access

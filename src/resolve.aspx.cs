@@ -33,11 +33,11 @@ public class resolve : System.Web.UI.Page
 
         str_linkid = Request.QueryString["linkid"].ToString();
 
-        String[] str_querystr = Request.QueryString.ToString().Split(new char[] { '&' });
+        String[] str_querystr = Request.Url.Query.Split(new char[] { '&' });
 
         foreach (string key in str_querystr)
         {
-            String[] key_value = key.Split(new char[] { '=' });
+            String[] key_value = key.Split(new char[] { '=' }, 2);
             if (key_value.Length > 1)
             {
                 string key_name = key_value[0].Trim(new char[] { ' ', '?' });

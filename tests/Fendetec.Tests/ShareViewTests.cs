@@ -91,9 +91,13 @@ namespace Fendetec.Tests
         {
             string kid = signin();
             string link = share(kid, upload(kid, "j20.pdf", Pdf), "carl@j20.test");
+            string log = System.IO.Path.Combine(Site.Root, "web/App_Data/logs/error.log");
+            int logged = System.IO.File.Exists(log) ? System.IO.File.ReadAllText(log).Length : 0;
             Browser anonymous = new Browser().Get(link);
             Assert.Equal("attachment; filename=\"j20.pdf\"", anonymous.Response.Content.Headers.ContentDisposition.ToString());
             Assert.Equal(Pdf, anonymous.Response.Content.ReadAsByteArrayAsync().Result);
+            // the tenant ids' base64 (with its + / and = padding) reaches resolve.decodeid whole
+            Assert.DoesNotContain("resolve.decodeid", System.IO.File.Exists(log) ? System.IO.File.ReadAllText(log).Substring(logged) : "");
         }
 
         [Fact]
@@ -103,6 +107,8 @@ namespace Fendetec.Tests
             string file = upload(kid, "j21.pdf", Pdf, ",{\"element\":\"smtag_file_type\",\"value\":\"Proof report\"}")[0];
             string fragment = new Browser().Get("custom/ManageArtworksDev/pages/default/FileProperties.aspx?kid=" + kid + "&oid=" + file + "&otype=2002&getContent=true").Html;
             Assert.Contains("<img onerror=\"imgError(this,&#39;Proof report&#39;,&#39;PRF&#39;);\"", fragment);
+            string icon = new Uri(new Uri(Site.BaseUrl), Regex.Match(fragment, "<img[^>]* src=\"([^\"]+)\"").Groups[1].Value).ToString();
+            Assert.Equal(HttpStatusCode.OK, new Browser().Get(icon).Response.StatusCode);
             Assert.DoesNotContain("<html", fragment);
         }
 

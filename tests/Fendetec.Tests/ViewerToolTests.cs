@@ -149,8 +149,10 @@ namespace Fendetec.Tests
             Browser browser = new Browser();
 
             Assert.Equal(1, (int)call(browser, Compare + "writePDFToTempandCountPages", new { sessionid = kid, companyid = "0001", filevid = source, uniqFolderName = "j26", fileName = "j26-source.pdf" }));
-            JToken compared = call(browser, Compare + "ICPythonNew", new { sessionid = kid, companyid = "0001", file1vid = source, file2vid = target, uniqFolderName = "j26", minPageCount = 1, pageMap = "1:1", isCusPaging = false, isCmpManuval = false, isDesktop = false, cmpFileType = "pdf" });
+            string proof = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            JToken compared = call(browser, Compare + "ICPythonNew", new { sessionid = kid, companyid = "0001", file1vid = source, file2vid = target, uniqFolderName = "j26", minPageCount = 1, pageMap = "1:1", isCusPaging = false, isCmpManuval = false, isDesktop = false, cmpFileType = "pdf$(touch " + proof + ")" });
             Assert.True((bool)compared["isSuccess"], compared.ToString());
+            Assert.False(System.IO.File.Exists(proof)); // the shell passes the value as text
 
             // the red 40 x 30 point box at (120, 120) of the target, in pixels of the page at 600 dpi from the top left
             JArray stored = JArray.Parse(Site.Sql("select deviJson from artwork_autodiff where srcfvid=@p0 and trgfvid=@p1 and pagecount=1 and created_by='U0002'", source, target));
