@@ -161,9 +161,11 @@ go
 insert into wf_instance (instance_id, package_id) select 'INS' + substring(package_id, 4, 27), package_id from wf_package
 go
 -- work items (type 3): one a step and iteration; status 1 is waiting, 2 done
-insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) select instance_id, 'ACT000000000000000000000000001', 'Design', 3, case when package_id = 'PKG000000000000000000000000001' then 1 else 2 end, 1 from wf_instance
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) select instance_id, 'ACT000000000000000000000000001', 'Design', 3, case when package_id = 'PKG000000000000000000000000001' then 1 else 2 end, 1 from wf_instance where package_id <> 'PKG000000000000000000000000007'
 go
-insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) select instance_id, 'ACT000000000000000000000000002', 'Review', 3, case when package_id in ('PKG000000000000000000000000002', 'PKG000000000000000000000000007') then 1 else 2 end, 1 from wf_instance where package_id <> 'PKG000000000000000000000000001'
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) select instance_id, 'ACT000000000000000000000000002', 'Review', 3, case when package_id = 'PKG000000000000000000000000002' then 1 else 2 end, 1 from wf_instance where package_id not in ('PKG000000000000000000000000001', 'PKG000000000000000000000000007')
+go
+insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) values ('INS000000000000000000000000007', 'ACT000000000000000000000001101', 'Assess', 3, 1, 1)
 go
 insert into wf_workitem (instance_id, activity_id, activity_name, workitem_type, workitem_status, instance_no) values ('INS000000000000000000000000003', 'ACT000000000000000000000000001', 'Design', 3, 2, 2)
 go
@@ -244,6 +246,10 @@ insert into form_parameter (form_version_id, parameter_id, display_type, element
 go
 insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection) values ('DEF000000000000000000000000001', 'PRM000000000000000000000000004', 4, 'package_createddate', 'package_createddate', 0, 0)
 go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection) values ('DEF000000000000000000000000001', 'PRM000000000000000000000000005', 2, 'activity_name', 'activity_name', 0, 0)
+go
+insert into form_parameter (form_version_id, parameter_id, display_type, element_id, column_name, isattribute, iscollection) values ('DEF000000000000000000000000001', 'PRM000000000000000000000001111', 2, 'workitem_id', 'workitem_id', 0, 0)
+go
 insert into portal_objectsecurity (objectid, user_kid, instance_id) select objectid, user_kid, null from (select 'LBL000000000000000000000000001' as objectid union all select 'LBL000000000000000000000000002' union all select 'VIW000000000000000000000000001' union all select 'VIW000000000000000000000000002') as objects cross join (select 'U0001' as user_kid union all select 'U0002') as users
 go
 insert into portal_objectsecurity (objectid, user_kid, instance_id) values ('DEF000000000000000000000000001', 'U0002', 'SEC000000000000000000000000001')
@@ -267,7 +273,7 @@ go
 -- BOX…1 in its sub folder; application APP…2 ("Labels", version APV…2) gets folder FLD…2 of that box as its primary
 -- folder; both applications' folders take content type CTY…1, the form "v5appform" (FRV…1); APP…2 has the asset types
 -- "Carton" (AST…3: brand, description) and "Leaflet" (AST…4: brand, markets); the extensions the DMS stores; the
--- collection "Design team" (jsmith) may view, upload, update, share and download in the box, other users may not.
+-- collection "Design team" (jsmith; attribute team) may view, upload, update, share and download in the box, other users may not.
 update kb_repository set repository_name = 'Fendetec', storage_path = 'App_Data\dms', storage_type = 1 where repository_id = 'REP000000000000000000000000001'
 go
 update kb_box set repository_id = 'REP000000000000000000000000001', box_name = 'Fendetec demo', storage_path = 'App_Data\dms\Fendetec demo', storage_type = 1, root_folderid = 'FLD000000000000000000000000010' where box_id = 'BOX000000000000000000000000001'
@@ -326,11 +332,13 @@ insert into kb_contentmap (extension, mimetype) values ('jpg', 'image/jpeg')
 go
 insert into kb_contentmap (extension, mimetype) values ('txt', 'text/plain')
 go
-insert into portal_collection_list (collection_id, collectionname, attribute_id, collectiontypeid, active) values ('COL000000000000000000000000003', 'Design team', '', 1, '1')
+insert into portal_collection_attribute_master (attribute_id, displayname) values ('ATT000000000000000000000000003', 'Team')
+go
+insert into portal_collection_list (collection_id, collectionname, attribute_id, collectiontypeid, active) values ('COL000000000000000000000000003', 'Design team', 'ATT000000000000000000000000003', 1, '1')
 go
 insert into portal_collection_user (collection_id, user_kid) values ('COL000000000000000000000000003', 'U0002')
 go
-insert into kb_dmssecurity (security_id, object_id, object_type, Primary_perm, Ext_perm, no_of_col, tenant_id) values ('SEC000000000000000000000000002', 'BOX000000000000000000000000001', '2004', 1, 31, 1, 'T0001')
+insert into kb_dmssecurity (security_id, object_id, object_type, Primary_perm, Ext_perm, no_of_col, tenant_id) values ('SEC000000000000000000000000002', 'BOX000000000000000000000000001', '2024', 1, 31, 1, 'T0001')
 go
 insert into kb_dmssecurity_list (security_id, entity_type, entity_id) values ('SEC000000000000000000000000002', 'C', 'COL000000000000000000000000003')
 go
@@ -440,7 +448,7 @@ go
 insert into kb_contentmap (extension, mimetype) values ('mp4', 'video/mp4')
 go
 -- the content type of the tenant's box (applicationsetting.primaryContentTypeId, which names the share mail's asset type)
-insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('BOX000000000000000000000000001', '2004', 'CTY000000000000000000000000001', 0)
+insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefault) values ('BOX000000000000000000000000001', '2024', 'CTY000000000000000000000000001', 0)
 go
 
 -- J36, J37, J38 collections: the types of attributes and lists; the attributes brand (master data: its lists come from
@@ -464,7 +472,7 @@ insert into portal_collection_type (collectiontypeid, collectiontypename) values
 go
 insert into portal_collection_type (collectiontypeid, collectiontypename) values (8, 'Linked collection')
 go
-update portal_collection_attribute_master set collectiontypeid = case when attribute_id = 'ATT000000000000000000000000001' then '4' else '3' end, created_by = 'U0001', created_date = getdate()
+update portal_collection_attribute_master set collectiontypeid = case when attribute_id = 'ATT000000000000000000000000001' then '4' when attribute_id = 'ATT000000000000000000000000003' then '1' else '3' end, created_by = 'U0001', created_date = getdate()
 go
 update portal_collection_list set tenant_id = 'T0001', application_id = 'ALL', active = '1', created_by = 'U0001', created_date = getdate() where tenant_id is null
 go

@@ -80,6 +80,13 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void AFormViewSearchedOnAFieldAnswersTheMatchingRecord()
+        {
+            JToken page = view(signin("jsmith"), "{\"viewId\":\"VIW000000000000000000000001001\",\"searchCondition\":[{\"Key\":\"PRM000000000000000000000001001\",\"Value\":\"Zen\"}],\"datatableParam\":{\"start\":0,\"length\":10}}");
+            Assert.Equal("Zenith", string.Join(",", page["data"].Select(row => row.Value<string>("brand"))));
+        }
+
+        [Fact]
         public void AUserSeesOnlyTheObjectsHeHasRightsOn()
         {
             SignInTests.AddUser("U9301", "norights", 4);

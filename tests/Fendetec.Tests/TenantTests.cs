@@ -88,7 +88,7 @@ namespace Fendetec.Tests
             Assert.Equal("Fendetec demo:1:1,Fendetec trial:0:2", string.Join(",", tenants.Where(t => t.Value<string>("tenantId").StartsWith("T000")).Select(t => t["tenantName"] + ":" + t["activeStatus"] + ":" + t["tenantType"])));
             JToken modules = post(session, "GetDeveloperModules", "\"\"")["data"];
             Assert.Equal("Artwork,Labels", string.Join(",", modules["applicationList"].Select(a => a.Value<string>("applicationName"))));
-            Assert.Equal("Brand,Market", string.Join(",", modules["collectionAttributeList"].Select(a => a.Value<string>("attributeDisplayName"))));
+            Assert.Equal("Brand,Market,Team", string.Join(",", modules["collectionAttributeList"].Select(a => a.Value<string>("attributeDisplayName"))));
             Assert.Equal(tenants.Count(), modules["tenantList"].Count());
         }
 

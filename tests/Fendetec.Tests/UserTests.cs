@@ -38,7 +38,7 @@ namespace Fendetec.Tests
             Assert.Equal("(UTC+05:30) Chennai, Kolkata, Mumbai, New Delhi", profile.Value<string>("timeZone"));
             Assert.False(profile.Value<bool>("isLocked"));
             JToken collections = post(kid, "GetCollectionSpecificProfileDetails", "\"\"")["data"];
-            Assert.Equal("brand,market", string.Join(",", collections.Select(c => c.Value<string>("attributeName"))));
+            Assert.Equal("brand,market,team", string.Join(",", collections.Select(c => c.Value<string>("attributeName"))));
             Assert.Equal("Acme", string.Join(",", collections[0]["collectionName"]));
             Assert.Contains("Asia", collections[1]["collectionName"].Values<string>());
             JToken audit = post(kid, "GetAuditSpecificProfileDetails", "\"\"")["data"];

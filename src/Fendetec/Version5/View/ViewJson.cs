@@ -491,6 +491,9 @@ namespace Fendetec.Version5.View
                         // with data type 2 and an empty column name.
                         dataType = Convert.ToInt32(dr_parameters[0]["display_type"].ToString());
                         columnName = dr_parameters[0]["column_name"].ToString();
+                        // the filter stands outside the view's query (clientview wraps it as viewdata), where a
+                        // column table.column shows as column
+                        columnName = columnName.Substring(columnName.LastIndexOf('.') + 1);
                     }
                     dr_parameters = null;
                 }
