@@ -252,7 +252,7 @@ namespace Fendetec.Version5.Application
 
             try
             {
-                sqlQuery = "select link_data from " + obj_db.datadb + " appl_primary_repository " + obj_db.nolock + " inner join " + obj_db.datadb + "  appl_link_data " + obj_db.nolock + " on version_id='" + this.applVersionId + "' and object_type='2001'  and appl_primary_repository.tenant_id='" + tenantId + "' ";
+                sqlQuery = "select link_data from " + obj_db.datadb + " appl_primary_repository " + obj_db.nolock + " inner join " + obj_db.datadb + "  appl_link_data " + obj_db.nolock + " on appl_link_data.version_id=appl_primary_repository.appl_version_id and version_id='" + this.applVersionId + "' and object_type='2001'  and appl_primary_repository.tenant_id='" + tenantId + "' ";
                 ires = obj_db.GetDataSet(sqlQuery, out repositoryList);
                 if (ires != 0)
                 {
@@ -283,7 +283,7 @@ namespace Fendetec.Version5.Application
             {
 
 
-                sqlQuery = "select link_data from " + obj_db.datadb + " appl_primary_repository " + obj_db.nolock + " inner join " + obj_db.datadb + "  appl_link_data " + obj_db.nolock + " on  version_id='" + this.applVersionId + "' and object_type='2104'  and appl_primary_repository.tenant_id='" + tenantId + "' ";
+                sqlQuery = "select link_data from " + obj_db.datadb + " appl_primary_repository " + obj_db.nolock + " inner join " + obj_db.datadb + "  appl_link_data " + obj_db.nolock + " on appl_link_data.version_id=appl_primary_repository.appl_version_id and version_id='" + this.applVersionId + "' and object_type='2104'  and appl_primary_repository.tenant_id='" + tenantId + "' ";
                 ires = obj_db.GetDataSet(sqlQuery, out searchList);
                 if (ires != 0)
                 {
@@ -479,8 +479,8 @@ namespace Fendetec.Version5.Application
 
                 sqlSelect = "select Ext_perm from (select Ext_perm from  appl_security inner join appl_security_list "
                     +" on appl_security.Security_id = appl_security_list.Security_id" +
-                   " where appl_security.object_id='" + EscapeSql(objectId) + "' and appl_security.object_type='21' and appl_security.Entity_type='" + EscapeSql(securityType) + "' and appl_security_list.entity_id='001' union " +
-                   "  select max(appl_security.Ext_perm)as Ext_perm from appl_security " + obj_db.nolock + "  inner join appl_security_list " + obj_db.nolock + "   on appl_security.object_id='" + EscapeSql(objectId) + "' and appl_security.object_type='" + EscapeSql(objectType) + "' and appl_security.Entity_type='c' and appl_security.Security_id = appl_security_list.Security_id inner join portal_collection_user " + obj_db.nolock + "  on  portal_collection_user.collection_id = appl_security_list.Entity_id and (portal_collection_user.user_kid='000' or portal_collection_user.user_kid='001') group by appl_security.object_id  having count(*) = max(appl_security.no_of_col )" +
+                   " where appl_security.object_id='" + EscapeSql(objectId) + "' and appl_security.object_type='21' and appl_security.Entity_type='" + EscapeSql(securityType) + "' and appl_security_list.entity_id='" + this.loggedinuser.user_kid + "' union " +
+                   "  select max(appl_security.Ext_perm)as Ext_perm from appl_security " + obj_db.nolock + "  inner join appl_security_list " + obj_db.nolock + "   on appl_security.object_id='" + EscapeSql(objectId) + "' and appl_security.object_type='" + EscapeSql(objectType) + "' and appl_security.Entity_type='c' and appl_security.Security_id = appl_security_list.Security_id inner join portal_collection_user " + obj_db.nolock + "  on  portal_collection_user.collection_id = appl_security_list.Entity_id and (portal_collection_user.user_kid='000' or portal_collection_user.user_kid='" + this.loggedinuser.user_kid + "') group by appl_security.object_id  having count(*) = max(appl_security.no_of_col )" +
                    "  ) as a";
 
                 ires = obj_db.GetSingleValue(sqlSelect, 0, ref securityValue);
