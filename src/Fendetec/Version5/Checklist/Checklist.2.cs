@@ -80,6 +80,7 @@ namespace Fendetec.Version5.Checklist
                     }
                     foreach (ChecklistSecurity item in newItem.security)
                     {
+                        if (returncode != 0) break;
                         if (item.collectionIds != null)
                         {
                             string collections=string.Empty;
@@ -587,6 +588,7 @@ namespace Fendetec.Version5.Checklist
 
                     foreach (var item in newItem.relatedTo)
                     {
+                        if (returncode != 0) break;
                         sql = "insert into " + obj_db.datadb + " artwork_group_relateditems " + obj_db.rowlock + " (relateditem_id,checklist_group_id) values ('" + sqlescape(item) + "','" + newItem.groupId + "')";
 
                         returncode = db.Execute(sql);
@@ -599,6 +601,7 @@ namespace Fendetec.Version5.Checklist
                     }
                     foreach (var item in newItem.checklistItems)
                     {
+                        if (returncode != 0) break;
                         sql = "insert into " + obj_db.datadb + " artwork_group_checklistitems " + obj_db.rowlock + " (checklist_group_id,checklist_id) values ('" + newItem.groupId + "','" + sqlescape(item) + "')";
 
                         returncode = db.Execute(sql);
@@ -669,6 +672,7 @@ namespace Fendetec.Version5.Checklist
                 
                 foreach (var item in editItem.relatedTo)
                 {
+                    if (returncode != 0) break;
                     sql = "insert into " + obj_db.datadb + " artwork_group_relateditems " + obj_db.rowlock + " (relateditem_id,checklist_group_id) values ('" + sqlescape(item) + "','" + sqlescape(editItem.groupId) + "')";
 
                     returncode = obj_db.Execute(sql);
@@ -693,6 +697,7 @@ namespace Fendetec.Version5.Checklist
                 {
                     foreach (var item in editItem.checklistItems)
                     {
+                        if (returncode != 0) break;
                         sql = "insert into " + obj_db.datadb + " artwork_group_checklistitems " + obj_db.rowlock + " (checklist_group_id,checklist_id) values ('" + sqlescape(editItem.groupId) + "','" + sqlescape(item) + "')";
 
                         returncode = obj_db.Execute(sql);
