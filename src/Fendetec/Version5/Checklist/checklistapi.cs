@@ -187,15 +187,12 @@ namespace Fendetec.Version5.Checklist
                     var joinedChecklist = from usercheklist in ds_checklist.AsEnumerable()
                                           join usercomments in ds_checklistComments.AsEnumerable()
                                           on usercheklist["checklistId"] equals usercomments["checklistId"]
-                                          into checklist
-                                          from combinedcheklist in checklist
-                                          group combinedcheklist by combinedcheklist["checklistId"]
                                               into groupedchecklist
                                               select new ChecklistDetails()
                                               {
-                                                  id = groupedchecklist.Key.ToString(),
-                                                  displayname = groupedchecklist.Select(x => x["displayName"]).Distinct().Single().ToString(),
-                                                  name = groupedchecklist.Select(x => x["name"]).Distinct().Single().ToString(),
+                                                  id = usercheklist["checklistId"].ToString(),
+                                                  displayname = usercheklist["displayName"].ToString(),
+                                                  name = usercheklist["name"].ToString(),
                                                   holdcomment = groupedchecklist.Where(x => (bool)x["commitStatus"] != true).Select(x => new ChecklistComment()
                                                   {
                                                       comment = x["comments"].ToString(),
