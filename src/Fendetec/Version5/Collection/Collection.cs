@@ -90,7 +90,10 @@ namespace Fendetec.Version5.Collection
                 System.DateTime CurrentTime = DateTime.Now;
                 string strCurrentTime = CurrentTime.ToString("dd-MMM-yyyy HH:mm:ss");
 
-                sql = "select count(attributename) from " + obj_db.datadb + "portal_collection_attribute_master " + obj_db.nolock + " where attributename='" + SqlText(glbfunctions.encodexml(attributeName)) + "'" + condadds;
+                string checkName = glbfunctions.encodexml(attributeName);
+                if (json.actionType.Trim().ToUpper() == "ADD")
+                    checkName = System.Text.RegularExpressions.Regex.Replace(checkName, @"\s+", "").ToLower();
+                sql = "select count(attributename) from " + obj_db.datadb + "portal_collection_attribute_master " + obj_db.nolock + " where attributename='" + SqlText(checkName) + "'" + condadds;
                 result = obj_db.GetSingleValue(sql, 0, ref countNumber);
                 int.TryParse(countNumber, out numberOfAttName);
 
@@ -153,6 +156,7 @@ namespace Fendetec.Version5.Collection
                                     return _response;
                                 }
                             }
+                            db.rollbacktran();
 
                         }
                         else
@@ -259,6 +263,7 @@ namespace Fendetec.Version5.Collection
             catch (Exception errObj)
             {
                 errorlogger.logerror(errObj, errObj.StackTrace);
+                return responseObj;
             }
             finally
             {
@@ -266,10 +271,12 @@ namespace Fendetec.Version5.Collection
                 _collectionTypeObj = null;
                 responseObj = null;
                 _collectionTypeObj = null;
-                findResult.Dispose();
+                if (findResult != null)
+                    findResult.Dispose();
                 findResult = null;
 
-                queryResult.Dispose();
+                if (queryResult != null)
+                    queryResult.Dispose();
                 queryResult = null;
             }
 
@@ -292,7 +299,7 @@ namespace Fendetec.Version5.Collection
             {
                 query = "select attribute_id,attributename,collectiontypeid,displayname from " + obj_db.datadb + "portal_collection_attribute_master " + obj_db.nolock + " where tenant_id in ('" + obj_db.tenantid + "','ALL')";
                 obj_db.GetDataSet(query, out queryResult);
-                if (queryResult.Tables[0].Rows.Count > 0 && queryResult != null)
+                if (queryResult != null && queryResult.Tables[0].Rows.Count > 0)
                 {
                     for (int i = 0; i < queryResult.Tables[0].Rows.Count; i++)
                     {
@@ -311,7 +318,8 @@ namespace Fendetec.Version5.Collection
             }
             finally
             {
-                queryResult.Dispose();
+                if (queryResult != null)
+                    queryResult.Dispose();
                 queryResult = null;
                 collectionObj = null;
             }
@@ -430,7 +438,7 @@ namespace Fendetec.Version5.Collection
                 userKid = loggedinuser.user_kid;
                 applicationId = newCollection.applicationId;
                 activestatus = newCollection.activeStatus;
-                int res = GetCollectionTypeId(attributeId, out collectionTypeId);
+                int res = collectionTypeId == "5" ? 0 : GetCollectionTypeId(attributeId, out collectionTypeId);
                 if (applicationId == "0")
                     applicationId = "ALL";
 
@@ -1122,6 +1130,12 @@ namespace Fendetec.Version5.Collection
                         _response.requeststatus = status.error;
                         _response.errormessage = "Error in adding collection to aggregate";
                     }
+                    else
+                    {
+                        obj_db.committran();
+                        _response.requeststatus = status.success;
+                        _response.errormessage = "collections added successfully";
+                    }
                 }
                 else
                 {
@@ -1543,6 +1557,9 @@ namespace Fendetec.Version5.Collection
             catch (Exception errObj)
             {
                 errorlogger.logerror(errObj, errObj.StackTrace);
+                isValidParam = false;
+                _response.requeststatus = status.error;
+                _response.errormessage = errObj.Message;
             }
             return _response;
         }
