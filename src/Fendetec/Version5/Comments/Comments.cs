@@ -64,7 +64,7 @@ namespace Fendetec.Version5.Comments
             {
                 //Getting all of the comments from their respective tables
 
-                query = "select objectId,objectType,comments,createddate,addedby,displayinfo from " + obj_db.datadb + " from comments " + obj_db.nolock;
+                query = "select objectId,objectType,comments,createddate,addedby,displayinfo from " + obj_db.datadb + "comments " + obj_db.nolock;
                 intretval = obj_db.GetDataSet(query, out commentSet);
 
                 if (intretval == 0 && commentSet != null)
@@ -240,6 +240,7 @@ namespace Fendetec.Version5.Comments
                             resultResponse.data = null;
                             resultResponse.requeststatus = status.error;
                             resultResponse.errormessage = "Comment Field Empty";
+                            obj_db.rollbacktran();
                             return resultResponse;
                         }
                         visibility = list.visibility;
@@ -251,7 +252,7 @@ namespace Fendetec.Version5.Comments
                             }
                             else
                             {
-                                discussionId = list.discussionId;
+                                list.discussionId = discussionId;
                             }
                         }
                         else
@@ -295,6 +296,7 @@ namespace Fendetec.Version5.Comments
                             else
                             {
                                 flag = false;
+                                break;
                             }
                         }
                     }
@@ -318,6 +320,7 @@ namespace Fendetec.Version5.Comments
                         return resultResponse;
                     }
                 }
+                return resultResponse;
             }
 
             catch (Exception ex)
