@@ -289,6 +289,10 @@ namespace Fendetec.Version5.DMS.Assetprocessor
                                        + " (processor_id,document_id,document_name,document_type) values ('" + processorid.Replace("'", "''") + "',"
                                        + "'" + str_extensionid.Replace("'", "''") + "','" + str_extensionname.Replace("'", "''") + "','" + str_extensiontype.Replace("'", "''") + "')";
                                 int_ret = this.obj_db.Execute(str_sql);
+                                if (int_ret != 0)
+                                {
+                                    return int_ret;
+                                }
                             }
                         }
                     }
@@ -297,6 +301,7 @@ namespace Fendetec.Version5.DMS.Assetprocessor
             catch (Exception e)
             {
                 errorlogger.logerror(e, e.StackTrace);
+                int_ret = -1;
             }
             finally
             {
