@@ -329,7 +329,7 @@ namespace Fendetec.Version5.DMS.Browse
                         pc.elementId = abc.Tables[0].Rows[i]["metadatafield_id"].ToString();
                         pc.length = abc.Tables[0].Rows[i]["position"].ToString();
                         pc.displayname = abc.Tables[0].Rows[i]["display_name"].ToString();
-                        pc.facetName = abc.Tables[0].Rows[i]["classification_name"].ToString();
+                        pc.facetName = abc.Tables[0].Rows[i]["facet_name"].ToString();
                         listMFields.Add(pc);
                     }
                 }
