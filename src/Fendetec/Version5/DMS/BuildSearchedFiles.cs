@@ -741,7 +741,7 @@ namespace Fendetec.Version5.DMS
             {
                 if (!isLookup)
                 {
-                    fileUpdate = "<li><a id=\"btn_update_" + objectId + "\" onclick=\"UpdateFileDMS('" + objectId + "','" + fileExtension + "');\" ><i class=\"glyphicon glyphicon-upload\"></i>{Update}</a></li><li class=\"divider\"></li>";
+                    fileUpdate = "<li><a id=\"btn_update_" + objectId + "\" onclick=\"UpdateFileDMS('" + objectId + "','" + System.Web.HttpUtility.HtmlAttributeEncode(System.Web.HttpUtility.JavaScriptStringEncode(fileExtension)) + "');\" ><i class=\"glyphicon glyphicon-upload\"></i>{Update}</a></li><li class=\"divider\"></li>";
                 }
             }
             catch (Exception e)
