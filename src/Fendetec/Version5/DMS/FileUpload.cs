@@ -227,7 +227,7 @@ namespace Fendetec.Version5.DMS
                     }
                     else
                     {
-                        retVal = contentType_int;
+                        retVal = contentType_int != 0 ? contentType_int : -1;
                     }
                 }
             }
@@ -307,17 +307,20 @@ namespace Fendetec.Version5.DMS
                                                         obj_db.rollbacktran();
                                                     }
                                                 }
-                                                // Details are reloaded after checkin so uploadFile
-                                                // reports the new current version. A failure here
-                                                // rolls the whole update back.
-                                                retVal = getFileDetails(fileId, out uploadFile);
                                                 if (retVal == 0)
                                                 {
-                                                    obj_db.committran();
-                                                }
-                                                else
-                                                {
-                                                    obj_db.rollbacktran();
+                                                    // Details are reloaded after checkin so uploadFile
+                                                    // reports the new current version. A failure here
+                                                    // rolls the whole update back.
+                                                    retVal = getFileDetails(fileId, out uploadFile);
+                                                    if (retVal == 0)
+                                                    {
+                                                        obj_db.committran();
+                                                    }
+                                                    else
+                                                    {
+                                                        obj_db.rollbacktran();
+                                                    }
                                                 }
                                             }
                                             else
