@@ -228,15 +228,15 @@ namespace Fendetec.Version5.DMS.Profile
                         // Scaling, content, text opacity, position, slide and, in this variant
                         // only, the resolution attribute come from the request.
                         str_settings = @"<setting><conversion output=""jpg"" content=""native"">" +
-                            @"<watermark set=""true"" resolution=""" + profileParam.resolution + @"""><visibleimage>on</visibleimage><imagefile></imagefile>" +
-                            @"<imageopacity>40</imageopacity><scalewatermark>" + profileParam.watermarkToggle + @"</scalewatermark>" +
+                            @"<watermark set=""true"" resolution=""" + xmlescape(profileParam.resolution).Replace("\"", "&quot;") + @"""><visibleimage>on</visibleimage><imagefile></imagefile>" +
+                            @"<imageopacity>40</imageopacity><scalewatermark>" + xmlescape(profileParam.watermarkToggle) + @"</scalewatermark>" +
                             @"<scaleedge>long</scaleedge><scaleup>on</scaleup><horizontalimageposition>left</horizontalimageposition>" +
-                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + profileParam.content + "</content>" +
-                            @"<textopacity>" + profileParam.opacity + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
+                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + xmlescape(profileParam.content) + "</content>" +
+                            @"<textopacity>" + xmlescape(profileParam.opacity) + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
                             @"<fontweight>bold</fontweight><fontstyle>normal</fontstyle><decoration>none</decoration><fontsize>30</fontsize>" +
-                            @"<textcolor>#000000</textcolor><horizontalposition>" + profileParam.horizontal + @"</horizontalposition>" +
-                            @"<verticalposition>" + profileParam.vertical + @"</verticalposition>" +
-                            @"<textslide>" + profileParam.SlideToggle + @"</textslide></watermark></conversion></setting>";
+                            @"<textcolor>#000000</textcolor><horizontalposition>" + xmlescape(profileParam.horizontal) + @"</horizontalposition>" +
+                            @"<verticalposition>" + xmlescape(profileParam.vertical) + @"</verticalposition>" +
+                            @"<textslide>" + xmlescape(profileParam.SlideToggle) + @"</textslide></watermark></conversion></setting>";
 
                     }
                     //Video
@@ -246,14 +246,14 @@ namespace Fendetec.Version5.DMS.Profile
                         // resolution attribute, and a fixed advancevideo preset block.
                         str_settings = @"<setting><conversion output=""flv"" content=""native"">" +
                             @"<watermark set=""true""><visibleimage>on</visibleimage><imagefile></imagefile>" +
-                            @"<imageopacity>40</imageopacity><scalewatermark>" + profileParam.watermarkToggle + @"</scalewatermark>" +
+                            @"<imageopacity>40</imageopacity><scalewatermark>" + xmlescape(profileParam.watermarkToggle) + @"</scalewatermark>" +
                             @"<scaleedge>long</scaleedge><scaleup>on</scaleup><horizontalimageposition>left</horizontalimageposition>" +
-                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + profileParam.content + "</content>" +
-                            @"<textopacity>" + profileParam.opacity + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
+                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + xmlescape(profileParam.content) + "</content>" +
+                            @"<textopacity>" + xmlescape(profileParam.opacity) + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
                             @"<fontweight>bold</fontweight><fontstyle>normal</fontstyle><decoration>none</decoration><fontsize>30</fontsize>" +
-                            @"<textcolor>#000000</textcolor><horizontalposition>" + profileParam.horizontal + @"</horizontalposition>" +
-                            @"<verticalposition>" + profileParam.vertical + @"</verticalposition>" +
-                            @"<textslide>" + profileParam.SlideToggle + @"</textslide>" +
+                            @"<textcolor>#000000</textcolor><horizontalposition>" + xmlescape(profileParam.horizontal) + @"</horizontalposition>" +
+                            @"<verticalposition>" + xmlescape(profileParam.vertical) + @"</verticalposition>" +
+                            @"<textslide>" + xmlescape(profileParam.SlideToggle) + @"</textslide>" +
                             @"<advancevideo set=""true""><movavioptions><presetid>533</presetid></movavioptions></advancevideo>" +
                             @"</watermark></conversion></setting>";
                     }
@@ -264,14 +264,14 @@ namespace Fendetec.Version5.DMS.Profile
                         // attribute.
                         str_settings = @"<setting><conversion output=""pdf"" content=""native"">" +
                             @"<watermark set=""true""><visibleimage>on</visibleimage><imagefile></imagefile>" +
-                            @"<imageopacity>40</imageopacity><scalewatermark>" + profileParam.watermarkToggle + @"</scalewatermark>" +
+                            @"<imageopacity>40</imageopacity><scalewatermark>" + xmlescape(profileParam.watermarkToggle) + @"</scalewatermark>" +
                             @"<scaleedge>long</scaleedge><scaleup>on</scaleup><horizontalimageposition>left</horizontalimageposition>" +
-                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + profileParam.content + "</content>" +
-                            @"<textopacity>" + profileParam.opacity + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
+                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + xmlescape(profileParam.content) + "</content>" +
+                            @"<textopacity>" + xmlescape(profileParam.opacity) + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
                             @"<fontweight>bold</fontweight><fontstyle>normal</fontstyle><decoration>none</decoration><fontsize>30</fontsize>" +
-                            @"<textcolor>#000000</textcolor><horizontalposition>" + profileParam.horizontal + @"</horizontalposition>" +
-                            @"<verticalposition>" + profileParam.vertical + @"</verticalposition>" +
-                            @"<textslide>" + profileParam.SlideToggle + @"</textslide></watermark></conversion></setting>";
+                            @"<textcolor>#000000</textcolor><horizontalposition>" + xmlescape(profileParam.horizontal) + @"</horizontalposition>" +
+                            @"<verticalposition>" + xmlescape(profileParam.vertical) + @"</verticalposition>" +
+                            @"<textslide>" + xmlescape(profileParam.SlideToggle) + @"</textslide></watermark></conversion></setting>";
                     }
                     //JPEG
                     else if (str_assetprocessorid == "001YV85UMR3BJPEG")
@@ -280,14 +280,14 @@ namespace Fendetec.Version5.DMS.Profile
                         // out.
                         str_settings = @"<setting><conversion output=""jpg"" content=""native""><watermark set=""true"">" +
                             @"<visibleimage>on</visibleimage><imagefile></imagefile>" +
-                            @"<imageopacity>40</imageopacity><scalewatermark>" + profileParam.watermarkToggle + @"</scalewatermark>" +
+                            @"<imageopacity>40</imageopacity><scalewatermark>" + xmlescape(profileParam.watermarkToggle) + @"</scalewatermark>" +
                             @"<scaleedge>long</scaleedge><scaleup>on</scaleup><horizontalimageposition>left</horizontalimageposition>" +
-                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + profileParam.content + "</content>" +
-                            @"<textopacity>" + profileParam.opacity + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
+                            @"<verticalimageposition>top</verticalimageposition><visibletext>on</visibletext><content>" + xmlescape(profileParam.content) + "</content>" +
+                            @"<textopacity>" + xmlescape(profileParam.opacity) + @"</textopacity><fontfamily>""Arial""</fontfamily>" +
                             @"<fontweight>bold</fontweight><fontstyle>normal</fontstyle><decoration>none</decoration><fontsize>30</fontsize>" +
-                            @"<textcolor>#000000</textcolor><horizontalposition>" + profileParam.horizontal + @"</horizontalposition>" +
-                            @"<verticalposition>" + profileParam.vertical + @"</verticalposition>" +
-                            @"<textslide>" + profileParam.SlideToggle + @"</textslide></watermark></conversion></setting>";
+                            @"<textcolor>#000000</textcolor><horizontalposition>" + xmlescape(profileParam.horizontal) + @"</horizontalposition>" +
+                            @"<verticalposition>" + xmlescape(profileParam.vertical) + @"</verticalposition>" +
+                            @"<textslide>" + xmlescape(profileParam.SlideToggle) + @"</textslide></watermark></conversion></setting>";
                     }
                     //Zip
                     else if (str_assetprocessorid == "001YV85UMR3CQQAO")
@@ -453,6 +453,14 @@ namespace Fendetec.Version5.DMS.Profile
             return _response;
         }
         #endregion
+
+        /// <summary>
+        /// Escapes a value for use as XML text (empty for null).
+        /// </summary>
+        private static string xmlescape(object obj_value)
+        {
+            return obj_value == null ? "" : obj_value.ToString().Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+        }
 
         // Code to clear the memory (by implementing the Idisposable interface)
        
