@@ -423,8 +423,10 @@ namespace Fendetec.Version5.DMS.Rendition
                             if (result == 0)
                             {
                                 result = editconfig(ref rendition, "3", renditionParam.viewintput, renditionParam.viewoutput);
-                                result = editconfig(ref rendition, "22", renditionParam.downloadinput, renditionParam.downloadoutput);
-                                result = editconfig(ref rendition, "35", renditionParam.shareinput, renditionParam.shareoutput);
+                                if (result == 0)
+                                    result = editconfig(ref rendition, "22", renditionParam.downloadinput, renditionParam.downloadoutput);
+                                if (result == 0)
+                                    result = editconfig(ref rendition, "35", renditionParam.shareinput, renditionParam.shareoutput);
                                 if (result == 0)
                                 {
                                     str_LabelText = "RENDITION_UPDATE_SUCCESS";
@@ -461,8 +463,10 @@ namespace Fendetec.Version5.DMS.Rendition
                             if (rendition.ifexists)
                             {
                                 result = addconfig(ref rendition, "3", renditionParam.viewintput, renditionParam.viewoutput);
-                                result = addconfig(ref rendition, "22", renditionParam.downloadinput, renditionParam.downloadoutput);
-                                result = addconfig(ref rendition, "35", renditionParam.shareinput, renditionParam.shareoutput);
+                                if (result == 0)
+                                    result = addconfig(ref rendition, "22", renditionParam.downloadinput, renditionParam.downloadoutput);
+                                if (result == 0)
+                                    result = addconfig(ref rendition, "35", renditionParam.shareinput, renditionParam.shareoutput);
                             }
                             #endregion
 
@@ -603,6 +607,10 @@ namespace Fendetec.Version5.DMS.Rendition
                     int.TryParse(str_output, out int_output);
                     result = obj_rendition.addrenditionconfig(str_eventid, int_input, int_output);
                 }
+                else
+                {
+                    result = 0;
+                }
             }
             catch (Exception ex)
             {
@@ -622,6 +630,10 @@ namespace Fendetec.Version5.DMS.Rendition
                     int.TryParse(str_input, out int_input);
                     int.TryParse(str_output, out int_output);
                     result = obj_rendition.editrenditionconfig(str_eventid, int_input, int_output);
+                }
+                else
+                {
+                    result = 0;
                 }
             }
             catch (Exception ex)
