@@ -140,7 +140,7 @@ namespace Fendetec.Version5.DMS.Share
                                                 + "/fendetec/dms/resolve.aspx?kid=" + "ANONYMOUS" + "&tdid=" + str_transactionid
                                                 + "&linkid=" + str_packageid + "&teid=" + str_transitionlinkid + "&companyid=" + db.companyid;
 
-                        str_userlisthtmlout += "<br> <a href=" + encryptedlink + ">" + " " + str_AssetType + " " + str_objecttype + " - " + strVersionTitle + "</a><br>";
+                        str_userlisthtmlout += "<br> <a href=" + encryptedlink + ">" + " " + System.Net.WebUtility.HtmlEncode(str_AssetType) + " " + str_objecttype + " - " + System.Net.WebUtility.HtmlEncode(strVersionTitle) + "</a><br>";
 
                         str_selectsql = "insert into artwork_sharelink (parent_link_id,link_id,link_userid,link_createdby,object_id,link_url) values('"
                             + (str_linkid ?? "").Replace("'", "''") + "','" + (str_packageid ?? "").Replace("'", "''") + "','"
@@ -163,6 +163,7 @@ namespace Fendetec.Version5.DMS.Share
             catch (Exception ex)
             {
                 Fendetec.Util.errorlogger.logerror(ex, ex.StackTrace);
+                returnValue = -1;
             }
             return returnValue;
 
