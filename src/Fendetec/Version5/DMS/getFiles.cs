@@ -211,10 +211,11 @@ namespace Fendetec.Version5.DMS
                             }
                         }
                     }
+                    int int_fqCount = (searchInput.fq != null) ? searchInput.fq.Count : 0;
                     int_return = GetSecurity(selectedRepository.BoxID, ref searchInput, ref selectedRepository.FormVersionID, out fullAccess, out extSecurity);
                     if (int_return == 0)
                     {
-                        if (fullAccess || searchInput.fq != null)
+                        if (fullAccess || (searchInput.fq != null && searchInput.fq.Count > int_fqCount))
                         {
                             int_return = parseQuery(str_query, ref str_baseurl, int_pagestartcount, ref str_querywithoutstart, ref str_pagequerystring, ref str_totalcount, int_maxrecords, str_returnFields, ref int_count, ref obj_searchitems, ref obj_fields, ref obj_fields, bool_checkquerystring, bool_response, searchInput, out selectedObjects);
                             selectedObjects.DMSSecutiy = extSecurity;
@@ -474,7 +475,7 @@ namespace Fendetec.Version5.DMS
                     }
                     else
                     {
-                        str_searchUrl += token.ToString();
+                        str_searchUrl += "&facet.field={!ex=" + token.ToString() + "}" + token.ToString();
                     }
                 }
                 #endregion  "added to get all facet fields separately"
@@ -483,6 +484,10 @@ namespace Fendetec.Version5.DMS
                 {
                     string queryForBookmark = string.Empty;
                     GetBookmarkedFiles(str_return, out queryForBookmark);
+                    if (queryForBookmark == null || queryForBookmark == string.Empty)
+                    {
+                        queryForBookmark = "&fq=-id:*";
+                    }
                     str_searchUrl += queryForBookmark;
                 }
 
@@ -557,7 +562,7 @@ namespace Fendetec.Version5.DMS
                             }
                             else if (i == ds.Tables[0].Rows.Count - 1)
                             {
-                                str_return = (str_return + strValue);
+                                str_return = (str_return + "id:" + strValue);
                             }
                             else if (i == 0)
                             {
@@ -565,10 +570,10 @@ namespace Fendetec.Version5.DMS
                             }
                             else
                             {
-                                str_return = (str_return + strValue + " OR ");
+                                str_return = (str_return + "id:" + strValue + " OR ");
                             }
                         }
-                        str_return = "&fq=" + str_return;
+                        str_return = "&fq=" + HttpUtility.UrlEncode(str_return);
                         ds.Clear();
                         ds.Dispose();
                     }
@@ -724,11 +729,12 @@ namespace Fendetec.Version5.DMS
                         bool hitError = false;
                         int extSecurity = 0;
 
+                        int int_fqCount = (searchInput.fq != null) ? searchInput.fq.Count : 0;
                         int_return = GetSecurity(selectedRepository.BoxID, ref searchInput, ref selectedRepository.FormVersionID, out fullAccess, out extSecurity);
 
                         if (int_return == 0)
                         {
-                            if (fullAccess || searchInput.fq != null)
+                            if (fullAccess || (searchInput.fq != null && searchInput.fq.Count > int_fqCount))
                             {
                                 if (getAlljsonresponse(query, str_returnFields, showhit, ref searchBoxList, ref obj_facetfields, ref obj_facetfields, searchInput,out jObject, out hitError)
                                     && jObject != null)
@@ -878,7 +884,7 @@ namespace Fendetec.Version5.DMS
                 }
                 else
                 {
-                    str_searchUrl += token.ToString();
+                    str_searchUrl += "&facet.field={!ex=" + token.ToString() + "}" + token.ToString();
                 }
                 #endregion  "added to get all facet fields separately"
 
@@ -1188,12 +1194,12 @@ namespace Fendetec.Version5.DMS
                         List<Fendetec.Artwork.SolrFacet.Item> selectedFields = facetFields.GetSelectedItems();
                         if (selectedFields != null && selectedFields.Count > 0)
                         {
-                            str_FieldItems = str_TabHTML.Replace("$FacetName$", facetFields.DisplayName);
+                            str_FieldItems = str_TabHTML.Replace("$FacetName$", HttpUtility.HtmlEncode(facetFields.DisplayName));
                             foreach (Fendetec.Artwork.SolrFacet.Item fieldsItem in selectedFields)
                             {
                                 string itemValue = string.Empty;
                                 itemValue = fieldsItem.Name;
-                                str_FieldItems = str_FieldItems + str_TabItemHTML.Replace("$ItemName$", itemValue).Replace("$FacetName$", facetFields.Name).Replace("$UID$", fieldsItem.UID.ToString());
+                                str_FieldItems = str_FieldItems + str_TabItemHTML.Replace("$ItemName$", HttpUtility.HtmlEncode(itemValue)).Replace("$FacetName$", HttpUtility.HtmlAttributeEncode(HttpUtility.JavaScriptStringEncode(facetFields.Name))).Replace("$UID$", fieldsItem.UID.ToString());
                             }
                             str_FieldItems = tabData.Replace("$TabData$", str_FieldItems);
                             str_html = str_html + str_FieldItems;
@@ -1533,10 +1539,11 @@ namespace Fendetec.Version5.DMS
                         }
                         JObject jObject = null;
                         bool hitError = false;
+                        int int_fqCount = (searchInput.fq != null) ? searchInput.fq.Count : 0;
                         int_return = GetSecurity(selectedRepository.BoxID, ref searchInput, ref selectedRepository.FormVersionID, out fullAccess, out extSecurity);
                         if (int_return == 0)
                         {
-                            if (fullAccess || searchInput.fq != null)
+                            if (fullAccess || (searchInput.fq != null && searchInput.fq.Count > int_fqCount))
                             {
                                 if (getAllfolderjsonresponse(query, str_returnFields, showhit, ref searchBoxList, ref obj_facetfields, ref obj_facetfields, searchInput, out jObject, out hitError, out str_pivotFields, out pivotFieldsList, out obj_pivotlist))
                                 {
@@ -2197,6 +2204,10 @@ namespace Fendetec.Version5.DMS
                                                 }
                                             }
                                         }
+                                    }
+                                    if (str_securityCollectionFq != null && str_securityCollectionFq != string.Empty && !str_securityCollectionFq.EndsWith(")"))
+                                    {
+                                        str_securityCollectionFq = str_securityCollectionFq + ")";
                                     }
                                     if (str_sqlCollectionUser != null && str_sqlCollectionUser != string.Empty)
                                     {
