@@ -50,16 +50,16 @@ namespace Fendetec.Version5.Forgetpassword
                 boolsecurityquestion = true;
             }
             
+            intstatus = 0;
             if (boolsecurityquestion)
             {
                 setsecurityquestion(ref obj_user);
             }
             else
             {
-                sendmail(ref obj_user, str_mailid, out retutnmessage);
+                intstatus = sendmail(ref obj_user, str_mailid, out retutnmessage);
             }
             str_Message = retutnmessage;
-            intstatus = 0;
             return intstatus;
 
         }
