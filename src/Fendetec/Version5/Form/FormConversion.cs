@@ -225,7 +225,7 @@ namespace Fendetec.Version5.Form
             try
             {
                 int_status = this.FormJsontoXmlConversion(formStructure, out  str_xml);
-                if (int_status != -1)
+                if (int_status == 0)
                 {
                     Fendetec.Forms.formversion objformversion = new Fendetec.Forms.formversion();
                     objformversion.db = this.obj_db;
@@ -325,7 +325,7 @@ namespace Fendetec.Version5.Form
             {
                 FormElements formElements = formStructure.formelements;
                 int_status = this.FormJsontoXmlConversion(formStructure, out  str_xml);
-                if (int_status != -1)
+                if (int_status == 0)
                 {
                     Fendetec.Forms.formversion objformversion = new Fendetec.Forms.formversion();
                     objformversion.db = this.obj_db;
@@ -843,7 +843,7 @@ namespace Fendetec.Version5.Form
             {
                 FormElements formElements = formStructure.formelements;
                 int_status = this.FormJsontoXmlConversion(formStructure, out  str_xml);
-                if (int_status != -1)
+                if (int_status == 0)
                 {
                     Fendetec.Forms.formversion objformversion = new Fendetec.Forms.formversion();
                     objformversion.db = this.obj_db;
