@@ -1281,7 +1281,7 @@ namespace Fendetec.Version5
                             {
                                 if (obj_folder1.ifexists)
                                 {
-                                    str_folder_id = obj_folder.id;
+                                    str_folder_id = obj_folder1.id;
                                 }
                                 obj_folder1.Dispose();
                             }
