@@ -600,7 +600,7 @@ namespace Fendetec.Version5.Reports
                     formTableName + ".assetversionname not in (select asset_version.assetname from asset_version " +
                     "inner join asset_master on asset_version.assetid=asset_master.assetid and asset_master.issystem = 1 " +
                     " )  and kb_box.tenant_id='" + obj_user.tenantid + "' inner join " + obj_db.datadb + repeatformTableName + "  " + obj_db.nolock + " on " +
-                    repeatformTableName + ".form_data_id=f_v5appform_v1.form_data_id inner join " + obj_db.datadb + "portal_collection_list " + obj_db.nolock +
+                    repeatformTableName + ".form_data_id=" + formTableName + ".form_data_id inner join " + obj_db.datadb + "portal_collection_list " + obj_db.nolock +
                     " on " + elementId + "=portal_collection_list.collection_id and portal_collection_list.attribute_id='" + EscapeSqlValue(attributeId) + "' group by portal_collection_list.collectionname";
                 }
                 else
@@ -913,13 +913,13 @@ namespace Fendetec.Version5.Reports
                             if (int.TryParse(iterationData.Tables[Constants.TABLE_FIRST].Rows[i]["instance_no"].ToString(), out iteration))
                             {
                                 requestData[i] = iteration;
-                                totalIteration += iteration;
                             }
 
                             int totalPackage;
                             if (int.TryParse(iterationData.Tables[Constants.TABLE_FIRST].Rows[i]["packageCount"].ToString(), out totalPackage))
                             {
                                 totalPackageCount += totalPackage;
+                                totalIteration += requestData[i] * totalPackage;
                             }
                             averageIteration = totalIteration / totalPackageCount;
                         }
@@ -947,7 +947,7 @@ namespace Fendetec.Version5.Reports
             string qryGetTAT = string.Empty;
             try
             {
-                qryGetTAT = " select ranks,sum(No_of_flows) as Flows,min(dates) x_axis_start,max(dates) as x_axis_end from ( select " +
+                qryGetTAT = " select ranks,sum(No_of_flows) as Flows,min(dates) x_axis_start,max(dates) as x_axis_end,sum(dates*No_of_flows) as total_days from ( select " +
                          "DATEDIFF(day, package_createddate, package_completeddate) as dates, count(package_id) as No_of_flows, ntile(5) over(order by DATEDIFF(day, package_createddate, package_completeddate)) as ranks  " +
                          " from " + obj_db.datadb + "wf_package " + obj_db.nolock + "  where definition_id='" + EscapeSqlValue(definitionId) + "' and " +
                          "  package_completeddate is not null and package_status = 2 and wf_package.tenant_id='" + obj_db.tenantid + "' group by DATEDIFF(day, package_createddate, package_completeddate)) as a " +
@@ -1007,7 +1007,11 @@ namespace Fendetec.Version5.Reports
                             int.TryParse(turnAroundData.Tables[Constants.TABLE_FIRST].Rows[i]["x_axis_start"].ToString(), out startAxisCount);
                             int.TryParse(turnAroundData.Tables[Constants.TABLE_FIRST].Rows[i]["x_axis_end"].ToString(), out endAxisCount);
 
-                            totalDays += (startAxisCount + endAxisCount);
+                            int groupDays;
+                            if (int.TryParse(turnAroundData.Tables[Constants.TABLE_FIRST].Rows[i]["total_days"].ToString(), out groupDays))
+                            {
+                                totalDays += groupDays;
+                            }
                         }
                         averageDays = totalDays / totalRequestsCount;
                     }
