@@ -452,7 +452,7 @@ namespace Fendetec.Version5.Security
                     " having count(*) >= security_list union all select security_list.security_id,0,security_list.Ext_perm from security_list where " +
                     " entity_type = 'u' and entity_id = '" + obj_user.user_kid + "' union all select security_list.security_id,security_list,security_list.Ext_perm " +
                     "from security_list inner join(select security_list.security_id, count(*) as security_list from security_list group by security_list.security_id having count(*) = 1) selectedlist on security_list.security_id = selectedlist.security_id " +
-                    "inner join " + obj_db.datadb + "portal_collection_list on portal_collection_list.collection_id = security_list.entity_id and portal_collection_list.active='1' inner join portal_collection_user on portal_collection_user.collection_id = portal_collection_list.collection_id " +
+                    "inner join " + obj_db.datadb + "portal_collection_list on portal_collection_list.collection_id = security_list.entity_id and portal_collection_list.active='1' inner join " + obj_db.datadb + "portal_collection_user on portal_collection_user.collection_id = portal_collection_list.collection_id " +
                     "and portal_collection_user.user_kid = '" + obj_user.user_kid + "' and portal_collection_list.collectiontypeid in (1,2,3) group by security_list.security_id,security_list,security_list.Ext_perm having count(*) = security_list";
                 returnValue = obj_db.GetDataSet(sql, out objSecurityList);
                 if (objSecurityList != null && objSecurityList.Tables[0].Rows.Count > 0)
