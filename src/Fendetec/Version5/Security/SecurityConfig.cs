@@ -1078,7 +1078,7 @@ namespace Fendetec.Version5.Security
 
         private int deleteobjectrights(string str_objectid, string str_objecttype, string userKid)
         {
-            int int_return_value = 0;
+            int int_return_value = -1;
             string strReturn = string.Empty;
             string securityId = string.Empty;
 
@@ -1087,7 +1087,7 @@ namespace Fendetec.Version5.Security
                 GetSecurityID(str_objectid, str_objecttype, userKid, out securityId);
                 if (!string.IsNullOrWhiteSpace(securityId))
                 {
-                    DeleteObjectRightsbySecurityId(securityId);
+                    int_return_value = DeleteObjectRightsbySecurityId(securityId);
                 }
                 else
                 {
