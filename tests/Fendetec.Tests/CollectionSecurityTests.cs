@@ -204,7 +204,7 @@ namespace Fendetec.Tests
             Assert.Contains("GET /solr/0012I4OZ4Z8GY31JY12PFTZ4/select ", query);
             Assert.Contains("q=*&rows=50&fq=(", query);
             Assert.Contains("Europe and ", query);
-            Assert.Contains("Asia and ", query);
+            Assert.Contains("Asia)", query);
         }
 
         [Fact]

@@ -126,9 +126,9 @@ namespace Fendetec.Version5.Solr
 
                         //fq
                         field1 += "(";
-                        // Every name, including the last, is followed by " and ", and the closing
-                        // bracket is added on the final row. For rows A and B the filter becomes
-                        // "(A and B and )".
+                        // Every name is followed by " and "; on the final row the trailing " and "
+                        // is removed and the closing bracket added. For rows A and B the filter
+                        // becomes "(A and B)".
                         for (int i = 0; i < dsUsrCol.Tables[0].Rows.Count; i++)
                         {
                             if (i == 0)
@@ -141,7 +141,7 @@ namespace Fendetec.Version5.Solr
                             }
                             if (i == dsUsrCol.Tables[0].Rows.Count - 1)
                             {
-                                field1 += ")";
+                                field1 = field1.Substring(0, field1.Length - " and ".Length) + ")";
                             }
                         }
                         //add fq
