@@ -66,9 +66,10 @@ namespace Fendetec.Version5.User
                     response.errormessage = "Error while getting GetGeoLanguageDetails";
                     response.requeststatus = status.ERROR_UNKNOWN;
                 }
-                // This line always runs after the check above, so the status the caller sees is OK
-                // and data holds whatever tlist was given.
-                response.requeststatus = status.OK;
+                // Status OK is set only when the lookup succeeded, and data holds whatever tlist
+                // was given.
+                else
+                    response.requeststatus = status.OK;
                 response.data = tlist;
                
               
@@ -679,6 +680,7 @@ namespace Fendetec.Version5.User
             karomidb db = new karomidb();
             user loginuser = new user();
             UserDashboard dashboard = new UserDashboard();
+            UserJson userObject = null;
             try
             {
                 if ((dashboardRequest.sessionid == null) || (dashboardRequest.sessionid == "")
@@ -699,7 +701,7 @@ namespace Fendetec.Version5.User
                 // All four counts reuse the same returnValue. Each count is copied into the
                 // dashboard straight after its call, before the next call overwrites it.
                 string returnValue = string.Empty;
-                UserJson userObject = new UserJson();
+                userObject = new UserJson();
                 userObject.db = db;
                 userObject.loggedinuser = loginuser;
                 // A failed count sets the error message and status but does not stop the method. A
@@ -751,6 +753,20 @@ namespace Fendetec.Version5.User
                 errorlogger.logerror(Ex);
                 response.requeststatus = status.ERROR_UNKNOWN;
                 return response;
+            }
+            finally
+            {
+                Sess.Dispose();
+                Sess = null;
+                if (db != null)
+                    db.close();
+                db = null;
+                if (loginuser != null)
+                    loginuser.Dispose();
+                loginuser = null;
+                if (userObject != null)
+                    userObject.Dispose();
+                userObject = null;
             }
           
             return response;
