@@ -108,7 +108,7 @@ namespace Fendetec.Version5.Xml {
                                 // and a single field.
                                 if (IsRepeatField(node.Name, formVersionId)) {
                                     repeatfields = new RepeatedField();
-                                    repeatfields = RepeatedValueXmltoJson(node, ref xDoc, formVersionId, "textboxform");
+                                    repeatfields = RepeatedValueXmltoJson(node, ref xDoc, formVersionId, formName);
                                     if (repeatfields != null) {
                                         repeatFieldList.Add(repeatfields);
                                     }
@@ -1017,6 +1017,7 @@ namespace Fendetec.Version5.Xml {
 
                     }
                 }
+                iReturn = 0;
             } catch (Exception ex) {
                 errorlogger.logerror(ex, ex.StackTrace);
             }
