@@ -207,9 +207,9 @@ namespace Fendetec.Version5.XmlJson
 
                                 // Whether a child is a repeat table is decided by the database
                                 // flag for this element and version, not by the shape of the XML.
-                                // This uses the id just placed on the attribute, which is the data
-                                // version id in asset mode.
-                                if (IsRepeatField(instanceChild.Name, formversionidattr.value))
+                                // This uses formVersionId, which is the data version id in
+                                // asset mode.
+                                if (IsRepeatField(instanceChild.Name, formVersionId))
                                 {
                                     RepeatedField repeatedField = new RepeatedField();
                                     repeatedField = RepeatedValueXmltoJson(instanceChild,ref bindxmlDoc,ref formVersionId);
