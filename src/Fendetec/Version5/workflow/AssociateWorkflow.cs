@@ -245,23 +245,27 @@ namespace Fendetec.Version5.workflow
                         {
                             intretval = objDef.startactivityxml(ref definitionXml);
                          }
-                    }
                     if(newInstance == 1)
                     intretval = SetMappedXml(definitionXml, packageFormXml, out transformedXml);	
 					else
 					intretval = GetMappedXml(ref paramsds, definitionXml, packageFormXml, out transformedXml); 
 
                     transformedXml = "<form>" + transformedXml + "</form>";
-                    intretval = objDef.createworkflow(packageDefinitionID, "", transformedXml, "", "", packageDefinitionID, 9.ToString(), 0, associationID, "", ref instanceid, ref newInstance);
+                    if (intretval == 0)
+                        intretval = objDef.createworkflow(packageDefinitionID, "", transformedXml, "", "", packageDefinitionID, 9.ToString(), 0, associationID, "", ref instanceid, ref newInstance);
+                    }
 
                     objDef.Dispose();
                     objDef = null;
 
+                    if (intretval == 0)
+                    {
                     WorkflowConversion objWC = new WorkflowConversion();
                     objWC.db = obj_db;
                     objWC.loggeduser = obj_loggedinuser;
                     intretval = objWC.AllWorkFlowDataJson(packageID, out workflowJson);
                     objWC.Dispose();
+                    }
 
                 }
                 else
@@ -289,6 +293,7 @@ namespace Fendetec.Version5.workflow
             catch (Exception exc)
             {
                 errorlogger.logerror(exc);
+                intretval = -1;
             }
 
             return intretval;
@@ -417,6 +422,7 @@ namespace Fendetec.Version5.workflow
                 errorlogger.logerror(ex);
 
                 obj_db.logerror(ex, "wf_getmappedxml", "");
+                intretval = -1;
             }
 
             return intretval;
