@@ -636,12 +636,12 @@ namespace Fendetec.Version5.workflow
                     " and  wf_user_schedule.item_id = '" + SqlText(selectedDefinition) + "' and wf_user_schedule.isactivate=" + delegateStatus + " and wf_user_schedule.user_kid In ( '" + SqlText(delegateFromUser) + "','" + SqlText(delegateToUser) + "') ";
                 if (delegateId != "")
                 {
-                    strQuery = strQuery + " and wf_user_schedule.schedule_id !='" + SqlText(delegateId) + "' where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date)";
+                    strQuery = strQuery + " and wf_user_schedule.schedule_id !='" + SqlText(delegateId) + "' where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date) or (wf_user_schedule.from_date BETWEEN CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "') AND CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))";
 
                 }
                 else
                 {
-                    strQuery = strQuery + " where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date) ";
+                    strQuery = strQuery + " where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date) or (wf_user_schedule.from_date BETWEEN CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "') AND CONVERT(DATETIME, '" + SqlText(delegateToDate) + "')) ";
                 }
                 Status = obj_db.GetSingleValue(strQuery, 0, ref countVal);
                 if (Status == 0)
@@ -661,12 +661,12 @@ namespace Fendetec.Version5.workflow
                         " inner join " + obj_db.sessiondb + " wf_user_schedule_allot " + obj_db.nolock + " on wf_user_schedule_allot.schedule_id=wf_user_schedule.schedule_id and wf_user_schedule_allot.alloted_userid= '" + SqlText(delegateFromUser) + "'";
                         if (delegateId != "")
                         {
-                            strQuery = strQuery + " and wf_user_schedule.schedule_id !='" + SqlText(delegateId) + "' where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date)";
+                            strQuery = strQuery + " and wf_user_schedule.schedule_id !='" + SqlText(delegateId) + "' where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date) or (wf_user_schedule.from_date BETWEEN CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "') AND CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))";
 
                         }
                         else
                         {
-                            strQuery = strQuery + " where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date) ";
+                            strQuery = strQuery + " where ((CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "')) Between wf_user_schedule.from_date AND wf_user_schedule.to_date) or ((CONVERT(DATETIME, '" + SqlText(delegateToDate) + "'))  BETWEEN wf_user_schedule.from_date AND wf_user_schedule.to_date) or (wf_user_schedule.from_date BETWEEN CONVERT(DATETIME, '" + SqlText(delegateFromDate) + "') AND CONVERT(DATETIME, '" + SqlText(delegateToDate) + "')) ";
                         }
                         Status = obj_db.GetSingleValue(strQuery, 0, ref countVal);
                         count = Convert.ToInt16(countVal);
