@@ -1012,6 +1012,10 @@ namespace Fendetec.Version5.workflow
                     this.obj_db.rollbacktran();
                 }
             }
+            else if (_iReturnValue == (int)constants.success)
+            {
+                _iReturnValue = 205007;
+            }
 
             if (fversion != null)
             {
@@ -1163,6 +1167,10 @@ namespace Fendetec.Version5.workflow
                                 if (_iReturnValue == (int)constants.success)
                                 {
                                     _iReturnValue = this.addsearchqueue(FileID, "2002", "2");
+                                }
+                                if (_iReturnValue != (int)constants.success)
+                                {
+                                    return _iReturnValue;
                                 }
                             }
 
@@ -1342,7 +1350,7 @@ namespace Fendetec.Version5.workflow
                                     // A target element with children is treated as a repeating
                                     // table. When its mapped name is empty, the element keeps its
                                     // model content.
-                                    if (targetInstanceChildNode.HasChildNodes)
+                                    if (targetInstanceChildNode.ChildNodes.OfType<XmlElement>().Any())
                                     {
                                         _responseValue = GetNewElementName(mapper, targetInstanceChildNode.Name, out sourceInstanceChildName);
                                         if (_responseValue == (int)constants.success && sourceInstanceChildName != null && sourceInstanceChildName != string.Empty && targetInstanceChildNode.ChildNodes.Count > 0)
@@ -1479,6 +1487,7 @@ namespace Fendetec.Version5.workflow
                 XmlNodeList targetInstanceRowNodes = targetInstanceChildNode.ChildNodes;
                 if (sourceInstanceRowNodes.Count > 0)
                 {
+                    XmlNode targetTemplateRowNode = targetInstanceRowNodes[0].Clone();
                     foreach (XmlNode sourceRowNode in sourceInstanceRowNodes)
                     {
                         if (sourceRowNode.ChildNodes != null)
@@ -1487,10 +1496,10 @@ namespace Fendetec.Version5.workflow
                             if (countrepeat > 0)
                             {
                                 // Source row 1 fills the template row in place. Every later source
-                                // row gets a deep clone of that first row, taken after it was
+                                // row gets a deep clone of that first row, taken before it was
                                 // filled, with its id set to its 1-based position, so the third
                                 // source row gets id "3".
-                                targetInstanceChildRowChildNode = targetInstanceRowNodes[0].Clone();
+                                targetInstanceChildRowChildNode = targetTemplateRowNode.Clone();
                                 (targetInstanceChildRowChildNode as XmlElement).SetAttribute("id", (countrepeat+1).ToString());
                             }
                             else
@@ -1522,7 +1531,8 @@ namespace Fendetec.Version5.workflow
                                                     // row with the mapped name. Its text is copied as
                                                     // is, without glbfunctions.decodexml, and an empty
                                                     // source value leaves the target column unchanged.
-                                                    string _tem = sourceRowNode[sourceInstanceCildCulumnNodeName].InnerText;
+                                                    XmlElement _sourceColumnNode = sourceRowNode[sourceInstanceCildCulumnNodeName];
+                                                    string _tem = _sourceColumnNode != null ? _sourceColumnNode.InnerText : string.Empty;
                                                     if (_tem != null && _tem != string.Empty)
                                                     {
                                                         targetInstanceCildCulumnNode.InnerText = _tem;
@@ -2038,7 +2048,7 @@ namespace Fendetec.Version5.workflow
                                                     // existingFile goes in as the artwork file, so the
                                                     // recorded version is its newest one. The new copy's
                                                     // id goes in the workflow file column.
-                                                    _responsevalue = MoveFileToWFRepository(targetRepositoryId, sourceRepositoryId, existingFile, new_fileid, new_versionid, "");
+                                                    _responsevalue = MoveFileToWFRepository(sourceRepositoryId, targetRepositoryId, existingFile, new_fileid, new_versionid, "");
                                                     if (_responsevalue != (int)constants.success)
                                                     {
                                                         errorlogger.logmessage("error in file movement :: MoveFileForRevision");
