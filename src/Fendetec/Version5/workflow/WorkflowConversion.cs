@@ -1845,7 +1845,7 @@ namespace Fendetec.Version5.workflow
             try
             {
 
-                string str_query = "insert into " + obj_db.datadb + " artwork_elogin_attempts " + obj_db.rowlock + " (user_id_fendetec,user_kid,issuccess,comment,attempt_date,definition_id,package_id,workitem_id,participant_id,reason) values('" + escapesql(userName) + "','" + escapesql(userKid) + "'," + isSuccess + ",N'"+comment.Replace("'","''")+"',getdate(),N'"+escapesql(definitionId) + "',N'" + escapesql(packageId) + "',N'" + escapesql(workitemId) + "',N'" + escapesql(participantId) + "',N'"+reason.Replace("'","''")+"')";
+                string str_query = "insert into " + obj_db.datadb + " artwork_elogin_attempts " + obj_db.rowlock + " (user_id_fendetec,user_kid,issuccess,comment,attempt_date,definition_id,package_id,workitem_id,participant_id,reason) values('" + escapesql(userName) + "','" + escapesql(userKid) + "'," + isSuccess + ",N'"+escapesql(comment)+"',getdate(),N'"+escapesql(definitionId) + "',N'" + escapesql(packageId) + "',N'" + escapesql(workitemId) + "',N'" + escapesql(participantId) + "',N'"+escapesql(reason)+"')";
                 int_ret_val = obj_db.Execute(str_query);
 
             }
