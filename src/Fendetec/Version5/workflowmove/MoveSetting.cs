@@ -291,7 +291,7 @@ namespace Fendetec.Version5.workflowmove
             DataSet objDataSet = null;
             try
             {
-                strSQL = "select wf_move_items.activity_id from wf_move_items where move_id='" + SqlValue(moveId) + "' ";
+                strSQL = "select wf_move_items.activity_id from " + obj_db.datadb + "wf_move_items where move_id='" + SqlValue(moveId) + "' ";
                 int returnCode = obj_db.GetDataSet(strSQL, out objDataSet);
                 // Returns null on any failure but an empty list when the move has no items, so
                 // callers can tell the two apart.
@@ -410,7 +410,7 @@ namespace Fendetec.Version5.workflowmove
             string strSQL = string.Empty;
             try
             {
-                strSQL = "select count(*) from wf_move_config where appl_id='" + SqlValue(applicationId) + "' and process_id='" + SqlValue(definitionId) + "' and tenantid='"+obj_db.tenantid+"'";
+                strSQL = "select count(*) from " + obj_db.datadb + "wf_move_config where appl_id='" + SqlValue(applicationId) + "' and process_id='" + SqlValue(definitionId) + "' and tenantid='"+obj_db.tenantid+"'";
 
                 int returncode = obj_db.GetSingleValue(strSQL, 0, ref rowCount);
 
@@ -519,7 +519,7 @@ namespace Fendetec.Version5.workflowmove
                 strSQL = "select distinct wf_definition_activity.activity_id,wf_definition_activity.activity_name from " + obj_db.datadb + "wf_package inner join " + obj_db.datadb + "wf_instance "+obj_db.nolock+" on " +
                      " wf_package.package_id = '" + SqlValue(packageId) + "' and wf_instance.package_id = wf_package.package_id inner join  " + obj_db.datadb + "wf_workitem  "+obj_db.nolock+"  on wf_workitem.instance_id = " +
                      " wf_instance.instance_id  and wf_workitem.workitem_status <> 1 inner join " + obj_db.datadb + "wf_definition_activity   " + obj_db.nolock + 
-                     "  on   wf_workitem.activity_id = wf_definition_activity.activity_id inner join " + obj_db.datadb + "wf_move_config "+obj_db.nolock+" on " +
+                     "  on   wf_workitem.activity_id = wf_definition_activity.activity_id and wf_definition_activity.process_id = wf_package.definition_id inner join " + obj_db.datadb + "wf_move_config "+obj_db.nolock+" on " +
                      " wf_move_config.process_id = wf_package.definition_id " +
                      " and appl_id = '" + SqlValue(applicationId) + "' and active = 1 and tenantid = '" + obj_loggedinuser.tenantid + "' inner join " + obj_db.datadb + "wf_move_items "+obj_db.nolock+" on " +
                      " wf_move_config.move_id = wf_move_items.move_id and wf_definition_activity.activity_id = wf_move_items.activity_id";
