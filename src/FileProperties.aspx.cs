@@ -21,11 +21,11 @@ public class ManageArtworksFileProperties : System.Web.UI.Page
     protected static pageconfig obj_pageconfig;
     protected string str_filepath = "";
     private string str_tempfoldername = "";
-    protected static string kid = "";
-    protected static string str_objectid = "";
-    protected static string str_boxid = "";
-    protected static string str_objecttype = "";
-	protected static string str_repositoryid;
+    protected string kid = "";
+    protected string str_objectid = "";
+    protected string str_boxid = "";
+    protected string str_objecttype = "";
+	protected string str_repositoryid;
     language obj_language;
     protected System.Web.UI.HtmlControls.HtmlGenericControl printmodaldiv;
     protected System.Web.UI.HtmlControls.HtmlGenericControl myimage;
@@ -174,7 +174,7 @@ public class ManageArtworksFileProperties : System.Web.UI.Page
                     {
                         displayimg = new System.Web.UI.WebControls.Image();
                         displayimg.ImageUrl = obj_db.serverconfig.createurl("/custom/ManageArtworksDev/pages/default/getthumb.aspx") + "&repositoryid=" + str_repositoryid + "&boxid=" + str_boxid + "&oid=" + objectID + "&otype=" + ObjectType + "&thumbid=" + "199x199" + "&dttime=" + Convert.ToString(DateTime.Now.ToString("MMddyyyyhhss"));
-                        displayimg.Attributes.Add("onerror", "imgError(this,'" + doctype_id + "','" + abb_type + "');");
+                        displayimg.Attributes.Add("onerror", "imgError(this,'" + HttpUtility.JavaScriptStringEncode(doctype_id) + "','" + HttpUtility.JavaScriptStringEncode(abb_type) + "');");
                         myimage.Controls.Add(displayimg);
                         displayimg.Dispose(); displayimg = null;
                     }
@@ -182,7 +182,7 @@ public class ManageArtworksFileProperties : System.Web.UI.Page
                     {
                         displayimg = new System.Web.UI.WebControls.Image();
                         displayimg.ImageUrl = obj_db.serverconfig.virtualfolderpath + "/custom/ManageArtworksDev/assets/Images/icon_doctype/doctypeicons.png";
-                        displayimg.Attributes.Add("onerror", "imgError(this,'" + doctype_id + "','" + abb_type + "');");
+                        displayimg.Attributes.Add("onerror", "imgError(this,'" + HttpUtility.JavaScriptStringEncode(doctype_id) + "','" + HttpUtility.JavaScriptStringEncode(abb_type) + "');");
                         displayimg.Width = 200;
                         displayimg.Height = 400;
                         myimage.Controls.Add(displayimg);
