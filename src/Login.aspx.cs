@@ -44,7 +44,7 @@ public partial class Login : System.Web.UI.Page
         if (Request.QueryString["cfruserlocked"] != null)
         {
             cfruserlocked = Request.QueryString["cfruserlocked"];
-            lblMessage.Text = cfruserlocked;
+            lblMessage.Text = HttpUtility.HtmlEncode(cfruserlocked);
         }
     }
     protected void page_PreInit(object sender, System.EventArgs e)
@@ -475,7 +475,7 @@ public partial class Login : System.Web.UI.Page
         {
             str_debugmode = "0";
         }
-        if (str_debugmode == "1")
+        if (str_debugmode == "1" && glbfunctions.debugmode() == 1)
         {
             bool_debugmode = true;
         }
