@@ -158,7 +158,8 @@ namespace ManageArtworkBase.api
                             return response;
                         }
 
-                        // On success the data is filled but requeststatus is not set here.
+                        // On success the data is filled and requeststatus is set to success.
+                        response.requeststatus = status.success;
                         response.data = viewHeader;
                     }
                 }
@@ -181,6 +182,11 @@ namespace ManageArtworkBase.api
                     loggedinuser.Dispose();
                 }
                 loggedinuser = null;
+                if (db != null)
+                {
+                    db.close();
+                }
+                db = null;
                 viewHeader = null;
             }
             return response;
@@ -253,13 +259,22 @@ namespace ManageArtworkBase.api
                         //Fetch the View level search condition
                         if (request.data.searchCondition != null && request.data.searchCondition.Count > 0)
                         {
-                            // Both builders write arrParam through out, so when both run the
-                            // search parameters replace those from the view condition.
-                            if (jsonView.GetSearchCondition(request.data.viewId, request.data.searchCondition, ref view, out arrParam, out searchCondition) != 0)
+                            // The search parameters are appended after those from the view
+                            // condition, matching the order of the combined condition.
+                            ArrayList searchParam;
+                            if (jsonView.GetSearchCondition(request.data.viewId, request.data.searchCondition, ref view, out searchParam, out searchCondition) != 0)
                             {
                                 response.requeststatus = status.failure;
                                 response.errormessage = "ADMIN_SEARCHCONDITION_ERROR";
                                 return response;
+                            }
+                            if (searchParam != null)
+                            {
+                                if (arrParam == null)
+                                {
+                                    arrParam = new ArrayList();
+                                }
+                                arrParam.AddRange(searchParam);
                             }
                         }
 
@@ -312,6 +327,11 @@ namespace ManageArtworkBase.api
                     loggedinuser.Dispose();
                 }
                 loggedinuser = null;
+                if (db != null)
+                {
+                    db.close();
+                }
+                db = null;
                 arrParam = null;
             }
             return response;
@@ -357,10 +377,10 @@ namespace ManageArtworkBase.api
 
                         //Fetch the application list
                         response.data = jsonView.GetApplications();                        
-                        // The status is never set to success, even when applications are returned;
-                        // both exits send the same response.
+                        // The status is set to success when applications are returned.
                         if (response.data != null && response.data.Count > 0)
                         {
+                            response.requeststatus = status.success;
                             return response;
                         }
                     }
@@ -369,6 +389,23 @@ namespace ManageArtworkBase.api
             catch (Exception exception)
             {
                 Fendetec.Util.errorlogger.logerror(exception, exception.StackTrace);
+            }
+            finally
+            {
+                checksession.Dispose();
+                checksession = null;
+                jsonView.Dispose();
+                jsonView = null;
+                if (db != null)
+                {
+                    db.close();
+                }
+                db = null;
+                if (loggedinuser != null)
+                {
+                    loggedinuser.Dispose();
+                }
+                loggedinuser = null;
             }
             return response;
         }
