@@ -97,7 +97,7 @@ public partial class ManageArtworksSignup :  System.Web.UI.Page
 		{
 			debugstr = "0";
 		}
-		if (debugstr == "1")
+		if (debugstr == "1" && glbfunctions.debugmode() == 1)
 		{
 			debugmode = true;
 		}
