@@ -162,6 +162,8 @@ public partial class Resetpassword : Page
             str_tentnid = links[0].tenantID;
             str_id = links[0].id;
 
+            if (obj_db != null)
+                obj_db.Dispose();
             obj_db = new karomidb(str_companyid, getinstalleddir());
             obj_db.open(obj_db.sessionconn, obj_db.dbtype);
             obj_db.loadtenantdetails(str_tentnid);
@@ -191,6 +193,7 @@ public partial class Resetpassword : Page
             str_userdata = "select link_valid from " + obj_db.datadb + "artwork_usersetting " + obj_db.nolock + " where userkid='" + str_useremail.Replace("'", "''") + "'";
 
             int_status = obj_db.GetSingleValue(str_userdata, 0, ref str_validhrs);
+            int_totalhrs = Convert.ToInt32((System.DateTime.Now - link_date).TotalHours);
 
             int.TryParse(str_validhrs, out int_validhrs);
             int_validhrs = int_validhrs * 24;
@@ -512,6 +515,8 @@ public partial class Resetpassword : Page
             str_password = newpwd.Text;
             str_confirmpassword = confirmpwd.Text;
 
+            if (obj_db != null)
+                obj_db.Dispose();
             obj_db = new karomidb(str_companyid, getinstalleddir());
             obj_db.open(obj_db.sessionconn, obj_db.dbtype);
             obj_db.loadtenantdetails(str_tenantid);
