@@ -75,6 +75,12 @@ public class SavePdfUtil : System.Web.UI.Page
                 obj_fileversion.Dispose();
             }
             obj_fileversion = null;
+
+            if (obj_db != null)
+            {
+                obj_db.Dispose();
+            }
+            obj_db = null;
         }
     }
 
