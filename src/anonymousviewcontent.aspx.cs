@@ -239,9 +239,9 @@ public class ManageArtworkViewContent : System.Web.UI.Page
                     }
                     else
                     {
-                        string str_redirecturl = obj_file.viewurl;
+                        string str_redirecturl = obj_db.serverconfig.createurl(obj_file.viewurl) + "&repositoryid=" + str_repositoryid + "&oid=" + str_objectid + "&otype=" + str_objecttype;
                         disposepage();
-                        Response.Redirect(obj_db.serverconfig.createurl(str_redirecturl) + "&repositoryid=" + str_repositoryid + "&oid=" + str_objectid + "&otype=" + str_objecttype);
+                        Response.Redirect(str_redirecturl, false);
                     }
                     obj_content = null;
                 }
