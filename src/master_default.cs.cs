@@ -86,7 +86,7 @@ public partial class master_default : MasterPage
                 double.TryParse(obj_db.serverconfig.getnodevalue("outputcacheexpirydays"), out double_outputcachedays);
                 HttpContext.Current.Response.Cache.SetExpires(DateTime.Now.AddDays(double_outputcachedays));
                 HttpContext.Current.Response.Cache.SetValidUntilExpires(true);
-                HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Public);
+                HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Private);
                 obj_db.load_systemformats();
                 #region "sso"
                 if (HttpContext.Current.Request.QueryString["viewerType"] != null)
@@ -108,7 +108,7 @@ public partial class master_default : MasterPage
                 obj_session.Dispose();
                 obj_session = null;
                 getdefaultvirtualfolder();
-                HttpContext.Current.Response.Redirect("/fendetec/login/login.aspx?sessionExpired=true");
+                HttpContext.Current.Response.Redirect(str_virtualfolderpath + "/login/login.aspx?sessionExpired=true");
             }
         }
         catch (Exception ex)
