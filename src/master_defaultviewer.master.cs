@@ -105,9 +105,9 @@ public partial class master_defaultviewer : System.Web.UI.MasterPage
                 double.TryParse(obj_db.serverconfig.getnodevalue("outputcacheexpirydays"), out double_outputcachedays);
                 System.Web.HttpContext.Current.Response.Cache.SetExpires(DateTime.Now.AddDays(double_outputcachedays));
                 System.Web.HttpContext.Current.Response.Cache.SetValidUntilExpires(true);
-                // Responses are marked public and valid until expiry, so shared caches may keep
-                // them for the whole configured period.
-                System.Web.HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Public);
+                // Responses are marked private and valid until expiry, so only the user's own
+                // browser may keep them for the whole configured period.
+                System.Web.HttpContext.Current.Response.Cache.SetCacheability(HttpCacheability.Private);
                 obj_db.load_systemformats();
             }
             else
