@@ -142,7 +142,7 @@ public class master_signup : System.Web.UI.MasterPage
 
                 // Sends the visitor to login with no expiry flag. Redirect throws
                 // ThreadAbortException, which the catch logs.
-                HttpContext.Current.Response.Redirect("/fendetec/login/login.aspx");
+                HttpContext.Current.Response.Redirect(str_virtualfolderpath + "/login/login.aspx");
             }
         }
         catch (Exception ex)
