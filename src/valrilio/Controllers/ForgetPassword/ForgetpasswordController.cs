@@ -51,6 +51,8 @@ namespace valrilio.Controllers.ForgetPassword
       catch (Exception ex)
       {
         errorlogger.logerror(ex);
+        response.requeststatus = status.errordetailsfetched;
+        response.errormessage = ex.Message;
       }
       finally
       {
