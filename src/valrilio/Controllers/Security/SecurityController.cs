@@ -293,7 +293,7 @@ namespace valrilio.Controllers.Security
           return response;
         }
         checksession.getsessionbyid(securityData.sessionid, securityData.companyid, out db, out LoggedInUser);
-        if (LoggedInUser.userlocked == 3)
+        if (LoggedInUser != null && LoggedInUser.userlocked == 3)
         {
           response.requeststatus = status.errordetailsfetched;
           response.errorcode = 3;
@@ -506,6 +506,8 @@ namespace valrilio.Controllers.Security
       catch (Exception ex)
       {
         errorlogger.logerror(ex, ex.StackTrace);
+        response.requeststatus = status.errordetailsfetched;
+        response.errormessage = ex.Message;
         return response;
       }
     }
