@@ -90,9 +90,15 @@ namespace valrilio.Controllers.admin
 
             finally
             {
-                karomidb.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
                 karomidb = null;
-                loginuser.Dispose();
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
                 loginuser = null;
                 col = null;
             }
@@ -173,7 +179,10 @@ namespace valrilio.Controllers.admin
                     karomidb.Dispose();
                 }
                 karomidb = null;
-                loginuser.Dispose();
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
                 loginuser = null;
                 col = null;
             }
@@ -297,6 +306,17 @@ namespace valrilio.Controllers.admin
                 errorlogger.logerror(ex);
 
             }
+            finally
+            {
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
+            }
             return response;
         }
 
@@ -353,14 +373,23 @@ namespace valrilio.Controllers.admin
             catch (Exception ex)
             {
                 errorlogger.logerror(ex);
+                response.requeststatus = status.error;
+                response.errormessage = ex.Message;
+                return response;
             }
             finally
             {
                 checksession = null;
                 response = null;
                 col = null;
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
                 jsonobj.Dispose();
                 collection = null;
             }
@@ -421,14 +450,23 @@ namespace valrilio.Controllers.admin
             catch (Exception ex)
             {
                 errorlogger.logerror(ex);
+                response.requeststatus = status.error;
+                response.errormessage = ex.Message;
+                return response;
             }
             finally
             {
                 checksession = null;
                 response = null;
                 col = null;
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
                 jsonobj.Dispose();
                 collection = null;
             }
@@ -582,14 +620,23 @@ namespace valrilio.Controllers.admin
             catch (Exception ex)
             {
                 errorlogger.logerror(ex);
+                response.requeststatus = Fendetec.Artwork.status.error;
+                response.errormessage = ex.Message;
+                return response;
             }
             finally
             {
                 checksession = null;
                 response = null;
                 col = null;
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
                 jsonobj.Dispose();
                 collection = null;
             }
@@ -808,8 +855,14 @@ namespace valrilio.Controllers.admin
             {
                 checksession = null;
                 col = null;
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
 
             }
         }
@@ -877,8 +930,14 @@ namespace valrilio.Controllers.admin
                 checksession = null;
                 col = null;
 
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
             }
             return response;
         }
@@ -936,6 +995,17 @@ namespace valrilio.Controllers.admin
             catch (Exception ex)
             {
                 errorlogger.logerror(ex);
+            }
+            finally
+            {
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
             }
 
             return response;
@@ -1072,8 +1142,14 @@ namespace valrilio.Controllers.admin
             {
                 checksession = null;
                 col = null;
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
             }
             return response;
         }
@@ -1131,8 +1207,14 @@ namespace valrilio.Controllers.admin
             {
                 checksession = null;
                 col = null;
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
             }
 
             return response;
@@ -1202,8 +1284,14 @@ namespace valrilio.Controllers.admin
             {
                 checksession = null;
                 col = null;
-                karomidb.Dispose();
-                loginuser.Dispose();
+                if (karomidb != null)
+                {
+                    karomidb.Dispose();
+                }
+                if (loginuser != null)
+                {
+                    loginuser.Dispose();
+                }
             }
             return response;
         }
