@@ -56,9 +56,10 @@ namespace valrilio.Controllers.admin
             }
             catch (Exception ex)
             {
-                // Exceptions are logged and swallowed, so the caller still gets the response built
-                // so far rather than an error.
+                // Exceptions are logged and reported to the caller as a failed request.
                 errorlogger.logerror(ex, ex.StackTrace);
+                collectionResponse.requeststatus = status.nok;
+                collectionResponse.errormessage = ex.Message;
             }
             // After a successful query this response is returned with no status or error message
             // set by this method.
