@@ -157,6 +157,21 @@ namespace valrilio.Controllers.dms
                 // message.
                 errorlogger.logerror(ex);
             }
+            finally
+            {
+                session.Dispose();
+                session = null;
+                if (null != db)
+                {
+                    db.close();
+                }
+                db = null;
+                if (null != user)
+                {
+                    user.Dispose();
+                }
+                user = null;
+            }
             return result;
         }
 
