@@ -196,6 +196,29 @@ namespace valrilio.Controllers.dms
             {
                 errorlogger.logerror(e, e.StackTrace);
             }
+            finally
+            {
+                if (checker != null)
+                {
+                    checker.Dispose();
+                    checker = null;
+                }
+                if (asset != null)
+                {
+                    asset.Dispose();
+                    asset = null;
+                }
+                if (db != null)
+                {
+                    db.Dispose();
+                    db = null;
+                }
+                if (loggeduser != null)
+                {
+                    loggeduser.Dispose();
+                    loggeduser = null;
+                }
+            }
             return resp;
         }
 
@@ -264,6 +287,29 @@ namespace valrilio.Controllers.dms
                 resp.requeststatus = status.error;
                 resp.errormessage = "Error while Getting MasterAssetFields";
                 return resp;
+            }
+            finally
+            {
+                if (checker != null)
+                {
+                    checker.Dispose();
+                    checker = null;
+                }
+                if (asset != null)
+                {
+                    asset.Dispose();
+                    asset = null;
+                }
+                if (db != null)
+                {
+                    db.Dispose();
+                    db = null;
+                }
+                if (loggeduser != null)
+                {
+                    loggeduser.Dispose();
+                    loggeduser = null;
+                }
             }
         }
 
@@ -369,6 +415,7 @@ namespace valrilio.Controllers.dms
             string companyId = string.Empty;
             DataSet ds = null;
             int facl = 0;
+            FileUpload upload = null;
             try
             {
                 HttpRequest request = HttpContext.Current.Request;
@@ -449,7 +496,7 @@ namespace valrilio.Controllers.dms
                         resp.errorcode = 205020;
                         return resp;
                     }
-                    FileUpload upload = new FileUpload();
+                    upload = new FileUpload();
                     upload.db = db;
                     upload.loggedinuser = loggeduser;
                     // The extension check decides everything for this file. An unsupported
@@ -465,8 +512,8 @@ namespace valrilio.Controllers.dms
                         assetName = request.Form["assetName_" + i];
                         applicationId = request.Form[assetName];
                         // If the metadata is missing, DeserializeObject gives null and the code
-                        // throws "Metadata Empty". The catch block then returns resp in whatever
-                        // state the earlier files left it.
+                        // throws "Metadata Empty". The catch block then returns resp with
+                        // status.error.
                         resultassetTypeJson = JsonConvert.DeserializeObject<AssetTypeStructure>(fileStructureType);
 
                         if (resultassetTypeJson == null)
@@ -534,9 +581,9 @@ namespace valrilio.Controllers.dms
                             }
                             ifsetting = true;
 
-                            // ds is declared outside the loop, so the security collection is
-                            // fetched only once, for the first file. Every later file reuses the
-                            // same facl value.
+                            // The security collection is fetched again for each file, so facl
+                            // always belongs to this file's box.
+                            ds = null;
                             if (ds == null)
                             {
                                 MetadataSecurity metaAccess = new MetadataSecurity();
@@ -575,8 +622,7 @@ namespace valrilio.Controllers.dms
                             }
 
                             // The file is stored only when the application was found. If it was
-                            // not, returnval keeps its earlier value, and a value of 0 is reported
-                            // as success with fileuploaded still empty.
+                            // not, the file is reported as an error.
                             returnval = upload.AddfilebyFolderId(primaryfolderid, storageFolderPath, primaryfoldername, primaryboxid, primaryboxname, fileName, fileSize, fileContent, fileType, out fileuploaded, ifsetting, true, resultassetTypeJson);
 
 
@@ -585,7 +631,7 @@ namespace valrilio.Controllers.dms
                         applicationSetting.Dispose();
                         applicationSetting = null;
 
-                        if (returnval == 0)
+                        if (returnval == 0 && applicationDb.ifexists == true)
                         {
                             resp.data = fileuploaded;
                             // The same "COMMON.UPLOADSECURITY" message key is set on both success
@@ -618,7 +664,32 @@ namespace valrilio.Controllers.dms
             catch (Exception ee)
             {
                 errorlogger.logerror(ee, ee.StackTrace);
+                resp.data = null;
+                resp.requeststatus = status.error;
                 return resp;
+            }
+            finally
+            {
+                if (upload != null)
+                {
+                    upload.Dispose();
+                    upload = null;
+                }
+                if (checker != null)
+                {
+                    checker.Dispose();
+                    checker = null;
+                }
+                if (db != null)
+                {
+                    db.Dispose();
+                    db = null;
+                }
+                if (loggeduser != null)
+                {
+                    loggeduser.Dispose();
+                    loggeduser = null;
+                }
             }
             return resp;
 
@@ -791,6 +862,29 @@ namespace valrilio.Controllers.dms
                 resp.requeststatus = status.error;
                 resp.errormessage = "Error in saving metadata";
                 return resp;
+            }
+            finally
+            {
+                if (checker != null)
+                {
+                    checker.Dispose();
+                    checker = null;
+                }
+                if (asset != null)
+                {
+                    asset.Dispose();
+                    asset = null;
+                }
+                if (db != null)
+                {
+                    db.Dispose();
+                    db = null;
+                }
+                if (loggeduser != null)
+                {
+                    loggeduser.Dispose();
+                    loggeduser = null;
+                }
             }
 
         }
@@ -1043,11 +1137,17 @@ namespace valrilio.Controllers.dms
             }
             finally
             {
-                // The asset helper and db handle are not disposed in this finally block. Only the
-                // session checker and the user are.
+                // The session checker, asset helper, db handle and user are disposed here.
                 fields = null;
                 checker.Dispose();
                 checker = null;
+                asset.Dispose();
+                asset = null;
+                if (db != null)
+                {
+                    db.Dispose();
+                }
+                db = null;
                 if (loggeduser != null)
                 {
                     loggeduser.Dispose();
