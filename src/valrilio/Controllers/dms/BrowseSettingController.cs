@@ -81,8 +81,8 @@ namespace valrilio.Controllers.dms
                 _browse.db = _appdb;
                 _browse.loggedinuser = _loggedinuser;
 
-                // Only a return value of 0 goes on to add or update. Any other value leaves the
-                // response as it was constructed.
+                // Only a return value of 0 goes on to add or update. Any other value is reported
+                // as a conversion warning with the return value as errorcode.
                 _retvalue = _conversion.JsontoObject(browseDetails.data, out _browseObject);
                 if (_retvalue == 0)
                 {
@@ -112,6 +112,12 @@ namespace valrilio.Controllers.dms
                         _returnResponse.data = (BrowseFieldsSetting)_browseObject;
                         _returnResponse.requeststatus = status.warning;
                     }
+                }
+                else
+                {
+                    _returnResponse.errorcode = _retvalue;
+                    _returnResponse.requeststatus = status.warning;
+                    _returnResponse.errormessage = "Error in converting the browse setting";
                 }
             }
             catch (Exception _e)
