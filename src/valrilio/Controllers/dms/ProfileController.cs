@@ -68,7 +68,10 @@ namespace valrilio.Controllers.dms
                     response.errormessage = "Error while getting AssetProcessorlist";
                     response.requeststatus = Fendetec.Artwork.status.FAILED;
                 }
-                response.requeststatus = Fendetec.Artwork.status.SUCCESS;
+                else
+                {
+                    response.requeststatus = Fendetec.Artwork.status.SUCCESS;
+                }
                 response.data = list;
             }
             catch (Exception ex)
@@ -83,9 +86,11 @@ namespace valrilio.Controllers.dms
                 // session.
                 checksession.Dispose();
                 checksession = null;
-                db.close();
+                if (db != null)
+                    db.close();
                 db = null;
-                loggedinuser.Dispose();
+                if (loggedinuser != null)
+                    loggedinuser.Dispose();
                 loggedinuser = null;
                 list = null;
             }
@@ -159,8 +164,10 @@ namespace valrilio.Controllers.dms
                 response = null;
                 checksession.Dispose();
                 checksession = null;
-                db.Dispose();
-                loggedinuser.Dispose();
+                if (db != null)
+                    db.Dispose();
+                if (loggedinuser != null)
+                    loggedinuser.Dispose();
                 process = null;
                 profileDetail = null;
                 objJsonConversion = null;
@@ -225,8 +232,10 @@ namespace valrilio.Controllers.dms
             {
                 checksession.Dispose();
                 checksession = null;
-                db.Dispose();
-                loggedinuser.Dispose();
+                if (db != null)
+                    db.Dispose();
+                if (loggedinuser != null)
+                    loggedinuser.Dispose();
                 process = null;
             }
         }
@@ -279,7 +288,10 @@ namespace valrilio.Controllers.dms
                     response.errormessage = "Error while getting AssetProcessorlist";
                     response.requeststatus = Fendetec.Artwork.status.FAILED;
                 }
-                response.requeststatus = Fendetec.Artwork.status.SUCCESS;
+                else
+                {
+                    response.requeststatus = Fendetec.Artwork.status.SUCCESS;
+                }
                 response.data = list;
             }
             catch (Exception ex)
@@ -292,9 +304,11 @@ namespace valrilio.Controllers.dms
             {
                 checksession.Dispose();
                 checksession = null;
-                db.close();
+                if (db != null)
+                    db.close();
                 db = null;
-                loggedinuser.Dispose();
+                if (loggedinuser != null)
+                    loggedinuser.Dispose();
                 loggedinuser = null;
                 list = null;
             }
