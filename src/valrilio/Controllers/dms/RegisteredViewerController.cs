@@ -58,7 +58,10 @@ namespace valrilio.Controllers.dms
                     response.errormessage = "Error while getting AssetProcessorlist";
                     response.requeststatus = Fendetec.Artwork.status.FAILED;
                 }
-                response.requeststatus = Fendetec.Artwork.status.SUCCESS;
+                else
+                {
+                    response.requeststatus = Fendetec.Artwork.status.SUCCESS;
+                }
                 response.data = list;
             }
             catch (Exception ex)
@@ -71,9 +74,9 @@ namespace valrilio.Controllers.dms
             {
                 checksession.Dispose();
                 checksession = null;
-                db.close();
+                if (db != null) db.close();
                 db = null;
-                loggedinuser.Dispose();
+                if (loggedinuser != null) loggedinuser.Dispose();
                 loggedinuser = null;
                 list = null;
             }
@@ -92,8 +95,7 @@ namespace valrilio.Controllers.dms
         [System.Web.Http.HttpPost]
         public Fendetec.Artwork.response<Fendetec.Version5.DMS.Registeredviewer.extensionDetails> GetProfileExtensions([FromBody]Fendetec.Version5.Session.request<string> extMessage)
         {
-            // Unlike the other endpoints, this one has no finally block. Nothing created here is
-            // disposed or closed on any path.
+            // As in the other endpoints, the session objects are released in the finally block.
             Fendetec.Artwork.response<Fendetec.Version5.DMS.Registeredviewer.extensionDetails> response = new Fendetec.Artwork.response<Fendetec.Version5.DMS.Registeredviewer.extensionDetails>();
 
             Fendetec.Version5.Session.checksession checksession = new Fendetec.Version5.Session.checksession();
@@ -151,6 +153,15 @@ namespace valrilio.Controllers.dms
                 // The exception is only logged. The caller gets the response with whatever status
                 // it held when the failure occurred.
                 Fendetec.Util.errorlogger.logerror(ex);
+            }
+            finally
+            {
+                checksession.Dispose();
+                checksession = null;
+                if (db != null) db.close();
+                db = null;
+                if (loggedinuser != null) loggedinuser.Dispose();
+                loggedinuser = null;
             }
             return response;
         }
@@ -221,8 +232,8 @@ namespace valrilio.Controllers.dms
             {
                 checksession = null;
                 extensionProcess = null;
-                db.Dispose();
-                loggedinuser.Dispose();
+                if (db != null) db.Dispose();
+                if (loggedinuser != null) loggedinuser.Dispose();
             }
         }
         #endregion
@@ -370,9 +381,9 @@ namespace valrilio.Controllers.dms
             {
                 checksession.Dispose();
                 checksession = null;
-                db.close();
+                if (db != null) db.close();
                 db = null;
-                loggedinuser.Dispose();
+                if (loggedinuser != null) loggedinuser.Dispose();
                 loggedinuser = null;
             }
             return response;
