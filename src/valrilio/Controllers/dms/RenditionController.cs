@@ -76,11 +76,12 @@ namespace valrilio.Controllers.dms
                     userAccesstypeResponse.errormessage = "Error while getting useraccesstypelist";
                     userAccesstypeResponse.requeststatus = status.ERROR;
                 }
-
-                // This runs whether or not the call above failed, so the ERROR status set there is
-                // overwritten and the caller always sees SUCCESS with whatever list came back.
-                userAccesstypeResponse.requeststatus = status.SUCCESS;
-                userAccesstypeResponse.data = useraccesstypelists;
+                else
+                {
+                    // Reached only when the call above succeeded.
+                    userAccesstypeResponse.requeststatus = status.SUCCESS;
+                    userAccesstypeResponse.data = useraccesstypelists;
+                }
 
             }
             catch (Exception ex)
@@ -139,17 +140,18 @@ namespace valrilio.Controllers.dms
                 }
                 RenditionJson JObject = new RenditionJson { db = db, loggedinuser = loggedinuser };
 
-                // Same status overwrite as the other list calls: the SUCCESS assignment below
-                // follows the error branch unconditionally.
+                // Same pattern as the other list calls: SUCCESS is set only when the call
+                // returns zero.
                 if (JObject.Getrenditiontypelists(out renditiontypelists) != 0)
                 {
                     renditiontypeResponse.errormessage = "Error while getting documenttypelist";
                     renditiontypeResponse.requeststatus = status.ERROR;
                 }
-
-                // Reached even after the failure branch, replacing ERROR with SUCCESS.
-                renditiontypeResponse.requeststatus = status.SUCCESS;
-                renditiontypeResponse.data = renditiontypelists;
+                else
+                {
+                    renditiontypeResponse.requeststatus = status.SUCCESS;
+                    renditiontypeResponse.data = renditiontypelists;
+                }
             }
             catch (Exception ex)
             {
@@ -215,10 +217,11 @@ namespace valrilio.Controllers.dms
                     viewerlistResponse.errormessage = "Error while getting DefaultViewer List";
                     viewerlistResponse.requeststatus = status.ERROR;
                 }
-
-                // Runs after the failure branch too, so a failed lookup still reports SUCCESS.
-                viewerlistResponse.requeststatus = status.SUCCESS;
-                viewerlistResponse.data = viewerlists;
+                else
+                {
+                    viewerlistResponse.requeststatus = status.SUCCESS;
+                    viewerlistResponse.data = viewerlists;
+                }
             }
             catch (Exception ex)
             {
@@ -418,10 +421,11 @@ namespace valrilio.Controllers.dms
                     finegrainResponse.errormessage = "Error while getting contenttypelist";
                     finegrainResponse.requeststatus = status.ERROR;
                 }
-
-                // Unconditional, so it overrides the ERROR set when the lookup fails.
-                finegrainResponse.requeststatus = status.SUCCESS;
-                finegrainResponse.data = finegrainlists;
+                else
+                {
+                    finegrainResponse.requeststatus = status.SUCCESS;
+                    finegrainResponse.data = finegrainlists;
+                }
             }
             catch (Exception ex)
             {
@@ -477,7 +481,7 @@ namespace valrilio.Controllers.dms
                 FineGrain = convertorRequest.data;
                 RenditionJson JObject = new RenditionJson { db = db, loggedinuser = loggedinuser };
 
-                // This endpoint alone uses else, so a failed lookup keeps ERROR and leaves data
+                // The else keeps a failed lookup at ERROR and leaves data
                 // unset instead of reporting SUCCESS.
                 if (JObject.Getconvertorlists(FineGrain, out convertorlists) != 0)
                 {
@@ -551,11 +555,12 @@ namespace valrilio.Controllers.dms
                     doctypeResponse.errormessage = "Error while getting documenttypelist";
                     doctypeResponse.requeststatus = status.ERROR;
                 }
-
-                // Set even after a failed lookup, overriding ERROR.
-                doctypeResponse.requeststatus = status.SUCCESS;
-                doctypeResponse.data = documenttypelists;
-                // The response already holds the list, so clearing the local only drops this
+                else
+                {
+                    doctypeResponse.requeststatus = status.SUCCESS;
+                    doctypeResponse.data = documenttypelists;
+                }
+                // On success the response already holds the list, so clearing the local only drops this
                 // method's reference.
                 documenttypelists = null;
                 // JObject is disposed only on the success path; an exception thrown before this
@@ -619,10 +624,11 @@ namespace valrilio.Controllers.dms
                     repResponse.errormessage = "Error while getting GetRepositorylists";
                     repResponse.requeststatus = status.ERROR;
                 }
-
-                // Overrides the ERROR status from the failure branch above.
-                repResponse.requeststatus = status.SUCCESS;
-                repResponse.data = repositorylists;
+                else
+                {
+                    repResponse.requeststatus = status.SUCCESS;
+                    repResponse.data = repositorylists;
+                }
                 repositorylists = null;
                 // Disposal happens only when no exception was thrown earlier in the try block.
                 JObject.Dispose();
@@ -688,10 +694,11 @@ namespace valrilio.Controllers.dms
                     boxResponse.errormessage = "Error while getting GetBoxlists";
                     boxResponse.requeststatus = status.ERROR;
                 }
-
-                // Runs regardless of the lookup result, so failures surface as SUCCESS.
-                boxResponse.requeststatus = status.SUCCESS;
-                boxResponse.data = boxlists;
+                else
+                {
+                    boxResponse.requeststatus = status.SUCCESS;
+                    boxResponse.data = boxlists;
+                }
                 boxlists = null;
                 JObject.Dispose();
             }
