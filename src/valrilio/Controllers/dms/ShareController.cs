@@ -96,9 +96,10 @@ namespace valrilio.Controllers.dms
             }
             catch (Exception ex)
             {
-                // Errors are logged but the response keeps its default status, and nothing here
-                // disposes the session, database or user.
+                // Errors are logged and their message returned, but the response keeps its default
+                // status, and nothing here disposes the session, database or user.
                 errorlogger.logerror(ex, ex.StackTrace);
+                shareResponse.errormessage = ex.Message;
             }
             return shareResponse;
         }
