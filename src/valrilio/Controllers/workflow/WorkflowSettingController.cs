@@ -270,10 +270,9 @@ namespace valrilio.Controllers.workflow
                             string startActivityId = string.Empty;
                             string startActivityComments = string.Empty;
                             int visibility = 0;
-                            // This call's result overwrites returnval from createworkflow, so the
-                            // success check below tests the start-activity lookup whenever a
-                            // comment object and package id are present.
-                            returnval = workflowConversion.GetStartActivityWorkItem(packageid, out startActivityId, out startActivityComments);
+                            // This call's result is not kept, so the success check below tests
+                            // the result of createworkflow.
+                            workflowConversion.GetStartActivityWorkItem(packageid, out startActivityId, out startActivityComments);
                             
                             if (!string.IsNullOrWhiteSpace(startActivityId))
                             {
@@ -1428,7 +1427,7 @@ namespace valrilio.Controllers.workflow
         public response<WfSecurity> AuthenticateBeforeSubmit([FromBody] Fendetec.Version5.Session.request<WfSecurity> packagerequest)
         {
             // db and loggeduser start as null here, unlike the other actions; the finally block
-            // below disposes only the session and the conversion object.
+            // below releases them along with the session and the conversion object.
             karomidb db = null;
             user loggeduser = null;
             
@@ -1497,6 +1496,8 @@ namespace valrilio.Controllers.workflow
                 wfRes = null;
                 csession.Dispose();
                 csession = null;
+                if (db != null) { db.close(); db = null; }
+                if (loggeduser != null) { loggeduser.Dispose(); loggeduser = null; }
                 workflow.Dispose();
                 workflow = null;
             }
@@ -1582,6 +1583,8 @@ namespace valrilio.Controllers.workflow
                 wfResponse = null;
                  csession.Dispose();
                 csession = null;
+                if (db != null) { db.close(); db = null; }
+                if (loggeduser != null) { loggeduser.Dispose(); loggeduser = null; }
                 workflow.Dispose();
                 workflow = null;
             }
