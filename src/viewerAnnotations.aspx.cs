@@ -22,8 +22,8 @@ using System.Collections;
 
 public partial class viewerAnnotations : System.Web.UI.Page
 {
-    protected static karomidb obj_db;
-    private static user obj_user;
+    protected karomidb obj_db;
+    private user obj_user;
     private AccessArea UserAccessArea;
     #region Global variables
 
@@ -388,9 +388,9 @@ public partial class viewerAnnotations : System.Web.UI.Page
             string tempdestid = Request.QueryString["tempdestid"];
             string fileName = Request.QueryString["filename"];
             string destBaseFolder = obj_db.serverconfig.karomienterprisetemppath() + "\\" + "PdfAnnotations\\" + "Destfile\\";
-            pdfDestfolderPath = destBaseFolder + tempdestid;
+            string destFolderPath = destBaseFolder + tempdestid;
 
-            pdfFileSrcPath = pdfDestfolderPath + "\\" + "Tempfile.pdf";
+            pdfFileSrcPath = destFolderPath + "\\" + "Tempfile.pdf";
             if (isinsidefolder(destBaseFolder, pdfFileSrcPath) && File.Exists(pdfFileSrcPath))
             {
                 getfile(pdfFileSrcPath, fileName);
@@ -545,14 +545,14 @@ public partial class viewerAnnotations : System.Web.UI.Page
 
             //to get annotationeer folder and annotationeer images location
             string tempFolderPath = obj_db.serverconfig.tempfolderpath() + "\\PdfAnnotations\\";
-            pdfSrcfolderPath = tempFolderPath + "Sourcefile\\" + glbfunctions.getuniquenumber(obj_user.user_kid);
+            string srcFolderPath = tempFolderPath + "Sourcefile\\" + glbfunctions.getuniquenumber(obj_user.user_kid);
             string tempdestid = glbfunctions.getuniquenumber(obj_user.user_kid);
-            pdfDestfolderPath = tempFolderPath + "Destfile\\" + tempdestid;
+            string destFolderPath = tempFolderPath + "Destfile\\" + tempdestid;
             string pdfFileSrcPath = string.Empty;
-            string pdfFileDestPath = pdfDestfolderPath + "\\" + "Tempfile.pdf";
+            string pdfFileDestPath = destFolderPath + "\\" + "Tempfile.pdf";
             string annotationeerImgPath = glbfunctions.karomienterprisedirectory();
             annotationeerImgPath += "\\valrilio\\viewerlibrary\\assets\\images\\annotate\\";
-            int nretval = getSourceFile(ref pdfSrcfolderPath, out pdfFileSrcPath, FileVersionId, ref obj_db, ref obj_user);
+            int nretval = getSourceFile(ref srcFolderPath, out pdfFileSrcPath, FileVersionId, ref obj_db, ref obj_user);
             AnnotationPdfDetails outputPDF = new AnnotationPdfDetails();
 
             sqlfileversion obj_fileversion = new sqlfileversion();
@@ -707,9 +707,9 @@ public partial class viewerAnnotations : System.Web.UI.Page
 
             #endregion
 
-            if (!Directory.Exists(pdfDestfolderPath))
+            if (!Directory.Exists(destFolderPath))
             {
-                Directory.CreateDirectory(pdfDestfolderPath);
+                Directory.CreateDirectory(destFolderPath);
             }
 
             AnnotationeerSaver.AnnotationeerSaver saver = new AnnotationeerSaver.AnnotationeerSaver();
@@ -724,10 +724,13 @@ public partial class viewerAnnotations : System.Web.UI.Page
         }
         catch (Exception ex)
         {
-            System.Web.HttpContext.Current.Response.Write("[AnnotationeerSaver] error(): " + ex.StackTrace);
+            errorlogger.logerror(ex);
+            response.requeststatus = Fendetec.Artwork.status.error;
+            response.errormessage = ex.Message;
         }
         finally
         {
+            closeobjects(obj_db, obj_user);
         }
 
         return response;
@@ -749,14 +752,14 @@ public partial class viewerAnnotations : System.Web.UI.Page
             obj_fileversion.load(FileVersionId);
 
             _Language = new language("Viewer_lang", obj_db.serverconfig.karomienterprisedirectory() + "\\viewerlibrary\\pages\\languages\\", obj_db.locale);
-            if (!System.IO.Directory.Exists(pdfSrcfolderPath))
+            if (!System.IO.Directory.Exists(pdfSrcPath))
             {
-                System.IO.Directory.CreateDirectory(pdfSrcfolderPath);
+                System.IO.Directory.CreateDirectory(pdfSrcPath);
             }
 
             if (obj_fileversion.ifexists)
             {
-                retVal = savefilecontent(ref obj_fileversion, obj_fileversion.file.extension, pdfSrcfolderPath, out pdfFileSrcPath);
+                retVal = savefilecontent(ref obj_fileversion, obj_fileversion.file.extension, pdfSrcPath, out pdfFileSrcPath);
             }
             else
             {
@@ -1052,7 +1055,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
                     annotations[i].Object_Json = JsonConvert.SerializeObject(obj_json);
 
                     updatequery = "UPDATE " + obj_db.datadb + " ARTWORK_ANNOTATIONS " + obj_db.rowlock + " SET OBJECT_JSON=N'" + annotations[i].Object_Json.Replace("'", "''") + "', MODIFIEDDATE= convert(datetime,getdate(),121)," +
-                        " OBJECT_TYPE='" + escapesql(annotations[i].ObjectType) + "', PAGE='" + escapesql(annotations[i].page) + "' WHERE  OBJECT_GUID ='" + escapesql(annotations[i].Object_Guid) + "'";
+                        " OBJECT_TYPE='" + escapesql(annotations[i].ObjectType) + "', PAGE='" + escapesql(annotations[i].page) + "' WHERE  OBJECT_GUID ='" + escapesql(annotations[i].Object_Guid) + "' AND ADDEDBY='" + escapesql(obj_user.user_kid) + "'";
 
                     retval = obj_db.Execute(updatequery);
                     obj_json = null;
@@ -1073,7 +1076,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
                 if (annotations[i].ObjectState == objectState.Delete.ToString())
                 {
                     deleteQuery = "DELETE FROM " + obj_db.datadb + "ARTWORK_ANNOTATIONS "
-                        + "WHERE OBJECT_GUID ='" + escapesql(annotations[i].Object_Guid) + "'";
+                        + "WHERE OBJECT_GUID ='" + escapesql(annotations[i].Object_Guid) + "' AND ADDEDBY='" + escapesql(obj_user.user_kid) + "'";
 
                     retval = obj_db.Execute(deleteQuery);
                     if (retval == 0)
@@ -1091,6 +1094,13 @@ public partial class viewerAnnotations : System.Web.UI.Page
             }
             data = annotations;
             response.data = data;
+            if (response.errorcode != 0)
+            {
+                response.requeststatus = Fendetec.Artwork.status.error;
+                response.errormessage = "Error while saving the data for annotations";
+                obj_db.rollbacktran();
+                return response;
+            }
             obj_db.committran();
         }
         catch (Exception ex)
@@ -1193,7 +1203,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
                                 {
                                     String ssqlId = "";
                                     String SId = "";
-                                    ssqlId = "SELECT id FROM " + obj_db.datadb + "ARTWORK_ANNOTATIONS " + obj_db.nolock + " WHERE OBJECT_GUID='" + getArtwork_annot_data.Object_Guid + "'";
+                                    ssqlId = "SELECT id FROM " + obj_db.datadb + "ARTWORK_ANNOTATIONS " + obj_db.nolock + " WHERE OBJECT_GUID='" + escapesql(getArtwork_annot_data.Object_Guid) + "'";
                                     obj_db.GetSingleValue(ssqlId, 0, ref SId);
                                     Int32 meraId;
                                     Int32.TryParse(SId, out meraId);
@@ -1202,7 +1212,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
                                     data["modified"] = ""; //Empty means annotationer js assumes properly saved value when modified falg null
                                     getArtwork_annot_data.Id = meraId;
                                     getArtwork_annot_data.Object_Json = JsonConvert.SerializeObject(data);
-                                    string updatavalue = "UPDATE " + obj_db.datadb + " ARTWORK_ANNOTATIONS " + obj_db.rowlock + " SET OBJECT_JSON=N'" + getArtwork_annot_data.Object_Json.Replace("'", "''") + "' WHERE  OBJECT_GUID ='" + getArtwork_annot_data.Object_Guid + "'";
+                                    string updatavalue = "UPDATE " + obj_db.datadb + " ARTWORK_ANNOTATIONS " + obj_db.rowlock + " SET OBJECT_JSON=N'" + getArtwork_annot_data.Object_Json.Replace("'", "''") + "' WHERE  OBJECT_GUID ='" + escapesql(getArtwork_annot_data.Object_Guid) + "'";
 
                                     obj_db.Execute(updatavalue);
                                 }
@@ -1318,7 +1328,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
             }
 
             ssql = "DELETE FROM " + obj_db.datadb + " ARTWORK_ANNOTATIONS "
-                  + "WHERE OBJECT_GUID ='" + escapesql(ObjectID) + "'";
+                  + "WHERE OBJECT_GUID ='" + escapesql(ObjectID) + "' AND ADDEDBY='" + escapesql(obj_user.user_kid) + "'";
 
             n = obj_db.Execute(ssql);
 
