@@ -155,6 +155,9 @@ namespace Fendetec.Tests
             {
                 JObject details = new JObject { ["definitionid"] = Def1, ["packageid"] = acme, ["workitemid"] = workitem, ["fileversionid"] = "" };
                 Assert.Equal(new[] { Barcode, Logo }, ids(post(jsmith, "checklist/ChecklistIntegration/GetCurrentUserChecklist", details)["data"]));
+                // an answer to one item leaves the other on his list
+                post(jsmith, "checklist/ChecklistIntegration/SaveChecklist", new JObject { ["wfChecklistDetails"] = details, ["checklists"] = JArray.Parse("[{\"id\":\"" + Barcode + "\",\"holdcomment\":{\"comment\":\"Scanned\",\"decision\":\"1\"}}]") });
+                Assert.Equal(new[] { Barcode, Logo }, ids(post(jsmith, "checklist/ChecklistIntegration/GetCurrentUserChecklist", details)["data"]));
                 // admin is in Europe but not in the brand Acme
                 Assert.Equal(new[] { Barcode }, ids(post(admin, "checklist/ChecklistIntegration/GetCurrentUserChecklist", details)["data"]));
 

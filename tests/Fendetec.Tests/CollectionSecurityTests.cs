@@ -110,6 +110,22 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void AttributeNameIsTakenOnce()
+        {
+            string admin = signin("admin", "Admin@123");
+            string attribute = "{\"type\":\"Fendetec.Version5.Collection.CollectionType\",\"data\":{\"attributeName\":\"Print Run\",\"displayName\":\"{0}\",\"collectionTypeId\":3,\"tenantId\":\"T0001\",\"actionType\":\"ADD\"}}";
+            try
+            {
+                Assert.Equal("ATTRIBUTE_ADD_SUCCESS", post(admin, "admin/Collections/AddCollectionAttribute", attribute.Replace("{0}", "Print run"))["errormessage"].ToString());
+                Assert.Equal("ATTRIBUTENAME_EXISTS", post(admin, "admin/Collections/AddCollectionAttribute", attribute.Replace("{0}", "Print run 2"))["errormessage"].ToString());
+            }
+            finally
+            {
+                Site.Sql("delete from portal_collection_attribute_master where attributename = 'printrun'");
+            }
+        }
+
+        [Fact]
         public void UserPutInACollectionIsReadBothWays()
         {
             string admin = signin("admin", "Admin@123");
