@@ -54,6 +54,9 @@ namespace Fendetec.Tests
             Assert.Equal(new[] { 3, 2, 1 }, new[] { month(requests, -1), month(requests, -2), month(requests, -3) });
             Assert.Equal("1:2:33,2:4:66", string.Join(",", post("GetRequestByStatusInDefinition", Def1)["data"].Select(s => s["statusId"] + ":" + s["packageCount"] + ":" + s["packagePercentage"])));
             Assert.Equal("2 - 2=1,4 - 4=1,10 - 10=2", pairs(post("GetTATByDefinition", Def1)));
+            // the averages: (2 + 4 + 10 + 10) / 4 days; Design's iterations 1 (6 requests), 2 (2) and 3 (1) give 13 / 9
+            Assert.Equal(6, post("GetTATByDefinition", Def1)["data"].Value<int>("averageCount"));
+            Assert.Equal(1, post("GetIterationByActivity", "{\"activityId\":\"ACT000000000000000000000000001\",\"definitionId\":" + Def1 + "}")["data"].Value<int>("averageCount"));
             Assert.Equal("Design=360,Review=30", pairs(post("GetAverageTimePerActivityByDefinition", Def1)));
             JObject rejects = post("GetArtworkRejectReason", Def1);
             Assert.Equal("Wrong colour:2,Missing barcode:1", string.Join(",", rejects["data"]["itemList"].Select(r => r["text"] + ":" + r["oid"])));
