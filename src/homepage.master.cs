@@ -138,7 +138,7 @@ public class HomePageMaster : System.Web.UI.MasterPage
 
                 // The sessionExpired flag tells the login page why the visitor arrived. Redirect
                 // throws ThreadAbortException, which the catch logs.
-                HttpContext.Current.Response.Redirect("/fendetec/login/login.aspx?sessionExpired=true");
+                HttpContext.Current.Response.Redirect(str_virtualfolderpath + "/login/login.aspx?sessionExpired=true");
             }
         }
         catch (Exception ex)
