@@ -143,7 +143,7 @@ public class masterpages_defaultempty : System.Web.UI.MasterPage
 
                 // Redirect with the default endResponse ends the request by throwing
                 // ThreadAbortException, which the catch below also logs.
-                HttpContext.Current.Response.Redirect("/fendetec/login/login.aspx?sessionExpired=true");
+                HttpContext.Current.Response.Redirect(str_virtualfolderpath + "/login/login.aspx?sessionExpired=true");
             }
         }
         catch (Exception ex)
