@@ -135,7 +135,7 @@ public class masterpages_defaultemptydata : System.Web.UI.MasterPage
 
                 // Redirect ends the response by throwing ThreadAbortException, which the catch
                 // below logs.
-                HttpContext.Current.Response.Redirect("/fendetec/login/login.aspx");
+                HttpContext.Current.Response.Redirect(str_virtualfolderpath + "/login/login.aspx");
             }
         }
         catch (Exception ex)
