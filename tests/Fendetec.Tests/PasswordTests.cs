@@ -49,6 +49,23 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void ALinkThatExpiresWhileItsFormIsOpenSetsNoPassword()
+        {
+            SignInTests.AddUser("U9203", "lapsed", 4, passwordAgeDays: 5);
+            string data = JsonConvert.SerializeObject(new Fendetec.Artwork.UserPasswordChange { user_kid = "U9203", user_emailID = "lapsed@fendetec.test", tenantID = "T0001", link_date = DateTime.Now.AddDays(-4), id = "1033" });
+            string encrypted = "";
+            new Fendetec.Security.password().createpassword(data, ref encrypted);
+            string hash = BitConverter.ToString(MD5.Create().ComputeHash(Encoding.ASCII.GetBytes(data))).Replace("-", "");
+            Site.Sql("update artwork_usersetting set link_valid=5 where userkid='U9203'");
+            Browser browser = new Browser().Get("login/Resetpassword.aspx?data=" + Uri.EscapeDataString(encrypted) + "&h=" + hash + "&companyid=0001");
+            Site.Sql("update artwork_usersetting set link_valid=3 where userkid='U9203'");
+
+            browser.Submit("newpwd", "Brand@new1", "confirmpwd", "Brand@new1", "btnResetPassword", "Reset Password");
+            Assert.DoesNotContain("Your Password has been set successfully", browser.Html);
+            Assert.Contains("/fendetec/HomePage/UserLogin.aspx", new Browser().SignIn("lapsed", "User@1234").Location);
+        }
+
+        [Fact]
         public void FirstSignInAsksForANewPasswordUnderThePolicy()
         {
             Browser browser = new Browser().SignIn("newuser", "Welcome@123");
