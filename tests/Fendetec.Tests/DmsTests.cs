@@ -90,6 +90,9 @@ namespace Fendetec.Tests
 
             JObject admin = upload(signin("admin", "Admin@123"), Tuple.Create("j16-admin.pdf", new byte[] { 37, 80 }, metadata(Carton, "[]")));
             Assert.Equal("209030", admin["errorcode"].ToString());
+
+            JObject unknown = upload(signin("jsmith", "User@1234"), Tuple.Create("j16-unknown.pdf", new byte[] { 37, 80 }, metadata(Carton, "[]").Replace(App, "APP000000000000000000000000099")));
+            Assert.Equal(((int)Fendetec.Artwork.status.error).ToString(), unknown["requeststatus"].ToString());
             Assert.Equal(files, Site.Sql("select count(*) from kb_file"));
         }
 
