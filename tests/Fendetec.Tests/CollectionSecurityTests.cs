@@ -136,6 +136,12 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void ExpiredSessionIsToldSo()
+        {
+            Assert.Equal("DMS.SESSIONDB_INVALID", post("J36EXPIRED", "admin/Collections/GetCollectionUsers", "\"" + Zenith + "\"")["errormessage"].ToString());
+        }
+
+        [Fact]
         public void AggregateHoldsTheListsGiven()
         {
             string admin = signin("admin", "Admin@123");
