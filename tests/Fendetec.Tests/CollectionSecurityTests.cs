@@ -110,6 +110,22 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void AttributeNameIsTakenOnce()
+        {
+            string admin = signin("admin", "Admin@123");
+            string attribute = "{\"type\":\"Fendetec.Version5.Collection.CollectionType\",\"data\":{\"attributeName\":\"Print Run\",\"displayName\":\"{0}\",\"collectionTypeId\":3,\"tenantId\":\"T0001\",\"actionType\":\"ADD\"}}";
+            try
+            {
+                Assert.Equal("ATTRIBUTE_ADD_SUCCESS", post(admin, "admin/Collections/AddCollectionAttribute", attribute.Replace("{0}", "Print run"))["errormessage"].ToString());
+                Assert.Equal("ATTRIBUTENAME_EXISTS", post(admin, "admin/Collections/AddCollectionAttribute", attribute.Replace("{0}", "Print run 2"))["errormessage"].ToString());
+            }
+            finally
+            {
+                Site.Sql("delete from portal_collection_attribute_master where attributename = 'printrun'");
+            }
+        }
+
+        [Fact]
         public void UserPutInACollectionIsReadBothWays()
         {
             string admin = signin("admin", "Admin@123");
@@ -117,6 +133,12 @@ namespace Fendetec.Tests
 
             Assert.Equal("Administrator,New User", string.Join(",", post(admin, "admin/Collections/GetCollectionUsers", "\"" + Zenith + "\"")["data"].Select(u => u.Value<string>("user_lastname")).OrderBy(n => n)));
             Assert.Contains("Zenith", post(admin, "admin/Collections/GetCollectionsByUser", "\"U0003\"")["data"].Select(c => c.Value<string>("collectionName")));
+        }
+
+        [Fact]
+        public void ExpiredSessionIsToldSo()
+        {
+            Assert.Equal("DMS.SESSIONDB_INVALID", post("J36EXPIRED", "admin/Collections/GetCollectionUsers", "\"" + Zenith + "\"")["errormessage"].ToString());
         }
 
         [Fact]
@@ -204,7 +226,7 @@ namespace Fendetec.Tests
             Assert.Contains("GET /solr/0012I4OZ4Z8GY31JY12PFTZ4/select ", query);
             Assert.Contains("q=*&rows=50&fq=(", query);
             Assert.Contains("Europe and ", query);
-            Assert.Contains("Asia and ", query);
+            Assert.Contains("Asia)", query);
         }
 
         [Fact]
