@@ -21,7 +21,7 @@ namespace valrilio.Controllers.ForgetPassword
       db = globalMaster.db;
       try
       {
-        if ((object) db == null)
+        if (db == null)
         {
           response.errormessage = "DMS.SESSIONDB_INVALID";
           response.requeststatus = status.invalidsession;
@@ -61,7 +61,7 @@ namespace valrilio.Controllers.ForgetPassword
           checksession.Dispose();
           checksession = null;
         }
-        if ((object) db != null)
+        if (db != null)
         {
           db.Dispose();
           db = null;
