@@ -231,12 +231,12 @@ public partial class Login : System.Web.UI.Page
             obj_passwordpolicy.Dispose();
 
 
-            string str_x;
-            str_x = "select count(user_kid) from " + obj_db.sessiondb + "portal_user_incorrect " + obj_db.nolock + " where user_kid='" + obj_user.user_kid.Replace("'", "''") + "' and attempt_date > DATEADD(mi, -30, getdate())";
+            string str_sql;
+            str_sql = "select count(user_kid) from " + obj_db.sessiondb + "portal_user_incorrect " + obj_db.nolock + " where user_kid='" + obj_user.user_kid.Replace("'", "''") + "' and attempt_date > DATEADD(mi, -30, getdate())";
 
             string str_countinvalidpassword = "";
             int_postinvalidpasswordattempt = 0;
-            obj_db.GetSingleValue(str_x, 0, ref str_countinvalidpassword);
+            obj_db.GetSingleValue(str_sql, 0, ref str_countinvalidpassword);
             int.TryParse(str_countinvalidpassword, out int_postinvalidpasswordattempt);
 
 
