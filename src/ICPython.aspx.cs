@@ -2497,7 +2497,7 @@ public class ICPython : System.Web.UI.Page
     private static int getfolder(ref karomidb obj_db, ref user obj_user, string str_foldervpath, string str_boxid, string foldername, out sqlfolder obj_folder, ref sqlfileversion obj_fileversion)
     {
         obj_folder = null;
-        int ifYes = -1;
+        int result = -1;
         string parFolderVpath = "";
         string folderName = "";
         string parentFolderID = "";
@@ -2516,22 +2516,22 @@ public class ICPython : System.Web.UI.Page
             obj_parfolder = new sqlfolder();
             obj_parfolder.db = obj_db;
             obj_parfolder.loggedinuser = obj_user;
-            ifYes = obj_parfolder.loadfolderbyvpath(str_boxid, parFolderVpath);
+            result = obj_parfolder.loadfolderbyvpath(str_boxid, parFolderVpath);
             objlanguage = new language("Viewer_lang", obj_db.serverconfig.karomienterprisedirectory() + "pages\\languages\\", obj_db.locale);
-            if (ifYes == 0)
+            if (result == 0)
             {
                 if (obj_parfolder.ifexists)
                 {
                     obj_folder = obj_parfolder;
-                    ifYes = 0;
+                    result = 0;
                 }
                 else
                 {
-                    ifYes = obj_parfolder.loadfolder(parentFolderID);
-                    if (ifYes == 0)
+                    result = obj_parfolder.loadfolder(parentFolderID);
+                    if (result == 0)
                     {
-                        ifYes = obj_parfolder.addchildfolder(folderName, "", ref obj_newfolder);
-                        if (ifYes != 0)
+                        result = obj_parfolder.addchildfolder(folderName, "", ref obj_newfolder);
+                        if (result != 0)
                         {
                             Log.Debug(objlanguage.getvalue("VIEWER_FOLDER_NOTEXISTS"));
                         }
@@ -2552,7 +2552,7 @@ public class ICPython : System.Web.UI.Page
         catch (Exception ex)
         {
             Log.Debug("Difference Compare == Error in getfolder. Exception Message:   : " + ex.ToString());
-            ifYes = -1;
+            result = -1;
         }
         finally
         {
@@ -2569,7 +2569,7 @@ public class ICPython : System.Web.UI.Page
 
         }
 
-        return ifYes;
+        return result;
     }
     public class ICPythonExeResponse
     {
