@@ -2458,19 +2458,17 @@ public class ICPython : System.Web.UI.Page
     {
         int result = -1;
         string strStmt = string.Empty;
-        string srcId = string.Empty;
-        string reslt = string.Empty;
+        string strCount = string.Empty;
         string select_stmt = string.Empty;
         int count_check = 0;
-        string regId = Guid.NewGuid().ToString("N");
         string usernull = null;
 
         try
         {
             select_stmt = "select count(*) from " + obj_db.datadb + "artwork_autodiff " + obj_db.nolock + " where srcfvid='" + sqlSafe(srcfvid) + "' and trgfvid='" + sqlSafe(trgfvid) + "'" +
                             "and isCusPaging='" + isCusPaging.ToString() + "'";
-            result = obj_db.GetSingleValue(select_stmt, 0, ref srcId);
-            Int32.TryParse(srcId, out count_check);
+            result = obj_db.GetSingleValue(select_stmt, 0, ref strCount);
+            Int32.TryParse(strCount, out count_check);
 
             if (count_check == 0)
             {
