@@ -1657,8 +1657,8 @@ public class ICPython : System.Web.UI.Page
         byte[] data = null;
         try
         {
-            int width = (int)Math.Round((Double)Width_float);
-            int height = (int)Math.Round((Double)Height_float);
+            int width = (int)Math.Round(Width_float);
+            int height = (int)Math.Round(Height_float);
             using (MemoryStream ms = new MemoryStream(Img))
             {
                 using (System.Drawing.Image OriginalImage = System.Drawing.Image.FromStream(ms))
@@ -2404,7 +2404,7 @@ public class ICPython : System.Web.UI.Page
                             {
                                 string data2 = glbfunctions.getcontenttype(glbfunctions.getFileExtension(filename));
                                 storedFileVID = obj_file.currentversion.id;
-                                success = obj_file.updatecontent(fileByteContent, (long)fileByteContent.Length, data2);
+                                success = obj_file.updatecontent(fileByteContent, fileByteContent.Length, data2);
                                 if (success == -1)
                                 {
                                     errorlogger.logmessage("Error While Update File Content");
