@@ -2402,9 +2402,9 @@ public class ICPython : System.Web.UI.Page
                             obj_folder.addfile(filename/*file name*/, "" /*description*/, fileTypeID /*file type like .doc*/, metaDataXml /*Meta data*/, fileVersionType /*1= Native content;2= Markup content ;3= Redaction ;*/, ref obj_file);
                             if (obj_file.ifexists)
                             {
-                                string data2 = glbfunctions.getcontenttype(glbfunctions.getFileExtension(filename));
+                                string contentType = glbfunctions.getcontenttype(glbfunctions.getFileExtension(filename));
                                 storedFileVID = obj_file.currentversion.id;
-                                success = obj_file.updatecontent(fileByteContent, fileByteContent.Length, data2);
+                                success = obj_file.updatecontent(fileByteContent, fileByteContent.Length, contentType);
                                 if (success == -1)
                                 {
                                     errorlogger.logmessage("Error While Update File Content");
