@@ -104,7 +104,7 @@ namespace valrilio.Controllers.dms
             Fendetec.Util.karomidb db = new Fendetec.Util.karomidb();
             Fendetec.Security.user loggedinuser = new Fendetec.Security.user();
 
-            string systemProfileg = string.Empty;
+            string systemProfile = string.Empty;
 
             try
             {
@@ -133,11 +133,11 @@ namespace valrilio.Controllers.dms
 
                 // The data payload is the profile whose mapped extensions are wanted. It is passed
                 // through without validation.
-                systemProfileg = extMessage.data;
+                systemProfile = extMessage.data;
 
                 process.db = db;
                 process.loggedinuser = loggedinuser;
-                process.Getprofileextensionlist(systemProfileg, out list);
+                process.Getprofileextensionlist(systemProfile, out list);
 
                 // Data and SUCCESS are set only when a list comes back. A null list leaves the
                 // response with neither.
