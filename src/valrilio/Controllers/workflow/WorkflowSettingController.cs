@@ -1774,7 +1774,6 @@ namespace valrilio.Controllers.workflow
                 }
                 if (saveDelegateItemRequest.data != null)
                 {
-                    string messs = string.Empty;
                     object ojson = null;
                     ObjectJsonConversion ojsonconversion = new ObjectJsonConversion();
                     ojsonconversion.db = db;
@@ -1947,7 +1946,6 @@ namespace valrilio.Controllers.workflow
                 }
                 if (editDelegateItemRequest.data != null)
                 {
-                    string messs = string.Empty;
                     object ojson = null;
                     ObjectJsonConversion ojsonconversion = new ObjectJsonConversion();
                     ojsonconversion.db = db;
