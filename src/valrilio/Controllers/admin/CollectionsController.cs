@@ -234,10 +234,10 @@ namespace valrilio.Controllers.admin
                 data = collectionMessage.data;
                 if (data != null)
                 {
-                    JObject clllectionObject = JObject.Parse(data.ToString());
-                    viewId = (string)clllectionObject.SelectToken("viewId");
-                    objectId = (string)clllectionObject.SelectToken("objectid");
-                    requestType = (string)clllectionObject.SelectToken("requesttype");
+                    JObject collectionObject = JObject.Parse(data.ToString());
+                    viewId = (string)collectionObject.SelectToken("viewId");
+                    objectId = (string)collectionObject.SelectToken("objectid");
+                    requestType = (string)collectionObject.SelectToken("requesttype");
                     // A missing or empty requesttype leaves status at -1, so the response keeps
                     // its default status and carries no data.
                     if (requestType != null && requestType != string.Empty)
