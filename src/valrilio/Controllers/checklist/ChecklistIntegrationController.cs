@@ -33,7 +33,7 @@ namespace valrilio.Controllers.checklist
         public Artwork.response<ChecklistJson> GetChecklistJson([FromBody] request<WFChecklsitDetails> checklistJsonRequest)
         {
             Artwork.response<ChecklistJson> resp = new Artwork.response<ChecklistJson>();
-            ChecklistJson checklsitJson = new ChecklistJson();
+            ChecklistJson checklistJson = new ChecklistJson();
             checksession obj_checksession = new checksession();
             karomidb obj_db = new karomidb();
             user obj_loggedinuser = new user();
@@ -64,9 +64,9 @@ namespace valrilio.Controllers.checklist
                 checklistapi obj_remoteapi = new checklistapi { db = obj_db, loggeduser = obj_loggedinuser };
                 // Only a result other than -1 counts as success. On -1 nothing is set, so data
                 // stays empty and requeststatus keeps its default.
-                if (obj_remoteapi.GetChecklistJson(checklistJsonRequest.data, out checklsitJson) != -1)
+                if (obj_remoteapi.GetChecklistJson(checklistJsonRequest.data, out checklistJson) != -1)
                 {
-                    resp.data = checklsitJson;
+                    resp.data = checklistJson;
                     resp.requeststatus = Fendetec.Artwork.status.ok;
                 }
             }
@@ -110,7 +110,7 @@ namespace valrilio.Controllers.checklist
         public Artwork.response<List<ChecklistDetails>> GetUserChecklist([FromBody] request<WFChecklsitDetails> userChecklistRequest)
         {
             Artwork.response<List<ChecklistDetails>> resp = new Artwork.response<List<ChecklistDetails>>();
-            List<ChecklistDetails> checklsitDetails = new List<ChecklistDetails>();
+            List<ChecklistDetails> checklistDetails = new List<ChecklistDetails>();
             checksession obj_checksession = new checksession();
             karomidb obj_db = new karomidb();
             user obj_loggedinuser = new user();
@@ -157,9 +157,9 @@ namespace valrilio.Controllers.checklist
                     obj_sqlfilever.Dispose();
                     obj_sqlfilever = null;
                 }
-                if (obj_remoteapi.GetUserChecklist(userChecklistRequest.data, out checklsitDetails) != -1)
+                if (obj_remoteapi.GetUserChecklist(userChecklistRequest.data, out checklistDetails) != -1)
                 {
-                    resp.data = checklsitDetails;
+                    resp.data = checklistDetails;
                     resp.requeststatus = Fendetec.Artwork.status.ok;
                 }
             }
@@ -199,7 +199,7 @@ namespace valrilio.Controllers.checklist
         public Artwork.response<List<ChecklistDetails>> GetAllChecklist([FromBody] request<WFChecklsitDetails> allChecklistRequest)
         {
             Artwork.response<List<ChecklistDetails>> resp = new Artwork.response<List<ChecklistDetails>>();
-            List<ChecklistDetails> checklsitDetails = new List<ChecklistDetails>();
+            List<ChecklistDetails> checklistDetails = new List<ChecklistDetails>();
             checksession obj_checksession = new checksession();
             karomidb obj_db = new karomidb();
             user obj_loggedinuser = new user();
@@ -230,9 +230,9 @@ namespace valrilio.Controllers.checklist
                 checklistapi obj_remoteapi = new checklistapi();
                 obj_remoteapi.db = obj_db;
                 obj_remoteapi.loggeduser = obj_loggedinuser;
-                if (obj_remoteapi.GetPopupChecklist(checkdetails.packageid, checkdetails.fileversionid, out checklsitDetails) != -1)
+                if (obj_remoteapi.GetPopupChecklist(checkdetails.packageid, checkdetails.fileversionid, out checklistDetails) != -1)
                 {
-                    resp.data = checklsitDetails;
+                    resp.data = checklistDetails;
                     resp.requeststatus = Fendetec.Artwork.status.ok;
                 }
             }
@@ -271,7 +271,7 @@ namespace valrilio.Controllers.checklist
         public Artwork.response<List<ChecklistUserList>> GetSelectUserList([FromBody] request<WFChecklsitDetails> checklistRequest)
         {
             Artwork.response<List<ChecklistUserList>> resp = new Artwork.response<List<ChecklistUserList>>();
-            List<ChecklistUserList> checklsitDetails = new List<ChecklistUserList>();
+            List<ChecklistUserList> checklistDetails = new List<ChecklistUserList>();
             checksession obj_checksession = new checksession();
             karomidb obj_db = new karomidb();
             user obj_loggedinuser = new user();
@@ -316,9 +316,9 @@ namespace valrilio.Controllers.checklist
 
                 // The list is passed by ref, so whatever GetChecklistUserList does to it is
                 // returned even when the call only adds to the empty list.
-                if (obj_remoteapi.GetChecklistUserList(checklistRequest.data.definitionid, checklistRequest.data.packageid, checklistRequest.data.fileversionid, ref checklsitDetails) != -1)
+                if (obj_remoteapi.GetChecklistUserList(checklistRequest.data.definitionid, checklistRequest.data.packageid, checklistRequest.data.fileversionid, ref checklistDetails) != -1)
                 {
-                    resp.data = checklsitDetails;
+                    resp.data = checklistDetails;
                     resp.requeststatus = Fendetec.Artwork.status.ok;
                 }
             }
@@ -358,7 +358,7 @@ namespace valrilio.Controllers.checklist
         public Artwork.response<List<ChecklistDetails>> GetCurrentUserChecklist([FromBody] request<WFChecklsitDetails> userChecklistRequest)
         {
             Artwork.response<List<ChecklistDetails>> resp = new Artwork.response<List<ChecklistDetails>>();
-            List<ChecklistDetails> checklsitDetails = new List<ChecklistDetails>();
+            List<ChecklistDetails> checklistDetails = new List<ChecklistDetails>();
             checksession obj_checksession = new checksession();
             karomidb obj_db = new karomidb();
             user obj_loggedinuser = new user();
@@ -400,9 +400,9 @@ namespace valrilio.Controllers.checklist
                     obj_sqlfilever = null;
                 }
 
-                if (obj_remoteapi.GetCurrentUserChecklist(userChecklistRequest.data, out checklsitDetails) != -1)
+                if (obj_remoteapi.GetCurrentUserChecklist(userChecklistRequest.data, out checklistDetails) != -1)
                 {
-                    resp.data = checklsitDetails;
+                    resp.data = checklistDetails;
                     resp.requeststatus = Fendetec.Artwork.status.ok;
                 }
             }
