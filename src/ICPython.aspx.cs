@@ -870,27 +870,27 @@ public class ICPython : System.Web.UI.Page
                     string srctrgimg = (deviation_img + "_" + srcCount + "-" + trgCount + ".png").Replace('\\', Path.DirectorySeparatorChar);
 
                     System.Drawing.Image srcImage = resizeImage(System.Drawing.Image.FromFile(srcimg));
-                    byte[] u3 = (byte[])new ImageConverter().ConvertTo(srcImage, typeof(byte[]));
+                    byte[] srcImageBytes = (byte[])new ImageConverter().ConvertTo(srcImage, typeof(byte[]));
 
                     System.Drawing.Image targetImage = resizeImage(System.Drawing.Image.FromFile(trgimg));
-                    byte[] u32 = (byte[])new ImageConverter().ConvertTo(targetImage, typeof(byte[]));
+                    byte[] targetImageBytes = (byte[])new ImageConverter().ConvertTo(targetImage, typeof(byte[]));
 
-                    byte[] u31;
+                    byte[] deviationImageBytes;
                     if (File.Exists(srctrgimg))
                     {
                         System.Drawing.Image deviationImage = resizeImage(System.Drawing.Image.FromFile(srctrgimg));
-                        u31 = (byte[])new ImageConverter().ConvertTo(deviationImage, typeof(byte[]));
+                        deviationImageBytes = (byte[])new ImageConverter().ConvertTo(deviationImage, typeof(byte[]));
                     }
                     else
                     {
-                        u31 = null;
+                        deviationImageBytes = null;
                     }
                     images_src.Add(srcimg);
                     images_trg.Add(trgimg);
                     images_deviation.Add(srctrgimg);
-                    images_src_temp.Add(u3);
-                    images_trg_temp.Add(u32);
-                    images_deviation_temp.Add(u31);
+                    images_src_temp.Add(srcImageBytes);
+                    images_trg_temp.Add(targetImageBytes);
+                    images_deviation_temp.Add(deviationImageBytes);
 
 
                 }
