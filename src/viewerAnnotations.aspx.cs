@@ -1000,13 +1000,13 @@ public partial class viewerAnnotations : System.Web.UI.Page
                                 String SId = "";
                                 ssqlId = "SELECT id FROM " + obj_db.datadb + "ARTWORK_ANNOTATIONS " + obj_db.nolock + "  WHERE OBJECT_GUID='" + escapesql(annotations[i].Object_Guid) + "'";
                                 obj_db.GetSingleValue(ssqlId, 0, ref SId);
-                                Int32 meraId;
-                                Int32.TryParse(SId, out meraId);
+                                Int32 annotationId;
+                                Int32.TryParse(SId, out annotationId);
 
                                 JObject obj_json = JObject.Parse(annotations[i].Object_Json);
-                                obj_json["id"] = meraId;
+                                obj_json["id"] = annotationId;
                                 obj_json["modified"] = "";
-                                annotations[i].Id = meraId;
+                                annotations[i].Id = annotationId;
                                 annotations[i].Object_Json = JsonConvert.SerializeObject(obj_json);
                                 string updatavalue = "UPDATE " + obj_db.datadb + "ARTWORK_ANNOTATIONS " + obj_db.rowlock + " SET OBJECT_JSON=N'" + annotations[i].Object_Json.Replace("'", "''") + "' WHERE  OBJECT_GUID ='" + escapesql(annotations[i].Object_Guid) + "'";
 
@@ -1205,12 +1205,12 @@ public partial class viewerAnnotations : System.Web.UI.Page
                                     String SId = "";
                                     ssqlId = "SELECT id FROM " + obj_db.datadb + "ARTWORK_ANNOTATIONS " + obj_db.nolock + " WHERE OBJECT_GUID='" + escapesql(getArtwork_annot_data.Object_Guid) + "'";
                                     obj_db.GetSingleValue(ssqlId, 0, ref SId);
-                                    Int32 meraId;
-                                    Int32.TryParse(SId, out meraId);
+                                    Int32 annotationId;
+                                    Int32.TryParse(SId, out annotationId);
 
-                                    data["id"] = meraId;
+                                    data["id"] = annotationId;
                                     data["modified"] = ""; //Empty means annotationer js assumes properly saved value when modified falg null
-                                    getArtwork_annot_data.Id = meraId;
+                                    getArtwork_annot_data.Id = annotationId;
                                     getArtwork_annot_data.Object_Json = JsonConvert.SerializeObject(data);
                                     string updatavalue = "UPDATE " + obj_db.datadb + " ARTWORK_ANNOTATIONS " + obj_db.rowlock + " SET OBJECT_JSON=N'" + getArtwork_annot_data.Object_Json.Replace("'", "''") + "' WHERE  OBJECT_GUID ='" + escapesql(getArtwork_annot_data.Object_Guid) + "'";
 
