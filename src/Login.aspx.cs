@@ -280,9 +280,9 @@ public partial class Login : System.Web.UI.Page
             //Get the primary user mail-id to send mail
             string str_primaryuserkid = "";
             GetPrimaryuserMailid(ref obj_db, obj_user.tenantid, out str_primaryuserkid);
-            user obj_loggeedinuser = new user();
-            obj_loggeedinuser.db = obj_db;
-            obj_loggeedinuser.loaduser(str_primaryuserkid);
+            user obj_primaryuser = new user();
+            obj_primaryuser.db = obj_db;
+            obj_primaryuser.loaduser(str_primaryuserkid);
             if (obj_user.kusertype == 1)
             {
                 str_UserKIdError = obj_language.getvalue("STATUS_USERLOCKED_CONTACTADMIN");
@@ -304,13 +304,13 @@ public partial class Login : System.Web.UI.Page
                 }
                 else
                 {
-                    str_errormsg = "Message : User is Locked. Please contact " + obj_loggeedinuser.mailid + "(" + obj_loggeedinuser.lastname + ")";
+                    str_errormsg = "Message : User is Locked. Please contact " + obj_primaryuser.mailid + "(" + obj_primaryuser.lastname + ")";
                 }
             }
             str_locked = "user_locked";
 
-            obj_loggeedinuser.Dispose();
-            obj_loggeedinuser = null;
+            obj_primaryuser.Dispose();
+            obj_primaryuser = null;
             string str_mailtemplateid = obj_db.serverconfig.getnodevalue("userlockedemailtemplateid");
             sendmail(str_mailtemplateid, str_username, ref obj_db, ref obj_user);
             SetNotificationAction(obj_user.user_kid, obj_user.user_kid, NotificationActions.user_locked, ref obj_db, 5, "USER");
