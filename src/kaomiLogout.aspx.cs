@@ -49,8 +49,8 @@ public class FendetecLogout : System.Web.UI.Page
                     Request.Cookies.Remove("_userKID");
                 }
             }
-            String strness_url = obj_db.serverconfig.virtualfolderpath + "/login/login.aspx" + "?companyid=" + obj_db.serverconfig.companyid;
-            Response.Redirect(strness_url);
+            String str_loginurl = obj_db.serverconfig.virtualfolderpath + "/login/login.aspx" + "?companyid=" + obj_db.serverconfig.companyid;
+            Response.Redirect(str_loginurl);
         }
     }
 
