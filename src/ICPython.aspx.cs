@@ -49,7 +49,7 @@ public class ICPython : System.Web.UI.Page
     private static void getsessionbyid(string str_sessionid,string str_companyid,out karomidb obj_db,out user obj_user)
     {
         string str_userid = "";
-        string str_tenentid = "";
+        string str_tenantid = "";
         string str_dbid = "";
         httpsessionwebmethod obj_httpsession = null;
         obj_db = null;
@@ -63,13 +63,13 @@ public class ICPython : System.Web.UI.Page
                 {
                     str_companyid = obj_httpsession.companyid;
                     str_userid = obj_httpsession.userid;
-                    str_tenentid = obj_httpsession.tenantid;
+                    str_tenantid = obj_httpsession.tenantid;
                     str_dbid = obj_httpsession.tenantdbid;
                     obj_httpsession.Dispose();
                     obj_httpsession = null;
                     obj_db = new karomidb(str_companyid, str_dbid, glbfunctions.karomienterprisedirectory());
                     obj_db.open(obj_db.sessionconn, obj_db.dbtype);
-                    obj_db.loadtenantdetails(str_tenentid);
+                    obj_db.loadtenantdetails(str_tenantid);
                     obj_user = new user();
                     obj_user.db = obj_db;
                     obj_user.loaduser(str_userid);
