@@ -866,9 +866,9 @@ namespace valrilio.Controllers.reports
                     int[] yAxis;
                     // This starts at 0 but the out argument always overwrites it. The value only
                     // reaches the response when the call returns 0.
-                    int overaBallAverage = 0;
+                    int overallAverage = 0;
 
-                    returncode = reports.GetIterationUsingActivity(definitionid, activityid, out xAxis, out yAxis, out overaBallAverage);
+                    returncode = reports.GetIterationUsingActivity(definitionid, activityid, out xAxis, out yAxis, out overallAverage);
                     if (returncode == 0)
                     {
                         objresponse.requeststatus = status.success;
@@ -878,7 +878,7 @@ namespace valrilio.Controllers.reports
                         responseData.yAxis = yAxis;
                         // averageCount carries the single overall figure alongside the per-label
                         // series.
-                        responseData.averageCount = overaBallAverage;
+                        responseData.averageCount = overallAverage;
                         objresponse.data = responseData;
 
                         return objresponse;
