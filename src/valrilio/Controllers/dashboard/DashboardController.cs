@@ -69,16 +69,16 @@ namespace valrilio.Controllers.dashboard
                 if (newDefinitionRequest.data != null && newDefinitionRequest.data != String.Empty)
                 {
                     string strData = newDefinitionRequest.data;
-                    List<Fendetec.Version5.Dashboard.NewDefinitions> listNewDefintions = new List<NewDefinitions>();
+                    List<Fendetec.Version5.Dashboard.NewDefinitions> listNewDefinitions = new List<NewDefinitions>();
                     /// Inilizing nessary objects        
                     objectDashBoard.db = karomidb;
                     objectDashBoard.loggedinuser = userData;
                     // A non-zero nResult is a data-layer code. It is passed to the client in
                     // errorcode with ERROR status.
-                    nResult = objectDashBoard.GetNewDefintion(strData, out listNewDefintions);
+                    nResult = objectDashBoard.GetNewDefintion(strData, out listNewDefinitions);
                     if (nResult != 0)
                     {
-                        listNewDefintions = null;
+                        listNewDefinitions = null;
                         strJson.requeststatus = Fendetec.Artwork.status.ERROR;
                         strJson.errorcode = nResult;
                         return strJson;
@@ -86,8 +86,8 @@ namespace valrilio.Controllers.dashboard
                     else
                     {
                         strJson.requeststatus = Fendetec.Artwork.status.SUCCESS;
-                        strJson.data = listNewDefintions;
-                        listNewDefintions = null;
+                        strJson.data = listNewDefinitions;
+                        listNewDefinitions = null;
                     }
                 }
                 // The finally block below runs even on this return and on every early return
