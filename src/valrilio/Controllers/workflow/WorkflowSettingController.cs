@@ -1100,24 +1100,24 @@ namespace valrilio.Controllers.workflow
                         wfResponse.errorcode = 205020;
                         return wfResponse;
                     }
-                    FileUpload datastreamcr8 = new FileUpload();
-                    datastreamcr8.db = db;
-                    datastreamcr8.loggedinuser = loggeduser;
+                    FileUpload upload = new FileUpload();
+                    upload.db = db;
+                    upload.loggedinuser = loggeduser;
 
                     // The extension is checked before anything is stored; an unsupported one
                     // returns 205016 and ends the loop.
-                    datastreamcr8.issupportedext(glbfunctions.getFileExtension(sfilename),out issupportedExt);
+                    upload.issupportedext(glbfunctions.getFileExtension(sfilename),out issupportedExt);
                     if (issupportedExt)
                     {
                         // The asset type id, name and version come from the metadata form field;
                         // if it was absent, assetformdata is null and this line throws.
-                        datastreamcr8.assetTypeId = assetformdata.assetDetails.assetId;
-                        datastreamcr8.assetTypeName = assetformdata.assetDetails.assetName;
-                        datastreamcr8.assetTypeVersionId = assetformdata.assetDetails.assetVersionId;
+                        upload.assetTypeId = assetformdata.assetDetails.assetId;
+                        upload.assetTypeName = assetformdata.assetDetails.assetName;
+                        upload.assetTypeVersionId = assetformdata.assetDetails.assetVersionId;
 
                         // AttachDocument may modify assetformdata through the ref parameter, and
                         // the changed value is used for the next file in the same request.
-                        returnval = datastreamcr8.AttachDocument(data, filesize, buffer, sfilename, sContentType, ref assetformdata, out wffile);
+                        returnval = upload.AttachDocument(data, filesize, buffer, sfilename, sContentType, ref assetformdata, out wffile);
                         if (returnval == 0)
                         {                           
                             wfFileList.Add(wffile);
@@ -1140,9 +1140,9 @@ namespace valrilio.Controllers.workflow
                     }
                     if (wffile != null)
                         wffile = null;
-                    datastreamcr8.Dispose();
-                    if (datastreamcr8 != null)
-                        datastreamcr8 = null;
+                    upload.Dispose();
+                    if (upload != null)
+                        upload = null;
                 }
                 // Reaching here means every file succeeded, because every failure path returns
                 // early.
@@ -1277,16 +1277,16 @@ namespace valrilio.Controllers.workflow
                         wfResponse.errorcode = 205020;
                         return wfResponse;
                     }
-                    FileUpload datastreamcr8 = new FileUpload();
-                    datastreamcr8.db = db;
-                    datastreamcr8.loggedinuser = loggeduser;
+                    FileUpload upload = new FileUpload();
+                    upload.db = db;
+                    upload.loggedinuser = loggeduser;
 
-                    datastreamcr8.issupportedext(glbfunctions.getFileExtension(sfilename), out issupportedext);
+                    upload.issupportedext(glbfunctions.getFileExtension(sfilename), out issupportedext);
                     if (issupportedext)
                     {
                         // UpdateFile returns its own error text through errorString, which is sent
                         // back as the error message on failure.
-                        returnval = datastreamcr8.UpdateFile(data, filesize, buffer, sfilename, sContentType, bispublish, out wffile, out errorString);
+                        returnval = upload.UpdateFile(data, filesize, buffer, sfilename, sContentType, bispublish, out wffile, out errorString);
                         if (returnval == 0)
                         {
                             wfResponse.data = wffile;
@@ -1305,8 +1305,8 @@ namespace valrilio.Controllers.workflow
                         wfResponse.requeststatus = status.failed;
                         wfResponse.errorcode = returnval;
                     }
-                    datastreamcr8.Dispose();
-                    datastreamcr8 = null;
+                    upload.Dispose();
+                    upload = null;
                 }
                 return wfResponse;
             }
