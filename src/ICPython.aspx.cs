@@ -1218,7 +1218,7 @@ public class ICPython : System.Web.UI.Page
                 }
 
                 /* Segments and difference marks of each page  */
-                List<int> segementDeviationBookmarks = new List<int>();
+                List<int> segmentDeviationBookmarks = new List<int>();
                 int diffCount = 0;
                 index3 = 0;
                 for (int i = 0; i < diffJson.Count; i++)
@@ -1350,7 +1350,7 @@ public class ICPython : System.Web.UI.Page
                             }
                         }
                         int segmentBookmark = p.create_bookmark(" Segments", "parent=" + targetPageImageBookmarks[index3] + " destination ={ type =fixed top=1165}");
-                        segementDeviationBookmarks.Add(segmentBookmark);
+                        segmentDeviationBookmarks.Add(segmentBookmark);
                         index3++;
                     }
                 }
@@ -1370,7 +1370,7 @@ public class ICPython : System.Web.UI.Page
 
                         if (result_new != null && result_new.Length > 0)
                         {
-                            int deviationpagemain = p.create_bookmark("Deviations", "parent =" + segementDeviationBookmarks[index3] + " destination ={ type =fixed top=1165 page=" + pdfPage.ToString() + " }");
+                            int deviationpagemain = p.create_bookmark("Deviations", "parent =" + segmentDeviationBookmarks[index3] + " destination ={ type =fixed top=1165 page=" + pdfPage.ToString() + " }");
                             deviationBookmarks.Add(deviationpagemain);
                             int j;
                             for (j = 0; j < result_new.Length; j++)
@@ -1549,7 +1549,7 @@ public class ICPython : System.Web.UI.Page
                         }
                         else
                         {
-                            int deviationpageEmptyblock = p.create_bookmark("No Deviations", " destination ={ type =fixed} parent =" + segementDeviationBookmarks[index3]);
+                            int deviationpageEmptyblock = p.create_bookmark("No Deviations", " destination ={ type =fixed} parent =" + segmentDeviationBookmarks[index3]);
                             deviationBookmarks.Add(deviationpageEmptyblock);
                         }
 
