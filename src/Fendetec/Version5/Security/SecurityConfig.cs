@@ -318,7 +318,7 @@ namespace Fendetec.Version5.Security
 
             int intReturn = -1;
             string str_securityid = string.Empty;
-            string[] s1 = null;
+            string[] collectionIdArray = null;
             string str_userlogin_id = string.Empty;
             string str_SecurityQuery = string.Empty;
             int securityLength = 0;
@@ -330,7 +330,7 @@ namespace Fendetec.Version5.Security
             string str_objectType = string.Empty;
             string appSecurityId = string.Empty;
 
-            int flag = 0;
+            int unmatchedCount = 0;
 
             try
             {
@@ -351,7 +351,7 @@ namespace Fendetec.Version5.Security
                 securityLength = security.primaryValue;
                 securitycount = security.secondaryValue;
                 collectionIds = GetCollectionIdFromSecurityIdDms(str_securityid);
-                s1 = collectionIds.ToArray();
+                collectionIdArray = collectionIds.ToArray();
 
                 str_securityType = security.securityType;
                 var str_category = security.user_collection;
@@ -366,57 +366,56 @@ namespace Fendetec.Version5.Security
 
                 appSecurity = ApplicationUsers(str_object_id, str_objectType, str_securityType, str_module);
 
-                List<string> abc = appSecurity.Select(C => C.user_collection_id).ToList();
+                List<string> existingCollectionIds = appSecurity.Select(C => C.user_collection_id).ToList();
 
-                var anySame = collectionIds.Except(abc).Any();
-                if (!anySame)
+                var anyCollectionMissing = collectionIds.Except(existingCollectionIds).Any();
+                if (!anyCollectionMissing)
                 {
 
-                    var newList = appSecurity.Where(p => collectionIds.Contains(p.user_collection_id)).ToList();
+                    var matchingSecurity = appSecurity.Where(p => collectionIds.Contains(p.user_collection_id)).ToList();
 
-                    var distinctSecurityId = (newList.Select(p => p.securityId)).Distinct().ToList();
+                    var distinctSecurityId = (matchingSecurity.Select(p => p.securityId)).Distinct().ToList();
 
-                    var dd = appSecurity.Where(p => distinctSecurityId.Contains(p.securityId)).ToList();
+                    var securityOfMatches = appSecurity.Where(p => distinctSecurityId.Contains(p.securityId)).ToList();
 
 
-                    var PersonCounts = dd.Select(person => person.securityId)
+                    var securityIdCounts = securityOfMatches.Select(entry => entry.securityId)
 
-                        .GroupBy(person => person)
+                        .GroupBy(securityId => securityId)
 
-                        .Select(grouping => new { Person = grouping.Key, Count = grouping.Count() })
+                        .Select(grouping => new { SecurityId = grouping.Key, Count = grouping.Count() })
 
                         .Where(item => item.Count == collectionIds.Count)
-                        .Select(item=> item)
                         .ToArray();
 
 
 
-                    if (PersonCounts != null && PersonCounts.Length > 0)
+                    if (securityIdCounts != null && securityIdCounts.Length > 0)
                     {
-                        var abcd = PersonCounts.Select(p => p.Person).ToArray();
-                        for (int k = 0; k < PersonCounts.Length; k++)
+                        var fullSecurityIds = securityIdCounts.Select(p => p.SecurityId).ToArray();
+                        for (int k = 0; k < securityIdCounts.Length; k++)
                         {
-                            var nn = appSecurity.Where(p => abcd[k].Contains(p.securityId)).Select(p => p.user_collection_id).ToList();
-                            bool result = nn.All(collectionIds.Contains);
+                            var collectionsOfSecurity = appSecurity.Where(p => fullSecurityIds[k].Contains(p.securityId)).Select(p => p.user_collection_id).ToList();
+                            bool onlyRequestedCollections = collectionsOfSecurity.All(collectionIds.Contains);
 
-                            if (!result)
+                            if (!onlyRequestedCollections)
                             {
-                                flag = flag + 1;
+                                unmatchedCount = unmatchedCount + 1;
                             }
                             else
                             {
-                                flag = 0;
+                                unmatchedCount = 0;
                                 break;
                             }
                         }
                     }
                     else
                     {
-                        flag = flag + 1;
+                        unmatchedCount = unmatchedCount + 1;
 
                     }
 
-                    canSecurityExist = flag == 0;
+                    canSecurityExist = unmatchedCount == 0;
 
                 }
                 else
@@ -428,7 +427,7 @@ namespace Fendetec.Version5.Security
                 {
                     intReturn = -1;
                 }
-                else if (s1.Length > 0)
+                else if (collectionIdArray.Length > 0)
                 {
                     obj_db.begintran();
 
@@ -442,7 +441,7 @@ namespace Fendetec.Version5.Security
                         throw new Exception("error in adding dms extended security " + str_SecurityQuery);
                     }
 
-                    foreach (var item in s1)
+                    foreach (var item in collectionIdArray)
                     {
                         str_Query = "";
                         int_count++;
