@@ -316,21 +316,21 @@ namespace Fendetec.Version5.DMS.Browse
         {
             int status = -1;
             string sqlcheck = string.Empty;
-            DataSet abc = null;
+            DataSet browseFields = null;
             listMFields = new List<MetadataFields>();
             try
             {
-                status = GetBrowseFieldList(out abc);
-                if (status == 0 && abc != null && abc.Tables[0].Rows.Count > 0)
+                status = GetBrowseFieldList(out browseFields);
+                if (status == 0 && browseFields != null && browseFields.Tables[0].Rows.Count > 0)
                 {
-                    for (int i = 0; i < abc.Tables[0].Rows.Count; i++)
+                    for (int i = 0; i < browseFields.Tables[0].Rows.Count; i++)
                     {
-                        MetadataFields pc = new MetadataFields();
-                        pc.elementId = abc.Tables[0].Rows[i]["metadatafield_id"].ToString();
-                        pc.length = abc.Tables[0].Rows[i]["position"].ToString();
-                        pc.displayname = abc.Tables[0].Rows[i]["display_name"].ToString();
-                        pc.facetName = abc.Tables[0].Rows[i]["facet_name"].ToString();
-                        listMFields.Add(pc);
+                        MetadataFields field = new MetadataFields();
+                        field.elementId = browseFields.Tables[0].Rows[i]["metadatafield_id"].ToString();
+                        field.length = browseFields.Tables[0].Rows[i]["position"].ToString();
+                        field.displayname = browseFields.Tables[0].Rows[i]["display_name"].ToString();
+                        field.facetName = browseFields.Tables[0].Rows[i]["facet_name"].ToString();
+                        listMFields.Add(field);
                     }
                 }
             }
