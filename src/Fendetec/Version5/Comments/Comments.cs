@@ -208,7 +208,7 @@ namespace Fendetec.Version5.Comments
             string sendMail = string.Empty;
             string existing_userkid = string.Empty;
             string rowlock = string.Empty;
-            bool flag = false;
+            bool saved = false;
             string pObjectId = string.Empty;
             string createdBy = string.Empty;
             string replyTo = string.Empty;
@@ -276,11 +276,11 @@ namespace Fendetec.Version5.Comments
 
                             if (intRetVal == 0)
                             {
-                                flag = true;
+                                saved = true;
                             }
                             else
                             {
-                                flag = false;
+                                saved = false;
                                 break;
                             }
                         }
@@ -291,17 +291,17 @@ namespace Fendetec.Version5.Comments
                             intRetVal = obj_db.Execute(updateQuery);
                             if (intRetVal == 0)
                             {
-                                flag = true;
+                                saved = true;
                             }
                             else
                             {
-                                flag = false;
+                                saved = false;
                                 break;
                             }
                         }
                     }
 
-                    if (flag == true)
+                    if (saved == true)
                     {
                         obj_db.committran();
 
