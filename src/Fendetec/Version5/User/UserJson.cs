@@ -483,42 +483,37 @@ namespace Fendetec.Version5.User
             int length;
             int.TryParse(objpwdPolicy.length, out length);
 
-            string alphabets = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
-            string numbers = "abcdefghijklmnopqrstuvwxyz";
-            string special = "1234567890";
-            string splchar = "!@#$%^&*()+";
+            string upperCase = "ABCDEFGHIJKLMNOPQRSTUVWXYZ";
+            string lowerCase = "abcdefghijklmnopqrstuvwxyz";
+            string digits = "1234567890";
+            string specialChars = "!@#$%^&*()+";
 
-            string[] paysessArray = { alphabets, numbers, special, splchar };
-
-            string payloadString = string.Empty;
-
-            payloadString = payloadString + alphabets + numbers + special + splchar;
+            string[] characterSets = { upperCase, lowerCase, digits, specialChars };
 
 
             string strPassword = string.Empty;
-            string tempPassword = string.Empty;
 
             for (int i = 0; i < length; i++)
             {
-                string temp = string.Empty;
-                string temp1 = string.Empty;
+                string passwordChar = string.Empty;
+                string characterSet = string.Empty;
                 do
                 {
-                    int numbert;
-                    if (i >= paysessArray.Length)
+                    int setIndex;
+                    if (i >= characterSets.Length)
                     {
-                        numbert = GetSecureRandomNumber(0, paysessArray.Length);
+                        setIndex = GetSecureRandomNumber(0, characterSets.Length);
                     }
                     else
                     {
-                        numbert = i;
+                        setIndex = i;
                     }
-                    temp1 = paysessArray[numbert].ToString();
-                    int _numbert = GetSecureRandomNumber(0, temp1.Length);
-                    temp = temp1.ToCharArray()[_numbert].ToString();
+                    characterSet = characterSets[setIndex];
+                    int charIndex = GetSecureRandomNumber(0, characterSet.Length);
+                    passwordChar = characterSet.ToCharArray()[charIndex].ToString();
                 }
-                while (strPassword.IndexOf(temp) != -1);
-                strPassword += temp;
+                while (strPassword.IndexOf(passwordChar) != -1);
+                strPassword += passwordChar;
             }
             objpwdPolicy.Dispose(); objpwdPolicy = null;
             return strPassword;
