@@ -326,7 +326,7 @@ namespace Fendetec.Version5.workflow
 
         int GetMappedXml(ref DataSet objParameterSds,string definitionXml, string formXml,out string mappedXml)
         {
-            int dodresult = 0;
+            int rowCount = 0;
 
             string xml = string.Empty;
             string defparam = string.Empty;
@@ -344,7 +344,7 @@ namespace Fendetec.Version5.workflow
 
                 if (objParameterSds != null)
                 {
-                    dodresult = objParameterSds.Tables[0].Rows.Count;
+                    rowCount = objParameterSds.Tables[0].Rows.Count;
 
                     XmlDocument defDoc = new XmlDocument();
                     defDoc.LoadXml(definitionXml);
@@ -357,7 +357,7 @@ namespace Fendetec.Version5.workflow
                         System.Xml.XmlElement Root = defDoc.DocumentElement;
                         System.Xml.XmlElement FRoot = DomForm.DocumentElement;
 
-                        for (int i = 0; i < dodresult; i++)
+                        for (int i = 0; i < rowCount; i++)
                         {
                             xml = "";
                             frmparam = objParameterSds.Tables[0].Rows[i][0].ToString();
