@@ -382,7 +382,7 @@ namespace Fendetec.Version5.workflow
             packageId = "";
             string int_redoprocessid = "";
             int int_redopackageversion = 0;
-            string defoptions1 = "";
+            string options = "";
             string attachments = "";
             string objectname = "";
 
@@ -400,10 +400,10 @@ namespace Fendetec.Version5.workflow
                 {
                     errorlogger.logmessage("JsontoXmlConversion: " + modelxml);
                     #region get wfelement values from jsondata
-                    WfElements wfElements1 = new WfElements();
-                    wfElements1 = workFlow.wfelements;
+                    WfElements wfElements = new WfElements();
+                    wfElements = workFlow.wfelements;
                    
-                    if (wfElements1.definitionid == null || wfElements1.definitionid == string.Empty)
+                    if (wfElements.definitionid == null || wfElements.definitionid == string.Empty)
                     {
                         int_retval = 901104;
                          errorlogger.logmessage("createworkflow: " + int_retval);
@@ -412,22 +412,22 @@ namespace Fendetec.Version5.workflow
                     }
                     else
                     {
-                        defId = wfElements1.definitionid;
+                        defId = wfElements.definitionid;
                        
                     }
 
-                    defId = wfElements1.definitionid;
-                    objectid = wfElements1.definitionid;
+                    defId = wfElements.definitionid;
+                    objectid = wfElements.definitionid;
                     objecttype = "9";
-                    defoptions1 = "";
+                    options = "";
 
                     if (actionID == "1")
                     {
-                        defoptions1 = "";
+                        options = "";
                     }
                     else if (actionID == "000000000000000000000000000000")
                     {
-                        defoptions1 = "0";
+                        options = "0";
 
                     }
 
@@ -453,7 +453,7 @@ namespace Fendetec.Version5.workflow
                             }
                             WfApi.linkparent = result;
                         }
-                        int_retval = WfApi.createworkflow(defId, objectname, modelxml, defoptions1, "", objectid, objecttype, 0, attachments, comments, ref packageId, ref int_redopackageversion);
+                        int_retval = WfApi.createworkflow(defId, objectname, modelxml, options, "", objectid, objecttype, 0, attachments, comments, ref packageId, ref int_redopackageversion);
                         if (int_retval != 0)
                         {
                             errorlogger.logmessage("createworkflow :" + int_retval);
@@ -462,7 +462,7 @@ namespace Fendetec.Version5.workflow
                         }
                     }
                     #endregion
-                    wfElements1 = null;
+                    wfElements = null;
                     WfApi.Dispose();
                     WfApi = null;
                 }
@@ -1026,7 +1026,7 @@ namespace Fendetec.Version5.workflow
                 mydtfi.LongDatePattern = "dd-MMM-yyyy HH:mm tt";
                 mydtfi.ShortDatePattern = "dd-MMM-yyyy";
                 DataSet ds_authentication = null;
-                TimeSpan ts = loggeduser.gettimezone();
+                TimeSpan timezoneOffset = loggeduser.gettimezone();
 
                 if (loggeduser.geo_display != "" && loggeduser.geo_display != null)
                 {
@@ -1039,9 +1039,9 @@ namespace Fendetec.Version5.workflow
                         str_timezone = "UTC 00:00";
                 }
 
-                string str_wf_wr = "select portal_user.user_lastname as reviewedBy,artwork_elogin_attempts.comment as comment,artwork_elogin_attempts.attempt_date as attempt_date,wf_workitem.activity_name as activityName,artwork_elogin_attempts.reason as reason,artwork_elogin_attempts.issuccess as issuccess from " +obj_db.datadb +" artwork_elogin_attempts "+obj_db.nolock +" join " + obj_db.datadb +" portal_user "+obj_db.nolock+" on portal_user.user_kid=artwork_elogin_attempts.user_kid join "+ obj_db.datadb +" wf_workitem "+obj_db.nolock+" on wf_workitem.workitem_id = artwork_elogin_attempts.workitem_id where artwork_elogin_attempts.package_id='"+escapesql(str_packageid)+"' order by artwork_elogin_attempts.attempt_date";
+                string str_attemptsQuery = "select portal_user.user_lastname as reviewedBy,artwork_elogin_attempts.comment as comment,artwork_elogin_attempts.attempt_date as attempt_date,wf_workitem.activity_name as activityName,artwork_elogin_attempts.reason as reason,artwork_elogin_attempts.issuccess as issuccess from " +obj_db.datadb +" artwork_elogin_attempts "+obj_db.nolock +" join " + obj_db.datadb +" portal_user "+obj_db.nolock+" on portal_user.user_kid=artwork_elogin_attempts.user_kid join "+ obj_db.datadb +" wf_workitem "+obj_db.nolock+" on wf_workitem.workitem_id = artwork_elogin_attempts.workitem_id where artwork_elogin_attempts.package_id='"+escapesql(str_packageid)+"' order by artwork_elogin_attempts.attempt_date";
 
-                if (obj_db.GetDataSet(str_wf_wr, out ds_authentication) != -1)
+                if (obj_db.GetDataSet(str_attemptsQuery, out ds_authentication) != -1)
                 {
                     if (ds_authentication != null)
                     {
@@ -1050,11 +1050,11 @@ namespace Fendetec.Version5.workflow
                             for (int i = 0; i < ds_authentication.Tables[0].Rows.Count; i++)
                             {
                                 WfAuthentication.WorkflowAuthenticationDetails authenticationDetails = new WfAuthentication.WorkflowAuthenticationDetails();
-                                DateTime mytime = Convert.ToDateTime(ds_authentication.Tables[0].Rows[i]["attempt_date"].ToString());
-                                mytime = mytime.Add(ts);
-                                string str_date = mytime.ToString("dd-MMM-yyyy");
+                                DateTime attemptTime = Convert.ToDateTime(ds_authentication.Tables[0].Rows[i]["attempt_date"].ToString());
+                                attemptTime = attemptTime.Add(timezoneOffset);
+                                string str_date = attemptTime.ToString("dd-MMM-yyyy");
                                 authenticationDetails.attemptDate = str_date;
-                                authenticationDetails.attemptTime = String.Format("{0:HH:mm}", mytime) + ", " + str_timezone;
+                                authenticationDetails.attemptTime = String.Format("{0:HH:mm}", attemptTime) + ", " + str_timezone;
                                 authenticationDetails.Comment = Convert.ToString(ds_authentication.Tables[0].Rows[i]["comment"]);
                                 authenticationDetails.reviewedBy = Convert.ToString(ds_authentication.Tables[0].Rows[i]["reviewedBy"]);
                                 authenticationDetails.activityName = Convert.ToString(ds_authentication.Tables[0].Rows[i]["activityName"]);
