@@ -69,8 +69,8 @@ namespace Fendetec.Version5.Checklist
                 List<ChecklistUserList> checklistuserlist = new List<ChecklistUserList>();
                 List<ChecklistDetails> popuplist = new List<ChecklistDetails>();
                 List<ButtonsDetails> btnlist = new List<ButtonsDetails>();
-                List<ChecklistDetails> mycheklist = new List<ChecklistDetails>();
-                ChecklistUserList mycheck = new ChecklistUserList();
+                List<ChecklistDetails> myChecklists = new List<ChecklistDetails>();
+                ChecklistUserList myChecklistGroup = new ChecklistUserList();
 
                 sqlfileversion obj_sqlfileversion = new sqlfileversion();
                 obj_sqlfileversion.db = db;
@@ -87,16 +87,16 @@ namespace Fendetec.Version5.Checklist
                 }
                 if (checklistRequestDetails.workitemid != null)
                 {
-                    returnValue = GetCurrentUserChecklist(checklistRequestDetails, out mycheklist);
+                    returnValue = GetCurrentUserChecklist(checklistRequestDetails, out myChecklists);
                     if (returnValue != 0)
                     {
                         errorlogger.logmessage("GetChecklistJson > GetCurrentUserChecklist ==> Error in getting current user checklist details");
                         return returnValue;
                     }
-                    mycheck.name = "mychecklist";
-                    mycheklist = mycheklist.OrderBy(o => o.name).ToList();
-                    mycheck.checklistdata = mycheklist;
-                    checklistuserlist.Add(mycheck);
+                    myChecklistGroup.name = "mychecklist";
+                    myChecklists = myChecklists.OrderBy(o => o.name).ToList();
+                    myChecklistGroup.checklistdata = myChecklists;
+                    checklistuserlist.Add(myChecklistGroup);
                 }
                 returnValue = GetChecklistUserList(checklistRequestDetails.definitionid, checklistRequestDetails.packageid, checklistRequestDetails.fileversionid, ref checklistuserlist);
                 if (returnValue != 0)
@@ -119,7 +119,7 @@ namespace Fendetec.Version5.Checklist
                 {
                     checklistjson.popupcommentlist = popuplist;
                 }
-                popuplist = mycheklist;
+                popuplist = myChecklists;
                 foreach (ChecklistDetails chk in popuplist)
                 {
                     bool isChecklistExist = false;
@@ -136,11 +136,11 @@ namespace Fendetec.Version5.Checklist
                         checklistjson.popupcommentlist.Add(chk);
                     }
                 }
-                List<ChecklistDetails> myCheeList = new List<ChecklistDetails>();
-                myCheeList = checklistjson.popupcommentlist;
+                List<ChecklistDetails> popupChecklists = new List<ChecklistDetails>();
+                popupChecklists = checklistjson.popupcommentlist;
                 List<ChecklistDetails> allchecklistList = new List<ChecklistDetails>();
                 ChecklistUserList allcheck = new ChecklistUserList();
-                returnValue = GetAllChecklist(mycheklist, myCheeList, out allchecklistList);
+                returnValue = GetAllChecklist(myChecklists, popupChecklists, out allchecklistList);
                 if (returnValue != 0)
                 {
                     errorlogger.logmessage("GetChecklistJson > GetAllChecklist ==> Error in getting all checklist details");
@@ -357,17 +357,17 @@ namespace Fendetec.Version5.Checklist
                         {
                             foreach (DataRow row in ds.Tables[0].Rows)
                             {
-                                ChecklistUserList usercheck = new ChecklistUserList();
+                                ChecklistUserList userChecklistGroup = new ChecklistUserList();
                                 userDetails user = new userDetails();
                                 var userid = row["userId"].ToString();
                                 var workitemId = row["workitemId"].ToString();
-                                usercheck.name = "userchecklist";
-                                usercheck.displayname = row["userName"].ToString();
+                                userChecklistGroup.name = "userchecklist";
+                                userChecklistGroup.displayname = row["userName"].ToString();
                                 user.activityname = row["activityName"].ToString();
                                 user.userid = userid;
                                 user.username = row["userName"].ToString();
                                 user.workitemid = row["workitemId"].ToString();
-                                usercheck.data = user;
+                                userChecklistGroup.data = user;
                                 WFChecklsitDetails obj_wfcheck = new WFChecklsitDetails();
                                 obj_wfcheck.definitionid = definitionid;
                                 obj_wfcheck.packageid = packageid;
@@ -379,9 +379,9 @@ namespace Fendetec.Version5.Checklist
                                 if (obj_ChecklistDetails.Count > 0)
                                 {
                                     obj_ChecklistDetails = obj_ChecklistDetails.OrderBy(o => o.name).ToList();
-                                    usercheck.checklistdata = obj_ChecklistDetails;
+                                    userChecklistGroup.checklistdata = obj_ChecklistDetails;
                                 }
-                                userList.Add(usercheck);
+                                userList.Add(userChecklistGroup);
                             }
                         }
                     }
@@ -500,29 +500,29 @@ namespace Fendetec.Version5.Checklist
                 {
                     foreach (ChecklistDetails checklist in submitData.checklists)
                     {
-                        bool Isarry = false;
+                        bool shouldSave = false;
                         if (checklist.holdcomment.comment != "")
                         {
-                            Isarry = true;
+                            shouldSave = true;
                         }
-                        if (!Isarry)
+                        if (!shouldSave)
                         {
                             if (checklist.holdcomment.decision != "" && checklist.holdcomment.decision != "0")
                             {
-                                Isarry = true;
+                                shouldSave = true;
                             }
                         }
-                        if (!Isarry)
+                        if (!shouldSave)
                         {
                             foreach (DataRow rowcheklist in ds_checklist.Rows)
                             {
                                 if (checklist.id == rowcheklist["checklistId"].ToString())
                                 {
-                                    Isarry = true;
+                                    shouldSave = true;
                                 }
                             }
                         }
-                        if (Isarry)
+                        if (shouldSave)
                         {
                             checklist.holdcomment.addedby = this.loggeduser.user_kid;
                             checklist.holdcomment.activityname = activityName;
@@ -534,8 +534,8 @@ namespace Fendetec.Version5.Checklist
                             returnValue = obj_db.Execute(sqlStr);
                             if (returnValue == 0)
                             {
-                                string sqlStr1 = "insert into " + obj_db.datadb + " artwork_checklist " + obj_db.rowlock + " (checklist_itemid,package_id,workitemid,action_status,comments,addedby,addeddate,commit_status,fileversionid,activityname,iteration) values ('" + EscapeSqlValue(checklist.id) + "','" + EscapeSqlValue(submitData.wfChecklistDetails.packageid) + "','" + EscapeSqlValue(submitData.wfChecklistDetails.workitemid) + "','" + EscapeSqlValue(checklist.holdcomment.decision) + "','" + checklist.holdcomment.comment.Replace("'", "''") + "','" + EscapeSqlValue(checklist.holdcomment.addedby) + "',GETDATE(),'" + commit_status + "','" + EscapeSqlValue(submitData.wfChecklistDetails.fileversionid) + "','" + EscapeSqlValue(checklist.holdcomment.activityname) + "','" + iteration + "')";
-                                returnValue = obj_db.Execute(sqlStr1);
+                                string insertSql = "insert into " + obj_db.datadb + " artwork_checklist " + obj_db.rowlock + " (checklist_itemid,package_id,workitemid,action_status,comments,addedby,addeddate,commit_status,fileversionid,activityname,iteration) values ('" + EscapeSqlValue(checklist.id) + "','" + EscapeSqlValue(submitData.wfChecklistDetails.packageid) + "','" + EscapeSqlValue(submitData.wfChecklistDetails.workitemid) + "','" + EscapeSqlValue(checklist.holdcomment.decision) + "','" + checklist.holdcomment.comment.Replace("'", "''") + "','" + EscapeSqlValue(checklist.holdcomment.addedby) + "',GETDATE(),'" + commit_status + "','" + EscapeSqlValue(submitData.wfChecklistDetails.fileversionid) + "','" + EscapeSqlValue(checklist.holdcomment.activityname) + "','" + iteration + "')";
+                                returnValue = obj_db.Execute(insertSql);
                             }
                         }
                     }
