@@ -988,7 +988,7 @@ namespace Fendetec.Version5.DMS
                 searchEntries = searchInput.checkedItems;
                 if (searchInput.chkSearch != null && searchInput.chkSearch != string.Empty)
                 {
-                    bool makeTrue = Convert.ToBoolean(searchInput.chkSearch);
+                    bool isChecked = Convert.ToBoolean(searchInput.chkSearch);
                     if (searchEntries != null && searchEntries.Count > 0)
                     {
                         foreach (Fendetec.Artwork.checkedFacets cf in searchEntries)
@@ -999,8 +999,8 @@ namespace Fendetec.Version5.DMS
                                       return s.Name.Trim().ToUpper() == cf.FacetType.Trim().ToUpper();
                                   };
 
-                            int isFacetExsit = solrData.FindLastIndex(findSearchInFacet);
-                            if (isFacetExsit >= 0)
+                            int facetIndex = solrData.FindLastIndex(findSearchInFacet);
+                            if (facetIndex >= 0)
                             {
                                 {
                                     Predicate<Fendetec.Artwork.SolrFacet.Item> findItemInfacet =
@@ -1009,16 +1009,16 @@ namespace Fendetec.Version5.DMS
                                          return s.Name.Trim().ToUpper() == cf.ItemName.Trim().ToUpper();
                                      };
 
-                                    int isItemExist = solrData[isFacetExsit].Items.FindLastIndex(findItemInfacet);
-                                    if (isItemExist >= 0)
+                                    int itemIndex = solrData[facetIndex].Items.FindLastIndex(findItemInfacet);
+                                    if (itemIndex >= 0)
                                     {
-                                        solrData[isFacetExsit].Items[isItemExist].IsSelected = makeTrue;
+                                        solrData[facetIndex].Items[itemIndex].IsSelected = isChecked;
                                     }
                                 }
                             }
                         }
                     }
-                    if (makeTrue == false && searchInput.facetType != null)
+                    if (isChecked == false && searchInput.facetType != null)
                     {
                         Predicate<Fendetec.Artwork.SolrFacet> findSearchInFacet =
                                  delegate(Fendetec.Artwork.SolrFacet s)
@@ -1026,8 +1026,8 @@ namespace Fendetec.Version5.DMS
                                      return s.Name.Trim().ToUpper() == searchInput.facetType.Trim().ToUpper();
                                  };
 
-                        int isFacetExsit = solrData.FindLastIndex(findSearchInFacet);
-                        if (isFacetExsit >= 0)
+                        int facetIndex = solrData.FindLastIndex(findSearchInFacet);
+                        if (facetIndex >= 0)
                         {
                             {
                                 Predicate<Fendetec.Artwork.SolrFacet.Item> findItemInfacet =
@@ -1036,10 +1036,10 @@ namespace Fendetec.Version5.DMS
                                      return s.Name.Trim().ToUpper() == searchInput.ItemName.Trim().ToUpper();
                                  };
 
-                                int isItemExist = solrData[isFacetExsit].Items.FindLastIndex(findItemInfacet);
-                                if (isItemExist >= 0)
+                                int itemIndex = solrData[facetIndex].Items.FindLastIndex(findItemInfacet);
+                                if (itemIndex >= 0)
                                 {
-                                    solrData[isFacetExsit].Items[isItemExist].IsSelected = makeTrue;
+                                    solrData[facetIndex].Items[itemIndex].IsSelected = isChecked;
                                 }
                             }
                         }
