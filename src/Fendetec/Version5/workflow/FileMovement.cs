@@ -1508,39 +1508,39 @@ namespace Fendetec.Version5.workflow
                             }
                             if (targetInstanceChildRowChildNode.HasChildNodes)
                             {
-                                XmlNodeList targetInstanceCildCulumnNodes = targetInstanceChildRowChildNode.ChildNodes;
-                                if (targetInstanceCildCulumnNodes != null)
+                                XmlNodeList targetInstanceChildColumnNodes = targetInstanceChildRowChildNode.ChildNodes;
+                                if (targetInstanceChildColumnNodes != null)
                                 {
-                                    foreach (XmlNode targetInstanceCildCulumnNode in targetInstanceCildCulumnNodes)
+                                    foreach (XmlNode targetInstanceChildColumnNode in targetInstanceChildColumnNodes)
                                     {
-                                        string sourceInstanceCildCulumnNodeName = string.Empty;
+                                        string sourceInstanceChildColumnNodeName = string.Empty;
                                         // Repeat columns are resolved only through the
                                         // repeat-field mapping table, never through the plain
                                         // field mapping.
-                                        _responseValue = GetNewRepeatElementName(mapper, targetInstanceCildCulumnNode.Name, out sourceInstanceCildCulumnNodeName);
+                                        _responseValue = GetNewRepeatElementName(mapper, targetInstanceChildColumnNode.Name, out sourceInstanceChildColumnNodeName);
 
                                         if (_responseValue == (int)constants.success)
                                         {
-                                            if (sourceInstanceCildCulumnNodeName != null && sourceInstanceCildCulumnNodeName != "")
+                                            if (sourceInstanceChildColumnNodeName != null && sourceInstanceChildColumnNodeName != "")
                                             {
                                                 //check for type
-                                                bool isCorrectType = ValidateDataType(sourceInstanceCildCulumnNodeName, targetInstanceCildCulumnNode.Name, mapper.source.formversionid, mapper.target.formversionid);
+                                                bool isCorrectType = ValidateDataType(sourceInstanceChildColumnNodeName, targetInstanceChildColumnNode.Name, mapper.source.formversionid, mapper.target.formversionid);
                                                 if (isCorrectType)
                                                 {
                                                     // This takes the first child element of the source
                                                     // row with the mapped name. Its text is copied as
                                                     // is, without glbfunctions.decodexml, and an empty
                                                     // source value leaves the target column unchanged.
-                                                    XmlElement _sourceColumnNode = sourceRowNode[sourceInstanceCildCulumnNodeName];
-                                                    string _tem = _sourceColumnNode != null ? _sourceColumnNode.InnerText : string.Empty;
-                                                    if (_tem != null && _tem != string.Empty)
+                                                    XmlElement _sourceColumnNode = sourceRowNode[sourceInstanceChildColumnNodeName];
+                                                    string _sourceColumnText = _sourceColumnNode != null ? _sourceColumnNode.InnerText : string.Empty;
+                                                    if (_sourceColumnText != null && _sourceColumnText != string.Empty)
                                                     {
-                                                        targetInstanceCildCulumnNode.InnerText = _tem;
+                                                        targetInstanceChildColumnNode.InnerText = _sourceColumnText;
                                                     }
                                                 }
                                                 else
                                                 {
-                                                    errorlogger.logmessage("Miss match in datatype  BuildTargetRepeatTable." + sourceInstanceCildCulumnNodeName + ">> " + targetInstanceCildCulumnNode.Name);
+                                                    errorlogger.logmessage("Miss match in datatype  BuildTargetRepeatTable." + sourceInstanceChildColumnNodeName + ">> " + targetInstanceChildColumnNode.Name);
                                                     _responseValue = -1;
                                                     return _responseValue;
                                                 }
@@ -1549,7 +1549,7 @@ namespace Fendetec.Version5.workflow
                                             else
                                             {
                                                 // A repeat column with no mapping is blanked.
-                                                targetInstanceCildCulumnNode.InnerText = "";
+                                                targetInstanceChildColumnNode.InnerText = "";
                                             }
                                         }
 
