@@ -708,15 +708,15 @@ namespace Fendetec.Version5
                 try
                 {
 
-                    System.Net.HttpWebRequest oreq = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(str_url);
-                    oreq.Method = "GET";
-                    System.Net.HttpWebResponse ores = (System.Net.HttpWebResponse)oreq.GetResponse();
-                    System.IO.StreamReader sr = new System.IO.StreamReader(ores.GetResponseStream());
-                    sr.ReadToEnd().ToString();
-                    if (ores.StatusCode != System.Net.HttpStatusCode.OK)
+                    System.Net.HttpWebRequest obj_solrrequest = (System.Net.HttpWebRequest)System.Net.WebRequest.Create(str_url);
+                    obj_solrrequest.Method = "GET";
+                    System.Net.HttpWebResponse obj_solrresponse = (System.Net.HttpWebResponse)obj_solrrequest.GetResponse();
+                    System.IO.StreamReader obj_reader = new System.IO.StreamReader(obj_solrresponse.GetResponseStream());
+                    obj_reader.ReadToEnd();
+                    if (obj_solrresponse.StatusCode != System.Net.HttpStatusCode.OK)
                     {
                         int_status = -1;
-                        Util.errorlogger.logmessage("Error in accessing solr: " + ores.StatusCode + " - " + ores.StatusDescription);
+                        Util.errorlogger.logmessage("Error in accessing solr: " + obj_solrresponse.StatusCode + " - " + obj_solrresponse.StatusDescription);
                     }
                     else
                     {
