@@ -267,39 +267,39 @@ namespace Fendetec.Version5.DMS.Share
             str_mailid = string.Empty;
             int returnvalue = -1;
 
-            string str_input1 = str_ito;
-            string str_input2 = str_isubject;
-            string str_input3 = str_ibody;
-            string str_input4 = str_ifrom;
-            string str_input5 = str_icc;
-            string str_input6 = str_ibcc;
-            string str_input18 = str_iobjectxml;
+            string str_to = str_ito;
+            string str_subject = str_isubject;
+            string str_body = str_ibody;
+            string str_from = str_ifrom;
+            string str_cc = str_icc;
+            string str_bcc = str_ibcc;
+            string str_objectxml = str_iobjectxml;
 
-            if (str_input1 == null)
-                str_input1 = "";
-            if (str_input2 == null)
-                str_input2 = "";
-            if (str_input3 == null)
-                str_input3 = "";
-            if (str_input4 == null)
-                str_input4 = "";
-            if (str_input5 == null)
-                str_input5 = "";
-            if (str_input6 == null)
-                str_input6 = "";
-            if (str_input18 == null)
-                str_input18 = "";
+            if (str_to == null)
+                str_to = "";
+            if (str_subject == null)
+                str_subject = "";
+            if (str_body == null)
+                str_body = "";
+            if (str_from == null)
+                str_from = "";
+            if (str_cc == null)
+                str_cc = "";
+            if (str_bcc == null)
+                str_bcc = "";
+            if (str_objectxml == null)
+                str_objectxml = "";
 
             string str_inputparams = string.Empty;
 
             try
             {
                 str_mailid = Fendetec.Util.glbfunctions.getuniquenumber(obj_loggedinuser.user_kid);
-                str_inputparams = "'" + str_mailid + "'" + "," + "'" + str_input1.Replace("'", "''") + "'"
-                            + "," + "'" + str_input4.Replace("'", "''") + "'" + "," + "'" + str_input5.Replace("'", "''") + "'"
-                            + ", " + "'" + str_input6.Replace("'", "''") + "'" + "," + "N'" + str_input2.Replace("'", "''") + "'" + "," +
-                            "N'" + str_input3.Replace("'", "''") + "'" + ", " + "''" + "," +
-                            "1,0," + "'" + str_input18.Replace("'", "''") + "'" + ",'" + obj_db.tenantid + "'";
+                str_inputparams = "'" + str_mailid + "'" + "," + "'" + str_to.Replace("'", "''") + "'"
+                            + "," + "'" + str_from.Replace("'", "''") + "'" + "," + "'" + str_cc.Replace("'", "''") + "'"
+                            + ", " + "'" + str_bcc.Replace("'", "''") + "'" + "," + "N'" + str_subject.Replace("'", "''") + "'" + "," +
+                            "N'" + str_body.Replace("'", "''") + "'" + ", " + "''" + "," +
+                            "1,0," + "'" + str_objectxml.Replace("'", "''") + "'" + ",'" + obj_db.tenantid + "'";
 
                 returnvalue = obj_db.ExecuteProcedure(obj_db.datadb + "msg_addEmail", str_inputparams);
                 if (returnvalue != 0)
