@@ -87,26 +87,26 @@ namespace Fendetec.Version5.Forgetpassword
         private int displayerror(int int_status, out string str_msg)
         {
             int int_ret = -1;
-            string str_temp = "error";
+            string str_errortext = "error";
             try
             {
                 Fendetec.Security.constants obj_constants = new Fendetec.Security.constants();
                 obj_constants.loadlanguage(obj_db.locale, obj_db.serverconfig.installdir);
                 //get error message
-                str_temp = obj_constants.getstatustext(int_status);
+                str_errortext = obj_constants.getstatustext(int_status);
                 if (int_status == 27)
                 {
-                    str_temp = obj_language.getvalue("FORGETPWD_COULDNOTFINDUSER");
+                    str_errortext = obj_language.getvalue("FORGETPWD_COULDNOTFINDUSER");
                 }
                 obj_constants.Dispose();
-                str_msg = str_temp;
+                str_msg = str_errortext;
 
             }
             catch (System.Exception e)
             {
                 Fendetec.Util.errorlogger.logerror(e);
                 int_ret = -1;
-                str_msg = str_temp;
+                str_msg = str_errortext;
 
             }
             return int_ret;
