@@ -967,11 +967,11 @@ namespace Fendetec.Version5.Security
                         for (int i = 0; i < ds_security.Tables[0].Rows.Count; i++)
                         {
 
-                            int intAttribtype;
-                            var attribtype = ds_security.Tables[0].Rows[i]["Ext_perm"].ToString();
-                            if (int.TryParse(attribtype, out intAttribtype))
+                            int extendedPerm;
+                            var extendedPermText = ds_security.Tables[0].Rows[i]["Ext_perm"].ToString();
+                            if (int.TryParse(extendedPermText, out extendedPerm))
                             {
-                                extendedSecurity = extendedSecurity | intAttribtype;
+                                extendedSecurity = extendedSecurity | extendedPerm;
                             }
 
 
