@@ -540,8 +540,8 @@ namespace Fendetec.Version5.DMS
                     primarySettings = Convert.ToInt32(objResultSet.Tables[0].Compute("Max(Primary_perm)", string.Empty)); ;
                     for (int i = 0; i < objResultSet.Tables[0].Rows.Count; i++)
                     {
-                        int extendPerm_temp = Convert.ToInt32(objResultSet.Tables[0].Rows[i]["Ext_perm"]);
-                        extendedPerms = extendedPerms | extendPerm_temp;
+                        int rowExtendedPerm = Convert.ToInt32(objResultSet.Tables[0].Rows[i]["Ext_perm"]);
+                        extendedPerms = extendedPerms | rowExtendedPerm;
                     }
                     extendedSettings = extendedPerms;
                 }
