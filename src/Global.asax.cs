@@ -14,7 +14,7 @@ namespace Fendetec
         #region Application events
         protected void Application_Start(object sender, EventArgs e)
         {
-            // One route for every Web API controller; {module} is the controller's folder (GUIDE.md, Routes).
+            // One route for every Web API controller; {module} is the controller's folder.
             GlobalConfiguration.Configure(config => config.Routes.MapHttpRoute("api", "api/{module}/{controller}/{action}"));
             // Magick.NET's Linux native (ICPython.aspx.cs) carries a glib of its own: loaded after libgdiplus
             // (System.Drawing) has brought the system's glib into the process, it aborts the process, so it is loaded first.

@@ -341,7 +341,7 @@ namespace valrilio.Controllers.dms
                             }
 
                         }
-                        //task-25367 - '.PDF' files should not be cached - to fix caching issue in registered viewer.
+                        // '.PDF' files should not be cached by the registered viewer.
                         else if (isNative && viewerurl != string.Empty && viewerurl != null && Fendetec.Util.glbfunctions.getFileExtension(sqlfileversion.versiontitle).ToUpper() != "PDF")
                         {
                             viewerurl = string.Empty;
