@@ -90,9 +90,7 @@ namespace Fendetec.Version5.Collection
                 System.DateTime CurrentTime = DateTime.Now;
                 string strCurrentTime = CurrentTime.ToString("dd-MMM-yyyy HH:mm:ss");
 
-                string checkName = glbfunctions.encodexml(attributeName);
-                if (json.actionType.Trim().ToUpper() == "ADD")
-                    checkName = System.Text.RegularExpressions.Regex.Replace(checkName, @"\s+", "").ToLower();
+                string checkName = json.actionType.Trim().ToUpper() == "ADD" ? StoredAttributeName(attributeName) : glbfunctions.encodexml(attributeName);
                 sql = "select count(attributename) from " + obj_db.datadb + "portal_collection_attribute_master " + obj_db.nolock + " where attributename='" + SqlText(checkName) + "'" + condadds;
                 result = obj_db.GetSingleValue(sql, 0, ref countNumber);
                 int.TryParse(countNumber, out numberOfAttName);
@@ -1662,6 +1660,15 @@ namespace Fendetec.Version5.Collection
         }
 
         /// <summary>
+        /// An attribute's name as AddAttribute stores it (xml-encoded, lower case, without spaces); the duplicate check
+        /// of an added attribute compares this.
+        /// </summary>
+        private static string StoredAttributeName(string attributeName)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(glbfunctions.encodexml(attributeName), @"\s+", "").ToLower();
+        }
+
+        /// <summary>
         /// Method to AddAttribute
         /// </summary>
         /// <param name="collectionAttributeName"></param>
@@ -1678,8 +1685,7 @@ namespace Fendetec.Version5.Collection
             try
             {
                 userKid = obj_user.user_kid;
-                collectionAttributeName = glbfunctions.encodexml(collectionAttributeName);
-                collectionAttributeName = System.Text.RegularExpressions.Regex.Replace(collectionAttributeName, @"\s+", "").ToLower();
+                collectionAttributeName = StoredAttributeName(collectionAttributeName);
                 collectionAttributeId = glbfunctions.getuniquenumber(obj_user.user_kid, obj_db);
                 if (tenantId == "0" || tenantId.ToLower() == "all")
                     tenantId = "ALL";
