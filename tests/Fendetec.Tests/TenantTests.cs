@@ -1,5 +1,6 @@
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -35,6 +36,12 @@ namespace Fendetec.Tests
             return post(session, "CreateTenant", tenant.ToString()).Value<string>("errormessage");
         }
 
+        /// <summary>The password that the welcome mail to the mail id gives.</summary>
+        private static string mailed(string mail)
+        {
+            return Regex.Match(Site.Sql("select body from portal_msg_email where to_address=@p0", mail), "</b>([^<]+)<br/><br/> <a href=\"mailto:").Groups[1].Value;
+        }
+
         [Fact]
         public void SignupUserLandsOnTheSignupPageWithASession()
         {
@@ -55,9 +62,11 @@ namespace Fendetec.Tests
             Assert.Equal("Tenant created successfully", create("Acme", "jane@acme.test", "jane"));
 
             string tenant = Site.Sql("select tenant_id from portal_tenant where tenant_name='Acme'");
-            Assert.Contains("/fendetec/HomePage/UserLogin.aspx", new Browser().SignIn("admin_jane@acme.test", "Welcome@123").Location);
-            Assert.Contains("/fendetec/HomePage/UserLogin.aspx", new Browser().SignIn("jane", "Welcome@123").Location);
-            Assert.Contains("Welcome@123", Site.Sql("select body from portal_msg_email where to_address='jane@acme.test' and tenant_id=@p0", tenant));
+            string password = mailed("jane@acme.test");
+            Assert.NotEqual("Welcome@123", password);
+            Assert.Contains("/fendetec/HomePage/UserLogin.aspx", new Browser().SignIn("admin_jane@acme.test", password).Location);
+            Assert.Contains("/fendetec/HomePage/UserLogin.aspx", new Browser().SignIn("jane", password).Location);
+            Assert.Contains(password, Site.Sql("select body from portal_msg_email where to_address='jane@acme.test' and tenant_id=@p0", tenant));
             string box = Site.Sql("select box_id from kb_box where box_name='Acme' and tenant_id=@p0", tenant);
             Assert.Equal("/root/Acme", Site.Sql("select vpath from kb_folder where box_id=@p0 and folder_name='Acme'", box));
             Assert.True(Directory.Exists(Path.Combine(Site.Root, "web/App_Data/dms/Acme/Acme")));
@@ -111,7 +120,7 @@ namespace Fendetec.Tests
             Assert.Equal("50", Site.Sql("select licensed_users from portal_tenant where tenant_id=@p0", tenant));
 
             Site.Sql("update portal_tenant set licensed_users=1 where tenant_id=@p0", tenant);
-            Assert.Contains("User License Exceeded", new Browser().SignIn("lee", "Welcome@123").Html);
+            Assert.Contains("User License Exceeded", new Browser().SignIn("lee", mailed("lee@licensed.test")).Html);
         }
     }
 }

@@ -254,7 +254,7 @@ namespace Fendetec.Version5
                 Fendetec.Artwork.response<TenantInfo> objresponse = new Artwork.response<TenantInfo>();
                 StringBuilder sb = null;
                 int i_status = -1;
-                const string str_Pwd = "Welcome@123";
+                string str_Pwd = string.Empty;
                 string str_id = string.Empty;
                 string str_tenantid = string.Empty;
                 string str_tenant_password = string.Empty;
@@ -326,6 +326,7 @@ namespace Fendetec.Version5
                         urlForTenant = HttpContext.Current.Request.Url.Host + urlForTenant;
 
                     }
+                    str_Pwd = new Fendetec.Version5.User.UserJson() { db = obj_db }.GenerateRandomPassword();
                     i_status = addtenant(companyName, emailId, userName, str_Pwd, "", contactNo, cfrFlag, pharmaStatus, out str_tenantid, out str_tenant_password);
                     if (i_status != 0)
                     {

@@ -474,7 +474,7 @@ namespace Fendetec.Version5.User
             return int_status;
         }
 
-        private string GenerateRandomPassword()
+        internal string GenerateRandomPassword()
         {
             passwordpolicy objpwdPolicy = null;
             objpwdPolicy = new passwordpolicy();
