@@ -374,6 +374,7 @@ public partial class Login : System.Web.UI.Page
             if (int_loginhistorycount == 1)
             {
                 str_url = "/fendetec/login/Resetpassword.aspx?firstlogin=true&companyid=" + str_companyid + "&kid=" + str_kuserid + "&tenantid=" + str_tenantid;
+                Session["setpwd_kid"] = str_tenantid + "/" + str_kuserid;
             }
 
         }

@@ -530,6 +530,13 @@ public partial class Resetpassword : Page
             if (!obj_loggedinuser.ifexists)
                 return;
 
+            // A first password is set only by the user who has just signed in, or from his mailed link.
+            if (setPswd && !setpwd_allowed(str_tenantid, str_userkid))
+            {
+                ErrMessage.Text = "<span style=\"color: #fff3b8;\"> Invalid link data </span>";
+                return;
+            }
+
             if (str_oldpwd == null || str_oldpwd == "" && !setPswd)
             {
                 string str_culture = "";
@@ -628,6 +635,20 @@ public partial class Resetpassword : Page
             if (obj_LoginProvider != null)
                 obj_LoginProvider = null;
         }
+    }
+
+    private bool setpwd_allowed(string str_tenantid, string str_userkid)
+    {
+        if ((str_tenantid + "/" + str_userkid).Equals(Session["setpwd_kid"]))
+            return true;
+        string str_data = Request.QueryString["data"], str_jsondata = "";
+        if (string.IsNullOrEmpty(str_data))
+            return false;
+        new password().decodepassword(str_data, ref str_jsondata);
+        if (CalculateMD5Hash(str_jsondata) != Request.QueryString["h"])
+            return false;
+        UserPasswordChange obj_link = JsonConvert.DeserializeObject<UserPasswordChange>(str_jsondata);
+        return obj_link.user_kid == str_userkid && obj_link.tenantID == str_tenantid;
     }
 
     private void check_UrlData(bool bool_status)

@@ -70,6 +70,7 @@ namespace Fendetec.Tests
         {
             Browser browser = new Browser().SignIn("newuser", "Welcome@123");
             Assert.Contains("/fendetec/login/Resetpassword.aspx?firstlogin=true&companyid=0001&kid=U0003&tenantid=T0001", browser.Location);
+            Assert.Contains("Invalid link data", new Browser().Get(browser.Location).Submit("newpwd", "Other@1234", "confirmpwd", "Other@1234", "btnResetPassword", "Submit").Html);
 
             browser.Get(browser.Location).Submit("newpwd", "Welcome@123", "confirmpwd", "Welcome@123", "btnResetPassword", "Submit");
             Assert.Contains("Old password(s) cannot be repeated", browser.Html);

@@ -84,7 +84,9 @@ namespace Fendetec.Tests
                 Assert.Equal("Password policy added successfully", post(admin, "PasswordPolicy", SeededPolicy.Replace("\"6\"", "\"10\""), "PasswordPolicy").Value<string>("errormessage"));
                 Assert.Equal("10", post(admin, "GetPasswordPolicy", "\"\"")["data"].Value<string>("passwordLength"));
 
-                Browser page = new Browser().Get("login/Resetpassword.aspx?firstlogin=true&companyid=0001&kid=U9702&tenantid=T0001").Submit("newpwd", "Short@12a", "confirmpwd", "Short@12a", "btnResetPassword", "Submit");
+                Site.Sql("delete from portal_passwordhistory where user_kid='U9702'");
+                Browser page = new Browser().SignIn("strict", "User@1234");
+                page.Get(page.Location).Submit("newpwd", "Short@12a", "confirmpwd", "Short@12a", "btnResetPassword", "Submit");
                 Assert.Contains("Password is shorter than the password policy allows", page.Html);
             }
             finally
