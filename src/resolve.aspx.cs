@@ -66,7 +66,7 @@ public class resolve : System.Web.UI.Page
         obj_user = new user();
         obj_user.db = obj_db;
         obj_user.loaduser(str_user_kid);
-        if (validate_link == false)
+        if (validate_link == false && obj_user.tenantid == str_tenantid)
         {
             Session["user_kid"] = str_user_kid;
             Session["companyid"] = str_companyid;
