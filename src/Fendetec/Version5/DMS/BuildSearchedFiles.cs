@@ -780,7 +780,7 @@ namespace Fendetec.Version5.DMS
             int intresult = 0;
             try
             {
-                query = "select count(*) from " + obj_db.datadb + "kb_favourite " + obj_db.nolock + " where objectid='" + EscapeSqlValue(fileId) + "'";
+                query = "select count(*) from " + obj_db.datadb + "kb_favourite " + obj_db.nolock + " where objectid='" + EscapeSqlValue(fileId) + "' and addedby='" + EscapeSqlValue(obj_user.user_kid) + "'";
                 int_reval = obj_db.GetSingleValue(query, 0, ref strresult);
                 if (int_reval == 0 && strresult != null && strresult != string.Empty)
                 {
