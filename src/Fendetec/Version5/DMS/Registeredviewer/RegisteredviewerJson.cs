@@ -296,9 +296,9 @@ namespace Fendetec.Version5.DMS.Registeredviewer
 
         }
         /// <summary>
-        /// Replaces a viewer's extension set and enabled flag. The order is delete all stored rows,
-        /// update isenabled, then insert the selection. The return value is the result of the last
-        /// statement executed.
+        /// Replaces a viewer's extension set and enabled flag in one transaction. The order is delete
+        /// all stored rows, update isenabled, then insert the selection. The return value is the
+        /// result of the last statement executed.
         /// </summary>
         public int AddRegviewerExtension(RegviewerExtensions extensionUsers)
         {
@@ -325,15 +325,19 @@ namespace Fendetec.Version5.DMS.Registeredviewer
                     {
                         int_toggle = 1;
                     }
+                    obj_db.begintran();
                     str_sqlquery = "delete from " + obj_db.datadb + "kb_viewer_extensionlist " + obj_db.rowlock + " where viewer_id='" + str_viewerid.Replace("'", "''") + "'" ;
                     int_ret = obj_db.Execute(str_sqlquery);
                     
                     str_updatequery = "UPDATE " + obj_db.datadb + "kb_file_viewer " + obj_db.rowlock + " SET isenabled=" + int_toggle + "where viewer_id='" + str_viewerid.Replace("'", "''") + "'";
                     int_ret = obj_db.Execute(str_updatequery);
                     // A non-zero update result returns here, before any insert. The delete above
-                    // has already removed the old rows.
+                    // is rolled back, so the old rows stay.
                     if (int_ret != 0)
+                    {
+                        obj_db.rollbacktran();
                         return int_ret;
+                    }
                     if (extensionUsers.selectExtension != null && extensionUsers.selectExtension.Count > 0)
                     {
                         for (int inedex = 0; inedex < extensionUsers.selectExtension.Count; inedex ++)
@@ -360,7 +364,7 @@ namespace Fendetec.Version5.DMS.Registeredviewer
                             int_ret = obj_db.Execute(str_sqlquery);
                         }
                     }
-
+                    obj_db.committran();
                     
                 }
                
