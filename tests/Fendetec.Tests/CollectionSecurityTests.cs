@@ -164,6 +164,10 @@ namespace Fendetec.Tests
             Assert.Contains("value=\"U1039\" type=\"u\" extendedsecurity = \"3\"", rights(admin, Box, "2024", "2"));
             Assert.Contains("market_id=\"COL000000000000000000000000002\"", rights(admin, Box, "2024", "2"));
             Assert.Equal("0", upload(user, "j39-after.pdf"));
+
+            string typo = rights(admin, Box, "2024", "2").Replace("<items>", "<items><item type=\"u\" value=\"U0002\" security=\"read\" extendedsecurity=\"3\"/>");
+            Assert.Equal(((int)Fendetec.Artwork.status.failure).ToString(), post(admin, "security/Security/Addsecurity", "{\"securityType\":\"u\",\"objectType\":\"2024\",\"objectId\":\"" + Box + "\",\"objectModuleType\":\"2\",\"securityXml\":" + new JValue(typo).ToString(Newtonsoft.Json.Formatting.None) + ",\"collectionSecurity\":[]}")["requeststatus"].ToString());
+            Assert.Contains("value=\"U1039\" type=\"u\" extendedsecurity = \"3\"", rights(admin, Box, "2024", "2"));
         }
 
         [Fact]

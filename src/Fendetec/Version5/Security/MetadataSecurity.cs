@@ -127,7 +127,8 @@ namespace Fendetec.Version5.Security
                 obj_doc.LoadXml(str_xml);
                 obj_nodelist = obj_doc.SelectNodes("items/item");
 
-                // delete existing rights
+                // delete existing rights, in one transaction with the new ones
+                obj_db.begintran();
                 i_retvalue = deleteobjectrights(str_objectid, str_objecttype);
                 if (i_retvalue != 0)
                 {
@@ -234,6 +235,10 @@ namespace Fendetec.Version5.Security
             }
             finally
             {
+                if (i_retvalue == 0)
+                    obj_db.committran();
+                else
+                    obj_db.rollbacktran();
                 obj_nodelist = null;
                 obj_doc = null;
             }
