@@ -224,7 +224,7 @@ namespace Fendetec.Tests
             string log = Path.Combine(Site.Root, "run/solr.log");
             long before = File.Exists(log) ? new FileInfo(log).Length : 0;
 
-            post(signin("jsmith"), "admin/SolrSecurity/SolrQuery", "{}");
+            Assert.Equal((int)Fendetec.Artwork.status.ok, post(signin("jsmith"), "admin/SolrSecurity/SolrQuery", "{}").Value<int>("requeststatus"));
 
             string query = File.ReadAllText(log).Substring((int)before);
             Assert.Contains("GET /solr/0012I4OZ4Z8GY31JY12PFTZ4/select ", query);

@@ -72,7 +72,7 @@ namespace Fendetec.Version5.Solr
         public int ParseQuery()
         {
             // Each step overwrites this value, so the method returns whatever the last completed
-            // step returned. An exception is logged and not rethrown.
+            // step returned, and 0 once Solr has answered. An exception is logged and not rethrown.
             int returnstatus = -1;
             DataSet dsSolr = null, dsUsrCol = null, dsLoadFaceDs = null, dsLoadSearch = null;
             string cmdText = string.Empty;
@@ -159,6 +159,7 @@ namespace Fendetec.Version5.Solr
                         respHeader = (JToken)HttpJson.Get(sortOrder);
 
                         JsonConvert.SerializeObject(Enumerable.Last(respHeader.SelectToken("responseHeader")));
+                        returnstatus = 0;
 
                     }
                 }

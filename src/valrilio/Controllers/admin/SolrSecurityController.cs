@@ -52,7 +52,7 @@ namespace valrilio.Controllers.admin
 
                 solr.db = db;
                 solr.loggedinuser = loggedinuser;
-                solr.ParseQuery();
+                collectionResponse.requeststatus = solr.ParseQuery() == 0 ? status.ok : status.nok;
             }
             catch (Exception ex)
             {
@@ -61,8 +61,7 @@ namespace valrilio.Controllers.admin
                 collectionResponse.requeststatus = status.nok;
                 collectionResponse.errormessage = ex.Message;
             }
-            // After a successful query this response is returned with no status or error message
-            // set by this method.
+            // After a query this response carries its status (ok or nok) and no data.
             return collectionResponse;
         }
     }
