@@ -63,6 +63,7 @@ namespace Fendetec.Tests
             string version = upload(kid, "j18.pdf", Pdf)[1];
             JToken viewer = post(kid, "RegisteredViewer/GetViewerUrl", "\"" + version + "\"")["data"];
             Assert.Equal(PdfViewer + "|True|" + version, viewer["viewerurl"] + "|" + viewer["isnativecontent"] + "|" + viewer["systemfilename"]);
+            Assert.Equal((int)Fendetec.Artwork.status.FAILED, post(kid, "RegisteredViewer/GetViewerUrl", "\"\"").Value<int>("requeststatus"));
         }
 
         [Fact]

@@ -353,8 +353,8 @@ namespace valrilio.Controllers.dms
                     crendition = null;
                 }
 
-                // A failed lookup only records an error message. The viewer details are still
-                // built from whatever values were reached.
+                // A failed lookup is reported as FAILED. The viewer details are still built from
+                // whatever values were reached.
                 if (ret != 0)
                 {
                     response.errormessage = "Error while getting getviewerurl";
@@ -368,7 +368,8 @@ namespace valrilio.Controllers.dms
                 viewerDetail.viewerurl = viewerurl;
                 viewerDetail.fileNotGenerated = isFileNotGenerated;
                 viewerDetail.systemfilename = systemfilename;
-                response.requeststatus = Fendetec.Artwork.status.SUCCESS;
+                if (ret == 0)
+                    response.requeststatus = Fendetec.Artwork.status.SUCCESS;
                 response.data = viewerDetail;
             }
             catch (Exception ex)
