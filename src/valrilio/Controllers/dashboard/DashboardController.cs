@@ -160,7 +160,7 @@ namespace valrilio.Controllers.dashboard
                     Comments.loggeduser = userData;
                     // The user comes from the session rather than the request, so a client cannot
                     // ask for another user's comments.
-                    Comments.GetCommentsByUser(userData.user_kid, out listAllComment);
+                    nResult = Comments.GetCommentsByUser(userData.user_kid, out listAllComment);
                     if (nResult != 0)
                     {
                         listAllComment = null;
