@@ -781,7 +781,7 @@ insert into kb_ref_contenttype (object_id, object_type, content_typeid, isdefaul
 go
 
 -- J24, J25: the viewer's roles (portal_role_master.role_name names an access area of viewerAnnotations.aspx.cs; role_full_name
--- "WF" is a workflow role). admin holds both: he annotates no workflow step of his own (ViewWFAnnotation) and is not shown
+-- "WF" is a workflow role). admin holds both: he annotates a workflow step of his own (ViewWFAnnotation) and is shown
 -- who else annotated a version (ViewWFOthersAnnotation); jsmith holds neither.
 insert into portal_role_master (role_id, role_name, role_full_name) values ('ROL000000000000000000000001401', 'View WF Annotation', 'WF')
 go

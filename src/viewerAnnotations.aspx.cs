@@ -174,7 +174,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
         {
             loadAccessAreas(ref obj_db, ref obj_user, out UserAccessArea);
 
-            if (participantInstanceID != "" && !hasAccess(AccessArea.ViewWFAnnotation, ref UserAccessArea))
+            if (participantInstanceID != "" && hasAccess(AccessArea.ViewWFAnnotation, ref UserAccessArea))
             {
                 userDetails = new UserDetails();
                 userDetails.userKid = obj_user.user_kid;
@@ -183,7 +183,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
                 UserList.Add(userDetails);
             }
 
-            if (!hasAccess(AccessArea.ViewWFOthersAnnotation, ref UserAccessArea))
+            if (hasAccess(AccessArea.ViewWFOthersAnnotation, ref UserAccessArea))
             {
                 userDetails = new UserDetails();
                 userDetails.userKid = "all";

@@ -109,10 +109,9 @@ namespace Fendetec.Tests
 
             JToken asAuthor = details(admin, version);
             Assert.Equal(new[] { false, false }, asAuthor["allAnnotationList"].Select(a => (bool)a["isreadonly"]));
-            Assert.Empty(users(asAuthor));
+            Assert.Equal(new[] { "U0001", "all" }, users(asAuthor));
             JToken asOther = details(jsmith, version);
-            Assert.Equal(new[] { "U0002", "all", "U0001" }, users(asOther));
-            Assert.Equal("Administrator", asOther["UserList"][2]["userName"].ToString());
+            Assert.Empty(users(asOther));
             Assert.Equal(new[] { true, true }, asOther["allAnnotationList"].Select(a => (bool)a["isreadonly"]));
 
             JToken deleted = call(new Browser(), Annotations + "/DeleteAnnotation", new { ObjectID = guids[0], sessionid = admin, companyid = "0001" });
@@ -199,14 +198,16 @@ namespace Fendetec.Tests
             string jsmith = signin("jsmith", "User@1234");
             try
             {
-                Assert.Equal(new[] { "U0002", "all", "U0001" }, users(details(jsmith, version)));
-                Assert.Equal(new[] { "all", "U0001" }, users(details(jsmith, version, "")));
+                Assert.Empty(users(details(jsmith, version)));
 
                 Site.Sql("insert into portal_roleuser (role_id, user_kid, tenant_id) values ('ROL000000000000000000000001402', 'U0002', 'T0001')");
-                Assert.Equal(new[] { "U0002" }, users(details(jsmith, version)));
+                JToken shown = details(jsmith, version);
+                Assert.Equal(new[] { "all", "U0001" }, users(shown));
+                Assert.Equal("Administrator", shown["UserList"][1]["userName"].ToString());
 
                 Site.Sql("insert into portal_roleuser (role_id, user_kid, tenant_id) values ('ROL000000000000000000000001401', 'U0002', 'T0001')");
-                Assert.Empty(users(details(jsmith, version)));
+                Assert.Equal(new[] { "U0002", "all", "U0001" }, users(details(jsmith, version)));
+                Assert.Equal(new[] { "all", "U0001" }, users(details(jsmith, version, "")));
             }
             finally
             {
