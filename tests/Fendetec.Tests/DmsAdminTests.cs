@@ -74,8 +74,12 @@ namespace Fendetec.Tests
         public void ContentTypeIsRefusedForAnApplicationThatHasOneOrDoesNotExist()
         {
             string types = Site.Sql("select count(*) from kb_contenttypes");
-            Assert.Equal("Application Already contains content type", post("contenttype/contenttype/AddContentType", "{\"parentElements\":{\"applicationId\":\"" + Artwork + "\"},\"name\":\"Second\"}")["errormessage"].ToString());
-            Assert.Equal("Application Doesn't Exists", post("contenttype/contenttype/AddContentType", "{\"parentElements\":{\"applicationId\":\"APP000000000000000000000000999\"},\"name\":\"Second\"}")["errormessage"].ToString());
+            JObject second = post("contenttype/contenttype/AddContentType", "{\"parentElements\":{\"applicationId\":\"" + Artwork + "\"},\"name\":\"Second\"}");
+            Assert.Equal("Application Already contains content type", second["errormessage"].ToString());
+            Assert.NotEqual("SUCCESS", ((Fendetec.Artwork.status)(int)second["requeststatus"]).ToString());
+            JObject missing = post("contenttype/contenttype/AddContentType", "{\"parentElements\":{\"applicationId\":\"APP000000000000000000000000999\"},\"name\":\"Second\"}");
+            Assert.Equal("Application Doesn't Exists", missing["errormessage"].ToString());
+            Assert.NotEqual("SUCCESS", ((Fendetec.Artwork.status)(int)missing["requeststatus"]).ToString());
             Assert.Equal(types, Site.Sql("select count(*) from kb_contenttypes"));
             Assert.Equal("Artwork", post("contenttype/contenttype/HasContentType", quote(Artwork))["data"]["name"].ToString());
         }

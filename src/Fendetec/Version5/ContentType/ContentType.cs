@@ -179,7 +179,7 @@ namespace Fendetec.Version5.ContentType
         /// publish it, add the content type, link the form version, and link the application. Each
         /// step runs only when every earlier one returned success. contentTypeId is set only after
         /// the commit. When the application is missing or already has a content type, message is
-        /// set and retVal keeps the result of application.load.
+        /// set and retVal is -1.
         /// </summary>
         public int AddContentType(ContentTypeDetails contentDetails, out string contentTypeId)
         {
@@ -302,6 +302,7 @@ namespace Fendetec.Version5.ContentType
                         }
                         else
                         {
+                            retVal = -1;
                             str_message = "Application Already contains content type";
                             errorlogger.logmessage(str_message);
                         }
@@ -309,6 +310,7 @@ namespace Fendetec.Version5.ContentType
                 }
                 else
                 {
+                    retVal = -1;
                     str_message = "Application Doesn't Exists";
                     errorlogger.logmessage(str_message);
                 }

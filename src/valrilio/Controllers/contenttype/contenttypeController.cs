@@ -160,10 +160,10 @@ namespace valrilio.Controllers.contenttype
                     // errorMsg receives the new content type's id; the response carries
                     // ContentType.message, which tells why an application was refused.
                     rescode = contentType.AddContentType(contentTypeJson, out errorMsg);
-                    if (rescode != -1)
+                    res.errormessage = contentType.message;
+                    if (rescode == 0)
                     {
                         res.requeststatus = status.SUCCESS;
-                        res.errormessage = contentType.message;
                         res.data = rescode;
                         return res;
                     }
