@@ -56,6 +56,7 @@ namespace Fendetec.Tests
                 Assert.Equal("assettypeid,assettypevid,assetversionname,colour:Colour", Site.Sql("select group_concat(element_id || case when element_id = 'colour' then ':' || display_name else '' end) from (select element_id, display_name from form_parameter where form_version_id = (" + form + ") order by element_id)"));
                 Assert.Equal("Farbe", Site.Sql("select tag_value from portal_globaltagbytag where object_id = (" + form + ") and tag_name = 'colour'"));
 
+                Assert.NotEqual("SUCCESS", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddDataset", "{\"applicationId\":\"APPJ28\",\"selectedItems\":[{\"viewId\":\"VIW000000000000000000000000001\",\"applicationVersionId\":null}]}")["requeststatus"]).ToString());
                 Assert.Equal("SUCCESS", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddDataset", "{\"applicationId\":\"APPJ28\",\"selectedItems\":[{\"viewId\":\"VIW000000000000000000000000001\",\"applicationVersionId\":\"APV000000000000000000000000001\"}]}")["requeststatus"]).ToString());
                 JObject datasets = post("contenttype/contenttype/GetDatasetMasterDetails", quote("APPJ28"));
                 Assert.Equal("VIW000000000000000000000000001:My tasks", names(datasets["data"]["selectedItems"], "viewId", "viewName"));

@@ -1062,7 +1062,8 @@ namespace Fendetec.Version5.ContentType
 
         /// <summary>
         /// Replaces the form's view links: every existing link is truncated before the given ones
-        /// are added. An empty list leaves the form with no views.
+        /// are added. An empty list leaves the form with no views. Returns 0 only when the truncate
+        /// and every add succeeded.
         /// </summary>
         public int AddView(string formId, List<FormViewDetails> selectedViewList)
         {
@@ -1076,7 +1077,7 @@ namespace Fendetec.Version5.ContentType
                 objFormView.db = db;
                 objFormView.loggedinuser = loggedinuser;
                 objFormView.id = formId;
-                objFormView.truncate();
+                retVal = objFormView.truncate();
                 if (selectedViewList.Count > 0)
                 {
                     foreach (FormViewDetails formView in selectedViewList)
@@ -1084,10 +1085,12 @@ namespace Fendetec.Version5.ContentType
                         // Overwrites the caller's loadStatus on each item, so every view is stored
                         // as allwaysload.
                         formView.loadStatus = (int)formviewload.allwaysload;
-                        objFormView.add(formView.applicationVersionId, formView.viewId, formView.loadStatus);
+                        if (objFormView.add(formView.applicationVersionId, formView.viewId, formView.loadStatus) != (int)errorval.returnval.success)
+                        {
+                            retVal = -1;
+                        }
                     }
                 }
-                retVal = 0;
 
             }
             catch (Exception ex)
