@@ -593,10 +593,9 @@ namespace Fendetec.Version5.ContentType
                         strAppVersionId = objApplication.versionid;
                         
                         //Load Application Setting
-                        retVal = objAppSetting.load(strAppVersionId);
                         // The associations are made only when the application version has
                         // settings. Otherwise the link row exists without them.
-                        if (retVal == (int)errorval.returnval.success && objAppSetting.ifexists)
+                        if (objAppSetting.load(strAppVersionId) == (int)errorval.returnval.success && objAppSetting.ifexists)
                         {
                             //Add Association for Primary Repository
                             objAssociation.addcontenttype(contentTypeId, objAppSetting.primaryRepositoryId, ((int)objecttype.repository).ToString(), loggedinuser.user_kid);
