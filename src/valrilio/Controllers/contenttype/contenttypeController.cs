@@ -393,8 +393,8 @@ namespace valrilio.Controllers.contenttype
                 rescode = contentObj.GetViewParamDetails(parentElementsDetailJson.formId, out viewParamDetails);
 
 
-                // The failure status and message set here are followed by SUCCESS further down, so
-                // only errormessage shows that a lookup failed.
+                // A failure keeps GENERIC_FAILURE and its message; SUCCESS is set further down only
+                // when the lookup succeeded. The lists read are answered either way.
                 if (rescode != 0)
                 {
                     res.errormessage = "Error while getting Master Details";
@@ -405,7 +405,8 @@ namespace valrilio.Controllers.contenttype
 
                 controlMasterDetails.viewParamList = viewParamDetails;
 
-                res.requeststatus = status.SUCCESS;
+                if (rescode == 0)
+                    res.requeststatus = status.SUCCESS;
                 res.data = controlMasterDetails;
             }
             catch (Exception ex)
