@@ -492,9 +492,8 @@ namespace valrilio.Controllers.contenttype
 
                     int rescode = contentObj.GetApplicationViewDetails(out applicationViewList);
 
-                    // A failure sets GENERIC_FAILURE, but the status is set to SUCCESS later, so
-                    // only errormessage keeps the failure. A later failure message replaces this
-                    // one.
+                    // A failure sets GENERIC_FAILURE, which stays: SUCCESS is set below only
+                    // without one. A later failure message replaces this one.
                     if (rescode != 0)
                     {
                         res.errormessage = "Error while getting ApplicationView Details";
@@ -514,7 +513,8 @@ namespace valrilio.Controllers.contenttype
 
                     // Requests with null data return with requeststatus left at its default and no
                     // data.
-                    res.requeststatus = status.SUCCESS;
+                    if (res.requeststatus != status.GENERIC_FAILURE)
+                        res.requeststatus = status.SUCCESS;
                     res.data = datasetControlMasterDetails;
                 }
             }
