@@ -45,6 +45,9 @@ namespace Fendetec.Tests
             Site.Sql("insert into appl_version (version_id, appl_id) values ('APVJ28', 'APPJ28')");
             try
             {
+                JObject apps = post("contenttype/contenttype/GetApplicationDetails", quote(""));
+                Assert.Equal("SUCCESS/", ((Fendetec.Artwork.status)(int)apps["requeststatus"]) + "/" + apps["errormessage"]);
+                Assert.Contains("APPJ28:Proofs", names(apps["data"], "applicationId", "applicationName"));
                 Assert.Equal("", post("contenttype/contenttype/AddContentType", "{\"parentElements\":{\"applicationId\":\"APPJ28\"},\"name\":\"Proof\",\"description\":\"Proof sheets\",\"displayName\":\"Proof sheet\"}")["errormessage"].ToString());
                 JObject has = post("contenttype/contenttype/HasContentType", quote("APPJ28"));
                 Assert.Equal("203005", has["errorcode"].ToString());

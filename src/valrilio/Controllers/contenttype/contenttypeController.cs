@@ -29,7 +29,8 @@ namespace valrilio.Controllers.contenttype
             checksession sessioncheck = new checksession();
             karomidb logindb = new karomidb();
             user loggedinuser = new user();
-            int rescode = -1;
+            // GetApplications answers a list and no code; only an exception marks its failure.
+            int rescode = 0;
             try
             {
                 // The session id and company id must both be present before any lookup. This early
