@@ -758,8 +758,8 @@ namespace Fendetec.Version5.ContentType
 
         /// <summary>
         /// Entries with an empty value are skipped, while a null value is not equal to string.Empty
-        /// and is passed on. retVal reflects only the last add, so a list whose values are all
-        /// empty returns -1.
+        /// and is passed on. retVal reflects only the last add made, so a list whose values are
+        /// all empty saves nothing and returns success.
         /// </summary>
         private int SaveLanguage(string fieldName, List<FieldProperty> languagesValue, string formVersionId)
         {
@@ -772,6 +772,7 @@ namespace Fendetec.Version5.ContentType
                 globaltag.loggedinuser = loggedinuser;
                 globaltag.objectid = formVersionId;
                 globaltag.objecttype = ((int)objecttype.formversion).ToString();
+                retVal = (int)errorval.returnval.success;
 
                 foreach (FieldProperty lang in languagesValue)
                 {
