@@ -134,6 +134,13 @@ public class ICPython : System.Web.UI.Page
         return value == null ? null : value.Replace("\"", "").Replace("\r", "").Replace("\n", "").Replace("\\", "\"'\\'\"").Replace("$", "\"'$'\"").Replace("`", "\"'`'\"");
     }
 
+    /// Whether the path, with either separator, lies inside the folder
+    private static bool isinsidefolder(string str_basefolder, string str_path)
+    {
+        string str_base = Path.GetFullPath(str_basefolder.Replace('\\', Path.DirectorySeparatorChar)).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+        return Path.GetFullPath(str_path.Replace('\\', Path.DirectorySeparatorChar)).StartsWith(str_base, StringComparison.OrdinalIgnoreCase);
+    }
+
     /// To check Access
     public bool hasAccess(Fendetec.Artwork.AccessArea Area)
     {
@@ -475,6 +482,12 @@ public class ICPython : System.Web.UI.Page
             {
                 icPythonResult.isSuccess = false;
                 icPythonResult.Msg = objLanguage.getvalue("VIEWER_FILEID_INVALID");
+                return icPythonResult;
+            }
+            if (!isinsidefolder(obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid, str_outfilePath))
+            {
+                icPythonResult.isSuccess = false;
+                icPythonResult.Msg = "Invalid folder name";
                 return icPythonResult;
             }
 
@@ -1757,6 +1770,12 @@ public class ICPython : System.Web.UI.Page
                 icAsyncReturn.Msg = objLanguage.getvalue("VIEWER_FILEID_INVALID");
                 return icAsyncReturn;
             }
+            if (!isinsidefolder(obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid, str_outfilePath))
+            {
+                icAsyncReturn.isSuccess = false;
+                icAsyncReturn.Msg = "Invalid folder name";
+                return icAsyncReturn;
+            }
 
             // Check Already Comapre Results Available
             if (!isDesktop)
@@ -2118,6 +2137,11 @@ public class ICPython : System.Web.UI.Page
             if (filevid == null || filevid == "")
             {
                 errorlogger.logmessage("Invalid File Version Id");
+                return 0;
+            }
+            if (!isinsidefolder(obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid, str_outfilePath) || !isinsidefolder(str_outfilePath, Path.Combine(str_outfilePath, fileName)))
+            {
+                errorlogger.logmessage("Invalid folder or file name");
                 return 0;
             }
             if (!Directory.Exists(str_outfilePath))

@@ -186,6 +186,9 @@ namespace Fendetec.Tests
             Assert.False(System.IO.File.Exists(folder + "/j26-pages-b_1.png"));
 
             call(browser, Compare + "writePDFToTempandCountPages", new { sessionid = kid, companyid = "0001", filevid = target, uniqFolderName = "pages", fileName = "target.pdf" });
+            string outside = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".pdf");
+            Assert.Equal(0, (int)call(browser, Compare + "writePDFToTempandCountPages", new { sessionid = kid, companyid = "0001", filevid = target, uniqFolderName = "pages", fileName = outside }));
+            Assert.False(System.IO.File.Exists(outside)); // a file name is kept inside the compare's folder
             Assert.Equal(2, (int)call(browser, Compare + "getPageCountByIM", new { filePath = folder + "/target.pdf" }));
             Assert.Equal(2, (int)call(browser, Compare + "getPdfPageCount", new { pdfVid = folder + "/target.pdf" }));
         }
