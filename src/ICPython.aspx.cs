@@ -2174,6 +2174,11 @@ public class ICPython : System.Web.UI.Page
         byte[] filecontent = null;
         try
         {
+            config obj_config = new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany());
+            if (!isinsidefolder(obj_config.tempfolderpath() + "\\" + obj_config.getnodevalue("comparetempfoldername"), filePath))
+            {
+                throw new Exception("FILE NOT IN THE COMPARE FOLDER");
+            }
             filecontent = File.ReadAllBytes(filePath);
             if (filecontent == null)
             {
@@ -2203,6 +2208,11 @@ public class ICPython : System.Web.UI.Page
         int pagecount = 0;
         try
         {
+            config obj_config = new config(glbfunctions.karomienterprisedirectory(), "", glbfunctions.defaultcompany());
+            if (!isinsidefolder(obj_config.tempfolderpath() + "\\" + obj_config.getnodevalue("comparetempfoldername"), pdfVid))
+            {
+                throw new Exception("FILE NOT IN THE COMPARE FOLDER");
+            }
             string str_pdf = new StreamReader(new FileStream(pdfVid, FileMode.Open, FileAccess.Read)).ReadToEnd();
             Regex re = new Regex(@"/Type\s*/Page[^s]");
             MatchCollection mc = re.Matches(str_pdf);

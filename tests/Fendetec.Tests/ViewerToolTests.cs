@@ -191,6 +191,10 @@ namespace Fendetec.Tests
             Assert.False(System.IO.File.Exists(outside)); // a file name is kept inside the compare's folder
             Assert.Equal(2, (int)call(browser, Compare + "getPageCountByIM", new { filePath = folder + "/target.pdf" }));
             Assert.Equal(2, (int)call(browser, Compare + "getPdfPageCount", new { pdfVid = folder + "/target.pdf" }));
+            System.IO.File.WriteAllBytes(outside, pdf("0 0 1 rg 20 20 50 50 re f", 2)); // a file outside the compare's folder is not counted
+            Assert.Equal(0, (int)call(browser, Compare + "getPageCountByIM", new { filePath = outside }));
+            Assert.Equal(0, (int)call(browser, Compare + "getPdfPageCount", new { pdfVid = outside }));
+            System.IO.File.Delete(outside);
         }
 
         [Fact]
