@@ -656,9 +656,9 @@ public class ICPython : System.Web.UI.Page
                     {
                         trgColl.Read(trgNativePDF, settings);
                     }
-                    else
+                    else if (isinsidefolder(outputPath, file2VID))
                     {
-                        // in Desktop target file will be passed as a input only so read from the target file and convert it as png
+                        // in Desktop target file will be passed as a input only (a file in the output folder) so read from the target file and convert it as png
                         trgColl.Read(file2VID, settings);
                     }
 

@@ -194,6 +194,10 @@ namespace Fendetec.Tests
             System.IO.File.WriteAllBytes(outside, pdf("0 0 1 rg 20 20 50 50 re f", 2)); // a file outside the compare's folder is not counted
             Assert.Equal(0, (int)call(browser, Compare + "getPageCountByIM", new { filePath = outside }));
             Assert.Equal(0, (int)call(browser, Compare + "getPdfPageCount", new { pdfVid = outside }));
+            call(browser, Compare + "runICPython", new { sessionid = kid, companyid = "0001", file1vid = source, file2vid = outside, desktopCompare = true, uniqFolderName = "pages" });
+            Assert.False(System.IO.File.Exists(folder + "/target_0.png")); // a desktop target is read from the compare's folder only
+            call(browser, Compare + "runICPython", new { sessionid = kid, companyid = "0001", file1vid = source, file2vid = folder + "/target.pdf", desktopCompare = true, uniqFolderName = "pages" });
+            Assert.True(System.IO.File.Exists(folder + "/target_0.png"));
             System.IO.File.Delete(outside);
         }
 
