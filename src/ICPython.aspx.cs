@@ -1832,20 +1832,20 @@ public class ICPython : System.Web.UI.Page
                 Directory.CreateDirectory(str_outfilePath);
             }
 
-            diffJson = new List<IMAGECOMPARE>();
+            List<IMAGECOMPARE> diffJson = new List<IMAGECOMPARE>();
             // Parallel Process For Source and Target File
             if (!isDesktop)
             {
                 icAsyncReturn.ICReturn = parallelICPy(
                                             str_outfilePath, obj_fv1.nativecontent.content, obj_fv2.nativecontent.content,
-                                        minPageCount, pageMap, isCusPaging, isCmpManuval, isDesktop, cmpFileType,
+                                        minPageCount, pageMap, isCusPaging, isCmpManuval, isDesktop, cmpFileType, diffJson,
                                         ref obj_db, ref obj_user, ref obj_fv1, ref obj_fv2);
             }
             else
             {
                 icAsyncReturn.ICReturn = parallelICPy(
                                             str_outfilePath, obj_fv1.nativecontent.content, null,
-                                            minPageCount, pageMap, isCusPaging, isCmpManuval, isDesktop, cmpFileType,
+                                            minPageCount, pageMap, isCusPaging, isCmpManuval, isDesktop, cmpFileType, diffJson,
                                             ref obj_db, ref obj_user, ref obj_fv1, ref obj_fv2);
             }
             if (icAsyncReturn.ICReturn != null && icAsyncReturn.ICReturn.isSuccess == true)
@@ -1867,7 +1867,7 @@ public class ICPython : System.Web.UI.Page
         }
     }
 
-    private static ICReturn parallelICPy(string OPath, byte[] srcByte, byte[] trgByte, int minPageCount, string pageMap, bool isCusPaging, bool isCmpManuval, bool isDesktop, string cmpFileType, ref karomidb obj_db, ref user obj_loggedinuser, ref sqlfileversion obj_fv1, ref sqlfileversion obj_fv2)
+    private static ICReturn parallelICPy(string OPath, byte[] srcByte, byte[] trgByte, int minPageCount, string pageMap, bool isCusPaging, bool isCmpManuval, bool isDesktop, string cmpFileType, List<IMAGECOMPARE> diffJson, ref karomidb obj_db, ref user obj_loggedinuser, ref sqlfileversion obj_fv1, ref sqlfileversion obj_fv2)
     {
         ICReturn icReturn = new ICReturn();
         string srcdeviPdfId = string.Empty;
@@ -1959,13 +1959,13 @@ public class ICPython : System.Web.UI.Page
             Parallel.ForEach(cmpPageMap, new ParallelOptions { MaxDegreeOfParallelism = degreeOfparallelism }, item =>
             {
                 // Invoke Python Exe
-                invokeICExe(item.Key, item.Value, OPath, cmpFileType);
+                invokeICExe(item.Key, item.Value, OPath, cmpFileType, diffJson);
             });
             if (!isDesktop)
             {
                 opInsertisSuccess = addautodiffentry(obj_fv1.id, obj_fv2.id,
                         diffDeviPdfId, 
-                        srcdeviPdfId, reportId, isCusPaging, isCmpManuval, cmpPageMap.Count, pageMap, ref obj_db, ref obj_loggedinuser);
+                        srcdeviPdfId, reportId, isCusPaging, isCmpManuval, cmpPageMap.Count, pageMap, diffJson, ref obj_db, ref obj_loggedinuser);
             }
             else
             {
@@ -2010,7 +2010,7 @@ public class ICPython : System.Web.UI.Page
         return (int)p.pcos_get_number(doc, "length:pages");
     }
 
-    private static bool invokeICExe(int srcPNum, int trgPNum, string outPath, string cmpFileType)
+    private static bool invokeICExe(int srcPNum, int trgPNum, string outPath, string cmpFileType, List<IMAGECOMPARE> diffJson)
     {
         string app = string.Empty;
         string appPath = string.Empty;
@@ -2488,7 +2488,7 @@ public class ICPython : System.Web.UI.Page
         return success;
     }
 
-    public static int addautodiffentry(string srcfvid, string trgfvid, string diffdeviFvid, string srcdeviFvid, string reportid, bool isCusPaging, bool isManuval, int pageCount, string pageMap, ref karomidb obj_db, ref user obj_user)
+    public static int addautodiffentry(string srcfvid, string trgfvid, string diffdeviFvid, string srcdeviFvid, string reportid, bool isCusPaging, bool isManuval, int pageCount, string pageMap, List<IMAGECOMPARE> diffJson, ref karomidb obj_db, ref user obj_user)
     {
         int result = -1;
         string strStmt = string.Empty;

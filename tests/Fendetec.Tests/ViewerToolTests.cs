@@ -171,6 +171,19 @@ namespace Fendetec.Tests
         }
 
         [Fact]
+        public void TwoComparesAtOnceStoreEachItsOwnDifference()
+        {
+            string[] kids = { signin("jsmith", "User@1234"), signin("admin", "Admin@123") };
+            string[][] pairs = Enumerable.Range(0, 2).Select(i => new[] { upload("j26-once-" + i + "a.pdf", pdf("0 0 1 rg 20 20 50 50 re f")), upload("j26-once-" + i + "b.pdf", pdf("0 0 1 rg 20 20 50 50 re f 1 0 0 rg " + (60 + 60 * i) + " 120 40 30 re f")) }).ToArray();
+            System.Threading.Tasks.Parallel.For(0, 2, i => call(new Browser(), Compare + "ICPythonNew", new { sessionid = kids[i], companyid = "0001", file1vid = pairs[i][0], file2vid = pairs[i][1], uniqFolderName = "once", minPageCount = 1, pageMap = "1:1", isCusPaging = false, isCmpManuval = false, isDesktop = false, cmpFileType = "pdf" }));
+            for (int i = 0; i < 2; i++)
+            {
+                JArray stored = JArray.Parse(Site.Sql("select deviJson from artwork_autodiff where srcfvid=@p0", pairs[i][0]));
+                Assert.InRange(int.Parse(stored.Single()["DIFFS"].Single()["BOX"].ToString().Split(',')[0]), 490 + 500 * i, 510 + 500 * i); // the pair's own red box, 60 or 120 points from the left
+            }
+        }
+
+        [Fact]
         public void PagesAreRenderedAt600DpiAndCounted()
         {
             string source = upload("j26-pages-a.pdf", pdf("0 0 1 rg 20 20 50 50 re f"));
