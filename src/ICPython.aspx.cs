@@ -2060,8 +2060,9 @@ public class ICPython : System.Web.UI.Page
             sw.Dispose();
             sw = null;
 
-            p.WaitForExit();
+            p.BeginOutputReadLine();
             p.StandardError.ReadToEnd();
+            p.WaitForExit();
 
             if (p.HasExited == false)
             {
