@@ -495,13 +495,13 @@ public class ICPython : System.Web.UI.Page
             //Is Diff Available In DB
             if (!desktopCompare)
             {
-                string str_stmt = "select diffid,deviationfvid,aSrcfvi,aTrgfvi,deviJson from " + obj_db.datadb + "artwork_autodiff " + obj_db.nolock + " where srcfvid='" + sqlSafe(file1vid) + "' and trgfvid='" + sqlSafe(file2vid) + "'";
+                string str_stmt = "select adevifvid,aSrcfvid,aTrgfvid,deviJson from " + obj_db.datadb + "artwork_autodiff " + obj_db.nolock + " where srcfvid='" + sqlSafe(file1vid) + "' and trgfvid='" + sqlSafe(file2vid) + "'";
                 obj_db.GetDataSet(str_stmt, out DSet);
                 if (DSet != null && DSet.Tables[0].Rows.Count > 0)
                 {
                     icPythonResult.file1versionid = file1vid;
                     icPythonResult.file2versionid = file2vid;
-                    icPythonResult.diffFileVersionID = DSet.Tables[0].Rows[0]["diff_fvid"].ToString();
+                    icPythonResult.diffFileVersionID = DSet.Tables[0].Rows[0]["adevifvid"].ToString();
                     icPythonResult.isFilessaved = true;
                     icPythonResult.isSuccess = true;
                     icPythonResult.Msg = "Compare Success..";

@@ -160,6 +160,7 @@ namespace Fendetec.Tests
             Assert.InRange(box[1], 405, 425);
             Assert.InRange(box[2] - box[0], 320, 350);
             Assert.InRange(box[3] - box[1], 240, 265);
+            Assert.True((bool)call(browser, Compare + "runICPython", new { sessionid = kid, companyid = "0001", file1vid = source, file2vid = target, desktopCompare = false, uniqFolderName = "j26" })["isFilessaved"]); // answered from the stored compare
 
             string folder = compared["ICReturn"]["opPath"].ToString();
             JArray data = new JArray(new JObject { ["SourceFileName"] = "j26-source.pdf", ["TargetFileName"] = "j26-target.pdf", ["UserName"] = "John Smith" });
