@@ -557,7 +557,7 @@ public class ICPython : System.Web.UI.Page
                 Directory.Delete(outputFilePath, true);
             }
 
-            // Return Success
+            // Return the result of the rendering
             icPythonResult.file1versionid = file1vid;
             icPythonResult.file2versionid = file2vid;
             icPythonResult.diffFileVersionID = null;
@@ -565,8 +565,8 @@ public class ICPython : System.Web.UI.Page
             icPythonResult.outputFilePath = str_outfilePath;
             icPythonResult.outputPath = str_outfilePath;
             icPythonResult.PageNum = 1;
-            icPythonResult.isSuccess = true;
-            icPythonResult.Msg = "Compare Success..";
+            icPythonResult.isSuccess = icPythonResult.data.isSuccess;
+            icPythonResult.Msg = icPythonResult.data.isSuccess ? "Compare Success.." : icPythonResult.data.msg;
 
             return icPythonResult;
         }
@@ -696,6 +696,7 @@ public class ICPython : System.Web.UI.Page
                     if (File.Exists(read_srcFileName) && File.Exists(read_trgFileName))
                     {
                         cmdResult.RemainPageItration = minPageCount - 1;
+                        cmdResult.isSuccess = true;
                     }
                     else
                     {

@@ -213,6 +213,8 @@ namespace Fendetec.Tests
             call(browser, Compare + "runICPython", new { sessionid = kid, companyid = "0001", file1vid = source, file2vid = folder + "/target.pdf", desktopCompare = true, uniqFolderName = "pages" });
             Assert.True(System.IO.File.Exists(folder + "/target_0.png"));
             System.IO.File.Delete(outside);
+            string text = upload("j26-notes.txt", Encoding.ASCII.GetBytes("Notes"));
+            Assert.False((bool)call(browser, Compare + "runICPython", new { sessionid = kid, companyid = "0001", file1vid = text, file2vid = text, desktopCompare = false, uniqFolderName = "text" })["isSuccess"]); // only PDFs are rendered
         }
 
         [Fact]
