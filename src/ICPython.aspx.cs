@@ -466,7 +466,8 @@ public class ICPython : System.Web.UI.Page
 
             str_nopagePNGFile = HostingEnvironment.MapPath("~/viewerlibrary/assets/images/NoPage.png");
 
-            str_outfilePath = obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid + "\\" + uniqFolderName;
+            string str_sessionfolder = obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid;
+            str_outfilePath = str_sessionfolder + "\\" + uniqFolderName;
             objLanguage = new language("Viewer_lang", obj_db.serverconfig.karomienterprisedirectory() + "pages\\languages\\", obj_db.locale);
             // Check USer Access
             loadAccessAreas(ref obj_user, out UserAccessArea, ref obj_db);
@@ -484,7 +485,7 @@ public class ICPython : System.Web.UI.Page
                 icPythonResult.Msg = objLanguage.getvalue("VIEWER_FILEID_INVALID");
                 return icPythonResult;
             }
-            if (!isinsidefolder(obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid, str_outfilePath))
+            if (!isinsidefolder(str_sessionfolder, str_outfilePath))
             {
                 icPythonResult.isSuccess = false;
                 icPythonResult.Msg = "Invalid folder name";
@@ -1753,7 +1754,8 @@ public class ICPython : System.Web.UI.Page
                 return icAsyncReturn;
             }
             string str_nopagePNGFile = HostingEnvironment.MapPath("~/viewerlibrary/assets/images/NoPage.png");
-            str_outfilePath = obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid + "\\" + uniqFolderName;
+            string str_sessionfolder = obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid;
+            str_outfilePath = str_sessionfolder + "\\" + uniqFolderName;
             objLanguage = new language("Viewer_lang", obj_db.serverconfig.karomienterprisedirectory() + "pages\\languages\\", obj_db.locale);
             // Check USer Access
             loadAccessAreas(ref obj_user, out UserAccessArea, ref obj_db);
@@ -1771,7 +1773,7 @@ public class ICPython : System.Web.UI.Page
                 icAsyncReturn.Msg = objLanguage.getvalue("VIEWER_FILEID_INVALID");
                 return icAsyncReturn;
             }
-            if (!isinsidefolder(obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid, str_outfilePath))
+            if (!isinsidefolder(str_sessionfolder, str_outfilePath))
             {
                 icAsyncReturn.isSuccess = false;
                 icAsyncReturn.Msg = "Invalid folder name";
@@ -2134,14 +2136,15 @@ public class ICPython : System.Web.UI.Page
                 errorlogger.logmessage("Invalid session, loggedinuser object is null");
                 return 0;
             }
-            string str_outfilePath = obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid + "\\" + uniqFolderName;
+            string str_sessionfolder = obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid;
+            string str_outfilePath = str_sessionfolder + "\\" + uniqFolderName;
             // Validate Input File
             if (filevid == null || filevid == "")
             {
                 errorlogger.logmessage("Invalid File Version Id");
                 return 0;
             }
-            if (!isinsidefolder(obj_db.serverconfig.tempfolderpath() + "\\" + obj_db.serverconfig.getnodevalue("comparetempfoldername") + "\\" + sessionid, str_outfilePath) || !isinsidefolder(str_outfilePath, Path.Combine(str_outfilePath, fileName)))
+            if (!isinsidefolder(str_sessionfolder, str_outfilePath) || !isinsidefolder(str_outfilePath, Path.Combine(str_outfilePath, fileName)))
             {
                 errorlogger.logmessage("Invalid folder or file name");
                 return 0;
