@@ -38,7 +38,6 @@ public class ICPython : System.Web.UI.Page
     public master_defaultviewer Master { get { return (master_defaultviewer)base.Master; } }
     public static int defaultDensity = 600;
     public static int pdfPageCount = 0;
-    public static List<IMAGECOMPARE> diffJson = null;
     public static string srcDeviPdfId = string.Empty;
     public static string diffDeviPdfId = string.Empty;
     protected void Page_Load(object sender, EventArgs e)
