@@ -1246,6 +1246,8 @@ public partial class viewerAnnotations : System.Web.UI.Page
                             artannolist.Add(getArtwork_annot_data);
                             response.data = annotdata;
                         }
+                        annotdata.annotationList = artannolist;
+                        response.requeststatus = Fendetec.Artwork.status.success;
                     }
                     else
                     {
@@ -1739,6 +1741,7 @@ public partial class viewerAnnotations : System.Web.UI.Page
     {
         public UserDetails users; //present user details
         public string FileVersionID;
+        public List<ArtworkAnnotation> annotationList;
     }
 
     public enum RoleType

@@ -113,6 +113,8 @@ namespace Fendetec.Tests
             JToken asOther = details(jsmith, version);
             Assert.Empty(users(asOther));
             Assert.Equal(new[] { true, true }, asOther["allAnnotationList"].Select(a => (bool)a["isreadonly"]));
+            JToken own = call(new Browser(), Annotations + "/Get_Annotations", new { FileVersionId = version, User_kid = "U0001", sessionid = jsmith, companyid = "0001" });
+            Assert.Equal(guids, own["data"]["annotationList"].Select(a => a["Object_Guid"].ToString()));
 
             JToken deleted = call(new Browser(), Annotations + "/DeleteAnnotation", new { ObjectID = guids[0], sessionid = admin, companyid = "0001" });
             Assert.Equal((int)Fendetec.Artwork.status.success, (int)deleted["requeststatus"]);
