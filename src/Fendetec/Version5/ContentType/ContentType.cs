@@ -758,8 +758,8 @@ namespace Fendetec.Version5.ContentType
 
         /// <summary>
         /// Entries with an empty value are skipped, while a null value is not equal to string.Empty
-        /// and is passed on. retVal reflects only the last add made, so a list whose values are
-        /// all empty saves nothing and returns success.
+        /// and is passed on. After a failed add the rest are skipped and its result is returned, so a
+        /// list whose values are all empty saves nothing and returns success.
         /// </summary>
         private int SaveLanguage(string fieldName, List<FieldProperty> languagesValue, string formVersionId)
         {
@@ -776,7 +776,7 @@ namespace Fendetec.Version5.ContentType
 
                 foreach (FieldProperty lang in languagesValue)
                 {
-                    if (lang.value != string.Empty)
+                    if (lang.value != string.Empty && retVal == (int)errorval.returnval.success)
                     {
                         retVal = globaltag.add(fieldName, lang.name, lang.value);
                     }
