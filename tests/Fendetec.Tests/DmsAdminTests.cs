@@ -60,6 +60,10 @@ namespace Fendetec.Tests
                 Assert.Equal("Farbe", Site.Sql("select tag_value from portal_globaltagbytag where object_id = (" + form + ") and tag_name = 'colour'"));
                 Assert.Equal("SUCCESS", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddNewMetadataField", "{\"parentElements\":{\"applicationId\":\"APPJ28\"},\"field\":{\"name\":\"size\",\"controltype\":\"textbox\",\"properties\":[],\"languages\":[{\"name\":\"de-DE\",\"value\":\"\"}]}}")["requeststatus"]).ToString());
 
+                JObject untranslated = post("contenttype/contenttype/AddNewMetadataField", "{\"parentElements\":{\"applicationId\":\"APPJ28\"},\"field\":{\"name\":\"shade\",\"controltype\":\"textbox\",\"properties\":[],\"languages\":[{\"value\":\"Ton\"},{\"name\":\"fr-FR\",\"value\":\"Teinte\"}]}}");
+                Assert.Equal("GENERIC_FAILURE", ((Fendetec.Artwork.status)(int)untranslated["requeststatus"]).ToString());
+                Assert.Equal("0", Site.Sql("select count(*) from form_parameter where element_id = 'shade'"));
+
                 Assert.NotEqual("SUCCESS", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddDataset", "{\"applicationId\":\"APPJ28\",\"selectedItems\":[{\"viewId\":\"VIW000000000000000000000000001\",\"applicationVersionId\":null}]}")["requeststatus"]).ToString());
                 Assert.Equal("SUCCESS", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddDataset", "{\"applicationId\":\"APPJ28\",\"selectedItems\":[{\"viewId\":\"VIW000000000000000000000000001\",\"applicationVersionId\":\"APV000000000000000000000000001\"}]}")["requeststatus"]).ToString());
                 JObject datasets = post("contenttype/contenttype/GetDatasetMasterDetails", quote("APPJ28"));

@@ -263,7 +263,7 @@ namespace valrilio.Controllers.contenttype
                         newMetadataFieldJson.parentElements.applicationId = newMetadataFieldJson.parentElements.applicationId;
                         string successMsg = string.Empty;
                         // A result other than -1 counts as success and is returned in data. A
-                        // result of -1 falls through to the final return with requeststatus unset.
+                        // result of -1 is reported as GENERIC_FAILURE with a message.
                         rescode = contentType.AddNewField(newMetadataFieldJson);
                         if (rescode != -1)
                         {
@@ -271,6 +271,11 @@ namespace valrilio.Controllers.contenttype
                             res.errormessage = successMsg;
                             res.data = rescode;
                             return res;
+                        }
+                        else
+                        {
+                            res.requeststatus = status.GENERIC_FAILURE;
+                            res.errormessage = "Error while adding the metadata field";
                         }
                     }
                     else
