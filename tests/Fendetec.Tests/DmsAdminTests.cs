@@ -64,7 +64,7 @@ namespace Fendetec.Tests
                 Assert.Equal("GENERIC_FAILURE", ((Fendetec.Artwork.status)(int)untranslated["requeststatus"]).ToString());
                 Assert.Equal("0", Site.Sql("select count(*) from form_parameter where element_id = 'shade'"));
 
-                Assert.NotEqual("SUCCESS", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddDataset", "{\"applicationId\":\"APPJ28\",\"selectedItems\":[{\"viewId\":\"VIW000000000000000000000000001\",\"applicationVersionId\":null}]}")["requeststatus"]).ToString());
+                Assert.Equal("GENERIC_FAILURE", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddDataset", "{\"applicationId\":\"APPJ28\",\"selectedItems\":[{\"viewId\":\"VIW000000000000000000000000001\",\"applicationVersionId\":null}]}")["requeststatus"]).ToString());
                 Assert.Equal("SUCCESS", ((Fendetec.Artwork.status)(int)post("contenttype/contenttype/AddDataset", "{\"applicationId\":\"APPJ28\",\"selectedItems\":[{\"viewId\":\"VIW000000000000000000000000001\",\"applicationVersionId\":\"APV000000000000000000000000001\"}]}")["requeststatus"]).ToString());
                 JObject datasets = post("contenttype/contenttype/GetDatasetMasterDetails", quote("APPJ28"));
                 Assert.Equal("VIW000000000000000000000000001:My tasks", names(datasets["data"]["selectedItems"], "viewId", "viewName"));

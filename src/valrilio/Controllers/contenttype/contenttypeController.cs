@@ -589,8 +589,7 @@ namespace valrilio.Controllers.contenttype
                     if (rescode == 0)
                     {
                         string successMsg = string.Empty;
-                        // A result of -1 from AddView falls through to the final return without a
-                        // success status.
+                        // A result of -1 from AddView is reported as GENERIC_FAILURE with a message.
                         rescode = contentType.AddView(parentElements.formId, newMetadataFieldJson.selectedItems);
                         if (rescode != -1)
                         {
@@ -598,6 +597,11 @@ namespace valrilio.Controllers.contenttype
                             res.errormessage = successMsg;
                             res.data = rescode;
                             return res;
+                        }
+                        else
+                        {
+                            res.requeststatus = status.GENERIC_FAILURE;
+                            res.errormessage = "Error while adding the views";
                         }
                     }
                     else
