@@ -1867,6 +1867,25 @@ public class ICPython : System.Web.UI.Page
             errorlogger.logerror(ex, "Error in Read Pdf From Repository for Imagecompare");
             return icAsyncReturn;
         }
+        finally
+        {
+            if (objLanguage != null)
+            {
+                objLanguage.Dispose();
+            }
+            objLanguage = null;
+            if (obj_fv1 != null)
+            {
+                obj_fv1.Dispose();
+            }
+            obj_fv1 = null;
+            if (obj_fv2 != null)
+            {
+                obj_fv2.Dispose();
+            }
+            obj_fv2 = null;
+            closeobjects(obj_db, obj_user);
+        }
     }
 
     private static ICReturn parallelICPy(string OPath, byte[] srcByte, byte[] trgByte, int minPageCount, string pageMap, bool isCusPaging, bool isCmpManuval, bool isDesktop, string cmpFileType, List<IMAGECOMPARE> diffJson, ref karomidb obj_db, ref user obj_loggedinuser, ref sqlfileversion obj_fv1, ref sqlfileversion obj_fv2)
