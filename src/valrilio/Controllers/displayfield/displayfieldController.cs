@@ -106,6 +106,14 @@ namespace valrilio.Controllers.displayfield
                 // with whatever fields were set before the exception.
                 Fendetec.Util.errorlogger.logerror(ex);
             }
+            finally
+            {
+                objchk.Dispose();
+                objchk = null;
+                if (karomidb != null)
+                    karomidb.close();
+                karomidb = null;
+            }
             return strJson;
         }
 
@@ -178,6 +186,14 @@ namespace valrilio.Controllers.displayfield
             {
                 Fendetec.Util.errorlogger.logerror(ex);
             }
+            finally
+            {
+                objchk.Dispose();
+                objchk = null;
+                if (karomidb != null)
+                    karomidb.close();
+                karomidb = null;
+            }
             return strJson;
         }
 
@@ -247,6 +263,14 @@ namespace valrilio.Controllers.displayfield
             catch (Exception ex)
             {
                 Fendetec.Util.errorlogger.logerror(ex);
+            }
+            finally
+            {
+                objchk.Dispose();
+                objchk = null;
+                if (karomidb != null)
+                    karomidb.close();
+                karomidb = null;
             }
             return strJson;
         }
