@@ -883,17 +883,28 @@ public class ICPython : System.Web.UI.Page
                     int trgCount = Int32.Parse(Path.GetFileNameWithoutExtension(diffJson[i].TargetFile).Split('_')[1]);
                     string srctrgimg = (deviation_img + "_" + srcCount + "-" + trgCount + ".png").Replace('\\', Path.DirectorySeparatorChar);
 
-                    System.Drawing.Image srcImage = resizeImage(System.Drawing.Image.FromFile(srcimg));
-                    byte[] srcImageBytes = (byte[])new ImageConverter().ConvertTo(srcImage, typeof(byte[]));
+                    byte[] srcImageBytes;
+                    using (System.Drawing.Image srcFile = System.Drawing.Image.FromFile(srcimg))
+                    using (System.Drawing.Image srcImage = resizeImage(srcFile))
+                    {
+                        srcImageBytes = (byte[])new ImageConverter().ConvertTo(srcImage, typeof(byte[]));
+                    }
 
-                    System.Drawing.Image targetImage = resizeImage(System.Drawing.Image.FromFile(trgimg));
-                    byte[] targetImageBytes = (byte[])new ImageConverter().ConvertTo(targetImage, typeof(byte[]));
+                    byte[] targetImageBytes;
+                    using (System.Drawing.Image targetFile = System.Drawing.Image.FromFile(trgimg))
+                    using (System.Drawing.Image targetImage = resizeImage(targetFile))
+                    {
+                        targetImageBytes = (byte[])new ImageConverter().ConvertTo(targetImage, typeof(byte[]));
+                    }
 
                     byte[] deviationImageBytes;
                     if (File.Exists(srctrgimg))
                     {
-                        System.Drawing.Image deviationImage = resizeImage(System.Drawing.Image.FromFile(srctrgimg));
-                        deviationImageBytes = (byte[])new ImageConverter().ConvertTo(deviationImage, typeof(byte[]));
+                        using (System.Drawing.Image deviationFile = System.Drawing.Image.FromFile(srctrgimg))
+                        using (System.Drawing.Image deviationImage = resizeImage(deviationFile))
+                        {
+                            deviationImageBytes = (byte[])new ImageConverter().ConvertTo(deviationImage, typeof(byte[]));
+                        }
                     }
                     else
                     {
