@@ -121,6 +121,24 @@ public class ICPython : System.Web.UI.Page
         obj_db = null;
     }
 
+    /// Dispose the language and file version objects of a compare, then close karomidb and user objects
+    private static void closeobjects(karomidb obj_db, user obj_user, language objLanguage, sqlfileversion obj_fv1, sqlfileversion obj_fv2)
+    {
+        if (objLanguage != null)
+        {
+            objLanguage.Dispose();
+        }
+        if (obj_fv1 != null)
+        {
+            obj_fv1.Dispose();
+        }
+        if (obj_fv2 != null)
+        {
+            obj_fv2.Dispose();
+        }
+        closeobjects(obj_db, obj_user);
+    }
+
     /// Escapes a value that is placed inside a quoted SQL string
     private static string sqlSafe(string value)
     {
@@ -599,22 +617,7 @@ public class ICPython : System.Web.UI.Page
                 Directory.Delete(obj_db.serverconfig.tempfolderpath() + "\\tempout", true);
             }
 
-            if (objLanguage != null)
-            {
-                objLanguage.Dispose();
-            }
-            objLanguage = null;
-            if (obj_fv1 != null)
-            {
-                obj_fv1.Dispose();
-            }
-            obj_fv1 = null;
-            if (obj_fv2 != null)
-            {
-                obj_fv2.Dispose();
-            }
-            obj_fv2 = null;
-            closeobjects(obj_db, obj_user);
+            closeobjects(obj_db, obj_user, objLanguage, obj_fv1, obj_fv2);
         }
     }
 
@@ -1880,22 +1883,7 @@ public class ICPython : System.Web.UI.Page
         }
         finally
         {
-            if (objLanguage != null)
-            {
-                objLanguage.Dispose();
-            }
-            objLanguage = null;
-            if (obj_fv1 != null)
-            {
-                obj_fv1.Dispose();
-            }
-            obj_fv1 = null;
-            if (obj_fv2 != null)
-            {
-                obj_fv2.Dispose();
-            }
-            obj_fv2 = null;
-            closeobjects(obj_db, obj_user);
+            closeobjects(obj_db, obj_user, objLanguage, obj_fv1, obj_fv2);
         }
     }
 
